@@ -1,0 +1,14 @@
+namespace DALVINOR.MAP.Data.Models
+{
+    /// <summary>
+    /// Emergency is the default value.
+    /// </summary>
+    public enum NotificationTypes
+    {
+        Emergency,
+        Broadcast,
+        Remote,
+        Other,
+        User
+    }
+}

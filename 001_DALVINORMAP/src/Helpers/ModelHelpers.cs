@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DALVINOR.MAP.Infrastructure.Repositories;
+using DALVINOR.MAP.Interfaces.Repository_Interfaces;
+using Microsoft.AppCenter.Crashes;
+
+namespace DALVINOR.MAP.Helpers
+{
+    public static class ModelHelpers
+    {
+        /// <summary>
+        /// Used to update tables when adding new columns in SQLITE.
+        /// Please see this page for more information as to why this is necessary:
+        /// https://forums.xamarin.com/discussion/25458/sqlite-new-columns-not-added
+        /// </summary>
+        /// <typeparam name="T">Must be a model class whose corresponding database table requires updating.</typeparam>
+        public static async Task<string> UpdateTableSchemaAsync<T>() where T : class, new()
+        {
+            IGenericRepository<T> genericRepo = new GenericRepository<T>();
+
+            try
+            {
+                List<T> savedObjects = await genericRepo.AllAsync();
+
+                if (savedObjects.IsNotNullOrEmpty())
+                {
+                    await genericRepo.DropTableAsync();
+                    await genericRepo.CreateTableAsync();
+                    await genericRepo.InsertAllAsync(savedObjects);
+                }
+                else
+                {
+                    await genericRepo.DropTableAsync();
+                    await genericRepo.CreateTableAsync();
+                }
+
+                return null;
+            }
+            catch (Exception e)
+            {
+                Crashes.TrackError(e);
+                return "An error occurred while attempting to update the " + typeof(T).Name + " data.";
+            }
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Threading.Tasks;
+
+namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
+{
+    /// <summary>
+    /// File access declared in the Renderer_Interfaces namespace even though it lives in the
+    /// UI_Interfaces folder.
+    /// </summary>
+    public interface IFileHelper
+    {
+        void SetSkipBackupAttribute(string filename, bool skipBackup);
+
+        Task<string> OpenIn3RdPartyAppAsync(string fileName, string contentType);
+
+        string GetBaseUrl();
+
+        Task<string> OpenPdfIn3RdPartyAppAsync(string fileName);
+
+        /// <summary>
+        /// Returns void despite the Async suffix, so the caller cannot await completion.
+        /// </summary>
+        void OpenWith3RdPartyAppsAsync(string filePath);
+
+        /// <summary>
+        /// Results arrive through the completed callback rather than a return value.
+        /// </summary>
+        void Search(string searchPattern, Action<string[]> completed);
+
+        /// <summary>
+        /// isFullPath tells whether filename is already a full path or needs resolving under app
+        /// storage.
+        /// </summary>
+        string ReadAllText(string filename, bool isFullPath);
+
+        void WriteAllText(string filename, string text, Action completed);
+
+        void ReadAllText(string filename, Action<string> completed);
+
+        void WriteAllBytes(string filename, byte[] bytes, Action<string> completed);
+
+        /// <summary>
+        /// fileType chooses the storage location that filename is resolved against.
+        /// </summary>
+        void DeleteFile(string filename, Action completed, FileType fileType);
+
+        void Exists(string filename, Action<bool> completed);
+
+        bool Exists(string filename, bool isFullPath);
+
+        /// <summary>
+        /// With a null filename this gives the external storage path alone.
+        /// </summary>
+        string ExternalStoragePathToFile(string filename = null);
+
+        string InternalStoragePathToFile(string filename = null);
+
+        string GetPathForFileType(FileType fileType, string filename = null);
+    }
+}

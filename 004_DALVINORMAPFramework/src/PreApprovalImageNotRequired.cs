@@ -1,0 +1,12 @@
+namespace DALVINOR.MAP.Framework
+{
+    /// <summary>
+    /// </summary>
+    public class PreApprovalImageNotRequired
+    {
+        /// <summary>
+        /// Name of Role
+        /// </summary>
+        public string RoleName { get; set; }
+    }
+}
