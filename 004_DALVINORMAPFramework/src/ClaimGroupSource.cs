@@ -16,6 +16,10 @@ namespace DALVINOR.MAP.Framework
         /// <summary>
         /// 
         /// </summary>
-        CostCenter
+        CostCenter,
+        Default,
+        HardCoded,
+        Special,
+        DalvinorCalendarDetail
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace DALVINOR.MAP.Framework
 {
     /// <summary>
@@ -88,6 +90,25 @@ namespace DALVINOR.MAP.Framework
         /// <summary>
         /// Represents a file upload data type.
         /// </summary>
-        Upload
+        Upload,
+
+        /// <summary>
+        /// Represents a comment.
+        /// </summary>
+        Comment
+    }
+
+    /// <summary>
+    /// Names the predefined type of data that the marked member holds.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.Method)]
+    public class DataTypeAttribute : Attribute
+    {
+        public DataTypeAttribute(DataType dataType)
+        {
+            DataType = dataType;
+        }
+
+        public DataType DataType { get; }
     }
 }

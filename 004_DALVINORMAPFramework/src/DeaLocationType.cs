@@ -9,6 +9,9 @@ namespace DALVINOR.MAP.Framework
         /// Explicit values keep stored numbers stable if members are reordered.
         /// </summary>
         Local = 0,
-        Away = 1
+        Away = 1,
+        None = 2,
+        Unselected = 3,
+        Afterpm = 4
     }
 }

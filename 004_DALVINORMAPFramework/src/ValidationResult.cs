@@ -44,7 +44,11 @@ namespace DALVINOR.MAP.Framework
             /// <summary>
             /// 
             /// </summary>
-            OverAmountAndTipWarning
+            OverAmountAndTipWarning,
+            Error,
+            ValidationFailed,
+            ValidationOverCapFoundSubmitted,
+            WarningMessage
         }
 
         /// <summary>
