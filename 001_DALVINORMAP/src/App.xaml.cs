@@ -3,7 +3,6 @@ using DALVINOR.MAP.Data;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.Models.HotelSurvey;
 using DALVINOR.MAP.Data.Models.Inbox;
-using DALVINOR.MAP.Data.Stores.Implementations;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure.Repositories;
@@ -71,6 +70,20 @@ namespace DALVINOR.MAP
         private static IGenericRepository<HotelTransportFinishedSurvey> _hotelTransFinishedSurveyRepo;
         private static IGenericRepository<HotelTransportSurveyCanceledNotification> _hotelTransCanceledSurveyRepo;
         private static IGenericRepository<InboxNotificationData> _inboxNotificationRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.ExpenseClaimDto> _expenseClaimRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.BusinessMealExpenseDto> _businessMealExpenseRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.DailyAllowanceExpenseDto> _dailyAllowanceRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.OtherExpenseDto> _otherExpenseRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.OtherExpenseTypeDto> _otherExpenseTypeRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.CommentDto> _commentRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.ExpenseProfile> _expenseProfileRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.Committee> _committeeRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.Department> _departmentRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.Domicile> _domicileRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.OtherCostCenter> _otherCostCenterRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.AmountEditItemDto> _amountEditItemClaimRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.RejectClaimDto> _rejectedClaimExpenseRepository;
+        private static IGenericRepository<Data.Models.ExpenseModels.RejectItemDto> _rejectedItemClaimRepository;
 
         public static bool SkipPinCheck, PinCodeCreated, NewNotificationCheck;
         public static bool HasAccountBeenValidatedAtStartup { get; set; } = false;
@@ -98,9 +111,10 @@ namespace DALVINOR.MAP
         public static BadgeCountOption BadgeCountOptionSelected { get; set; }
         public static double NotificationFontSize { get; set; }
         public static List<HotelTransportAnsweredSurvey> CurrentlyDisplayedSurveys => _CurrentlyDisplayedSurveys ?? (_CurrentlyDisplayedSurveys = new List<HotelTransportAnsweredSurvey>());
-        public static AuthToken NotificationRegistrationToken { get; set; }
-        public static AuthToken TascToken { get; set; }
-        public static AuthToken AnalyticsToken { get; set; }
+        public static TokenInfo NotificationRegistrationToken { get; set; }
+        public static TokenInfo TascToken { get; set; }
+        public static TokenInfo AnalyticsToken { get; set; }
+        public static TokenInfo ExpenseToken { get; set; }
         public static CookieContainer CookieContainer { get; private set; }
         public static bool IsAndroid { get; private set; }
         public static bool IsPhone { get; private set; }
@@ -354,6 +368,34 @@ namespace DALVINOR.MAP
 
         public static IGenericRepository<InboxNotificationData> InboxNotificationRepository =>
             _inboxNotificationRepository ?? (_inboxNotificationRepository = new GenericRepository<InboxNotificationData>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.ExpenseClaimDto> ExpenseClaimRepo => _expenseClaimRepository ?? (_expenseClaimRepository = new GenericRepository<Data.Models.ExpenseModels.ExpenseClaimDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.BusinessMealExpenseDto> BusinessMealExpenseRepo => _businessMealExpenseRepository ?? (_businessMealExpenseRepository = new GenericRepository<Data.Models.ExpenseModels.BusinessMealExpenseDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.DailyAllowanceExpenseDto> DailyAllowanceRepo => _dailyAllowanceRepository ?? (_dailyAllowanceRepository = new GenericRepository<Data.Models.ExpenseModels.DailyAllowanceExpenseDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.OtherExpenseDto> OtherExpenseRepo => _otherExpenseRepository ?? (_otherExpenseRepository = new GenericRepository<Data.Models.ExpenseModels.OtherExpenseDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.OtherExpenseTypeDto> OtherExpenseTypeRepo => _otherExpenseTypeRepository ?? (_otherExpenseTypeRepository = new GenericRepository<Data.Models.ExpenseModels.OtherExpenseTypeDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.CommentDto> CommentRepo => _commentRepository ?? (_commentRepository = new GenericRepository<Data.Models.ExpenseModels.CommentDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.ExpenseProfile> ExpenseProfileRepo => _expenseProfileRepository ?? (_expenseProfileRepository = new GenericRepository<Data.Models.ExpenseModels.ExpenseProfile>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.Committee> CommitteeRepo => _committeeRepository ?? (_committeeRepository = new GenericRepository<Data.Models.ExpenseModels.Committee>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.Department> DepartmentRepo => _departmentRepository ?? (_departmentRepository = new GenericRepository<Data.Models.ExpenseModels.Department>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.Domicile> DomicileRepo => _domicileRepository ?? (_domicileRepository = new GenericRepository<Data.Models.ExpenseModels.Domicile>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.OtherCostCenter> OtherCostCenterRepo => _otherCostCenterRepository ?? (_otherCostCenterRepository = new GenericRepository<Data.Models.ExpenseModels.OtherCostCenter>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.AmountEditItemDto> AmountEditItemClaimRepo => _amountEditItemClaimRepository ?? (_amountEditItemClaimRepository = new GenericRepository<Data.Models.ExpenseModels.AmountEditItemDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.RejectClaimDto> RejectedClaimExpenseRepo => _rejectedClaimExpenseRepository ?? (_rejectedClaimExpenseRepository = new GenericRepository<Data.Models.ExpenseModels.RejectClaimDto>());
+
+        public static IGenericRepository<Data.Models.ExpenseModels.RejectItemDto> RejectedItemClaimRepo => _rejectedItemClaimRepository ?? (_rejectedItemClaimRepository = new GenericRepository<Data.Models.ExpenseModels.RejectItemDto>());
 
         protected override async void OnStart()
         {
@@ -872,6 +914,7 @@ namespace DALVINOR.MAP
             TascToken = null;
             NotificationRegistrationToken = null;
             AnalyticsToken = null;
+            ExpenseToken = null;
 
             await AccessTokenRepository.Instance.DeleteAllAsync();
         }

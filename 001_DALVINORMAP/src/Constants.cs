@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DALVINOR.MAP.Common;
 using DALVINOR.MAP.Pages;
-using DALVINOR.MAP.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using System.IO;

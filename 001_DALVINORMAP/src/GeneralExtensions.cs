@@ -46,6 +46,18 @@ namespace DALVINOR.MAP
 			return data[key];
 		}
 
+		/// <summary>
+		/// Adds the pair only when there is a value, so an optional request parameter can be passed
+		/// as it is.
+		/// </summary>
+		public static void AddOptional(this IDictionary<string, string> data, string key, string value)
+		{
+			if (!string.IsNullOrWhiteSpace(value))
+			{
+				data.Add(key, value);
+			}
+		}
+
 		public static string LeftSafe(this string value, int length, bool withElipses = false)
 		{
 			if (value == null)

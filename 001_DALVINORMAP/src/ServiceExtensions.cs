@@ -13,7 +13,7 @@ namespace DALVINOR.MAP
 		/// A null token, an empty access token or an expired token all count as invalid. The
 		/// null-conditional keeps the IsExpired check from being reached on null.
 		/// </summary>
-		public static bool IsAuthTokenInvalid (this AuthToken authToken)
+		public static bool IsAuthTokenInvalid (this TokenInfo authToken)
 		{
 			return (string.IsNullOrEmpty (authToken?.AccessToken) || authToken.IsExpired);
 		}

@@ -30,7 +30,7 @@ namespace DALVINOR.MAP
     /// </summary>
     public enum ApplicationState
     {
-        InActive,
+        Inactive,
         Active,
         Background
     }

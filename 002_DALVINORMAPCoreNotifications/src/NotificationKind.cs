@@ -9,6 +9,7 @@ namespace DALVINOR.MAP.Core.Notifications
         Broadcast = 2,
         Control = 3,
         Remote = 4,
-        User = 5
+        User = 5,
+        AnnouncementMessage = 6
     }
 }

@@ -152,11 +152,11 @@ namespace DALVINOR.MAP.Handlers
 
         private async Task ProcessNotificationAsync(HandlerContext context)
         {
-            if (DeviceInfo.Platform == DevicePlatform.Android)
+            if (DeviceInfo.Platform == Xamarin.Essentials.DevicePlatform.Android)
             {
                 // A null notification or a null NotificationType becomes an empty string, so
                 // neither one matches the announcement kind and no local alert is raised.
-                if ((context.Notification?.NotificationType ?? string.Empty) == NotificationKind.AnnouncementMessage.ToString())
+                if ((context.Notification?.NotificationType ?? string.Empty) == Core.Notifications.NotificationKind.AnnouncementMessage.ToString())
                 {
                     // On Android a local alert is raised only for announcements, whether or not
                     // the app is open, and ShouldCreateLocalNotificationAsync is never consulted

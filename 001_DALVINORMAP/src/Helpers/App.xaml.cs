@@ -780,7 +780,7 @@ namespace DALVINOR.MAP.Helpers
                     //Not registered
                     //Track
                     var act = await App.AccountRepo.GetAsync(App.AccountId);
-                    var pform = Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android ? "Android" : "iOS";
+                    var pform = Xamarin.Essentials.DeviceInfo.Platform == Xamarin.Essentials.DevicePlatform.Android ? "Android" : "iOS";
                     await TrackingEventHelper.TrackActivityAsync("CRITICAL: Device is not registered for push notifications, EmployeeId: " + act.EmployeeNumber
                         + ", AppVersion: " + _nativeHelper.GetBuildNumber()
                         + ", Platform: " + pform

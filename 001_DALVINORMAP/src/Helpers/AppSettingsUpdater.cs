@@ -241,7 +241,7 @@ namespace DALVINOR.MAP.Helpers
                     using (var cts = new System.Threading.CancellationTokenSource(ConstantNetworkSettings.RequestTimeout))
                     {
                         await new NotificationServices().UnregisterNotificationInstallAsync(idsToDelete,
-                            storage: null,
+                            regIdNotFoundDelegate: null,
                             cancellationToken: cts.Token);
                     }
 

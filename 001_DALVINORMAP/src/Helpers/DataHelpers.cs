@@ -94,7 +94,7 @@ namespace DALVINOR.MAP.Helpers
             // force refreshes for retrieved data
             App.DynamicProperties = null;
             App.ResetCookieContainer();
-            App.ResetServiceTokens();
+            await App.ResetServiceTokensAsync();
             // Resetting every timestamp to MinValue makes the next refresh check treat all cached
             // data as stale.
             App.AppVersionCheckTimestamp = DateTime.MinValue;

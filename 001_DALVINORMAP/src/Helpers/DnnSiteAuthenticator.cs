@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Infrastructure;
-using DALVINOR.MAP.Interfaces.Services_Client;
 using DALVINOR.MAP.Logging;
 using SimpleBrowser;
 

@@ -13,6 +13,7 @@ using System.Threading;
 using DALVINOR.MAP.Infrastructure;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Infrastructure.Services;
+using DALVINOR.MAP.Infrastructure.Services.Factories;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;
 using DALVINOR.MAP.Logging;
@@ -69,7 +70,7 @@ namespace DALVINOR.MAP.Helpers
         /// </summary>
         public async Task<string> GetNotificationMessages(string url, string userId)
         {
-            HttpClient apiGetMessages = new HttpClient();
+            HttpClient apiGetMessages = HttpClientFactory.Instance.CreateHttpClient();
             // The body is the user id serialized as a JSON string, so it is sent quoted.
             string json = JsonConvert.SerializeObject(userId);
 
@@ -213,7 +214,7 @@ namespace DALVINOR.MAP.Helpers
 
             try
             {
-                HttpClient apiGetType = new HttpClient();
+                HttpClient apiGetType = HttpClientFactory.Instance.CreateHttpClient();
 
                 using (CancellationTokenSource cts =
                        new CancellationTokenSource(ConstantNetworkSettings.RequestTimeout))
@@ -538,7 +539,7 @@ namespace DALVINOR.MAP.Helpers
         {
             try
             {
-                return new HttpClient();
+                return HttpClientFactory.Instance.CreateHttpClient();
             }
             catch (Exception exception)
             {

@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using DALVINOR.MAP.Services.ServiceAccess.ServiceClients;
 
 namespace DALVINOR.MAP.Helpers
 {

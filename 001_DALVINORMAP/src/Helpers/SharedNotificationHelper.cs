@@ -15,15 +15,11 @@ using System.IO;
 using System.Net.Http.Headers;
 using DALVINOR.MAP.Data.Models.HotelSurvey;
 using Microsoft.AppCenter;
-using DALVINOR.MAP.Core.Navigation;
 using DALVINOR.MAP.Logging;
 using Microsoft.AppCenter.Crashes;
-using DALVINOR.MAP.Core.Events;
-using DALVINOR.MAP.Core.Navigation.Payload;
 
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using DALVINOR.MAP.Core.Events;
 
 using System.Threading.Tasks;
 

@@ -1,6 +1,4 @@
 using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Enums;
-using DALVINOR.MAP.Infrastructure.Helpers;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using DALVINOR.MAP.Infrastructure.Services;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;

@@ -7,6 +7,7 @@ namespace DALVINOR.MAP.Data.Models
     {
         TascToken,
         NotificationRegistrationToken,
-        AnalyticsToken
+        AnalyticsToken,
+        ExpenseToken
     }
 }

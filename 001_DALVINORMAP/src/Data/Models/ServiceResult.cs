@@ -14,18 +14,23 @@ namespace DALVINOR.MAP.Data.Models
 		public enum DynamicEnum
 		{
 			ContactList = 1,
-			UserInfo = 2
+			UserInfo = 2,
+			CostCenters,
+			OtherExpenseType,
+			AmountEditItems,
+			RejectedItems,
+			RejectedClaimsExpenses
 		}
 
 		public FileEnum FileType { get; set; }
 		/// <summary>
-		/// The property names are misspelled, and any code or payload keyed on those names depends
-		/// on the exact spelling.
+		/// The property name is misspelled, and any code or payload keyed on it depends on the exact
+		/// spelling.
 		/// </summary>
 		public DynamicEnum DyanmicType { get; set; }
 		public bool Canceled { get; set; }
 		public string ValidationErrors { get; set; }
-		public string JsonReponse { get; set; }
+		public string JsonResponse { get; set; }
 		public byte[] FileBytes { get; set; }
 		public bool Result { get; set; }
 		public string FileName { get; set; }

@@ -1,3 +1,4 @@
+using DALVINOR.MAP.Common;
 using SQLite;
 using System;
 
@@ -18,6 +19,16 @@ namespace DALVINOR.MAP.Data.Models
 		public string TokenType { get; set; }
 
 		public DateTime ExpiresAtUtc { get; set; }
+
+		/// <summary>
+		/// The same token, read by the services as the App's service tokens (App.TascToken and the
+		/// like).
+		/// </summary>
+		[Ignore]
+		public string AccessToken => Token;
+
+		[Ignore]
+		public bool IsExpired => ExpiresAtUtc <= SystemTime.Now ().ToUniversalTime ();
 
 		[Ignore]
 		public bool IsError { get; set; }

@@ -122,7 +122,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
             double screenWith = 0;
 
-            if (DisplayHelper.IsPortrait())
+            if (DisplayHelper.IsPortrait(null))
             {
                 screenWith = mainDisplayInfo.Width;
 

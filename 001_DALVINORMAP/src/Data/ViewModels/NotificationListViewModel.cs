@@ -160,7 +160,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 return null;
             }
 
-            if (string.IsNullOrEmpty(response.JsonReponse))
+            if (string.IsNullOrEmpty(response.JsonResponse))
             {
                 Device.BeginInvokeOnMainThread(async () =>
                     await App.AppNavPage.CurrentPage.DisplayAlert("ERROR",
@@ -170,7 +170,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             }
 
             var serializedData = await Task.Run(() => JsonConvert.DeserializeObject<DalvinorServicesProfileDto>(
-                response.JsonReponse,
+                response.JsonResponse,
                 new JsonSerializerSettings {NullValueHandling = NullValueHandling.Ignore})).ConfigureAwait(false);
             if (serializedData == null)
             {

@@ -1,6 +1,5 @@
 using SQLite;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;
-using DALVINOR.MAP.Infrastructure.Repositories.Repository;
 using DALVINOR.MAP.Data.Models;
 
 namespace DALVINOR.MAP.Infrastructure.Repositories

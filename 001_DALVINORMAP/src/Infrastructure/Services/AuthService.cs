@@ -5,6 +5,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
     using System.Threading;
     using System.Threading.Tasks;
 
+    using DALVINOR.MAP.Data.Models;
     using DALVINOR.MAP.Interfaces.Service_Interfaces;
 
     /// <summary>
@@ -14,11 +15,13 @@ namespace DALVINOR.MAP.Infrastructure.Services
     /// </summary>
     /// <seealso cref="BaseService" />
     /// <seealso cref="DALVINOR.MAP.Interfaces.Service_Interfaces.IAuthService" />
-    public class AuthService : BaseService, IAuthService
+    public class AuthService : BaseService, IAuthService, IAuthServices
     {
         #region "Constructor/Destructor"
         // Default constructor
         #endregion
+        private readonly ITokenService _tokenService = new TokenService();
+
         #region "Public Services"
         /// <summary>Validates the provided DALVINOR Account information</summary>
         /// <param name="cancelToken">The cancel token.</param>
@@ -60,6 +63,65 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     "An error has been thrown while trying to verify your DALVINOR Account.", "Try again and contact the IT Help Desk if the problem persists.");
             }
         }
+
+        /// <summary>Checks the DALVINOR credentials with the identity server, skipping its token cache.</summary>
+        public async Task<string> IsDalvinorAccountValidAsync(CancellationToken cancellationToken, string empNumber, string dalvinorPassword)
+        {
+            if (!App.IsConnected)
+            {
+                return "Unable to authenticate the DALVINOR Account due to detected network connectivity issues with the server.";
+            }
+
+            return ToValidationErrors("DALVINOR", await _tokenService.VerifyCredentials(empNumber, dalvinorPassword, cancellationToken));
+        }
+
+        /// <summary>True only when the identity server refused the credentials; offline or failed checks count as not invalid.</summary>
+        public async Task<bool> IsDalvinorAccountInvalidAsync(CancellationToken cancelToken, string empNumber, string dalvinorPassword)
+        {
+            if (!App.IsConnected)
+            {
+                return false;
+            }
+
+            var token = await _tokenService.VerifyCredentials(empNumber, dalvinorPassword, cancelToken);
+            return token.IsError && token.Exception == null;
+        }
+
+        public async Task<string> IsSabreAccountValidAsync(CancellationToken cancelToken, string empNumber, string dalvinorPassword, string sabrePassword)
+        {
+            if (!App.IsConnected)
+            {
+                return "Unable to authenticate the Sabre Account due to detected network connectivity issues with the server.";
+            }
+
+            // The password given here is checked even after a saved one was refused; the token
+            // request sets the flag again from the server's answer.
+            App.SettingsInstance.AddOrUpdateValue(ConstantKeys.IsSabrePassowrdValid, true);
+            return ToValidationErrors("Sabre", await _tokenService.GetTascDecsTokenAsync(empNumber, dalvinorPassword, empNumber, sabrePassword, App.CookieContainer, cancelToken));
+        }
+
+        public async Task<string> IsResAccountValidAsync(CancellationToken cancelToken, string empNumber, string dalvinorPassword, string resPassword)
+        {
+            if (!App.IsConnected)
+            {
+                return "Unable to authenticate the Res Account due to detected network connectivity issues with the server.";
+            }
+
+            return ToValidationErrors("Res", await _tokenService.GetTascResTokenAsync(empNumber, dalvinorPassword, empNumber, resPassword, App.CookieContainer, cancelToken));
+        }
         #endregion
+
+        /// <summary>Null for a token, as IsDalvinorAccountValidAsync above; otherwise the message for the user.</summary>
+        private static string ToValidationErrors(string accountName, TokenInfo token)
+        {
+            if (!token.IsError)
+            {
+                return null;
+            }
+
+            return token.Exception is OperationCanceledException
+                ? $"The {accountName} Account Auth request was canceled or timed out."
+                : $"Failed to verify your {accountName} Account: {token.Error}. Contact the IT Help Desk if the problem persists.";
+        }
     }
 }

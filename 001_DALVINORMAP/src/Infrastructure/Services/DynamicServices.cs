@@ -1,9 +1,9 @@
 using DALVINOR.MAP.Common.Constants;
 using DALVINOR.MAP.Common.Model;
 using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Interfaces.PopupPages;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Logging;
+using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 using DALVINOR.MAP.RegistrationServices.Client;
 using DALVINOR.MAP.Services.Client.Common.Swagger;
 using Microsoft.AppCenter.Crashes;
@@ -142,11 +142,11 @@ namespace DALVINOR.MAP.Infrastructure.Services
 
                         var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-                        operationResult.JsonReponse = responseContent;
+                        operationResult.JsonResponse = responseContent;
 
                         // A successful status with an empty body still returns Result false,
                         // carrying a validation message.
-                        if (string.IsNullOrEmpty(operationResult.JsonReponse))
+                        if (string.IsNullOrEmpty(operationResult.JsonResponse))
                         {
                             operationResult.ValidationErrors = "The requested data appears to be empty.";
                             return operationResult;

@@ -3,6 +3,7 @@ using DALVINOR.MAP.Common.Model;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Logging;
+using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 using DALVINOR.MAP.RegistrationServices.Client;
 using DALVINOR.MAP.Services.Client.Common.Swagger;
 using Microsoft.AppCenter.Crashes;
@@ -101,7 +102,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 // instead; otherwise the raw body becomes the validation text.
                 string specificErrorMessage = responseBody.Trim() == "[]" ? ex.Message : responseBody;
 
-                return new ServiceResultInstance { ServiceResult = { Result = false, ValidationErrors = specificErrorMessage, JsonReponse = responseBody } }.ToServiceResult(false);
+                return new ServiceResultInstance { ServiceResult = { Result = false, ValidationErrors = specificErrorMessage, JsonResponse = responseBody } }.ToServiceResult(false);
             }
             catch (Exception e)
             {

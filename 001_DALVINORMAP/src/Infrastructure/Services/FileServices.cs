@@ -2,6 +2,7 @@ using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Logging;
+using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using System;
 using System.Linq;

@@ -2,6 +2,7 @@ using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.Models.TripInfo;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Logging;
+using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 using Newtonsoft.Json;
 using System;
 using System.Net;

@@ -10,6 +10,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
     using DALVINOR.MAP.Data.Models.HotelSurvey;
     using DALVINOR.MAP.Interfaces.Service_Interfaces;
     using DALVINOR.MAP.Logging;
+    using Logger = DALVINOR.MAP.LoggingInstance.Logger;
     using Newtonsoft.Json;
 
     public partial class HotelTransSurveyServices : BaseService, IHotelTransSurveyServices
@@ -109,8 +110,8 @@ namespace DALVINOR.MAP.Infrastructure.Services
                             return ErrorExtensions.MakeFalseServiceResult($"The request failed, server response: {reason}. Try again and contact the IT Help Desk if the problem persists.", false);
                         }
 
-                        serviceResult.JsonReponse = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
-                        if (string.IsNullOrEmpty(serviceResult.JsonReponse))
+                        serviceResult.JsonResponse = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
+                        if (string.IsNullOrEmpty(serviceResult.JsonResponse))
                         {
                             serviceResult.ValidationErrors = "The requested data appears to be empty.";
                             return serviceResult;
@@ -265,7 +266,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     // A success with an empty body still counts as true here, unlike the fetch
                     // path.
                     var result = new ServiceResult { Result = true };
-                    result.JsonReponse = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    result.JsonResponse = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
                     return result;
                 }
             }

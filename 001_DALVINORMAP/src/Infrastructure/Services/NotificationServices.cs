@@ -11,7 +11,6 @@ using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Logging;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using static DALVINOR.MAP.Infrastructure.Services.ServiceContants;
 using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 
 namespace DALVINOR.MAP.Infrastructure.Services
@@ -67,9 +66,6 @@ namespace DALVINOR.MAP.Infrastructure.Services
             string errorMessage = null;
             // Serialized once, outside the loop, so every attempt sends the same body.
             var registrationsJson = JsonConvert.SerializeObject(registrations);
-            // The same content instance is attached to the request on each attempt.
-            var content = new StringContent(registrationsJson);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
             for (var i = 0; i < 4; i++)
             {
@@ -110,7 +106,9 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 using (var client = CreateHttpClient(App.CookieContainer))
                 using (var request = new HttpRequestMessage(HttpMethod.Put, "https://mobile.crewunion.example/DALVINOR.MAP.RegistrationServices/api/Registration"))
                 {
-                    request.Content = content;
+                    // A new content each attempt: disposing the request disposes its content.
+                    request.Content = new StringContent(registrationsJson);
+                    request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     // Falls back to "bearer" when the token carries no type, so the header never
                     // has an empty scheme.
                     request.Headers.Authorization = new AuthenticationHeaderValue(string.IsNullOrEmpty(App.NotificationRegistrationToken.TokenType) ? "bearer" : App.NotificationRegistrationToken.TokenType, App.NotificationRegistrationToken.AccessToken);
@@ -209,8 +207,6 @@ namespace DALVINOR.MAP.Infrastructure.Services
             var needsAuth = true;
             string errorMessage = null;
             var registrationsJson = JsonConvert.SerializeObject(registrationIds);
-            var content = new StringContent(registrationsJson);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
             for (var i = 0; i < 4; i++)
             {
@@ -249,7 +245,9 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 using (var client = CreateHttpClient(App.CookieContainer))
                 using (var request = new HttpRequestMessage(HttpMethod.Delete, uriBuilder.Uri))
                 {
-                    request.Content = content;
+                    // A new content each attempt: disposing the request disposes its content.
+                    request.Content = new StringContent(registrationsJson);
+                    request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     // Unlike the other requests, TokenType is used as-is here, with no "bearer"
                     // fallback.
                     request.Headers.Authorization = new AuthenticationHeaderValue(App.NotificationRegistrationToken.TokenType, App.NotificationRegistrationToken.AccessToken);

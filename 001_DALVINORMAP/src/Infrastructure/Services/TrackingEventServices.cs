@@ -10,7 +10,6 @@ using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Logging;
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using static DALVINOR.MAP.Infrastructure.Services.ServiceContants;
 using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 
 namespace DALVINOR.MAP.Infrastructure.Services
@@ -56,8 +55,6 @@ namespace DALVINOR.MAP.Infrastructure.Services
             // from the caller.
             var cancellationToken = new CancellationTokenSource(ConstantNetworkSettings.RequestTimeout).Token;
             var serializedAnalyticsData = JsonConvert.SerializeObject(analyticsData);
-            var content = new StringContent(serializedAnalyticsData);
-            content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
             // Up to 4 attempts. Auth failures, token failures and 401 responses each use one
             // attempt and force re-authentication.
@@ -95,7 +92,9 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 using (var client = CreateHttpClient(App.CookieContainer))
                 using (var request = new HttpRequestMessage(HttpMethod.Post, "https://mobile.crewunion.example/DALVINOR.MAP.AnalyticsServices/api/AnalyticsReceiving"))
                 {
-                    request.Content = content;
+                    // A new content each attempt: disposing the request disposes its content.
+                    request.Content = new StringContent(serializedAnalyticsData);
+                    request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     request.Headers.Authorization = new AuthenticationHeaderValue(string.IsNullOrEmpty(App.AnalyticsToken.TokenType) ? "bearer" : App.AnalyticsToken.TokenType, App.AnalyticsToken.AccessToken);
 
                     using (var message = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead, cancellationToken).ConfigureAwait(false))

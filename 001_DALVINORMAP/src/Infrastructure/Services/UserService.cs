@@ -9,6 +9,7 @@ using DALVINOR.MAP.Infrastructure.Services.Requests;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using DALVINOR.MAP.Logging;
+using Logger = DALVINOR.MAP.LoggingInstance.Logger;
 
 namespace DALVINOR.MAP.Infrastructure.Services
 {

@@ -42,7 +42,7 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         /// <summary>
         /// fileType chooses the storage location that filename is resolved against.
         /// </summary>
-        void DeleteFile(string filename, Action completed, FileType fileType);
+        void DeleteFile(string filename, Action completed = null, FileType fileType = FileType.None);
 
         void Exists(string filename, Action<bool> completed);
 
@@ -56,5 +56,27 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         string InternalStoragePathToFile(string filename = null);
 
         string GetPathForFileType(FileType fileType, string filename = null);
+
+        bool Exists(string fullPath);
+
+        byte[] ReadAllBytes(string fullPath);
+
+        /// <summary>
+        /// The path of filename in the documents folder of external storage (expense receipts).
+        /// </summary>
+        string ExternalDocumentStoragePathToFile(string filename = null);
+
+        /// <summary>
+        /// Returns the path of the copy.
+        /// </summary>
+        string CopyFile(string fromPath, string toPath, bool overwrite);
+
+        void MoveFile(string fromPath, string toPath);
+
+        string CombinePath(string folder, string filename);
+
+        string GetDirectoryNameFromPath(string path);
+
+        string GetFileNameFromPath(string path);
     }
 }

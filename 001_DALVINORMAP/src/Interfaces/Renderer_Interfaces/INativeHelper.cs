@@ -69,5 +69,15 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         /// </summary>
         /// <param name="task">Task.</param>
         Task RunAsBackgroundTaskAsync(Task task);
+
+        /// <summary>
+        /// Adds the image file to the device's photo gallery; the result reports whether it was added.
+        /// </summary>
+        bool AddPhotoGalleryImageAsync(string filePath);
+
+        /// <summary>
+        /// Deletes the cookies of the device's web views.
+        /// </summary>
+        void DeleteAllCookies();
     }
 }

@@ -46,5 +46,18 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         /// Removes all.
         /// </summary>
         void RemoveAll();
+
+        // Settings read and written under their own names (Dashboard).
+        bool ShouldRegisterForNotifications { get; }
+
+        string LastSavedVersionAndBuild { get; }
+
+        bool ShowOnboardingPagePage { get; }
+
+        bool DontShowOnboardingAtStartup { get; }
+
+        bool FirstTimeLoading { get; }
+
+        bool FirstTimeOpeningDashboardPage { get; }
     }
 }

@@ -28,7 +28,8 @@ namespace DALVINOR.MAP.Interfaces.Repository_Interfaces
         /// Raw SQL with positional parameters; pass values through queryParams instead of
         /// concatenating them into the query.
         /// </summary>
-        Task<List<T>> QueryAsync(string query, object[] queryParams);
+        Task<List<T>> QueryAsync(string query, params object[] queryParams);
+        Task<int> ExecuteAsync(string query, params object[] queryParams);
         Task<int> InsertAsync(T entity);
         Task<int> InsertAllAsync(IEnumerable<T> entityList);
         Task<int> UpdateAsync(T entity);

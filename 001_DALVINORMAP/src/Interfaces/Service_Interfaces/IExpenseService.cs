@@ -28,7 +28,7 @@ namespace DALVINOR.MAP.Interfaces.Service_Interfaces
     /// </summary>
     Task<ServiceResult> SendExpenseClaimAsync(bool readResponseContent, ExpenseClaimDto fullClaim, CancellationToken cancellationToken);    
 
-    Task<DynamicPropertyResponse> GetDynamicPropertiesAsync(CancellationToken cancellationToken);
+    Task<Data.Models.DynamicPropertyResponse> GetDynamicPropertiesAsync(CancellationToken cancellationToken);
 
     Task<RequiredAppUpdateVersionResponse> GetRequiredAppUpdateVersionAsync(CancellationToken cancellationToken);
 

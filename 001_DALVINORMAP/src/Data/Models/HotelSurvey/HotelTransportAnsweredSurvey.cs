@@ -1,4 +1,3 @@
-using DALVINOR.MAP.Data.Models.RemoteNotifications;
 using System;
 
 namespace DALVINOR.MAP.Data.Models.HotelSurvey

@@ -14,7 +14,7 @@ namespace DALVINOR.MAP.Data.Models.Inbox
         /// sub must not be null. The icon, IsTouched and IsParent fields are not copied and keep
         /// their defaults.
         /// </summary>
-        public MemberSubscription(Data.SubscriptionsDto sub)
+        public MemberSubscription(SubscriptionsDto sub)
         {
             SubscriptionsId = sub.SubscriptionsId;
             memberId        = sub.memberId;

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using DALVINOR.MAP.Helpers;
 using Microsoft.AppCenter.Crashes;
-using DALVINOR.MAP.Data.Models.RemoteNotifications;
 using Xamarin.CommunityToolkit.ObjectModel;
 
 namespace DALVINOR.MAP.Data.Models.Inbox

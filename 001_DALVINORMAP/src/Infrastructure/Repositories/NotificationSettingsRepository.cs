@@ -1,0 +1,21 @@
+using DALVINOR.MAP.Interfaces.Repository_Interfaces;
+using DALVINOR.MAP.Data.Models;
+
+namespace DALVINOR.MAP.Infrastructure.Repositories
+{
+    public class NotificationSettingsRepository : SingletonRepository<NotificationSettings>
+    {
+        /// <summary>
+        /// Retrieves an instance of an NotificationSettingsRepository assumes that the Init method has been called.
+        /// </summary>
+        public static ISingletonRepository<NotificationSettings> Instance { get; set; }
+
+        /// <summary>
+        /// Singleton Initialization method for instance of NotificationSettingsRepository
+        /// </summary>
+        public static void Init()
+        {
+            Instance = new NotificationSettingsRepository();
+        }
+    }
+}

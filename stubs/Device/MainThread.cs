@@ -1,0 +1,101 @@
+// Stand-in for Android's main (UI) thread and its looper: one thread runs queued work in order. It is
+// also the thread's SynchronizationContext, so async continuations of the app come back to it.
+// "Quiet" means no work has run for a short while and no request of the app is still on its way;
+// the screen is printed, and the next command taken, only then.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace DALVINOR.MAP.StandInDevice
+{
+    public sealed class MainThread : SynchronizationContext
+    {
+        static readonly TimeSpan QuietTime = TimeSpan.FromMilliseconds(300);
+
+        readonly BlockingCollection<(Action work, bool counts)> _queue = new BlockingCollection<(Action, bool)>();
+        DateTime _lastWork = DateTime.UtcNow;
+        int _requestsOnTheirWay;
+
+        public MainThread()
+        {
+            Instance = this;
+            Thread = Thread.CurrentThread;
+            SetSynchronizationContext(this);
+        }
+
+        public static MainThread Instance { get; private set; }
+
+        public Thread Thread { get; }
+
+        /// <summary>Runs after each piece of work (the screen following the page on top).</summary>
+        public Action AfterEachWork { get; set; }
+
+        public bool IsCurrent => Thread.CurrentThread == Thread;
+
+        public void Post(Action work) => _queue.Add((work, true));
+
+        /// <summary>Animation frames: run in turn, but they do not keep the device from being quiet.</summary>
+        public void PostFrame(Action work) => _queue.Add((work, false));
+
+        public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsCurrent)
+            {
+                d(state);
+                return;
+            }
+
+            using (var done = new ManualResetEventSlim())
+            {
+                Post(() => { try { d(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        public void RequestStarted() => Interlocked.Increment(ref _requestsOnTheirWay);
+
+        public void RequestEnded()
+        {
+            Interlocked.Decrement(ref _requestsOnTheirWay);
+            Post(() => { });
+        }
+
+        /// <summary>Runs queued work on this thread until the device is quiet.</summary>
+        public void RunUntilQuiet()
+        {
+            while (true)
+            {
+                if (_queue.TryTake(out var item, 50))
+                {
+                    if (item.counts)
+                        _lastWork = DateTime.UtcNow;
+                    Run(item.work);
+                    if (item.counts && AfterEachWork != null)
+                        Run(AfterEachWork);
+                    continue;
+                }
+
+                if (Volatile.Read(ref _requestsOnTheirWay) == 0 && DateTime.UtcNow - _lastWork >= QuietTime)
+                    return;
+            }
+        }
+
+        static void Run(Action work)
+        {
+            try
+            {
+                work();
+            }
+            catch (Exception ex)
+            {
+                // An exception thrown on Android's main thread ends the app; here it is shown and the device goes on.
+                Console.WriteLine($"!! {ex.GetType().Name}: {ex.Message}");
+                Console.Error.WriteLine(ex);
+            }
+        }
+    }
+}

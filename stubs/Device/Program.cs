@@ -1,0 +1,117 @@
+// The stand-in device's program: starts the app as Android would (MainActivity), then takes the
+// user's commands, one a line, from standard input (so a run can be piped), and shows the screen
+// after each. Commands:
+//   tap TEXT              a button, toolbar item, list row, switch, tab or tappable label by its text
+//   type TARGET = TEXT    into an entry or editor by its placeholder or name (StyleId)
+//   answer TEXT           the open alert's button with that text
+//   back | sleep | resume | online | offline
+//   push KEY=VALUE;...    a push message with these data fields
+//   wait SECONDS | screen | quit
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
+using Xamarin.Essentials;
+
+namespace DALVINOR.MAP.StandInDevice
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Console.OutputEncoding = System.Text.Encoding.UTF8;
+            var mainThread = new MainThread();
+            var screen = new Screen();
+            mainThread.AfterEachWork = screen.Follow;
+
+            Console.WriteLine($"(device folder {DeviceFolder.Path}, server {NativeHttpMessageHandlerFactory_Device.ServerUrl})");
+            mainThread.Post(() =>
+            {
+                MainActivity.OnCreateApplication();
+                MainActivity.OnCreate(mainThread);
+            });
+            mainThread.RunUntilQuiet();
+            screen.Print(true);
+
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                    lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+
+            while (true)
+            {
+                if (!lines.TryTake(out var line, 200))
+                {
+                    if (lines.IsCompleted)
+                        return 0;
+                    // Between commands: timers, alarms and late answers may change the screen.
+                    mainThread.RunUntilQuiet();
+                    screen.Print(false);
+                    continue;
+                }
+
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                Console.WriteLine("> " + line);
+                if (line == "quit")
+                    return 0;
+
+                mainThread.Post(() => Run(line, screen));
+                mainThread.RunUntilQuiet();
+                screen.Print(true);
+            }
+        }
+
+        static void Run(string line, Screen screen)
+        {
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "tap":
+                    Commands.Tap(rest);
+                    break;
+                case "type":
+                    var equals = rest.IndexOf(" = ", StringComparison.Ordinal);
+                    if (equals < 0)
+                        Console.WriteLine("?? type TARGET = TEXT");
+                    else
+                        Commands.Type(rest.Substring(0, equals).Trim(), rest.Substring(equals + 3));
+                    break;
+                case "answer":
+                    Commands.Answer(screen, rest);
+                    break;
+                case "back":
+                    MainActivity.OnBackPressed();
+                    break;
+                case "sleep":
+                    MainActivity.Sleep();
+                    break;
+                case "resume":
+                    MainActivity.Resume();
+                    break;
+                case "online":
+                case "offline":
+                    Connectivity.SetNetworkAccess(verb == "online" ? NetworkAccess.Internet : NetworkAccess.None);
+                    break;
+                case "push":
+                    Commands.Push(rest);
+                    break;
+                case "wait":
+                    Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+                    break;
+                case "screen":
+                    break;
+                default:
+                    Console.WriteLine("?? unknown command: " + verb);
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,291 @@
+// Stand-in for the phone's screen (what Xamarin.Forms' Android renderers draw): the page on top as
+// text: title, tabs, toolbar items, then the visible views in order (labels, entries, switches,
+// buttons, list rows, web view addresses, the busy indicator), the open popups (Rg.Plugins.Popup),
+// pending alerts (Page.DisplayAlert / DisplayActionSheet, Acr.UserDialogs), toasts, the notification
+// tray and what was opened outside the app. It also does the renderers' part of a page's life: a page
+// that comes on top is platform-enabled and gets Appearing, the one that goes gets Disappearing.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Acr.UserDialogs;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace DALVINOR.MAP.StandInDevice
+{
+    public class Screen
+    {
+        /// <summary>Alerts and action sheets the app's pages are waiting on, oldest first.</summary>
+        public List<object> PageAlerts { get; } = new List<object>();
+
+        Page _root, _leaf;
+        string _lastPrinted;
+        readonly HashSet<string> _toastsShown = new HashSet<string>();
+        int _openedShown, _essentialsOpenedShown;
+
+        public Screen()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => PageAlerts.Add(args));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => PageAlerts.Add(args));
+        }
+
+        public static UserDialogs Dialogs => (UserDialogs)UserDialogs.Instance;
+
+        /// <summary>The page the user sees (under any popup): the top modal page or MainPage, down through its navigation.</summary>
+        public static Page Root => Application.Current?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? Application.Current?.MainPage;
+
+        public static Page Leaf(Page page)
+        {
+            while (true)
+            {
+                switch (page)
+                {
+                    case NavigationPage navigationPage when navigationPage.CurrentPage != null:
+                        page = navigationPage.CurrentPage;
+                        break;
+                    case TabbedPage tabbedPage when tabbedPage.CurrentPage != null:
+                        page = tabbedPage.CurrentPage;
+                        break;
+                    case FlyoutPage flyoutPage:
+                        page = flyoutPage.Detail;
+                        break;
+                    default:
+                        return page;
+                }
+            }
+        }
+
+        public static Page Top => Leaf(Root);
+
+        /// <summary>Sends Appearing/Disappearing as the page on top changes; run after each piece of main-thread work.</summary>
+        public void Follow()
+        {
+            var root = Root;
+            var leaf = Leaf(root);
+            if (leaf != _leaf)
+                _leaf?.SendDisappearing();
+            if (root != _root)
+                _root?.SendDisappearing();
+            _root = root;
+            _leaf = leaf;
+            if (root == null)
+                return;
+
+            foreach (var page in PagesShown(Application.Current.MainPage).Concat(PagesShown(root)))
+                page.IsPlatformEnabled = true;
+            root.SendAppearing();
+            leaf.SendAppearing();
+            foreach (var popup in PopupNavigation.Instance.PopupStack)
+                popup.IsPlatformEnabled = true;
+        }
+
+        static IEnumerable<Page> PagesShown(Page page)
+        {
+            for (; page != null; page = page is IPageContainer<Page> container ? container.CurrentPage : null)
+                yield return page;
+        }
+
+        /// <summary>Prints the screen if it differs from what was printed last, or always if asked.</summary>
+        public void Print(bool always)
+        {
+            var text = Render();
+            if (!always && text == _lastPrinted)
+                return;
+            _lastPrinted = text;
+            Console.Write(text);
+            Console.Out.Flush();
+        }
+
+        string Render()
+        {
+            var sb = new StringBuilder();
+            var root = Root;
+            var top = Leaf(root);
+            sb.AppendLine($"==== {top?.Title ?? "(no page)"} [{top?.GetType().Name}]{(MainActivity.IsMinimized ? " (app in background)" : string.Empty)}");
+            if (top != null)
+            {
+                if (top.Parent is TabbedPage tabs)
+                    sb.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? $"[{p.Title}]" : p.Title)));
+                var toolbar = ToolbarItems(root).ToList();
+                if (toolbar.Count > 0)
+                    sb.AppendLine("toolbar: " + string.Join(" | ", toolbar.Select(t => (t.Order == ToolbarItemOrder.Secondary ? "⋮ " : string.Empty) + ItemText(t))));
+                foreach (var line in Lines(top))
+                    sb.AppendLine("  " + line);
+            }
+
+            foreach (var popup in PopupNavigation.Instance.PopupStack)
+            {
+                sb.AppendLine($"-- popup [{popup.GetType().Name}] {popup.Title}");
+                foreach (var line in Lines(popup))
+                    sb.AppendLine("    " + line);
+            }
+
+            foreach (var alert in PageAlerts)
+            {
+                if (alert is AlertArguments a)
+                    sb.AppendLine($"!! alert: {a.Title} | {a.Message} [{string.Join("] [", new[] { a.Accept, a.Cancel }.Where(b => b != null))}]");
+                else if (alert is ActionSheetArguments s)
+                    sb.AppendLine($"!! choose: {s.Title} [{string.Join("] [", new[] { s.Destruction }.Concat(s.Buttons ?? Enumerable.Empty<string>()).Append(s.Cancel).Where(b => b != null))}]");
+            }
+
+            if (Dialogs.PendingAlert is UserDialogs.Alert dialog)
+                sb.AppendLine($"!! alert: {dialog.Title} | {dialog.Message} [{dialog.OkText}]");
+
+            foreach (var toast in Dialogs.Toasts.Where(t => _toastsShown.Add(t)))
+                sb.AppendLine("toast: " + toast);
+
+            lock (NotificationManager_Device.Tray)
+                foreach (var notification in NotificationManager_Device.Tray)
+                    sb.AppendLine($"tray: {notification.Value}");
+
+            lock (PlatformServices.OpenedUris)
+            {
+                foreach (var uri in PlatformServices.OpenedUris.Skip(_openedShown))
+                    sb.AppendLine("opened: " + uri);
+                _openedShown = PlatformServices.OpenedUris.Count;
+            }
+
+            var essentialsOpened = Xamarin.Essentials.OpenedUris.All;
+            foreach (var uri in essentialsOpened.Skip(_essentialsOpenedShown))
+                sb.AppendLine("opened: " + uri);
+            _essentialsOpenedShown = essentialsOpened.Count;
+            return sb.ToString();
+        }
+
+        public static IEnumerable<ToolbarItem> ToolbarItems(Page root)
+        {
+            return PagesShown(root).SelectMany(p => p.ToolbarItems).Where(t => t.IsEnabled || t.Text != null);
+        }
+
+        public static string ItemText(ToolbarItem item) => item.Text ?? item.IconImageSource?.ToString() ?? item.StyleId;
+
+        /// <summary>The visible views of an element, in order, as lines of text.</summary>
+        static IEnumerable<string> Lines(Element element)
+        {
+            foreach (var view in Views(element))
+            {
+                var line = Describe(view);
+                if (line != null)
+                    yield return line;
+            }
+        }
+
+        /// <summary>The element and everything visible inside it, in order; list rows come as their items' views.</summary>
+        public static IEnumerable<Element> Views(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                yield break;
+            yield return element;
+
+            IEnumerable<Element> children;
+            switch (element)
+            {
+                case TableView tableView:
+                    children = tableView.Root.SelectMany(section => section);
+                    break;
+                case ViewCell viewCell:
+                    children = new[] { viewCell.View };
+                    break;
+                case ItemsView<Cell> listView:
+                    children = Rows(listView.ItemsSource, listView.ItemTemplate, listView).OfType<Element>();
+                    break;
+                case ItemsView itemsView:
+                    children = Rows(itemsView.ItemsSource, itemsView.ItemTemplate, itemsView).OfType<Element>();
+                    break;
+                case ContentPage page:
+                    children = new[] { page.Content };
+                    break;
+                default:
+                    children = ((IElementController)element).LogicalChildren;
+                    break;
+            }
+
+            foreach (var child in children.Where(c => c != null).ToList())
+                foreach (var view in Views(child))
+                    yield return view;
+        }
+
+        /// <summary>A list's rows: each item made into its template's cell or view, with the item as binding context.</summary>
+        public static IEnumerable<object> Rows(IEnumerable items, DataTemplate template, BindableObject list)
+        {
+            if (items == null)
+                yield break;
+            foreach (var item in items)
+            {
+                var itemTemplate = template is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : template;
+                var row = itemTemplate?.CreateContent() as BindableObject ?? new TextCell { Text = item?.ToString() };
+                row.BindingContext = item;
+                if (row is Element rowElement && list is Element listElement)
+                    rowElement.Parent = listElement;
+                yield return new Row(item, row);
+            }
+        }
+
+        static string Describe(Element view)
+        {
+            switch (view)
+            {
+                case Row row:
+                    return "row: " + string.Join(" · ", Views((Element)row.View).Select(Describe).Where(d => d != null).Select(d => d.Substring(d.IndexOf(':') + 2)));
+                case Label label:
+                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    return string.IsNullOrWhiteSpace(text) ? null : (Tappable(label) ? "[tap] " : "label: ") + text.Trim().Replace("\n", " / ");
+                case Entry entry:
+                    return $"entry \"{entry.Placeholder ?? entry.StyleId}\"{Disabled(entry)}: {Masked(entry.Text, entry.IsPassword)}";
+                case Editor editor:
+                    return $"editor \"{editor.Placeholder ?? editor.StyleId}\"{Disabled(editor)}: {editor.Text}";
+                case Switch @switch:
+                    return $"switch \"{@switch.StyleId}\"{Disabled(@switch)}: {(@switch.IsToggled ? "on" : "off")}";
+                case CheckBox checkBox:
+                    return $"checkbox \"{checkBox.StyleId}\": {(checkBox.IsChecked ? "on" : "off")}";
+                case Button button:
+                    return string.IsNullOrWhiteSpace(button.Text) && button.ImageSource == null ? null : $"[button] {button.Text ?? button.ImageSource.ToString()}{Disabled(button)}";
+                case ImageButton imageButton:
+                    return $"[button] {imageButton.StyleId ?? imageButton.Source?.ToString()}";
+                case Image image when Tappable(image):
+                    return $"[tap] {image.StyleId ?? image.Source?.ToString()}";
+                case Picker picker:
+                    return $"picker \"{picker.Title ?? picker.StyleId}\": {picker.SelectedItem}";
+                case DatePicker datePicker:
+                    return $"date \"{datePicker.StyleId}\": {datePicker.Date:d}";
+                case TimePicker timePicker:
+                    return $"time \"{timePicker.StyleId}\": {timePicker.Time}";
+                case WebView webView:
+                    return "web: " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? "(page) " + html.BaseUrl : string.Empty);
+                case ActivityIndicator indicator when indicator.IsRunning:
+                    return "(busy…)";
+                case SwitchCell switchCell:
+                    return $"switch \"{switchCell.Text}\": {(switchCell.On ? "on" : "off")}";
+                case EntryCell entryCell:
+                    return $"entry \"{entryCell.Placeholder ?? entryCell.Label}\": {entryCell.Text}";
+                case TextCell textCell:
+                    return $"row: {textCell.Text}{(string.IsNullOrEmpty(textCell.Detail) ? string.Empty : " · " + textCell.Detail)}";
+                default:
+                    return null;
+            }
+        }
+
+        public static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+        static string Disabled(VisualElement element) => element.IsEnabled ? string.Empty : " (disabled)";
+
+        static string Masked(string text, bool isPassword) => isPassword ? new string('•', text?.Length ?? 0) : text;
+
+        /// <summary>A list row: the item and the cell or view its template made for it.</summary>
+        public class Row : Element
+        {
+            public Row(object item, BindableObject view)
+            {
+                Item = item;
+                View = view;
+            }
+
+            public object Item { get; }
+
+            public BindableObject View { get; }
+        }
+    }
+}
