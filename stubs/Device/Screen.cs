@@ -11,6 +11,7 @@ using System.Linq;
 using System.Text;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Services;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -218,9 +219,10 @@ namespace DALVINOR.MAP.StandInDevice
                 var itemTemplate = template is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : template;
                 var row = itemTemplate?.CreateContent() as BindableObject ?? new TextCell { Text = item?.ToString() };
                 row.BindingContext = item;
-                if (row is Element rowElement && list is Element listElement)
+                var listElement = list as Element;
+                if (row is Element rowElement)
                     rowElement.Parent = listElement;
-                yield return new Row(item, row);
+                yield return new Row(item, row) { Parent = listElement };
             }
         }
 
@@ -268,7 +270,18 @@ namespace DALVINOR.MAP.StandInDevice
             }
         }
 
-        public static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        /// <summary>A view that takes taps: a tap recognizer, or the toolkit's TouchEffect command.</summary>
+        public static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || TouchEffect.GetCommand(view) != null;
+
+        public static void SendTap(View view)
+        {
+            foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                recognizer.SendTapped(view);
+            var command = TouchEffect.GetCommand(view);
+            var parameter = TouchEffect.GetCommandParameter(view);
+            if (command?.CanExecute(parameter) == true)
+                command.Execute(parameter);
+        }
 
         static string Disabled(VisualElement element) => element.IsEnabled ? string.Empty : " (disabled)";
 

@@ -239,7 +239,7 @@ namespace DALVINOR.MAP.Helpers
                             Platform = platformCode,
                             Handle = pushNotificationPnsHandle,
                             EmployeeId = employeeId,
-                            NotificationType = NotificationKind.User.ToString(),
+                            NotificationType = Core.Notifications.NotificationKind.User.ToString(),
                             HotelSurveyNotifications = false,
                             Template = ConstantNotifications.UserNotificationTemplate,
                             Longitude = null,

@@ -32,8 +32,9 @@ namespace DALVINOR.MAP.Infrastructure
                 .HandleResult(r => (r.ErrorType == ResponseErrorType.Exception && !(r.Exception is OperationCanceledException))
                     || (r.ErrorType == ResponseErrorType.Http && IsTransient(r.HttpStatusCode)))
                 .WaitAndRetryAsync(3, Backoff));
+            // A page that answered with an HTTP error is not tried again.
             Registry.Add(Void, Policy
-                .Handle<WebException>()
+                .Handle<WebException>(e => e.Status != WebExceptionStatus.ProtocolError)
                 .Or<HttpRequestException>()
                 .WaitAndRetryAsync(3, Backoff));
         }

@@ -121,8 +121,8 @@ namespace DALVINOR.MAP.Pages
             IsBusy = true;
             // Unsubscribing first stops a second subscription on this page, which would run the
             // sorting twice for one message.
-            Xamarin.Forms.MessagingCenter.Unsubscribe<string>(this, nameof(DashboardIconSorting));
-            Xamarin.Forms.MessagingCenter.Subscribe<string>(this, nameof(DashboardIconSorting), async x => await ArrangeIconsAsync(), null);
+            Xamarin.Forms.MessagingCenter.Unsubscribe<string>(this, nameof(ConstantKeys.DashboardIconSorting));
+            Xamarin.Forms.MessagingCenter.Subscribe<string>(this, nameof(ConstantKeys.DashboardIconSorting), async x => await ArrangeIconsAsync(), null);
 
             Title = "Dashboard";
 

@@ -355,7 +355,7 @@ namespace DALVINOR.MAP.Data.ViewModels
         {
             using (var cts = new CancellationTokenSource(ConstantNetworkSettings.RequestTimeout))
             {
-                _ = _logger.Debug(() => { return "Validating user credentials..."; });
+                _logger.Debug(() => { return "Validating user credentials..."; });
 
                 bool isValid = false;
 
@@ -412,7 +412,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 }
                 finally
                 {
-                    _ = _logger.Debug(() => { return $"User credentials validated: {isValid}"; });
+                    _logger.Debug(() => { return $"User credentials validated: {isValid}"; });
 
                     if (this.IsResAccountValid == 1)
                     {

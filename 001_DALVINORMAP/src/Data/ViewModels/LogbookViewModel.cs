@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using DALVINOR.MAP.Data.Models.CommonModels;
 using ServiceResult = DALVINOR.MAP.Data.Models.ServiceResult;
 
 namespace DALVINOR.MAP.Data.ViewModels

@@ -1,8 +1,6 @@
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.Models.Inbox;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Infrastructure.Data;
-using DALVINOR.MAP.Infrastructure.Helpers;
 using DALVINOR.MAP.Infrastructure.Services;
 using DALVINOR.MAP.Pages;
 using System;

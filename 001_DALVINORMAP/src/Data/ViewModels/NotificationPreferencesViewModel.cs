@@ -1,5 +1,4 @@
 using DALVINOR.MAP.Data.Models.Inbox;
-using DALVINOR.MAP.Infrastructure.Interface_Services;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using DALVINOR.MAP.Infrastructure.Services;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;

@@ -1172,7 +1172,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 if (_isInitializationRequired == true)
                 {
                     _isInitializationRequired = false;
-                    _ = await ThemeManager.Fontsizes.RefreshFactorAsync();
+                    await ThemeManager.Fontsizes.RefreshFactorAsync();
                     _ = await CheckActiveSubscriptions();
 
                     // Done once per install: if every cached message has an Unknown source, they
@@ -1814,7 +1814,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                     {
                         foreach (var subscriptionDto in subscriptionsList)
                         {
-                            _ = await _subscriptionLocalStore.SaveInboxSubscriptionToStorageAsync(subscriptionDto);
+                            await _subscriptionLocalStore.SaveInboxSubscriptionToStorageAsync(subscriptionDto);
                             if (!FilteringOptions.Contains(subscriptionDto.Category))
                             {
                                 FilteringOptions.Add(subscriptionDto.Category);

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Data.Utilities;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Pages;
-using DALVINOR.MAP.ViewModels;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;

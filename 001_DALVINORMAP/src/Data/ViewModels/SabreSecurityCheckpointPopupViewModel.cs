@@ -1,12 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Data.Models.SecurityCheckPointModel;
-using DALVINOR.MAP.Enumerations;
-using DALVINOR.MAP.Enumerations.SecurityCheckpoint;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
 using DALVINOR.MAP.Pages;
-using DALVINOR.MAP.ViewModels;
 using Rg.Plugins.Popup.Services;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;

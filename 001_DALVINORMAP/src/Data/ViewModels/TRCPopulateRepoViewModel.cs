@@ -1,5 +1,4 @@
 using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

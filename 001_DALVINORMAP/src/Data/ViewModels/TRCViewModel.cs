@@ -303,7 +303,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                                 @"(\+?\(?([0-9]{3,4})?\)?\(?([0-9]{3})\)?[ ]?([0-9]{3})[-]?([0-9]{4}))",
                                 @"<a href='tel:$1'>$1</a>",
                                 System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                                DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                                Constants.RegexTimeout);
                         }
                         catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                         {
@@ -335,7 +335,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                                 @"(([0-9]{3})[-]([0-9]{3})[-]([0-9]{4}))",
                                 @"<a href='tel:$1'>$1</a>",
                                 System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                                DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                                Constants.RegexTimeout);
                         }
                         catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                         {
@@ -355,7 +355,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                                 @"(([0-9]{3})[-]([0-9]{3})[-]([0-9]{4}))",
                                 @"<a href='tel:$1'>$1</a>",
                                 System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                                DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                                Constants.RegexTimeout);
                         }
                         catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                         {
@@ -388,7 +388,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                             @"(([0-9]{3})[-]?([0-9]{3})[-]?([0-9]{4}))",
                             @"<a href='tel:$1'>$1</a>",
                             System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                            DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                            Constants.RegexTimeout);
                         }
                         catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                         {
@@ -434,7 +434,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                         @"(([0-9]{3})[-]([0-9]{3})[-]([0-9]{4}))",
                         @"<a href='tel:$1'>$1</a>",
                         System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                        DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                        Constants.RegexTimeout);
                 }
                 catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                 {
@@ -454,7 +454,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                         @"(([0-9]{3})[-]([0-9]{3})[-]([0-9]{4}))",
                         @"<a href='tel:$1'>$1</a>",
                         System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                        DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                        Constants.RegexTimeout);
                 }
                 catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                 {
@@ -478,7 +478,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                         @"(\+?\(?([0-9]{3,4})?\)?\(?([0-9]{3})\)?[ ]?([0-9]{3})[-]?([0-9]{4}))",
                         @"<a href='tel:$1'>$1</a>",
                         System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                        DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                        Constants.RegexTimeout);
                 }
                 catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                 {
@@ -503,7 +503,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                         @"(([0-9]{3})[-]?([0-9]{3})[-]?([0-9]{4}))",
                         @"<a href='tel:$1'>$1</a>",
                         System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline,
-                        DALVINOR.MAP.Common.Helpers.Constants.RegexTimeout);
+                        Constants.RegexTimeout);
                 }
                 catch (System.Text.RegularExpressions.RegexMatchTimeoutException e)
                 {

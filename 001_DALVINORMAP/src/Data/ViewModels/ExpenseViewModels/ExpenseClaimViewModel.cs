@@ -12,7 +12,6 @@ using DALVINOR.MAP.Framework;
 using DALVINOR.MAP.Interfaces.Model_Interfaces;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
-using DALVINOR.MAP.Interfaces.ViewModel_Interfaces;
 using Newtonsoft.Json;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure.Services;

@@ -1,0 +1,183 @@
+// Stand-in for the phone's touch screen and keyboard: a tap or a typed text goes to the view the
+// user names by its text, as the Android renderers pass touches and keys on to Xamarin.Forms.
+// Taps go to the top popup if one is open, else to the page's tabs, toolbar and views.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace DALVINOR.MAP.StandInDevice
+{
+    public static class Commands
+    {
+        public static void Tap(string text)
+        {
+            var targets = Tappables().ToList();
+            var target = Find(targets, text);
+            if (target.tap == null)
+                Console.WriteLine($"?? nothing to tap called \"{text}\"");
+            else
+                target.tap();
+        }
+
+        public static void Type(string name, string text)
+        {
+            var fields = Screen.Views(Screen.Top).Select(Field).Where(f => f.set != null).ToList();
+            var field = Find(fields.Select(f => (f.names, f.set == null ? (Action)null : () => f.set(text))).ToList(), name);
+            if (field.tap == null)
+                Console.WriteLine($"?? no entry called \"{name}\"");
+            else
+                field.tap();
+        }
+
+        public static void Answer(Screen screen, string text)
+        {
+            if (screen.PageAlerts.FirstOrDefault() is object alert)
+            {
+                if (alert is AlertArguments a && (Same(a.Accept, text) || Same(a.Cancel, text)))
+                {
+                    screen.PageAlerts.Remove(alert);
+                    a.SetResult(Same(a.Accept, text));
+                    return;
+                }
+
+                if (alert is ActionSheetArguments s)
+                {
+                    var choice = new[] { s.Destruction, s.Cancel }.Concat(s.Buttons ?? Enumerable.Empty<string>()).FirstOrDefault(b => Same(b, text));
+                    if (choice != null)
+                    {
+                        screen.PageAlerts.Remove(alert);
+                        s.SetResult(choice);
+                        return;
+                    }
+                }
+
+                Console.WriteLine($"?? the alert has no button \"{text}\"");
+                return;
+            }
+
+            if (Screen.Dialogs.PendingAlert is Acr.UserDialogs.UserDialogs.Alert dialog && Same(dialog.OkText, text))
+                dialog.Answer();
+            else
+                Console.WriteLine($"?? no alert with a button \"{text}\"");
+        }
+
+        public static void Push(string data)
+        {
+            Console.WriteLine("?? push messages are not delivered yet on this device");
+        }
+
+        static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>The first target named exactly so, else the first whose name starts with or contains the text.</summary>
+        static (IEnumerable<string> names, Action tap) Find(List<(IEnumerable<string> names, Action tap)> targets, string text)
+        {
+            var exact = targets.FirstOrDefault(t => t.names.Any(n => Same(n, text)));
+            return exact.tap != null ? exact : targets.FirstOrDefault(t => t.names.Any(n => n != null && n.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0));
+        }
+
+        static IEnumerable<(IEnumerable<string> names, Action tap)> Tappables()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (popup != null)
+            {
+                foreach (var view in Screen.Views(popup))
+                    if (Tappable(view) is var t && t.tap != null)
+                        yield return t;
+                yield break;
+            }
+
+            var root = Screen.Root;
+            var top = Screen.Top;
+            if (top?.Parent is TabbedPage tabs)
+                foreach (var child in tabs.Children)
+                    yield return (new[] { child.Title }, () => tabs.CurrentPage = child);
+            foreach (var item in Screen.ToolbarItems(root).Where(i => i.IsEnabled))
+                yield return (new[] { Screen.ItemText(item) }, () => ((IMenuItemController)item).Activate());
+            foreach (var view in Screen.Views(top))
+                if (Tappable(view) is var t && t.tap != null)
+                    yield return t;
+        }
+
+        static (IEnumerable<string> names, Action tap) Tappable(Element element)
+        {
+            switch (element)
+            {
+                case Button button when button.IsEnabled:
+                    return (new[] { button.Text, button.StyleId }, button.SendClicked);
+                case ImageButton imageButton when imageButton.IsEnabled:
+                    return (new[] { imageButton.StyleId, imageButton.Source?.ToString() }, imageButton.SendClicked);
+                case Switch @switch when @switch.IsEnabled:
+                    return (new[] { @switch.StyleId }, () => @switch.IsToggled = !@switch.IsToggled);
+                case CheckBox checkBox when checkBox.IsEnabled:
+                    return (new[] { checkBox.StyleId }, () => checkBox.IsChecked = !checkBox.IsChecked);
+                case SwitchCell switchCell when switchCell.IsEnabled:
+                    return (new[] { switchCell.Text }, () => switchCell.On = !switchCell.On);
+                case Cell cell when cell.IsEnabled && cell.Parent is TableView:
+                    return (Texts(cell), () => OnTapped(cell));
+                case Screen.Row row:
+                    return (Texts((Element)row.View), () => TapRow(row));
+                case View view when view.IsEnabled && Screen.Tappable(view):
+                    return (Texts(view).Append(view.StyleId), () => Screen.SendTap(view));
+                default:
+                    return (null, null);
+            }
+        }
+
+        static void TapRow(Screen.Row row)
+        {
+            switch (row.Parent)
+            {
+                case ListView listView:
+                    var index = listView.ItemsSource.Cast<object>().ToList().IndexOf(row.Item);
+                    listView.NotifyRowTapped(index, listView.TemplatedItems[index]);
+                    break;
+                case SelectableItemsView collectionView when collectionView.SelectionMode != SelectionMode.None:
+                    collectionView.SelectedItem = row.Item;
+                    break;
+            }
+
+            foreach (var view in Screen.Views((Element)row.View).OfType<View>().Where(Screen.Tappable))
+                Screen.SendTap(view);
+        }
+
+        static void OnTapped(Cell cell)
+        {
+            typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(cell, null);
+        }
+
+        /// <summary>The texts shown in an element: its own and its views'.</summary>
+        static IEnumerable<string> Texts(Element element)
+        {
+            return Screen.Views(element).Select(e =>
+            {
+                switch (e)
+                {
+                    case Label label: return label.FormattedText?.ToString() ?? label.Text;
+                    case Button button: return button.Text;
+                    case TextCell textCell: return textCell.Text;
+                    default: return null;
+                }
+            }).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
+        }
+
+        /// <summary>An input field: its names and how text goes into it.</summary>
+        static (IEnumerable<string> names, Action<string> set) Field(Element element)
+        {
+            switch (element)
+            {
+                case InputView input when input.IsEnabled:
+                    return (new[] { input.Placeholder, input.StyleId, input.AutomationId }, text => input.Text = text);
+                case EntryCell entryCell when entryCell.IsEnabled:
+                    return (new[] { entryCell.Placeholder, entryCell.Label }, text => entryCell.Text = text);
+                case Picker picker when picker.IsEnabled:
+                    return (new[] { picker.Title, picker.StyleId }, text => picker.SelectedIndex = picker.Items.ToList().FindIndex(i => Same(i, text)));
+                default:
+                    return (null, null);
+            }
+        }
+    }
+}
