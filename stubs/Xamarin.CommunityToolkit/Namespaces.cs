@@ -1,12 +1,5 @@
-// Stand-in for Xamarin.CommunityToolkit: its Helpers and Extensions namespaces, which 001 imports but takes
-// nothing from. A namespace exists only through a type in it, hence these empty internal markers.
-namespace Xamarin.CommunityToolkit.Helpers
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
+// Stand-in for Xamarin.CommunityToolkit: its Extensions namespace, which 001 imports but takes nothing from.
+// A namespace exists only through a type in it, hence this empty internal marker.
 namespace Xamarin.CommunityToolkit.Extensions
 {
     internal static class NamespaceMarker

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;
@@ -42,6 +43,14 @@ namespace DALVINOR.MAP.Helpers
                 Crashes.TrackError(e);
                 return "An error occurred while attempting to update the " + typeof(T).Name + " data.";
             }
+        }
+
+        /// <summary>
+        /// The image file's bytes as Base64, the form a receipt or signature is sent in.
+        /// </summary>
+        public static string SerializeReceiptImage(string imagePath)
+        {
+            return Convert.ToBase64String(File.ReadAllBytes(imagePath));
         }
     }
 }

@@ -4,15 +4,15 @@ using Xamarin.Forms;
 namespace DALVINOR.MAP.Pages
 {
     /// <summary>
-    /// Base of pages that show count badges (the Dashboard's bell); the logger is the page's.
+    /// Base of pages that show count badges (the Dashboard's bell), with the page's logger.
     /// </summary>
     public class BadgeToolbarItemPage : ContentPage
     {
-        protected readonly ILogger _logger;
-
         public BadgeToolbarItemPage(ILogger logger)
         {
-            _logger = logger;
+            Log = logger;
         }
+
+        protected ILogger Log { get; }
     }
 }

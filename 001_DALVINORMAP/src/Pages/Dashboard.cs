@@ -18,7 +18,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
+using ScrollView = Xamarin.Forms.ScrollView;
 
 namespace DALVINOR.MAP.Pages
 {
@@ -631,11 +634,11 @@ namespace DALVINOR.MAP.Pages
                                                         await App.AppNavPage.Navigation.PushAsync(new HotelSurveySubscriptionListPage());
                                                         break;
                                                     case "Messages & Hotel Surveys":
-                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", controlName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_1", elementType: ElementType.DisplayActionSheet);
+                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", elementName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_1", typeName: ElementType.DisplayActionSheet);
                                                         await App.AppNavPage.Navigation.PushAsync(new NotificationListPage());
                                                         break;
                                                     case "Settings":
-                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", controlName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_2", elementType: ElementType.DisplayActionSheet);
+                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", elementName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_2", typeName: ElementType.DisplayActionSheet);
                                                         await App.AppNavPage.Navigation.PushAsync(new ApplicationSettingsTabbedPage());
                                                         break;
                                                     case "Feedback":
@@ -654,11 +657,11 @@ namespace DALVINOR.MAP.Pages
                                                 switch(choice)
                                                 {
                                                     case "Notification Messages":
-                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", controlName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_1", elementType: ElementType.DisplayActionSheet);
+                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", elementName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_1", typeName: ElementType.DisplayActionSheet);
                                                         await App.AppNavPage.Navigation.PushAsync(new NotificationListPage());
                                                         break;
                                                     case "Settings":
-                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", controlName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_2", elementType: ElementType.DisplayActionSheet);
+                                                        await TrackingEventHelper.SaveTrackingEventAsync(pageName: "Dashboard", elementName: $"{nameof(App.AppNavPage.CurrentPage.DisplayActionSheet)}_2", typeName: ElementType.DisplayActionSheet);
                                                         await App.AppNavPage.Navigation.PushAsync(new ApplicationSettingsTabbedPage());
                                                         break;
                                                 }

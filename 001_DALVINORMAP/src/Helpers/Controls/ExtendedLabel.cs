@@ -2,7 +2,21 @@ using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Helpers.Controls {
 	/// <summary>
-	/// Adds no members to Label; only its type differs.
+	/// IsUnderline and IsStrikeThrough switch the matching text decoration on or off.
 	/// </summary>
-	public class ExtendedLabel : Label { }
+	public class ExtendedLabel : Label {
+		public bool IsUnderline {
+			get { return TextDecorations.HasFlag(TextDecorations.Underline); }
+			set { SetDecoration(TextDecorations.Underline, value); }
+		}
+
+		public bool IsStrikeThrough {
+			get { return TextDecorations.HasFlag(TextDecorations.Strikethrough); }
+			set { SetDecoration(TextDecorations.Strikethrough, value); }
+		}
+
+		private void SetDecoration(TextDecorations decoration, bool isOn) {
+			TextDecorations = isOn ? TextDecorations | decoration : TextDecorations & ~decoration;
+		}
+	}
 }
