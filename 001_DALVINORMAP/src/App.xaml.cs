@@ -100,6 +100,9 @@ namespace DALVINOR.MAP
         public static bool AppResumed { get; set; }
         public static bool LoggedIn { get; set; }
         public static int AccountId { get; set; }
+        public static string EmployeeNumber { get; set; }
+        public static bool HasExpenseDrafts { get; set; }
+        public static bool IsBetaTestingActive { get; set; }
         public static bool ShowInboxDebugOptions => true;
         public static bool InboxDebugModeEnabled { get; set; }
         public static bool InboxDebugBackgroundLogging { get; set; } = true;

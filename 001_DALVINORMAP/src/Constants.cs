@@ -23,6 +23,8 @@ namespace DALVINOR.MAP
 
         internal const string NotificationHubName = "dalvinor-mobile-prod-fcm-notification-hub";
 
+        internal const string NotificationDetailPageName = "NotificationDetailPage";
+
         /// <summary>
         /// IsDebug and NotDebug are separate constants that must be kept opposite to each other.
         /// </summary>

@@ -10,6 +10,8 @@ namespace DALVINOR.MAP.Core.Notifications
         Control = 3,
         Remote = 4,
         User = 5,
-        AnnouncementMessage = 6
+        AnnouncementMessage = 6,
+        InboxNotification = 7,
+        inboxCampaign = 8
     }
 }

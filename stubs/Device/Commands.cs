@@ -65,11 +65,6 @@ namespace DALVINOR.MAP.StandInDevice
                 Console.WriteLine($"?? no alert with a button \"{text}\"");
         }
 
-        public static void Push(string data)
-        {
-            Console.WriteLine("?? push messages are not delivered yet on this device");
-        }
-
         static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 
         /// <summary>The first target named exactly so, else the first whose name starts with or contains the text.</summary>
@@ -84,9 +79,9 @@ namespace DALVINOR.MAP.StandInDevice
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {
-                foreach (var view in Screen.Views(popup))
-                    if (Tappable(view) is var t && t.tap != null)
-                        yield return t;
+                var popupViews = Screen.Views(popup).Select(Tappable).Where(t => t.tap != null).ToList();
+                foreach (var t in popupViews.Where(t => !t.container).Concat(popupViews.Where(t => t.container)))
+                    yield return (t.names, t.tap);
                 yield break;
             }
 
@@ -97,33 +92,34 @@ namespace DALVINOR.MAP.StandInDevice
                     yield return (new[] { child.Title }, () => tabs.CurrentPage = child);
             foreach (var item in Screen.ToolbarItems(root).Where(i => i.IsEnabled))
                 yield return (new[] { Screen.ItemText(item) }, () => ((IMenuItemController)item).Activate());
-            foreach (var view in Screen.Views(top))
-                if (Tappable(view) is var t && t.tap != null)
-                    yield return t;
+            // A button in a tappable row or cell is what the finger touches: controls come before rows and cells.
+            var views = Screen.Views(top).Select(Tappable).Where(t => t.tap != null).ToList();
+            foreach (var t in views.Where(t => !t.container).Concat(views.Where(t => t.container)))
+                yield return (t.names, t.tap);
         }
 
-        static (IEnumerable<string> names, Action tap) Tappable(Element element)
+        static (IEnumerable<string> names, Action tap, bool container) Tappable(Element element)
         {
             switch (element)
             {
                 case Button button when button.IsEnabled:
-                    return (new[] { button.Text, button.StyleId }, button.SendClicked);
+                    return (new[] { button.Text, button.StyleId }, button.SendClicked, false);
                 case ImageButton imageButton when imageButton.IsEnabled:
-                    return (new[] { imageButton.StyleId, imageButton.Source?.ToString() }, imageButton.SendClicked);
+                    return (new[] { imageButton.StyleId, imageButton.Source?.ToString() }, imageButton.SendClicked, false);
                 case Switch @switch when @switch.IsEnabled:
-                    return (new[] { @switch.StyleId }, () => @switch.IsToggled = !@switch.IsToggled);
+                    return (new[] { @switch.StyleId }, () => @switch.IsToggled = !@switch.IsToggled, false);
                 case CheckBox checkBox when checkBox.IsEnabled:
-                    return (new[] { checkBox.StyleId }, () => checkBox.IsChecked = !checkBox.IsChecked);
+                    return (new[] { checkBox.StyleId }, () => checkBox.IsChecked = !checkBox.IsChecked, false);
                 case SwitchCell switchCell when switchCell.IsEnabled:
-                    return (new[] { switchCell.Text }, () => switchCell.On = !switchCell.On);
+                    return (new[] { switchCell.Text }, () => switchCell.On = !switchCell.On, false);
                 case Cell cell when cell.IsEnabled && cell.Parent is TableView:
-                    return (Texts(cell), () => OnTapped(cell));
+                    return (Texts(cell), () => OnTapped(cell), true);
                 case Screen.Row row:
-                    return (Texts((Element)row.View), () => TapRow(row));
+                    return (Texts((Element)row.View), () => TapRow(row), true);
                 case View view when view.IsEnabled && Screen.Tappable(view):
-                    return (Texts(view).Append(view.StyleId), () => Screen.SendTap(view));
+                    return (Texts(view).Append(view.StyleId), () => Screen.SendTap(view), !(view is Label || view is Image));
                 default:
-                    return (null, null);
+                    return (null, null, false);
             }
         }
 

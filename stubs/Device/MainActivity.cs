@@ -41,8 +41,8 @@ namespace DALVINOR.MAP.StandInDevice
             RemoteNotificationRepository.Init();
             TrackingEventRepository.Init();
 
-            NotificationManager.Init(new NotificationManager_Device());
-            DependencyService.RegisterSingleton<INotificationManager>(NotificationManager.Instance);
+            Infrastructure.NotificationManager.Init(new NotificationManager_Device());
+            DependencyService.RegisterSingleton<INotificationManager>(Infrastructure.NotificationManager.Instance);
 
             ResiliencePolicyRegistry.Instance = new ResiliencePolicyRegistry();
             HttpClientFactory.Init(new NativeHttpMessageHandlerFactory_Device());

@@ -38,7 +38,12 @@ namespace DALVINOR.MAP.StandInDevice
 
         public Ticker CreateTicker() => new DeviceTicker(_mainThread);
 
-        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+        /// <summary>The loaded assemblies and the app's references: the phone's package holds them all, loaded or not.</summary>
+        public Assembly[] GetAssemblies()
+        {
+            var references = typeof(App).Assembly.GetReferencedAssemblies().Select(Assembly.Load);
+            return AppDomain.CurrentDomain.GetAssemblies().Concat(references).Distinct().ToArray();
+        }
 
         public string GetHash(string input) => GetMD5Hash(input);
 

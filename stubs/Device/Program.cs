@@ -5,7 +5,6 @@
 //   type TARGET = TEXT    into an entry or editor by its placeholder or name (StyleId)
 //   answer TEXT           the open alert's button with that text
 //   back | sleep | resume | online | offline
-//   push KEY=VALUE;...    a push message with these data fields
 //   wait SECONDS | screen | quit
 using System;
 using System.Collections.Concurrent;
@@ -99,9 +98,6 @@ namespace DALVINOR.MAP.StandInDevice
                 case "online":
                 case "offline":
                     Connectivity.SetNetworkAccess(verb == "online" ? NetworkAccess.Internet : NetworkAccess.None);
-                    break;
-                case "push":
-                    Commands.Push(rest);
                     break;
                 case "wait":
                     Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));

@@ -22,7 +22,7 @@ namespace DALVINOR.MAP.StandInDevice
         /// <summary>Alerts and action sheets the app's pages are waiting on, oldest first.</summary>
         public List<object> PageAlerts { get; } = new List<object>();
 
-        Page _root, _leaf;
+        Page _mainPage, _root, _leaf;
         string _lastPrinted;
         readonly HashSet<string> _toastsShown = new HashSet<string>();
         int _openedShown, _essentialsOpenedShown;
@@ -64,6 +64,15 @@ namespace DALVINOR.MAP.StandInDevice
         /// <summary>Sends Appearing/Disappearing as the page on top changes; run after each piece of main-thread work.</summary>
         public void Follow()
         {
+            // A new MainPage replaces everything shown, modal pages included, as Android's platform does.
+            var mainPage = Application.Current?.MainPage;
+            if (mainPage != _mainPage)
+            {
+                _mainPage = mainPage;
+                while (mainPage?.Navigation.ModalStack.Count > 0)
+                    mainPage.Navigation.PopModalAsync(false);
+            }
+
             var root = Root;
             var leaf = Leaf(root);
             if (leaf != _leaf)

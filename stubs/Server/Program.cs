@@ -150,6 +150,11 @@ public static class Program
         app.MapGet("/User/GetCurrentUserInfo", (HttpContext ctx) => state.Caller(ctx) is { } m ? Results.Json(m.Profile) : Denied());
 
         // The jobs' own routes (inbox, surveys, trip info, files, expenses) go below, one block per job.
+        FeedbackRoutes.Map(app, state);
+        BetaTestRoutes.Map(app, state);
+        SurveyRoutes.Map(app, state);
+        TripRoutes.Map(app, state);
+        InboxRoutes.Map(app, state);
 
         return app;
     }
@@ -215,6 +220,7 @@ public class State
     public JsonArray DynamicProperties { get; set; } = new();
     public List<JsonObject> RequiredAppUpdateVersions { get; set; } = new();
     public List<JsonObject> ReleaseNotes { get; set; } = new();
+    public List<JsonObject> BetaTesters { get; set; } = new();
 
     public readonly ConcurrentDictionary<string, Grant> Tokens = new();
     public readonly ConcurrentDictionary<string, Member> AdfsSessions = new();

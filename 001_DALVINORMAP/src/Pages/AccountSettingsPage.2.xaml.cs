@@ -9,6 +9,21 @@ namespace DALVINOR.MAP.Pages
 {
 	public partial class AccountSettingsPage : ContentPage
 	{
+		private ActivityIndicatorPopup ActivityPopup;
+		private ExtendedEntry EmployeeNumber;
+		private Switch ShowPasswordSwitch;
+		private FontImageSource DalvinorFontImageSource;
+		private ExtendedEntry DalvinorPassword;
+		private FontImageSource SabreFontImageSource;
+		private ExtendedEntry DecPassword;
+		private FontImageSource ResFontImageSource;
+		private ExtendedEntry ResPassword;
+		private ExtendedEntry PinCode;
+		private ExtendedEntry ConfirmPinCode;
+		private Switch PinCodeTimeoutSwitch;
+		private Button CancelButton;
+		private Button ClearButton;
+
 		/// <summary>
 		/// Names are registered before use so CreateGlyphTrigger setters can resolve TargetName.
 		/// </summary>

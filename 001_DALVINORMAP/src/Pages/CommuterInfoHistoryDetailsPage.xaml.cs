@@ -2,7 +2,6 @@ using System;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
-using DALVINOR.MAP.Resx;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,11 +1,8 @@
-using DALVINOR.MAP.Core.Data;
-using DALVINOR.MAP.Core.Services;
 using System;
 using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using static DALVINOR.MAP.Core.Types.ConstantTypes;
 
 namespace DALVINOR.MAP.Pages
 {

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 using DALVINOR.MAP.Data.ViewModels;
 using Xamarin.Essentials;
-using DALVINOR.MAP.Data.Model;
 
 namespace DALVINOR.MAP.Pages
 {

@@ -126,8 +126,8 @@ namespace DALVINOR.MAP.Pages
 
             // OnAppearing runs each time the page returns. Unsubscribing first keeps a single
             // handler, so one message never switches tabs twice.
-            MessagingCenter.Unsubscribe<string>(this, "TabbedPageSwitch");
-            MessagingCenter.Subscribe<string>(this, "TabbedPageSwitch", tabName =>
+            MessagingCenter.Unsubscribe<GeneralSettingsViewModel, string>(this, "TabbedPageSwitch");
+            MessagingCenter.Subscribe<GeneralSettingsViewModel, string>(this, "TabbedPageSwitch", (sender, tabName) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -165,7 +165,7 @@ namespace DALVINOR.MAP.Pages
 
             // Unsubscribe from all subscriptions
             SizeChanged -= OnSizeChanged;
-            MessagingCenter.Unsubscribe<string>(this, "TabbedPageSwitch");
+            MessagingCenter.Unsubscribe<GeneralSettingsViewModel, string>(this, "TabbedPageSwitch");
 
             // Closes any open popup or indicator so it does not stay over the next page.
             Device.BeginInvokeOnMainThread(() =>

@@ -4,14 +4,8 @@ using DALVINOR.MAP.Data.ViewModels;
 
 namespace DALVINOR.MAP.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationDetailPage : ContentPage
     {
-        public NotificationDetailPage()
-        {
-            InitializeComponent();
-        }
-
         private static Binding CreateViewModelBinding(string path)
         {
             // Font sizes come from the enclosing NotificationDetailViewModel rather than the
@@ -59,6 +53,29 @@ namespace DALVINOR.MAP.Pages
                 label.Triggers.Add(boldTrigger);
 
                 return new ViewCell { View = label };
+            });
+        }
+
+        private DataTemplate CreateInfoHighlightTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var title = new Label { FontAttributes = FontAttributes.Bold };
+                title.SetBinding(Label.TextProperty, "optionalTitle");
+                title.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+                title.SetBinding(Label.FontSizeProperty, CreateViewModelBinding("ThemeManager.Fontsizes.DetailViewTitleFontSize"));
+
+                var text = new Label { LineBreakMode = LineBreakMode.WordWrap };
+                text.SetBinding(Label.TextProperty, "optionalText");
+                text.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
+                text.SetBinding(Label.FontSizeProperty, CreateViewModelBinding("ThemeManager.Fontsizes.DetailViewParagraphFontSize"));
+
+                // level keeps the original note, caution or warning type.
+                var frame = new Frame { Padding = new Thickness(10), Margin = new Thickness(0, 5), HasShadow = false, BorderColor = Color.SteelBlue };
+                frame.Triggers.Add(new DataTrigger(typeof(Frame)) { Binding = new Binding("level"), Value = "caution", Setters = { new Setter { Property = Frame.BorderColorProperty, Value = Color.Orange } } });
+                frame.Triggers.Add(new DataTrigger(typeof(Frame)) { Binding = new Binding("level"), Value = "warning", Setters = { new Setter { Property = Frame.BorderColorProperty, Value = Color.Red } } });
+                frame.Content = new StackLayout { Children = { title, text } };
+                return new ViewCell { View = frame };
             });
         }
     }

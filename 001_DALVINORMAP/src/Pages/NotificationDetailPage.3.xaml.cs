@@ -9,15 +9,9 @@ using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationDetailPage : ContentPage
     {
-        public NotificationDetailPage()
-        {
-            InitializeComponent();
-        }
-
-        private DataTemplate CreateLinkTemplate()
+        private DataTemplate CreateEmailTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -1,5 +1,4 @@
 using System;
-using DALVINOR.MAP.Data.Services;
 using DALVINOR.MAP.Data.ViewModels;
 
 using Xamarin.Forms;
@@ -7,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationDetailPage : ContentPage
     {
-        public NotificationDetailPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the row template for one phone entry in a list of ViewCells. Each item's binding
         /// context must expose "href" (the value handed to the dial command) and "display" (the

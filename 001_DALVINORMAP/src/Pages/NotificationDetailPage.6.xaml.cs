@@ -5,15 +5,9 @@ using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationDetailPage : ContentPage
     {
-        public NotificationDetailPage()
-        {
-            InitializeComponent();
-        }
-
-        private DataTemplate CreateActionTemplate()
+        private DataTemplate CreateActionButtonTemplate()
         {
             // Builds a fresh view tree per item; nothing is shared between cells.
             return new DataTemplate(() =>
@@ -95,18 +89,6 @@ namespace DALVINOR.MAP.Pages
 
                 return new ViewCell { View = frame };
             });
-        }
-
-        /// <summary>
-        /// Binds to the nearest ancestor whose BindingContext is a NotificationDetailViewModel, so
-        /// a templated cell can read page-level values while its own BindingContext is the action
-        /// item.
-        /// </summary>
-        private static Binding CreateViewModelBinding(string path)
-        {
-            return new Binding(path, source: new RelativeBindingSource(
-                RelativeBindingSourceMode.FindAncestorBindingContext,
-                typeof(NotificationDetailViewModel)));
         }
     }
 }

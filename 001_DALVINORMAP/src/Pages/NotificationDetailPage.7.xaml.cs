@@ -8,8 +8,15 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
+        private DataTemplate CreateFeedbackTemplate()
+        {
+            return new DataTemplate(new hr { parentValues = new object[] { this } }.LoadDataTemplate);
+        }
+
         private sealed partial class hr
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one ViewCell per notification entry; called once per realized cell, so every
             /// binding and trigger here is created fresh for each row.

@@ -7,8 +7,15 @@ namespace DALVINOR.MAP.Pages;
 
 public partial class NotificationDetailPage : ContentPage
 {
+    private DataTemplate CreateHyperlinkTemplate ()
+    {
+        return new DataTemplate (new HyperlinkTemplate { parentValues = new object [] { this } }.LoadDataTemplate);
+    }
+
     private sealed partial class HyperlinkTemplate
     {
+        internal object [] parentValues;
+
         /// <summary>
         /// Builds one list row per link: a frame holding an icon and the link text, restyled when
         /// the page's message is a welcome message.

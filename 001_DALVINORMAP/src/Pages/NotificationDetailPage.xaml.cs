@@ -1,75 +1,51 @@
 using System;
-using DALVINOR.MAP.Data.Entities;
-using DALVINOR.MAP.Core.Constants;
-using DALVINOR.MAP.Services;
 using Xamarin.CommunityToolkit.Effects;
+using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DALVINOR.MAP.Core.Managers;
+using DALVINOR.MAP.Data.Models.Inbox;
 using DALVINOR.MAP.Data.ViewModels;
-using DALVINOR.MAP.Controls;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Pages.RichContent;
-using DALVINOR.MAP.Core;
-using DALVINOR.MAP.Data.Notifications.Enums;
-using MdView;
 
 namespace DALVINOR.MAP.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationDetailPage : ContentPage
     {
-        private bool isLaunchNotification = false;
         private NotificationDetailPage NotificationDetail;
+        private NotificationDetailViewModel notificationDetailViewModel;
 
-        public NotificationDetailPage(Notification notification, bool isLaunchNotification = false)
+        public NotificationDetailPage(ObservableRangeCollection<NotificationMessage> notifications, NotificationMessageOEX notificationOEX)
         {
             InitializeComponent();
-            Padding = ThemeManager.DeviceType == Device.iOS ? new Thickness(10, 0, 10, 55) : new Thickness(5);
+            BindingContext = notificationDetailViewModel = new NotificationDetailViewModel(notifications, notificationOEX);
+        }
 
-            this.isLaunchNotification = isLaunchNotification;
-
-            // On iOS a second pair of up/down toolbar items is added after the bound pair from
-            // InitializeComponent, so iOS shows four arrow items.
-            if (ThemeManager.DeviceType == Device.iOS)
-            {
-                ToolbarItems.Add(new ToolbarItem()
-                {
-                    Order = ToolbarItemOrder.Primary,
-                    Priority = 0,
-                    IconImageSource = ImageSource.FromFile($"{ImageNameConstants.UpArrow}"),
-                    Text = $"{LabelValues.DetailNextButtonText}",
-                    Command = new Command(() => NotificationDetail.NavigatePrevious())
-                });
-
-                ToolbarItems.Add(new ToolbarItem()
-                {
-                    Order = ToolbarItemOrder.Primary,
-                    Priority = 0,
-                    IconImageSource = ImageSource.FromFile(ImageNameConstants.DownArrow),
-                    Text = $"{LabelValues.DetailNextButtonText}",
-                    Command = new Command(() => NotificationDetail.NavigateNext())
-                });
-            }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            notificationDetailViewModel.OnAppearing();
         }
 
         /// <summary>
         /// Builds the page in code, replacing generated XAML loading; it also sets
-        /// NotificationDetail to this, which the iOS toolbar commands created afterwards in the
-        /// constructor call into.
+        /// NotificationDetail to this and registers that name, which the row templates look up.
         /// </summary>
         private void InitializeComponent()
         {
             NotificationDetail = this;
+            var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("NotificationDetail", this);
 
-            var labelTemplate = new DataTemplate(CreateLabelTemplate);
-            var paragraphTemplate = new DataTemplate(CreateParagraphTemplate);
-            var hyperlinkTemplate = new DataTemplate(CreateHyperlinkTemplate);
-            var emailTemplate = new DataTemplate(CreateEmailTemplate);
-            var phoneDialerTemplate = new DataTemplate(CreatePhoneDialerTemplate);
-            var infoHighlightTemplate = new DataTemplate(CreateInfoHighlightTemplate);
-            var actionButtonTemplate = new DataTemplate(CreateActionButtonTemplate);
-            var feedbackTemplate = new DataTemplate(CreateFeedbackTemplate);
+            var labelTemplate = CreateLabelTemplate();
+            var paragraphTemplate = CreateParagraphTemplate();
+            var hyperlinkTemplate = CreateHyperlinkTemplate();
+            var emailTemplate = CreateEmailTemplate();
+            var phoneDialerTemplate = CreatePhoneDialerTemplate();
+            var infoHighlightTemplate = CreateInfoHighlightTemplate();
+            var actionButtonTemplate = CreateActionButtonTemplate();
+            var feedbackTemplate = CreateFeedbackTemplate();
 
             var templates = new ResourceDictionary
             {
@@ -406,31 +382,6 @@ namespace DALVINOR.MAP.Pages
             stack.Children.Add(label);
 
             return stack;
-        }
-
-        /// <summary>
-        /// Returning true swallows the back press while a compose or reply page is open.
-        /// </summary>
-        protected override bool OnBackButtonPressed()
-        {
-            if (CurrentStaticResources.IsComposeOrReplyPageOpen)
-            {
-                return true;
-            }
-            else
-            {
-                // A page opened from a launch notification pushes MainPage before the default back
-                // handling runs.
-                if (isLaunchNotification)
-                {
-                    Navigation.PushAsync(new MainPage());
-                    return base.OnBackButtonPressed();
-                }
-                else
-                {
-                    return base.OnBackButtonPressed();
-                }
-            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using driven.modal;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -34,7 +33,7 @@ namespace DALVINOR.MAP.Pages
         {
             // Awaited before the Uri is set, so the web view only starts loading after the
             // notification state has been refreshed.
-            await SharedNotificationHelper.HandleInboxRefreshNotification();
+            await SharedNotificationHelper.HandleInboxRefreshNotification(false);
             NotificationWebView.Uri = new Uri("https://inbox.union.example");
             // Not awaited: deleting the stored inbox notifications runs alongside the page load.
             ClearRepo();

@@ -1,9 +1,7 @@
 using DALVINOR.MAP.Data.ViewModels;
 using System;
-using DALVINOR.MAP.NavigationService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DALVINOR.MAP.Data.Commands;
 using DALVINOR.MAP.Data.Models.Inbox;
 using NotificationPreferencesManageStorageViewModel = DALVINOR.MAP.Data.ViewModels.NotificationPreferencesManageStorageViewModel;
 

@@ -2,7 +2,6 @@
 
 namespace DALVINOR.MAP.Pages
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages/NotificationPreferencesThemeModePage.xaml")]
     public partial class NotificationPreferencesThemeModePage : global::Xamarin.Forms.ContentPage
     {
         public NotificationPreferencesThemeModePage()

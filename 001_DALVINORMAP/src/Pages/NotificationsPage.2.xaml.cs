@@ -11,23 +11,8 @@ using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationsPage : ContentPage
     {
-        public NotificationsPage()
-        {
-            InitializeComponent();
-            SetupPage();
-        }
-
-        public void SetupPage()
-        {
-            if (Device.RuntimePlatform == Device.iOS)
-            {
-                this.SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            }
-        }
-
         /// <summary>
         /// Everything here binds by property name to the BindingContext, so a renamed view-model
         /// property fails silently rather than at compile time.
@@ -46,7 +31,7 @@ namespace DALVINOR.MAP.Pages
             };
 
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            SetBinding(NavigationPage.HasBackButtonProperty, "HasBackButton");
+            this.SetBinding(NavigationPage.HasBackButtonProperty, "HasBackButton");
 
             var titleView = new StackLayout { Orientation = StackOrientation.Horizontal };
 

@@ -10,8 +10,11 @@ namespace DALVINOR.MAP.Pages
     using Xamarin.Forms.Xaml;
 	public partial class NotificationsPage : ContentPage
 	{
-        private sealed partial class jb
+        private sealed partial class NotificationTemplateLoader
         {
+            internal object root;
+            internal object[] parentValues;
+
             internal object LoadDataTemplate ()
             {
                 var grid = new Grid

@@ -1,11 +1,7 @@
 using System;
 using DALVINOR.MAP.Common;
 using DALVINOR.MAP.Views.WebViews;
-using DALVINOR.MAP.Core.Common;
-using DALVINOR.MAP.Core.Logging;
 using Xamarin.Forms;
-using DALVINOR.MAP.Core.Utility;
-using DALVINOR.MAP.Resources;
 using DALVINOR.MAP.Views;
 
 namespace DALVINOR.MAP.Pages

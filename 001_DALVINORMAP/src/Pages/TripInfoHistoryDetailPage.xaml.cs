@@ -1,18 +1,12 @@
 using System;
-using DALVINOR.MAP.Common.Enums;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.NotificationManager;
-using DALVINOR.MAP.Services;
 using DALVINOR.MAP.Views.WebViews;
 using Microsoft.AppCenter.Crashes;
-using Utils = DALVINOR.MAP.Common.Utilities.Utils;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using System.Threading.Tasks;
-using DALVINOR.MAP.ViewModels;
-using DALVINOR.MAP.RegistrationServices.Contracts.Models.Rest.Response;
 
 
 namespace DALVINOR.MAP.Pages

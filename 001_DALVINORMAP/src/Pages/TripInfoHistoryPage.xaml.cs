@@ -2,15 +2,13 @@ using System;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.ViewModels;
-using DALVINOR.MAP.RegistrationServices.Common.Models;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Logging;
-using DALVINOR.MAP.FileManager.ViewModels;
 
-using DALVINOR.MAP.Core.Constants;
 
 namespace DALVINOR.MAP.Pages
 {

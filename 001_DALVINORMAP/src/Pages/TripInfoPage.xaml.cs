@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Data.Services;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
@@ -134,7 +133,7 @@ namespace DALVINOR.MAP.Pages
 
             if (!receivedAllMessages)
             {
-                receivedHi5 = await _viewModel.GetTripInfoAsync(_pageName);
+                receivedHi5 = await _viewModel.GetTripInfoAsync(_pageName, null);
             }
 
             CreateAllPanels();
@@ -745,7 +744,7 @@ namespace DALVINOR.MAP.Pages
                             {
                                 if (DisplayHelper.ConvertToAnimationLength(50, out var panelOpenSlashCloseAnimationLength))
                                 {
-                                    if (!AnimationIsRunning("ScaleTo"))
+                                    if (!this.AnimationIsRunning("ScaleTo"))
                                     {
                                         await this.ScaleTo(0.95, panelOpenSlashCloseAnimationLength, Easing.CubicInOut);
                                         await this.ScaleTo(1, panelOpenSlashCloseAnimationLength, Easing.CubicInOut);

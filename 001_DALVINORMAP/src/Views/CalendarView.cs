@@ -7,8 +7,9 @@ namespace DALVINOR.MAP.Views
 {
     /// <summary>
     /// One month of day buttons. Only days from MinDate to MaxDate can be tapped, and the arrows
-    /// only reach months that hold such days. A tap on a highlighted day unselects it
-    /// (DateUnselected); a tap on any other day selects and highlights it (DateSelected).
+    /// only reach months that hold such days. A tap on a highlighted day unselects it and drops
+    /// its override colour (DateUnselected); a tap on any other day selects and highlights it
+    /// (DateSelected).
     /// MonthChanged is raised only by the arrows, after DisplayedMonth has moved.
     /// </summary>
     public class CalendarView : ContentView
@@ -236,6 +237,7 @@ namespace DALVINOR.MAP.Views
 
             if (_highlightedDays.Remove(date))
             {
+                _overriddenDays.Remove(date);
                 Redraw();
                 DateUnselected?.Invoke(this, date);
                 return;

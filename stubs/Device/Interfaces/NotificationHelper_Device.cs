@@ -1,13 +1,16 @@
 // Stand-in for NotificationHelper_Android and AlarmService (003) and Android's AlarmManager: a local
 // notification is kept in the settings (LocalNotificationKey{n}, indexes under
 // LocalNotificationSharedPrefIndexesKey) and a timer is set for it. When it is due, its copy is removed
-// and, with the app in front, the app is told (NewHotelNotification); otherwise it goes to the tray.
+// and, with the app in front, the app is told (NewHotelNotification) and shows the survey the status
+// names; otherwise it goes to the tray.
 // The device's start sets the timers again for the notifications kept (what the boot broadcast does).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using DALVINOR.MAP.Data.Models;
+using DALVINOR.MAP.Data.Models.HotelSurvey;
+using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -86,16 +89,28 @@ namespace DALVINOR.MAP.StandInDevice
             }
         }
 
-        static void OnDue(LocalNotification notification)
+        static async void OnDue(LocalNotification notification)
         {
             lock (Alarms)
                 Alarms.Remove(notification.Id);
             DeleteSaved(notification.Id);
 
-            if (Application.Current != null && !MainActivity.IsMinimized)
-                MessagingCenter.Send<string>("nothing", "NewHotelNotification");
-            else
+            if (Application.Current == null || MainActivity.IsMinimized)
+            {
                 NotificationManager_Device.Post(notification.NotificationType, notification.Id, notification.Title, notification.Message);
+                return;
+            }
+
+            MessagingCenter.Send<string>("nothing", "NewHotelNotification");
+            switch (Enum.Parse<HotelTransportAnsweredSurvey.HotelTransSurveyStatus>(notification.Status))
+            {
+                case HotelTransportAnsweredSurvey.HotelTransSurveyStatus.Prefilled:
+                    await ServiceHelpers.ShowPrefilledHotelSurveyAsync(true);
+                    break;
+                case HotelTransportAnsweredSurvey.HotelTransSurveyStatus.RemindLater:
+                    await ServiceHelpers.ShowRemindLaterHotelSurveyAsync(true);
+                    break;
+            }
         }
 
         static void DeleteSaved(int notificationId)

@@ -122,7 +122,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                         App.SettingsInstance.RemoveAll();
                         _nativeHelper.DeleteAllCookies();
                         App.ResetCookieContainer();
-                        App.ResetServiceTokens();
+                        await App.ResetServiceTokensAsync();
                         // A failure here is swallowed so the navigation to Setup still happens
                         // once the account is already reset.
                         try

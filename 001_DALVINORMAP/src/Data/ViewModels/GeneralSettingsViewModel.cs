@@ -710,7 +710,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                     Platform = ConstantNotifications.NotificationPlatform,
                     Handle = pushNotificationPnsHandle,
                     EmployeeId = employeeId,
-                    NotificationType = NotificationKind.User.ToString(),
+                    NotificationType = Core.Notifications.NotificationKind.User.ToString(),
                     Template = ConstantNotifications.UserNotificationTemplate,
                     HotelSurveyNotifications = false,
                     Longitude = null,

@@ -46,7 +46,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 // is still included.
                 DateTime cutOffDate = DateTime.Now.Date.AddDays(-90);
                 //Select all surveys, where the DepartureDate isn't older than 90 days
-                List<HotelTransportFinishedSurvey> finishedSurveys = await App.HotelTransFinishedSurveyRepo.GetAsync((HotelTransportFinishedSurvey surv) => surv.DepartureDate >= cutOffDate);
+                List<HotelTransportFinishedSurvey> finishedSurveys = await App.HotelTransFinishedSurveyRepo.GetAsync<DateTime>((HotelTransportFinishedSurvey surv) => surv.DepartureDate >= cutOffDate);
 
                 //Map the finished survey objects to the HotelTransportAnsweredSurvey objects and combine the lists
                 if (GeneralExtensions.IsNotNullOrEmpty(finishedSurveys)) {

@@ -99,7 +99,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             _fileHelper.WriteAllBytes("logbook.pdf", _results.FileBytes, filePath => {
                 LogbookExists = true;
                 LogbookLocation = filePath;
-                _fileHelper.SetSkipBackupAttribute(filePath);
+                _fileHelper.SetSkipBackupAttribute(filePath, true);
             });
             
             // The write to storage reports through a callback, so true is returned without waiting

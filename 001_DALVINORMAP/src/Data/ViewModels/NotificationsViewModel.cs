@@ -2008,7 +2008,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                     lastCachedItemIdx = AllNotifications.Any(x => x.IsDeleted) ? AllNotifications.LastOrDefault(x => x.IsDeleted).MsgID : -1;
                 }
 
-                List<NotificationDto> rangeNotifs = await _notificationsAPIHelper.GetNotificationsRange(FromId: lastCachedItemIdx.ToString(), RowCount: 20, _employeeId, FilteredOption);
+                List<NotificationDto> rangeNotifs = await _notificationsAPIHelper.GetNotificationsRange(messageid: lastCachedItemIdx.ToString(), quantity: 20, _employeeId, FilteredOption);
 
                 // rangeNotifs is used here before its null check below, so a null result throws at
                 // this line and is caught by the handler at the end of the method.

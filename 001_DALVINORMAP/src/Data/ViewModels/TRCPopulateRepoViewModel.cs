@@ -31,7 +31,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             var inHistory = await _viewModel.CheckMyFlightHistoryAsync();
             if (!inHistory)
             {
-                await _viewModel.GetTripInfoAsync(_pageName);
+                await _viewModel.GetTripInfoAsync(_pageName, null);
             }
             
             //And finally save the data

@@ -26,7 +26,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
         public DeaSelectedDateModalView(bool isMultiDay, bool showCostCenterPicker, double width, double height, System.Collections.Generic.List<DailyAllowanceExpenseDateDto> tempSelectedDates = null)
             : base(App.IsPhone ? width * 0.8 : width * 0.5, App.IsPhone ? height * 0.8 : height * 0.5)
         {
-            SetBinding(ModalTitleProperty, "SelectedDateModalTitle");
+            this.SetBinding(ModalTitleProperty, "SelectedDateModalTitle");
 
             var valueFontSize = Device.GetNamedSize(App.IsPhone ? NamedSize.Medium : NamedSize.Large, typeof(Label)) ;
 

@@ -61,7 +61,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 string expenseName = string.Empty;
                 switch (expType.ExpenseType)
                 {
-                    case IExpenseTypes.BusinessMeal:
+                    case ExpenseTypes.BusinessMealExpense:
                         BusinessMealExpenseDto bizMeal = await App.BusinessMealExpenseRepo.GetAsync(x => x.Id == expType.Id);
                         if (bizMeal != null)
                         {
@@ -93,7 +93,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                         // still shows.
                         MessagingCenter.Send(this, "AttachedDocumentRefresh", DocumentTypes.Types.BusinessDoc);
                         break;
-                    case IExpenseTypes.Other:
+                    case ExpenseTypes.OtherExpense:
                         OtherExpenseDto otherExp = await App.OtherExpenseRepo.GetAsync(x => x.Id == expType.Id);
                         if (otherExp != null)
                         {
