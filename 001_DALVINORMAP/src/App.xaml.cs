@@ -92,6 +92,12 @@ namespace DALVINOR.MAP
         public static Position GeolocationData;
         private DateTime _pinCodeTimeoutStart;
         public static DateTime UserInfoRefreshTimeStamp, DynamicPropertiesRefreshTimeStamp, AutoHi3RefreshTimeStamp, AppVersionCheckTimestamp;
+        public static DateTime DomicileCostCenterRefreshTimeStamp, CostCenterRefreshTimeStamp, OtherExpenseTypeRefreshTimeStamp, RejectedItemsRefreshTimeStamp, AmountEditItemsRefreshTimeStamp, RejectedClaimsRefreshTimeStamp;
+        /// <summary>
+        /// Minus one marks "no expense profile".
+        /// </summary>
+        public static int ExpenseProfileId { get; set; } = -1;
+        public static Framework.UserProfile CachedUserProfile { get; set; }
         public static string ParameterValue;
         public static bool DoesAppNeedUpdate;
         public static bool DownloadNotificationsQuestion;

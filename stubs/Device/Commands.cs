@@ -104,7 +104,7 @@ namespace DALVINOR.MAP.StandInDevice
             {
                 case Button button when button.IsEnabled:
                     return (new[] { button.Text, button.StyleId }, button.SendClicked, false);
-                case ImageButton imageButton when imageButton.IsEnabled:
+                case ImageButton imageButton when imageButton.IsEnabled && !imageButton.InputTransparent:
                     return (new[] { imageButton.StyleId, imageButton.Source?.ToString() }, imageButton.SendClicked, false);
                 case Switch @switch when @switch.IsEnabled:
                     return (new[] { @switch.StyleId }, () => @switch.IsToggled = !@switch.IsToggled, false);

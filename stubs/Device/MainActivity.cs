@@ -4,7 +4,9 @@
 // Forms.Init (the platform services), the plugins' Init, the app's platform interfaces, the alarms
 // kept (the boot broadcast), LoadApplication(new App(...)) and OnStart. Going to the background and
 // coming back are Sleep and Resume; back is OnBackPressed.
+using System;
 using System.Linq;
+using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using DALVINOR.MAP.Infrastructure.Services.Factories;
@@ -46,6 +48,21 @@ namespace DALVINOR.MAP.StandInDevice
 
             ResiliencePolicyRegistry.Instance = new ResiliencePolicyRegistry();
             HttpClientFactory.Init(new NativeHttpMessageHandlerFactory_Device());
+
+            // Firebase gives a new installation its push token (DALVINORFirebaseMessagingService.OnNewToken).
+            if (string.IsNullOrEmpty(NotificationSettingsRepository.Instance.Get().NotificationAppHandle))
+                OnNewToken("device-" + Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>DALVINORFirebaseMessagingService.OnNewToken: a changed token is kept and registration is asked for.</summary>
+        static async void OnNewToken(string refreshedToken)
+        {
+            if (refreshedToken != NotificationSettingsRepository.Instance.Get().NotificationAppHandle)
+            {
+                NotificationSettingsRepository.Instance.Update(s => s.NotificationAppHandle = refreshedToken);
+                SettingsImplementation_Device.Instance.AddOrUpdateValue("ShouldRegisterForNotifications", true);
+                await TrackingEventHelper.TrackActivityAsync("PNS token received.");
+            }
         }
 
         /// <summary>MainActivity.OnCreate: starts the app on the main thread and shows its first page.</summary>

@@ -88,6 +88,7 @@ namespace DALVINOR.MAP.StandInDevice
                 page.IsPlatformEnabled = true;
             root.SendAppearing();
             leaf.SendAppearing();
+            WebViews.Attach(leaf);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
                 popup.IsPlatformEnabled = true;
         }
@@ -254,7 +255,7 @@ namespace DALVINOR.MAP.StandInDevice
                     return $"checkbox \"{checkBox.StyleId}\": {(checkBox.IsChecked ? "on" : "off")}";
                 case Button button:
                     return string.IsNullOrWhiteSpace(button.Text) && button.ImageSource == null ? null : $"[button] {button.Text ?? button.ImageSource.ToString()}{Disabled(button)}";
-                case ImageButton imageButton:
+                case ImageButton imageButton when !imageButton.InputTransparent:
                     return $"[button] {imageButton.StyleId ?? imageButton.Source?.ToString()}";
                 case Image image when Tappable(image):
                     return $"[tap] {image.StyleId ?? image.Source?.ToString()}";
@@ -264,6 +265,8 @@ namespace DALVINOR.MAP.StandInDevice
                     return $"date \"{datePicker.StyleId}\": {datePicker.Date:d}";
                 case TimePicker timePicker:
                     return $"time \"{timePicker.StyleId}\": {timePicker.Time}";
+                case DALVINOR.MAP.Views.WebViews.BaseWebView baseWebView:
+                    return "web: " + WebViews.Address(baseWebView);
                 case WebView webView:
                     return "web: " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? "(page) " + html.BaseUrl : string.Empty);
                 case ActivityIndicator indicator when indicator.IsRunning:

@@ -51,6 +51,19 @@ public static class InboxRoutes
         public readonly ConcurrentDictionary<string, ConcurrentDictionary<int, bool>> OptOuts = new();
         public readonly ConcurrentDictionary<string, ConcurrentDictionary<string, DateTime>> Features = new();
 
+        public InboxMessage Add(SendRequest r)
+        {
+            var now = DateTime.UtcNow;
+            var m = new InboxMessage
+            {
+                MsgID = Interlocked.Increment(ref LastMsgId), MemberID = r.MemberID, CreateDateTime = now, LastUpdated = now,
+                Category = r.Category ?? "", SubCategory = r.SubCategory, Subject = r.Subject, MsgBody = r.MsgBody,
+                MsgFrom = r.MsgFrom ?? "", Priority = r.Priority ?? "Medium"
+            };
+            Messages[m.MsgID] = m;
+            return m;
+        }
+
         public IEnumerable<InboxMessage> Of(string member) => Messages.Values.Where(m => m.MemberID == member);
         public bool OptedIn(string member, int id) => !(OptOuts.TryGetValue(member, out var o) && o.ContainsKey(id));
     }
@@ -65,14 +78,7 @@ public static class InboxRoutes
             var sub = Catalogue.FirstOrDefault(c => c.SubCategory == r.SubCategory);
             if (state.Find(r.MemberID) == null || sub.Id == 0) return Results.NotFound();
             if (!inbox.OptedIn(r.MemberID, sub.Id)) return Results.Json(new { sent = false });
-            var now = DateTime.UtcNow;
-            var m = new InboxMessage
-            {
-                MsgID = Interlocked.Increment(ref inbox.LastMsgId), MemberID = r.MemberID, CreateDateTime = now, LastUpdated = now,
-                Category = r.Category ?? sub.Category, SubCategory = r.SubCategory, Subject = r.Subject, MsgBody = r.MsgBody,
-                MsgFrom = r.MsgFrom ?? sub.Category, Priority = r.Priority ?? "Medium"
-            };
-            inbox.Messages[m.MsgID] = m;
+            var m = inbox.Add(r with { Category = r.Category ?? sub.Category, MsgFrom = r.MsgFrom ?? sub.Category });
             var payload = new { m.MsgID, MemberId = m.MemberID, m.Category, m.SubCategory, m.CreateDateTime, m.MsgFrom, m.Subject, m.MsgBody, m.Priority };
             return Results.Json(new { sent = true, payloadType = "InboxNotification", payload = JsonSerializer.Serialize(payload), title = m.Subject, message = m.MsgFrom, badge = Counts(inbox, m.MemberID).unseenMsgCount });
         });
@@ -111,21 +117,16 @@ public static class InboxRoutes
         g.MapPost("/PurgeDeletedMessages", (HttpContext ctx) =>
         {
             if (state.Bearer(ctx) is not { } member) return Denied();
-            var purged = inbox.Of(member.EmployeeNumber).Where(m => m.IsDeleted).Count(m => inbox.Messages.TryRemove(m.MsgID, out _));
-            return Results.Json(new { flag = true, error = (string?)null, state = $"{purged} purged" });
+            foreach (var m in inbox.Of(member.EmployeeNumber).Where(m => m.IsDeleted).ToList()) inbox.Messages.TryRemove(m.MsgID, out _);
+            return Results.Json(new { flag = true, error = (string?)null, state = "OK" });
         });
 
         g.MapPost("/RestoreAllDeletedNotifications", (HttpContext ctx) =>
         {
             if (state.Bearer(ctx) is not { } member) return Denied();
-            var restored = 0;
             foreach (var m in inbox.Of(member.EmployeeNumber).Where(m => m.IsDeleted))
-            {
-                m.IsDeleted = false;
-                m.LastUpdated = DateTime.UtcNow;
-                restored++;
-            }
-            return Results.Json(new { flag = true, error = (string?)null, state = $"{restored} restored" });
+                (m.IsDeleted, m.LastUpdated) = (false, DateTime.UtcNow);
+            return Results.Json(new { flag = true, error = (string?)null, state = "OK" });
         });
 
         g.MapPost("/GetSubscriptions", (HttpContext ctx) => state.Bearer(ctx) is { } member
@@ -158,8 +159,13 @@ public static class InboxRoutes
         g.MapPost("/SetFeatureStatus/{featureId}", (HttpContext ctx, string featureId) =>
         {
             if (state.Bearer(ctx) is not { } member) return Denied();
-            inbox.Features.GetOrAdd(member.EmployeeNumber, _ => new())[featureId] = DateTime.UtcNow;
-            return Results.Json(new { flag = true, error = (string?)null, state = featureId });
+            // Feature ids go back as "<id>.0": the dashboard reads the id before the dot. Turning the
+            // inbox (1) on sends the welcome message, which the app waits for.
+            if (inbox.Features.GetOrAdd(member.EmployeeNumber, _ => new()).TryAdd($"{featureId}.0", DateTime.UtcNow) && featureId == "1")
+                inbox.Add(new SendRequest(member.EmployeeNumber, "DALVINOR", "InboxWelcomeMessage", "Welcome to the DALVINOR Inbox",
+                    JsonSerializer.Serialize(new { msgbody = new { elements = new[] { new { type = "paragraph", display = "Union messages, broadcasts and hotel surveys now arrive here." } } } }),
+                    "DALVINOR", "Medium"));
+            return Results.Json(new { flag = true, error = (string?)null, state = "OK" });
         });
 
         g.MapPost("/GetHelpContext", () => Results.Json(new[]

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Infrastructure.Repositories;
+using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;
 using Microsoft.AppCenter.Crashes;
+using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Helpers
 {
@@ -51,6 +53,18 @@ namespace DALVINOR.MAP.Helpers
         public static string SerializeReceiptImage(string imagePath)
         {
             return Convert.ToBase64String(File.ReadAllBytes(imagePath));
+        }
+
+        /// <summary>
+        /// Deletes an expense's receipt files; the names are stored joined by ", ".
+        /// </summary>
+        public static void DeleteReceiptImages(string receiptUris)
+        {
+            var fileHelper = DependencyService.Get<IFileHelper>();
+            foreach (var receiptUri in receiptUris.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                fileHelper.DeleteFile(fileHelper.ExternalDocumentStoragePathToFile(receiptUri));
+            }
         }
     }
 }

@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using DALVINOR.MAP.Data.Models;
+using DALVINOR.MAP.Helpers;
+using DALVINOR.MAP.Infrastructure.Repositories;
+using Xunit;
+
+namespace DALVINOR.MAP.Tests
+{
+    public class RepositoryTests
+    {
+        public RepositoryTests()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DALVINOR_DEVICE_DIR")))
+            {
+                Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Path.Combine(Path.GetTempPath(), "dalvinor-tests-" + Guid.NewGuid().ToString("N")));
+            }
+        }
+
+        [Fact]
+        public async Task A_row_is_stored_in_the_database_file_and_read_back()
+        {
+            var repo = new GenericRepository<Profile>();
+            var profile = new Profile { Name = "Trip", MEL = true };
+
+            await repo.InsertAsync(profile);
+            profile.Name = "Renamed";
+            await repo.UpdateAsync(profile);
+
+            Assert.True(File.Exists(Constants.SqliteDbFilePathName));
+            var stored = await new GenericRepository<Profile>().GetAsync(profile.Id);
+            Assert.Equal("Renamed", stored.Name);
+            Assert.True(stored.MEL);
+            await repo.DeleteAsync(stored);
+            Assert.Null(await repo.GetAsync(profile.Id));
+        }
+
+        [Fact]
+        public async Task An_account_gives_back_its_passwords_and_pin_and_stores_them_encrypted()
+        {
+            var accounts = new AccountRepository(new GenericRepository<Account>());
+            var stored = new Account { EmployeeNumber = "12345", DalvinorPassword = "dal-pw", DecPassword = "dec-pw", ResPassword = "res-pw", PinCode = "2468" };
+            await accounts.InsertAsync(stored);
+
+            var account = await accounts.GetAsync(stored.Id);
+
+            Assert.Equal(("dal-pw", "dec-pw", "res-pw", "2468"), (account.DalvinorPassword, account.DecPassword, account.ResPassword, account.PinCode));
+            var row = await new GenericRepository<Account>().GetAsync(stored.Id);
+            Assert.NotEqual("dal-pw", row.DalvinorPassword);
+            // The PIN check encrypts the entry with the stored salt and compares it with the row.
+            Assert.Equal(row.PinCode, CryptoHelper.EncryptProp("2468", "12345", row.PinCodeSalt).Property);
+        }
+
+        [Fact]
+        public async Task A_one_row_table_is_created_on_update_and_reset_to_defaults()
+        {
+            var settings = new SingletonRepository<GeneralSettings>();
+            await settings.ResetAsync();
+
+            await settings.UpdateAsync(s => s.HotelSurveyRemindLaterMinutes = 10);
+            Assert.Equal(10, settings.Get().HotelSurveyRemindLaterMinutes);
+
+            settings.Reset();
+            Assert.Equal(0, (await settings.GetAsync()).HotelSurveyRemindLaterMinutes);
+            Assert.Single(await new GenericRepository<GeneralSettings>().AllAsync());
+        }
+
+        [Fact]
+        public async Task A_failed_call_through_ExecuteSafeAsync_gives_the_default_value()
+        {
+            var repo = new GenericRepository<Profile>();
+
+            var result = await repo.ExecuteSafeAsync(() => repo.QueryAsync("SELECT * FROM NoSuchTable WHERE Id = ?", 1));
+
+            Assert.Null(result);
+        }
+    }
+}
