@@ -109,6 +109,16 @@ namespace DALVINOR.MAP
         public static string EmployeeNumber { get; set; }
         public static bool HasExpenseDrafts { get; set; }
         public static bool IsBetaTestingActive { get; set; }
+        public static bool OfflineSubmissionInProgress { get; set; }
+        public static bool PhotoButtonClicked { get; set; }
+        public static bool AttachedDocChoosePageOpened { get; set; }
+        public static Acr.UserDialogs.ToastConfig SuccessToastConfig { get; } = new Acr.UserDialogs.ToastConfig(string.Empty) { BackgroundColor = System.Drawing.Color.FromArgb(0x41, 0xA3, 0x46), MessageTextColor = System.Drawing.Color.White };
+        public static Acr.UserDialogs.ToastConfig ErrorToastConfig { get; } = new Acr.UserDialogs.ToastConfig(string.Empty) { BackgroundColor = System.Drawing.Color.FromArgb(0xCB, 0x00, 0x00), MessageTextColor = System.Drawing.Color.White };
+        public static Acr.UserDialogs.ToastConfig WarningToastConfig { get; } = new Acr.UserDialogs.ToastConfig(string.Empty) { BackgroundColor = System.Drawing.Color.FromArgb(0xF7, 0xDB, 0x00), MessageTextColor = System.Drawing.Color.Black };
+        /// <summary>
+        /// The expense limits and rates, as last read from the expense services' dynamic properties.
+        /// </summary>
+        public static List<Framework.DynamicProperty> ExpenseDynamicProperties { get; set; }
         public static bool ShowInboxDebugOptions => true;
         public static bool InboxDebugModeEnabled { get; set; }
         public static bool InboxDebugBackgroundLogging { get; set; } = true;
@@ -906,6 +916,19 @@ namespace DALVINOR.MAP
                     _applicationSharedState = ApplicationState.Active;
                 }
             });
+        }
+
+        /// <summary>
+        /// The expense property set in force on the given date; the built-in defaults when none is.
+        /// </summary>
+        public static Framework.DynamicProperty GetEffectiveDynamicPropertySet(DateTime date)
+        {
+            return ExpenseDynamicProperties?.LastOrDefault(set => set.StartDate <= date && date <= set.EndDate) ?? Framework.DynamicProperty.GetDefault();
+        }
+
+        public static Framework.DynamicProperty GetLatestDynamicPropertySet()
+        {
+            return ExpenseDynamicProperties?.LastOrDefault() ?? Framework.DynamicProperty.GetDefault();
         }
 
         internal static void ResetCookieContainer()

@@ -645,6 +645,8 @@ namespace DALVINOR.MAP
         public readonly static TimeSpan GeneralRefreshTimeout = TimeSpan.FromDays(1);
         public readonly static TimeSpan RequestTimeout = TimeSpan.FromMinutes(2);
         public static TimeSpan SendTrackingEvenTimeSpan = TimeSpan.FromHours(24);
+        public readonly static TimeSpan ShortRefreshTimeout = TimeSpan.FromMinutes(5);
+        public readonly static TimeSpan MediumRefreshTimeout = TimeSpan.FromHours(1);
     }
 
     public static class ConstantNotifications
@@ -861,6 +863,13 @@ namespace DALVINOR.MAP
         /// Alpha 7E over mid grey gives a roughly half-transparent overlay.
         /// </summary>
         public static readonly Color DarkTransparentBackgroundColor = Color.FromHex("#7E808080");
+        public static readonly Color DarkTransparentColor = Color.FromHex("#B0000000");
+        public static readonly Color Transparent = Color.Transparent;
+
+        // Expenses
+        public static readonly Color FailureColor = Color.FromHex("#CB0000");
+        public static readonly Color LightSuccessColor = Color.FromHex("#A5D6A7");
+        public static readonly Color HeaderColor = Color.FromHex("#DDDDDD");
 
         // ContactList
         public static readonly Color AndroidDalvinorBlueColor = App.IsAndroid ? DalvinorBlueOpaqueColor : DalvinorBlueColor;

@@ -58,6 +58,28 @@ namespace DALVINOR.MAP
 			}
 		}
 
+		/// <summary>
+		/// The amount without its currency symbol, group separators and spaces: "$1,234.50" gives
+		/// "1234.50" and "$" gives an empty string.
+		/// </summary>
+		public static string StripCurrencyString(this string value)
+		{
+			if (value == null)
+				return null;
+			var format = System.Globalization.NumberFormatInfo.CurrentInfo;
+			return value.Replace(format.CurrencySymbol, string.Empty).Replace(format.CurrencyGroupSeparator, string.Empty).Trim();
+		}
+
+		public static DateTime FirstDayOfMonth(this DateTime value)
+		{
+			return new DateTime(value.Year, value.Month, 1, 0, 0, 0, value.Kind);
+		}
+
+		public static DateTime LastDayOfMonth(this DateTime value)
+		{
+			return new DateTime(value.Year, value.Month, DateTime.DaysInMonth(value.Year, value.Month), 0, 0, 0, value.Kind);
+		}
+
 		public static string LeftSafe(this string value, int length, bool withElipses = false)
 		{
 			if (value == null)

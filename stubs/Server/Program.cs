@@ -96,7 +96,9 @@ public static class Program
                 return Html("<p>The sign-in could not be completed.</p>", 401);
             var session = NewId();
             state.SiteSessions[session] = member;
-            ctx.Response.Cookies.Append(SiteCookie, session);
+            // The site's session cookie is the whole domain's (www.crewunion.example gives .crewunion.example).
+            var host = ctx.Request.Host.Host;
+            ctx.Response.Cookies.Append(SiteCookie, session, new CookieOptions { Domain = host.Count(c => c == '.') >= 2 ? host.Substring(host.IndexOf('.')) : null });
             var back = f["wctx"].ToString();
             return Results.Redirect(back.StartsWith('/') ? back : "/MemberHome");
         });

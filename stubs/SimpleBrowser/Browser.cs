@@ -3,7 +3,8 @@
 // "#id" or "tag#id" or by tag and attribute values, sets input values and submits a form as
 // application/x-www-form-urlencoded (inputs only), following redirects and keeping cookies in Cookies.
 // Every request goes to the stand-in server (setting DALVINOR_SERVER_URL, default
-// http://127.0.0.1:5080) with its path and query kept; Url and the cookies stay on the page's own address.
+// http://127.0.0.1:5080) with its path and query kept and its host in the Host header; Url and the
+// cookies stay on the page's own address.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -87,6 +88,7 @@ namespace SimpleBrowser
                             request.Content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded");
                         if (!string.IsNullOrEmpty(UserAgent))
                             request.Headers.TryAddWithoutValidation("User-Agent", UserAgent);
+                        request.Headers.Host = url.Authority;
                         var cookieHeader = Cookies.GetCookieHeader(url);
                         if (cookieHeader.Length > 0)
                             request.Headers.Add("Cookie", cookieHeader);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
@@ -86,8 +84,8 @@ namespace DALVINOR.MAP.Tests
         }
 
         /// <summary>
-        /// The stand-in server and the app started on the stand-in device, with a member's account
-        /// and member-site session; work runs on the device's main thread until it is quiet.
+        /// The stand-in server and the app started on the stand-in device, with a member's account;
+        /// work runs on the device's main thread until it is quiet.
         /// </summary>
         sealed class Phone : IDisposable
         {
@@ -143,21 +141,6 @@ namespace DALVINOR.MAP.Tests
                 var account = new Account { EmployeeNumber = "123456", DalvinorPassword = "Pilot#2026" };
                 await App.AccountRepo.InsertAsync(account);
                 App.AccountId = account.Id;
-
-                // The member-site session is one cookie of the union's domain, which the
-                // placeholder hosts of the code (www.members.example, api.example) don't share:
-                // sign in here and give the survey host the session too.
-                using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = new Uri(Environment.GetEnvironmentVariable("DALVINOR_SERVER_URL")) })
-                {
-                    var signIn = await http.PostAsync("/adfs/ls/?wa=wsignin1.0&wctx=%2FMemberHome", new FormUrlEncodedContent(new Dictionary<string, string> { ["UserName"] = "123456", ["Password"] = "Pilot#2026" }));
-                    var ticket = Regex.Match(await signIn.Content.ReadAsStringAsync(), "name=\"wresult\" value=\"([^\"]+)\"").Groups[1].Value;
-                    var session = await http.PostAsync("/signin-wsfed", new FormUrlEncodedContent(new Dictionary<string, string> { ["wresult"] = ticket, ["wctx"] = "/MemberHome" }));
-                    foreach (var host in new[] { "https://www.members.example", "https://api.example" })
-                    {
-                        App.CookieContainer.SetCookies(new Uri(host), session.Headers.GetValues("Set-Cookie").First());
-                    }
-                }
-
                 return account.Id;
             }
         }

@@ -8,14 +8,27 @@ using Xunit;
 
 namespace DALVINOR.MAP.Tests
 {
-    public class RepositoryTests
+    [CollectionDefinition(nameof(RepositoryTests), DisableParallelization = true)]
+    public class RepositoryTestsCollection
     {
+    }
+
+    /// <summary>
+    /// Runs alone, on a database file of its own, so no other test sees its rows.
+    /// </summary>
+    [Collection(nameof(RepositoryTests))]
+    public class RepositoryTests : IDisposable
+    {
+        private readonly string _deviceDir = Environment.GetEnvironmentVariable("DALVINOR_DEVICE_DIR");
+
         public RepositoryTests()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DALVINOR_DEVICE_DIR")))
-            {
-                Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Path.Combine(Path.GetTempPath(), "dalvinor-tests-" + Guid.NewGuid().ToString("N")));
-            }
+            Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Directory.CreateTempSubdirectory("repositories").FullName);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", _deviceDir);
         }
 
         [Fact]

@@ -17,10 +17,18 @@ namespace DALVINOR.MAP.Tests
 {
     /// <summary>
     /// The services' requests go through HttpClientFactory to a handler of the test's own, as on
-    /// a phone they go to the platform's handler. One class, so the shared factory is not raced.
+    /// a phone they go to the platform's handler; the factory and the clock are put back after.
     /// </summary>
-    public class ServiceTokenAndRetryTests
+    public class ServiceTokenAndRetryTests : IDisposable
     {
+        readonly Infrastructure.Services.Factories.IHttpClientFactory _deviceFactory = HttpClientFactory.Instance;
+
+        public void Dispose()
+        {
+            HttpClientFactory.Instance = _deviceFactory;
+            SystemTime.Now = () => DateTime.Now;
+        }
+
         [Fact]
         public async Task TokenService_reuses_a_cached_token_and_asks_again_once_it_has_expired()
         {
@@ -29,23 +37,17 @@ namespace DALVINOR.MAP.Tests
             var tokens = new TokenService("https://auth.test/adfs/oauth2/token", "client", new ResiliencePolicyRegistry(),
                 new GenericRepository<TokenInfo>(), HttpClientFactory.Instance, Logging.Logger.Instance);
             var resource = "https://inbox.test/" + Guid.NewGuid();
-            try
-            {
-                var first = await tokens.GetTokenAsync(resource, "123456", "pw");
-                var again = await tokens.GetTokenAsync(resource, "123456", "pw");
-                SystemTime.Now = () => DateTime.Now.AddHours(1);
-                var afterExpiry = await tokens.GetTokenAsync(resource, "123456", "pw");
 
-                Assert.Equal("token1", first.Token);
-                Assert.Equal("token1", again.Token);
-                Assert.Equal("token2", afterExpiry.Token);
-                Assert.Equal(2, server.Requests);
-                Assert.Contains("username=123456%40members.example", server.LastBody);
-            }
-            finally
-            {
-                SystemTime.Now = () => DateTime.Now;
-            }
+            var first = await tokens.GetTokenAsync(resource, "123456", "pw");
+            var again = await tokens.GetTokenAsync(resource, "123456", "pw");
+            SystemTime.Now = () => DateTime.Now.AddHours(1);
+            var afterExpiry = await tokens.GetTokenAsync(resource, "123456", "pw");
+
+            Assert.Equal("token1", first.Token);
+            Assert.Equal("token1", again.Token);
+            Assert.Equal("token2", afterExpiry.Token);
+            Assert.Equal(2, server.Requests);
+            Assert.Contains("username=123456%40members.example", server.LastBody);
         }
 
         [Fact]

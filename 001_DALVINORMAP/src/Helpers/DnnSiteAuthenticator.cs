@@ -36,7 +36,7 @@ namespace DALVINOR.MAP.Helpers
                     Timeout = (int)ConstantNetworkSettings.RequestTimeout.TotalMilliseconds
                 };
                 
-                var dnnSecureUrl = "https://www.members.example/MemberHome";
+                var dnnSecureUrl = Constants.SecureProtocol + Constants.DalvinorSiteUrl + "/MemberHome";
 
                 await ExecuteWithResilienceAsync(() =>
                 {

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using DALVINOR.MAP.Data.Models.ExpenseModels;
+using DALVINOR.MAP.Framework;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Interfaces.Repository_Interfaces;
@@ -45,6 +48,61 @@ namespace DALVINOR.MAP.Helpers
                 Crashes.TrackError(e);
                 return "An error occurred while attempting to update the " + typeof(T).Name + " data.";
             }
+        }
+
+        /// <summary>
+        /// The server's node list as cost centres, each of the class its group id names: 2
+        /// domiciles, 3 committees, 4 departments, any other (1 PAC, 1008 other) other cost centres.
+        /// </summary>
+        public static List<BaseClaimGroup> ToCostCenterList(List<BaseClaimGroupDto> claimGroupsDto)
+        {
+            var costCenters = new List<BaseClaimGroup>();
+            foreach (var dto in claimGroupsDto ?? new List<BaseClaimGroupDto>())
+            {
+                BaseClaimGroup costCenter;
+                switch (dto.GroupId)
+                {
+                    case 2:
+                        costCenter = new Domicile();
+                        break;
+                    case 3:
+                        costCenter = new Committee();
+                        break;
+                    case 4:
+                        costCenter = new Department();
+                        break;
+                    default:
+                        costCenter = new OtherCostCenter { GroupId = dto.GroupId };
+                        break;
+                }
+
+                costCenter.Id = dto.Node;
+                costCenter.Name = dto.HqDesg;
+                costCenter.Type = ClaimGroupSource.NodeId;
+                costCenters.Add(costCenter);
+            }
+
+            return costCenters;
+        }
+
+        public static List<Department> ToDepartmentList(List<BaseClaimGroup> claimGroups)
+        {
+            return claimGroups.Select(group => new Department { Id = group.Id, Name = group.Name, Type = group.Type }).ToList();
+        }
+
+        public static List<Domicile> ToDomicileList(List<BaseClaimGroup> claimGroups)
+        {
+            return claimGroups.Select(group => new Domicile { Id = group.Id, Name = group.Name, Type = group.Type }).ToList();
+        }
+
+        public static List<Committee> ToCommitteeList(List<BaseClaimGroup> claimGroups)
+        {
+            return claimGroups.Select(group => new Committee { Id = group.Id, Name = group.Name, Type = group.Type }).ToList();
+        }
+
+        public static List<OtherCostCenter> ToOtherCostCenterList(List<BaseClaimGroup> claimGroups)
+        {
+            return claimGroups.Select(group => new OtherCostCenter { Id = group.Id, Name = group.Name, GroupId = group.GroupId, Type = group.Type }).ToList();
         }
 
         /// <summary>

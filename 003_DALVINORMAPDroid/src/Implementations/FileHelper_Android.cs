@@ -282,9 +282,10 @@ namespace DALVINOR.MAP.Droid.Implementations
         /// Not implemented on Android; IFileHelper.OpenIn3RdPartyAppAsync() is used instead.
         /// </summary>
         /// <param name="filePath"></param>
-        public void OpenWith3RdPartyAppsAsync(string filePath)
+        public Task OpenWith3RdPartyAppsAsync(string filePath)
         {
             Console.WriteLine("\nIn FileHelper_Android.OpenWith3RdPartyAppsAsync() - Android does not implement this method, use IFileHelper.OpenIn3RdPartyAppAsync().\n");
+            return Task.CompletedTask;
         }
 
         /// <summary>

@@ -312,5 +312,10 @@ namespace DALVINOR.MAP.Droid.Implementations
             // Android does not support multiple simultaneous background tasks, so just run the task.
             return task;
         }
+
+        public Task<T> RunAsBackgroundTaskAsync<T>(Task<T> task)
+        {
+            return task;
+        }
     }
 }

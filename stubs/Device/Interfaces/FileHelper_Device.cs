@@ -115,9 +115,10 @@ namespace DALVINOR.MAP.StandInDevice
             return Task.FromResult<string>(null);
         }
 
-        public void OpenWith3RdPartyAppsAsync(string filePath)
+        public Task OpenWith3RdPartyAppsAsync(string filePath)
         {
             Console.Error.WriteLine("FileHelper_Device.OpenWith3RdPartyAppsAsync: not on Android, use OpenIn3RdPartyAppAsync.");
+            return Task.CompletedTask;
         }
 
         static string InFolder(string folder, string filename) => string.IsNullOrEmpty(filename) ? folder : Path.Combine(folder, filename);

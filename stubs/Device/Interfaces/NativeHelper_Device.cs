@@ -58,6 +58,8 @@ namespace DALVINOR.MAP.StandInDevice
 
         public Task RunAsBackgroundTaskAsync(Task task) => task;
 
+        public Task<T> RunAsBackgroundTaskAsync<T>(Task<T> task) => task;
+
         public bool AddPhotoGalleryImageAsync(string filePath)
         {
             try

@@ -16,7 +16,10 @@ namespace DALVINOR.MAP.Data.Models
 		/// Kept separate from Failure so a validation problem can be told apart from a general
 		/// failure.
 		/// </summary>
-		ValidationError = 3
+		ValidationError = 3,
+		Approved = 4,
+		Success = 5,
+		Warn = 6
 	}
 }
 

@@ -22,7 +22,13 @@ namespace DALVINOR.MAP.Data.Models
 			RejectedClaimsExpenses
 		}
 
+		public enum ExpenseEnum
+		{
+			ExpenseClaim = 1
+		}
+
 		public FileEnum FileType { get; set; }
+		public ExpenseEnum ExpenseType { get; set; }
 		/// <summary>
 		/// The property name is misspelled, and any code or payload keyed on it depends on the exact
 		/// spelling.

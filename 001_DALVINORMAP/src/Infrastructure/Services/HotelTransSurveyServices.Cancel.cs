@@ -35,7 +35,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 cancellationToken.ThrowIfCancellationRequested();
 
                 using HttpClient client = CreateHttpClient(App.CookieContainer);
-                using var request = new HttpRequestMessage(HttpMethod.Post, $"https://api.example/HotelMobileDebrief/CancelHotelMobileDebriefNotification/{notificationId}");
+                using var request = new HttpRequestMessage(HttpMethod.Post, $"{Constants.SecureProtocol}{Constants.DalvinorServicesUrl}/HotelMobileDebrief/CancelHotelMobileDebriefNotification/{notificationId}");
                 using HttpResponseMessage message = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead, cancellationToken).ConfigureAwait(false);
                 var reason = string.IsNullOrEmpty(message.ReasonPhrase) ? $"Status Code: {message.StatusCode}" : $"{message.ReasonPhrase}\n\nStatus Code: {message.StatusCode}";
                 if (message.StatusCode == HttpStatusCode.Unauthorized)

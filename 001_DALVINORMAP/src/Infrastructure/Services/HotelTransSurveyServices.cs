@@ -79,7 +79,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                     using HttpClient client = CreateHttpClient(App.CookieContainer);
-                    using var request = new HttpRequestMessage(HttpMethod.Post, $"https://api.example/HotelMobileDebrief/GetLatestHotelMobileDebrief")
+                    using var request = new HttpRequestMessage(HttpMethod.Post, Constants.SecureProtocol + Constants.DalvinorServicesUrl + Constants.DalvinorServicesGetHotelSurveyInfoPath)
                     {
                         Content = content,
                     };
@@ -239,7 +239,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                     using HttpClient client = CreateHttpClient(App.CookieContainer);
-                    using var request = new HttpRequestMessage(HttpMethod.Put, $"https://api.example/HotelMobileDebrief/SyncHotelMobileDebrief")
+                    using var request = new HttpRequestMessage(HttpMethod.Put, Constants.SecureProtocol + Constants.DalvinorServicesUrl + Constants.DalvinorServicesSubmitHotelSurveyInfoPath)
                     {
                         Content = content,
                     };

@@ -17,10 +17,7 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
 
         Task<string> OpenPdfIn3RdPartyAppAsync(string fileName);
 
-        /// <summary>
-        /// Returns void despite the Async suffix, so the caller cannot await completion.
-        /// </summary>
-        void OpenWith3RdPartyAppsAsync(string filePath);
+        Task OpenWith3RdPartyAppsAsync(string filePath);
 
         /// <summary>
         /// Results arrive through the completed callback rather than a return value.

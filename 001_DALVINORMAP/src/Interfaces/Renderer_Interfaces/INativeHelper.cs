@@ -70,6 +70,8 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         /// <param name="task">Task.</param>
         Task RunAsBackgroundTaskAsync(Task task);
 
+        Task<T> RunAsBackgroundTaskAsync<T>(Task<T> task);
+
         /// <summary>
         /// Adds the image file to the device's photo gallery; the result reports whether it was added.
         /// </summary>

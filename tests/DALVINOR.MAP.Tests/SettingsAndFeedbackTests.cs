@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DALVINOR.MAP.Pages;
+using DALVINOR.MAP.Server;
+using DALVINOR.MAP.StandInDevice;
+using Microsoft.AspNetCore.Builder;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace DALVINOR.MAP.Tests
+{
+    /// <summary>
+    /// The app started on the stand-in device against the stand-in server, signed in as member 123456,
+    /// on its dashboard.
+    /// </summary>
+    public sealed class SignedInDevice : IDisposable
+    {
+        private readonly BlockingCollection<(Action work, TaskCompletionSource<bool> done)> _steps = new();
+        private readonly WebApplication _server;
+
+        public Screen Screen { get; private set; }
+
+        public SignedInDevice()
+        {
+            _server = DALVINOR.MAP.Server.Program.Build("http://127.0.0.1:0");
+            _server.StartAsync().GetAwaiter().GetResult();
+            Environment.SetEnvironmentVariable("DALVINOR_SERVER_URL", _server.Urls.First());
+            Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Directory.CreateTempSubdirectory("settings-device").FullName);
+            // App's repositories live as long as the process: earlier tests may have stored an account there.
+            App.GenericAccountRepo.DeleteAllAsync().Wait();
+
+            new Thread(() =>
+            {
+                var mainThread = new MainThread();
+                Screen = new Screen();
+                mainThread.AfterEachWork = Screen.Follow;
+                foreach (var (work, done) in _steps.GetConsumingEnumerable())
+                {
+                    mainThread.Post(work);
+                    mainThread.RunUntilQuiet();
+                    done.SetResult(true);
+                }
+            }) { IsBackground = true }.Start();
+
+            Do(() =>
+            {
+                MainActivity.OnCreateApplication();
+                MainActivity.OnCreate(MainThread.Instance);
+            });
+            Do(() => Commands.Type("EmployeeNumber", "123456"));
+            Do(() => Commands.Type("DalvinorPassword", "Pilot#2026"));
+            Do(() => Commands.Tap("Save"));
+            Do(() => Commands.Type("PinCode", "1234"));
+            Do(() => Commands.Type("ConfirmPinCode", "1234"));
+            Do(() => Commands.Tap("Create"));
+            Do(() => Commands.Tap("Create"));
+            foreach (var digit in "1234")
+                Do(() => Commands.Tap(digit.ToString()));
+            OnDashboard();
+        }
+
+        /// <summary>Puts away what the dashboard shows when it appears (alerts, the inbox offer).</summary>
+        public void OnDashboard()
+        {
+            var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack;
+            for (var i = 0; i < 5 && !(Screen.Top is Dashboard && Screen.PageAlerts.Count == 0 && popups.Count == 0); i++)
+            {
+                Do(() =>
+                {
+                    if (Screen.PageAlerts.FirstOrDefault() is AlertArguments alert)
+                    {
+                        Screen.PageAlerts.Remove(alert);
+                        alert.SetResult(false);
+                    }
+                    else if (popups.Count > 0)
+                    {
+                        Commands.Tap("Not Now");
+                    }
+                });
+            }
+
+            Assert.IsType<Dashboard>(Screen.Top);
+        }
+
+        /// <summary>Runs the step on the device's main thread and waits until the device is quiet.</summary>
+        public void Do(Action work)
+        {
+            var done = new TaskCompletionSource<bool>();
+            _steps.Add((work, done));
+            done.Task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>The oldest alert the pages wait on (waiting up to 30 s for one), answered with its accept button.</summary>
+        public AlertArguments Answer()
+        {
+            AlertArguments alert = null;
+            for (var i = 0; i < 100 && alert == null; i++)
+            {
+                Do(() =>
+                {
+                    alert = Screen.PageAlerts.OfType<AlertArguments>().FirstOrDefault();
+                    if (alert == null)
+                        return;
+                    Screen.PageAlerts.Remove(alert);
+                    alert.SetResult(true);
+                });
+                if (alert == null)
+                    Thread.Sleep(300);
+            }
+
+            return alert;
+        }
+
+        public void Dispose()
+        {
+            _steps.CompleteAdding();
+            _server.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+
+    [CollectionDefinition("Device")]
+    public class DeviceCollection : ICollectionFixture<SignedInDevice>
+    {
+    }
+
+    [Collection("Device")]
+    public class SettingsAndFeedbackTests
+    {
+        private readonly SignedInDevice _device;
+
+        public SettingsAndFeedbackTests(SignedInDevice device)
+        {
+            _device = device;
+        }
+
+        [Fact]
+        public void Feedback_sent_from_the_feedback_page_reaches_the_server()
+        {
+            _device.OnDashboard();
+            _device.Do(() => App.AppNavPage.PushAsync(new FeedbackPage()));
+            _device.Do(() => Commands.Tap("Problem"));
+            _device.Do(() => Commands.Type("How can we help...", "The logbook does not open."));
+            _device.Do(() => Commands.Tap("Send Feedback"));
+
+            Assert.Equal("Thank you!", _device.Answer().Title);
+            var feedback = FeedbackRoutes.Received.Last();
+            Assert.Equal("The logbook does not open.", (string)feedback["FeedbackContent"]);
+            Assert.Equal(2, (int)feedback["FeedbackType"]);
+            Assert.Equal("123456", (string)feedback["EmployeeNumber"]);
+            Assert.IsType<Dashboard>(Screen.Top);
+        }
+
+        [Fact]
+        public async Task Account_settings_refuse_a_wrong_DALVINOR_password()
+        {
+            _device.OnDashboard();
+            _device.Do(() => App.AppNavPage.PushAsync(new ApplicationSettingsTabbedPage()));
+            _device.Do(() => Commands.Tap("Account"));
+            _device.Do(() => Commands.Type("DalvinorPassword", "Wrong#2026"));
+            _device.Do(() => Commands.Tap("Save"));
+
+            var alert = _device.Answer();
+            Assert.Equal("ERROR", alert.Title);
+            Assert.Contains("DALVINOR", alert.Message);
+            Assert.Equal("Pilot#2026", (await App.AccountRepo.GetAsync(App.AccountId)).DalvinorPassword);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+    }
+}
