@@ -704,6 +704,11 @@ namespace DALVINOR.MAP
                 await NavigationHelper.FlightProfileNavigateAsync(navMessage);
             });
 
+            MessagingCenter.Subscribe<NavMessage>(this, "Expense", async navMessage =>
+            {
+                await NavigationHelper.ExpenseNavigateAsync(navMessage);
+            });
+
             MessagingCenter.Subscribe<NavMessage>(this, "Dashboard", async navMessage =>
             {
                 // Without a login, a Dashboard request shows the PIN page instead.

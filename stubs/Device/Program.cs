@@ -6,6 +6,7 @@
 //   answer TEXT           the open alert's button with that text
 //   back | sleep | resume | online | offline
 //   wait SECONDS | screen | quit
+//   push KIND ...         a push message from the union (see Push.cs)
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -101,6 +102,9 @@ namespace DALVINOR.MAP.StandInDevice
                     break;
                 case "wait":
                     Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+                    break;
+                case "push":
+                    Push.Run(rest);
                     break;
                 case "screen":
                     break;

@@ -121,11 +121,12 @@ public static class Program
                 ? Results.Json(notes) : Results.NotFound());
         reg.MapPut("/Registration", (HttpContext ctx, List<JsonObject> registrations) =>
         {
-            if (state.Bearer(ctx) == null) return Denied();
+            if (state.Bearer(ctx) is not { } member) return Denied();
             foreach (var r in registrations)
             {
                 var id = (string?)r["RegistrationId"];
                 if (string.IsNullOrEmpty(id)) r["RegistrationId"] = id = NewId();
+                r["Tags"] = PushRoutes.Tags(member, r);
                 state.Registrations[id] = (JsonObject)r.DeepClone();
             }
             return Results.Json(registrations);
@@ -157,6 +158,8 @@ public static class Program
         SurveyRoutes.Map(app, state);
         TripRoutes.Map(app, state);
         InboxRoutes.Map(app, state);
+        ExpenseRoutes.Map(app, state);
+        PushRoutes.Map(app, state);
 
         return app;
     }

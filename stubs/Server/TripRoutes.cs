@@ -30,7 +30,7 @@ public static class TripRoutes
             var trip = $"{member.EmployeeNumber} {station} {(string?)p["Equipment"]} {(string?)p["Position"]}";
             var panels = new Dictionary<string, string>
             {
-                ["HI3"] = $"<pre>HI3 {DateTime.UtcNow:ddMMM}\nTRIP {trip}{(leg == null ? "" : "\nLEG " + leg)}</pre>",
+                ["HI3"] = $"<div class=\"hi3\">HI3 {DateTime.UtcNow:ddMMM} TRIP {trip}{(leg == null ? "" : " LEG " + leg)}</div>",
                 ["HI117"] = $"<pre>HI117 {trip}\nQUALIFIED {(string?)p["Equipment"]}</pre>",
                 ["FlightPlan"] = $"<pre>FLIGHT PLAN {station}-LAX FL350</pre>",
                 ["TPS"] = $"<pre>TPS {station}-LAX FUEL 24500</pre>",

@@ -69,7 +69,6 @@ namespace DALVINOR.MAP.Tests
         public async Task A_one_row_table_is_created_on_update_and_reset_to_defaults()
         {
             var settings = new SingletonRepository<GeneralSettings>();
-            await settings.ResetAsync();
 
             await settings.UpdateAsync(s => s.HotelSurveyRemindLaterMinutes = 10);
             Assert.Equal(10, settings.Get().HotelSurveyRemindLaterMinutes);

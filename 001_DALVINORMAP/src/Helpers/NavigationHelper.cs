@@ -46,6 +46,15 @@ namespace DALVINOR.MAP.Helpers
             await NavigateAsync(navMessage.ViewType);
         }
 
+        public static async Task ExpenseNavigateAsync(NavMessage navMessage)
+        {
+            if (navMessage.Page != "Signature")
+                return;
+
+            Page = new Pages.ExpensePages.ExpenseSignaturePage();
+            await NavigateAsync(navMessage.ViewType);
+        }
+
         public static async Task NavigateAsync(NavMessage.Type viewType)
         {
             switch (viewType)

@@ -48,22 +48,22 @@ namespace DALVINOR.MAP.Infrastructure.Services
             return RequestAsync(HttpMethod.Post, "/api/ExpenseClaims", fullClaim, readResponseContent, "Expense Claim submission", cancellationToken);
         }
 
-        public async Task<Data.Models.DynamicPropertyResponse> GetDynamicPropertiesAsync(CancellationToken cancellationToken)
+        public async Task<DALVINOR.MAP.Data.Models.DynamicPropertyResponse> GetDynamicPropertiesAsync(CancellationToken cancellationToken)
         {
             var result = await RequestAsync(HttpMethod.Get, "/api/DynamicProperty", null, true, "Dynamic Properties", cancellationToken).ConfigureAwait(false);
             if (!result.Result || string.IsNullOrEmpty(result.JsonResponse))
             {
-                return new Data.Models.DynamicPropertyResponse { StatusCode = 20, StatusMessage = result.ValidationErrors };
+                return new DALVINOR.MAP.Data.Models.DynamicPropertyResponse { StatusCode = 20, StatusMessage = result.ValidationErrors };
             }
 
             // The same answer carries the expense limits and rates, kept for GetEffectiveDynamicPropertySet.
-            var expenseProperties = JsonConvert.DeserializeObject<Data.Models.ExpenseModels.DynamicPropertyResponse>(result.JsonResponse);
+            var expenseProperties = JsonConvert.DeserializeAnonymousType(result.JsonResponse, new { StatusCode = 0, ObjectList = new List<DALVINOR.MAP.Framework.DynamicProperty>() });
             if (expenseProperties?.StatusCode == 10 && expenseProperties.ObjectList != null)
             {
                 App.ExpenseDynamicProperties = expenseProperties.ObjectList;
             }
 
-            return JsonConvert.DeserializeObject<Data.Models.DynamicPropertyResponse>(result.JsonResponse);
+            return JsonConvert.DeserializeObject<DALVINOR.MAP.Data.Models.DynamicPropertyResponse>(result.JsonResponse);
         }
 
         public async Task<RequiredAppUpdateVersionResponse> GetRequiredAppUpdateVersionAsync(CancellationToken cancellationToken)

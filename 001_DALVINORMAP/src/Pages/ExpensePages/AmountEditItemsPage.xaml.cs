@@ -4,7 +4,6 @@ using DALVINOR.MAP.Views;
 using DALVINOR.MAP.Views.ExpenseViews;
 using System;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Data.Models.ForeignExchangeModels;
 using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Pages.ExpensePages

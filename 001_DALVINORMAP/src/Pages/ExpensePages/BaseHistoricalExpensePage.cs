@@ -1,8 +1,6 @@
 using System;
-using DALVINOR.MAP.Data.Models.ExpenseModels.ExpensePageModels;
 using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Models.ExpenseModels;
 using DALVINOR.MAP.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;

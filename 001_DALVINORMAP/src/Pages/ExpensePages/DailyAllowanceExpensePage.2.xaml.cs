@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
-using DALVINOR.MAP.Data.Models.Lookups;
 using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
-using DALVINOR.MAP.Extensions;
 using DALVINOR.MAP.Framework;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Views;
@@ -359,6 +357,34 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
             //Close the modal...
             VisibleModalViewType = ModalViewType.None;
+        }
+
+        /// <summary>
+        /// The cost center list replaced the date modal, so cancelling it brings the date modal
+        /// back with the earlier choice unchanged.
+        /// </summary>
+        private Task OnCancelSelectedCostCenterAsync()
+        {
+            if (_viewModel.IsMultiDateModalSaveComplete)
+            {
+                _multiDateSelectedModal = false;
+            }
+
+            if (_multiDateSelectedModal)
+            {
+                CreateDeaMultiDateSelectedModalAction?.Invoke();
+            }
+            else
+            {
+                CreateDeaDateSelectedModalAction?.Invoke();
+            }
+
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                ActivityPopup.ShowCustomPopup(CurrentCustomModalContentView, Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(Width), Constraint.Constant(Height));
+            });
+
+            return Task.CompletedTask;
         }
 
         #endregion

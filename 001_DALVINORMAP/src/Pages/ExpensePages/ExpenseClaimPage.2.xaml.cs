@@ -6,20 +6,16 @@ namespace DALVINOR.MAP.Pages.ExpensePages
     using System.Linq;
     using System.Threading.Tasks;
     using Acr.UserDialogs;
-    using ContextActions;
     using Data.Models;
     using Data.Models.ExpenseModels;
     using Data.ViewModels.ExpenseViewModels;
     using Xamarin.Essentials;
-    using Events;
     using Helpers;
     using Infrastructure.Data.Dashboard;
     using Interfaces.Model_Interfaces;
     using Microsoft.AppCenter.Crashes;
-    using Models;
     using Newtonsoft.Json;
     using Plugin.Media;
-    using Resources;
     using Services;
     using Views;
     using Xamarin.Forms;
@@ -40,7 +36,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                 // Modal views take 80% of the page size on phones and 50% otherwise; for example a
                 // 400-wide phone page gives a 320-wide modal.
                 CurrentCustomModalContentView = new ExpenseListModalView(App.IsPhone ? Width * 0.8 : Width * 0.5,
-                    App.IsPhone ? Height * 0.8 : Height * 0.5, null, dashboardItemList)
+                    App.IsPhone ? Height * 0.8 : Height * 0.5, null, dashboardItemList, null, ExpenseListTypes.ExpenseTypes)
                 {
                     ShowSearch = false
                 };
@@ -247,17 +243,17 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         /// </summary>
         private async Task HandleNavigationAsync(IExpenseType item)
         {
-            switch ((ExpenseType) item.ExpenseType)
+            switch ((Data.Enumerations.ExpenseType) item.ExpenseType)
             {
-                case ExpenseType.BusinessMeal:
+                case Data.Enumerations.ExpenseType.BusinessMeal:
                     if (item is not BusinessMealExpenseDto businessMealItem) return;
                     await NavigateToBusinessMealExpenseDetailAsync(businessMealItem);
                     break;
-                case ExpenseType.Other:
+                case Data.Enumerations.ExpenseType.Other:
                     if (item is not OtherExpenseDto otherExpenseItem) return;
                     await NavigateToOtherExpenseDetailAsync(otherExpenseItem);
                     break;
-                case ExpenseType.DailyAllowance:
+                case Data.Enumerations.ExpenseType.DailyAllowance:
                     if (item is not DailyAllowanceExpenseDto dailyAllowanceExpenseItem) return;
                     await NavigateToDailyAllowanceExpenseDetailAsync(dailyAllowanceExpenseItem);
                     break;
@@ -310,7 +306,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         private async Task NavigateToDailyAllowanceExpenseDetailAsync(DailyAllowanceExpenseDto allowanceExpense)
         {
             await Navigation.PushAsync(new DailyAllowanceExpensePage(_viewModel.ExpenseClaimId,
-                allowanceExpense.ExpenseMonthYear, allowanceExpense));
+                allowanceExpense.ExpenseMonthYear, allowanceExpense, false));
         }
     }
 }

@@ -1,4 +1,3 @@
-using DALVINOR.MAP.Common.CustomAttributes;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
 using DALVINOR.MAP.Data.ViewModels;
@@ -6,7 +5,6 @@ using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
 using DALVINOR.MAP.Infrastructure.Data.Dashboard;
-using DALVINOR.MAP.Services.Client.Common.Helpers;
 using DALVINOR.MAP.Views;
 using DALVINOR.MAP.Views.ExpenseViews;
 using System;
@@ -37,33 +35,33 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             // Each subscription is removed before it is added again so repeated appearances never
             // register duplicate handlers for the same message.
             MessagingCenter.Unsubscribe<ExpenseGeneralModalView>(this, "ExpenseGeneralModalCancel");
-            MessagingCenter.Subscribe<ExpenseGeneralModalView>(this, "ExpenseGeneralModalCancel", (sender) => { ExpenseGeneralModalCancelled(sender); });
+            MessagingCenter.Subscribe<ExpenseGeneralModalView>(this, "ExpenseGeneralModalCancel", (sender) => { HandleOnExpenseGeneralModalViewDismissed(sender); });
 
             MessagingCenter.Unsubscribe<ExpenseListModalView>(this, "ExpenseModalCancel");
-            MessagingCenter.Subscribe<ExpenseListModalView>(this, "ExpenseModalCancel", (sender) => { ExpenseListModalCancelled(sender); });
+            MessagingCenter.Subscribe<ExpenseListModalView>(this, "ExpenseModalCancel", (sender) => { HandleOnExpenseListModalViewDismissed(sender); });
 
             // Shares the "ExpenseModalCancel" name with the list modal, but MessagingCenter keys
             // subscriptions by sender type, so both handlers coexist.
             MessagingCenter.Unsubscribe<ExpenseGeneralGroupModalView>(this, "ExpenseModalCancel");
-            MessagingCenter.Subscribe<ExpenseGeneralGroupModalView>(this, "ExpenseModalCancel", (sender) => { ExpenseGeneralGroupModalCancelled(sender); });
+            MessagingCenter.Subscribe<ExpenseGeneralGroupModalView>(this, "ExpenseModalCancel", (sender) => { HandleOnExpenseGeneralGroupModalViewDismissed(sender); });
 
             MessagingCenter.Unsubscribe<ExpenseGeneralGroupModalView>(this, "ExpenseGroupModalItemSelected");
-            MessagingCenter.Subscribe<ExpenseGeneralGroupModalView>(this, "ExpenseGroupModalItemSelected", (sender) => { ExpenseGeneralGroupModalItemSelected(sender); });
+            MessagingCenter.Subscribe<ExpenseGeneralGroupModalView>(this, "ExpenseGroupModalItemSelected", (sender) => { HandleExpenseGroupModalViewDismissed(sender); });
 
             MessagingCenter.Unsubscribe<ExpenseListModalView>(this, "ExpenseModalItemSelected");
-            MessagingCenter.Subscribe<ExpenseListModalView>(this, "ExpenseModalItemSelected", (sender) => { ExpenseListModalItemSelected(sender); });
+            MessagingCenter.Subscribe<ExpenseListModalView>(this, "ExpenseModalItemSelected", (sender) => { HandleExpenseListModalViewDismissed(sender); });
 
             MessagingCenter.Unsubscribe<CalendarModalView>(this, "ExpenseCalendarModalCancel");
-            MessagingCenter.Subscribe<CalendarModalView>(this, "ExpenseCalendarModalCancel", (sender) => { ExpenseCalendarModalCancel(sender); });
+            MessagingCenter.Subscribe<CalendarModalView>(this, "ExpenseCalendarModalCancel", (sender) => { HandleOnCalendarModalViewDismissed(sender); });
 
             MessagingCenter.Unsubscribe<CalendarModalView>(this, "ExpenseCalendarModalDateSelected");
-            MessagingCenter.Subscribe<CalendarModalView>(this, "ExpenseCalendarModalDateSelected", (sender) => { ExpenseCalendarModalDateSelected(sender); });
+            MessagingCenter.Subscribe<CalendarModalView>(this, "ExpenseCalendarModalDateSelected", (sender) => { HandleCalendarModalViewDismissed(sender); });
 
             MessagingCenter.Unsubscribe<SubmitterInfoModalView, SubmitterProfile>(this, "ExpenseSubmitterInfoModalFilled");
-            MessagingCenter.Subscribe<SubmitterInfoModalView, SubmitterProfile>(this, "ExpenseSubmitterInfoModalFilled", (sender, input) => { ExpenseSubmitterInfoModalFilled(sender, input); });
+            MessagingCenter.Subscribe<SubmitterInfoModalView, SubmitterProfile>(this, "ExpenseSubmitterInfoModalFilled", (sender, input) => { HandleOnSubmitterInfoModalViewDismissStarted(sender, input); });
 
             MessagingCenter.Unsubscribe<SubmitterInfoModalView>(this, "ExpenseSubmitterInfoModalCancel");
-            MessagingCenter.Subscribe<SubmitterInfoModalView>(this, "ExpenseSubmitterInfoModalCancel", (sender) => { ExpenseSubmitterInfoModalCancel(sender); });
+            MessagingCenter.Subscribe<SubmitterInfoModalView>(this, "ExpenseSubmitterInfoModalCancel", (sender) => { HandleOnSubmitterViewModalViewDismissed(sender); });
 
             // Clears the edit flag and re-enables auto-save on each appearance. Submission sets
             // _skipAutoSave before leaving the page.

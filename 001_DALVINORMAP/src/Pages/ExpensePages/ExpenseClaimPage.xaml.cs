@@ -3,7 +3,6 @@ using DALVINOR.MAP.Data.Models.ExpenseModels;
 using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Helpers.Converters;
 using DALVINOR.MAP.Interfaces.Model_Interfaces;
 using DALVINOR.MAP.Views;
 using System;
@@ -13,7 +12,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static DALVINOR.MAP.AppSettings.ApplicationConstants;
 
 namespace DALVINOR.MAP.Pages.ExpensePages
 {
@@ -75,28 +73,15 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 			});
 		}
 
-		protected override async void OnAppearing()
-		{
-			if (_viewModel.ExpenseIsEdited)
-			{
-				await _viewModel.RefreshObjectCollectionsAsync(true);
-				
-				// Priority order: a claim number means approved; otherwise the expense types check
-				// gives a warning; otherwise a pending submission (Cancel text) counts as success;
-				// anything else is failure.
-				_viewModel.OnClaimSubmissionProgressed(_viewModel.HasExpenseClaimNumber()
-					? Outcomes.Approved
-					: _viewModel.HasExpenseTypes()
-						? Outcomes.Warn
-						: _viewModel.SubmitClaimButtonText == "Cancel Expense Claim Submission"
-							? Outcomes.Success
-							: Outcomes.Failure);
-			}
-		}
-
 		protected override async void OnDisappearing()
 		{
-			await HandleNavigationAsync(null, true);
+			base.OnDisappearing();
+
+			// Pending edits are kept when the page is left, unless the page itself navigated away.
+			if (!_skipAutoSave && _viewModel.ExpenseIsEdited)
+			{
+				await SaveClaimErrorsOrNotAsync(false);
+			}
 		}
 
 
@@ -608,43 +593,19 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 				ActivityPopup.ShowIndicatorPopup();
 			});
 
-			// Both local and API validation collect messages into validationErrors. A non-empty
-			// message string counts as a failure even when IsValid passes.
-			var isValid = ExpenseClaimValidator.IsValid(_viewModel.ExpenseClaim,
-				out var validationErrors,
-				Profile);
+			// The claim is saved whether or not it is valid, so its expenses can be attached; the
+			// check only marks it and reports the errors.
+			var isValid = _viewModel.CanSaveExpenseClaim();
+			_viewModel.HasValidationErrors = !isValid;
+			await _viewModel.SaveExpenseClaimAsync();
 
-			if (isValid)
+			if (!isValid)
 			{
-				var success = await ExpenseClaimValidator.IsValidAgainstApiAsync(_viewModel.ExpenseClaim,
-					showAlerts ? DisplayAlert : (Func<string, string, string, Task<bool>>) null,
-					validationErrors,
-					false,
-					DateValidationHelper,
-					Profile);
-
-				// A missing account owner (empty Guid) is filled with the claimant's user id
-				// before saving.
-				if (success && _viewModel.ExpenseClaim.AccountOwner.Id == default(Guid))
-				{
-					var user = await App.UserSettingsRepo.GetAsync(_viewModel.ClaimantId);
-					_viewModel.ExpenseClaim.AccountOwner = new IdentifierDto(user.UserId);
-				}
-			}
-
-			if (!isValid || !validationErrors.Equals(string.Empty))
-			{
-				_viewModel.HasValidationErrors = true;
-				_viewModel.ValidationErrors = validationErrors;
 				_viewModel.OnClaimSubmissionProgressed(Outcomes.Failure);
 				if (showAlerts)
 				{
-					await DisplayAlert("ERROR", validationErrors, "OK");
+					await DisplayAlert("ERROR", _viewModel.ValidationErrors, "OK");
 				}
-			}
-			else
-			{
-				await _viewModel.SaveExpenseClaimAsync();
 			}
 
 			Device.BeginInvokeOnMainThread(() =>

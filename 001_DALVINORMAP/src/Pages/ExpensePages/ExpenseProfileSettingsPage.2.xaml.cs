@@ -1,6 +1,5 @@
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Services.Client.Common.Models;
 using DALVINOR.MAP.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -10,6 +9,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExpenseProfileSettingsPage : BaseContentPage
     {
+        private ExtendedEntry FirstName, MiddleInitial, LastName, Address, City, State, ZipCode, Email;
+        private Button CancelButton, ClearButton;
+        private ActivityIndicatorPopup ActivityPopup;
+
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary();
@@ -18,7 +21,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             Resources.Add(entryStyle);
 
             var gridStyle = new Style(typeof(Grid));
-            gridStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(10, 0) });
+            gridStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(10, 0) });
             Resources.Add(gridStyle);
 
             var labelStyle = new Style(typeof(Label)) { BasedOn = FindStyle("ExpenseHorizontalStartLabelStyle") };

@@ -11,7 +11,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         /// Validate the expense profile settings, then save them.
         /// </summary>
         /// <param name="sender">Save Button click</param>
-        private async void SaveButton_OnClicked(object sender, EventArgs e)
+        private async void OnSaveClicked(object sender, EventArgs e)
         {
             // Queued on the main thread, so the indicator may appear only after the buttons below
             // are already disabled.

@@ -1,7 +1,6 @@
 using DALVINOR.MAP.Data.Models.ExpenseModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.ViewModels.ExpenseViewModels;
 using System;
 using System.Linq;
 using Xamarin.Essentials;

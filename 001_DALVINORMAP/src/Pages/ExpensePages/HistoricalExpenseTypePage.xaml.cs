@@ -3,7 +3,6 @@ using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
 using DALVINOR.MAP.Framework;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Helpers.DependencyInterfaces;
 using DALVINOR.MAP.Views;
 using DALVINOR.MAP.Views.ExpenseViews;
 using Newtonsoft.Json;

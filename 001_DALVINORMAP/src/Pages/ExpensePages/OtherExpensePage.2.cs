@@ -1,6 +1,5 @@
 using DALVINOR.MAP.Data.Models.ExpenseModels;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Helpers.ToastNotifications;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -9,11 +8,9 @@ using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Pages.ExpensePages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/ExpensePages/OtherExpensePage.xaml")]
     public partial class OtherExpensePage : BaseCreateEditExpensePage
     {
-        private async Task ShowReceiptActionSheetAsync(ListViewDocument image)
+        private async Task PhotoButtonOptionAsync(ListViewDocument image)
         {
             _uploadingDocIsInProgress = true;
 

@@ -1,13 +1,7 @@
-using DALVINOR.MAP.Analytics;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
-using DALVINOR.MAP.Data.Service;
 using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
-using DALVINOR.MAP.DependecyServices;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Resx;
 using DALVINOR.MAP.Views.ExpenseViews;
-using DALVINOR.MAP.Views.FormControlViews;
-using DALVINOR.MAP.Views.Listviews;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
 using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
-using DALVINOR.MAP.Models.ExpenseModels;
 using DALVINOR.MAP.Views.ExpenseViews;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;
@@ -17,6 +16,8 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
     // Used to identify what type of Expense we are showing in the View
     private readonly string _expenseTypeText;
+
+    private enum ExpenseType { Claim, Event }
 
     #endregion
 

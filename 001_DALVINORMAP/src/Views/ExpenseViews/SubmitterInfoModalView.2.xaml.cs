@@ -5,9 +5,12 @@ using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Views.ExpenseViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SubmitterInfoModalView : ContentView
     {
+        private ExtendedEntry EmployeeNumber, FirstName, MiddleInitial, LastName, Address, City, State, ZipCode, BidStatus, Email;
+        private Button ClearButton;
+        private Frame RootFrame;
+
         private void InitializeComponent()
         {
             BackgroundColor = ConstantColors.DarkTransparentColor;
@@ -100,7 +103,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 TextColor = ConstantColors.SecondaryColor,
                 IsEnabled = false
             };
-            saveButton.Clicked += OnSaveClicked;
+            saveButton.Clicked += Clear;
             Grid.SetRow(saveButton, 10);
             Grid.SetColumn(saveButton, 1);
 
@@ -167,7 +170,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
             // Implicit style, so every Grid in this view, including the root grid, gets this
             // padding.
             var gridStyle = new Style(typeof(Grid));
-            gridStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(5, 2) });
+            gridStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(5, 2) });
             resources.Add(gridStyle);
 
             var labelStyle = new Style(typeof(Label)) { BasedOn = GetStaticStyle("ExpenseHorizontalStartLabelStyle") };

@@ -1,7 +1,6 @@
 namespace DALVINOR.MAP.Views.ExpenseViews	
 {	
 	using System;	
-	using DALVINOR.MAP.ViewModels;	
 	using Xamarin.Forms;	
 	using Xamarin.Forms.Xaml;	
 	using DALVINOR.MAP.Data.Models.ExpenseModels;	
@@ -10,7 +9,6 @@ namespace DALVINOR.MAP.Views.ExpenseViews
 	/// <summary> 	
 	/// The submitter info modal view.	
 	/// </summary>	
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SubmitterInfoModalView : ContentView
 	{
 		/// <summary>

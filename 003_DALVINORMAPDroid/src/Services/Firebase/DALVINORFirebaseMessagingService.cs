@@ -73,9 +73,9 @@ namespace DALVINOR.MAP.Droid.Services.Firebase
                     Log.Info(TAG, "Notification message not recognized. Skipping.");
                     return;
                 }
-                // Inbox campaign messages are handled here and return early; other types go on to
-                // the branches below.
-                if ((notification?.NotificationType ?? string.Empty) == NotificationKind.inboxCampaign.ToString())
+                // Inbox messages (NotificationFactory_Android names them InboxNotification) are
+                // handled here and return early; other types go on to the branches below.
+                if ((notification?.NotificationType ?? string.Empty) == NotificationKind.InboxNotification.ToString())
                 {
                     if ((notification as RemoteNotification) is RemoteNotification inboxNotification)
                     {

@@ -1083,6 +1083,11 @@ namespace DALVINOR.MAP.Data.Models.ExpenseModels
 		public override int Id { get; set; }
 
 		/// <summary>
+		/// The cash advance event a rejected header without a claim number belongs to.
+		/// </summary>
+		public int EventId { get; set; }
+
+		/// <summary>
 		/// Gets the claim number formatetd with expense type.
 		/// </summary>
 		/// <value>

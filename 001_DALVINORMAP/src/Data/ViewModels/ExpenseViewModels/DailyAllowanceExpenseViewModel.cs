@@ -1036,6 +1036,22 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
         /// dates, and the date must fall in the displayed month. Only dates not already processed
         /// reach this check, so editing an existing date is never blocked by the cap.
         /// </summary>
+        /// <summary>
+        /// A month whose last day is more than MaxDaysPastAllowed days ago (from the set effective
+        /// for that month) is outside the window in which its dates may still be claimed.
+        /// </summary>
+        public Task<(bool ShowAlert, string AlertMessage)> DailyAllowanceEditWindowCheckAsync()
+        {
+            var rateSet = App.GetEffectiveDynamicPropertySet(DisplayedMonthYear.FirstDayOfMonth());
+
+            if (DisplayedMonthYear.LastDayOfMonth().Date < DateTime.Today.AddDays(-rateSet.MaxDaysPastAllowed))
+            {
+                return Task.FromResult((true, $"Dates in {DisplayedMonthYear:MMMM yyyy} are more than {rateSet.MaxDaysPastAllowed} days in the past and can no longer be claimed."));
+            }
+
+            return Task.FromResult((false, (string)null));
+        }
+
         public async Task<bool> ValidateDateSelectionAsync(DateTime date)
         {
             // Selected Month's RateSet, used for subsequent checks

@@ -54,5 +54,20 @@ namespace DALVINOR.MAP.Infrastructure.Data.Dashboard
                 .ToList();
             return squares;
         }
+
+        /// <summary>
+        /// The kinds of expense a claim can take; a PBS Instructors claim takes daily expense
+        /// allowances only.
+        /// </summary>
+        public static List<DashBoardSquare> GetExpenseItemDashBoardData(bool isPbsCostCenter)
+        {
+            var squares = new List<DashBoardSquare>
+            {
+                new DashBoardSquare { Name = "Business Meal", Text = "Business Meal", IconImage = "businessmeal.png", Priority = 1, NavigateType = DashBoardSquare.PageType("BusinessMealExpensePage") },
+                new DashBoardSquare { Name = "Other Expense", Text = "Other Expense", IconImage = "otherexpense.png", Priority = 2, NavigateType = DashBoardSquare.PageType("OtherExpensePage") },
+                new DashBoardSquare { Name = "Daily Expense Allowance", Text = "Daily Expense Allowance", IconImage = "dailyallowance.png", Priority = 3, NavigateType = DashBoardSquare.PageType("DailyAllowanceExpensePage") }
+            };
+            return squares.Where(square => !isPbsCostCenter || square.Name == "Daily Expense Allowance").ToList();
+        }
     }
 }

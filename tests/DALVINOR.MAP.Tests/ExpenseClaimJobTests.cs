@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using DALVINOR.MAP.Data.Models.ExpenseModels;
+using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
+using DALVINOR.MAP.Pages.ExpensePages;
+using DALVINOR.MAP.Server;
+using DALVINOR.MAP.StandInDevice;
+using Xunit;
+
+namespace DALVINOR.MAP.Tests
+{
+    /// <summary>
+    /// Expense claims on the signed-in device: the expense profile from the member's user info, and a
+    /// claim with one expense submitted to the stand-in expense services.
+    /// </summary>
+    [Collection("Device")]
+    public class ExpenseClaimJobTests
+    {
+        private readonly SignedInDevice _device;
+
+        public ExpenseClaimJobTests(SignedInDevice device)
+        {
+            _device = device;
+        }
+
+        /// <summary>Runs the work on the device's main thread and waits for its result.</summary>
+        private T OnDevice<T>(Func<Task<T>> work)
+        {
+            var result = new TaskCompletionSource<T>();
+            _device.Do(async () =>
+            {
+                try { result.SetResult(await work()); }
+                catch (Exception e) { result.SetException(e); }
+            });
+            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(60)), "the work did not finish");
+            return result.Task.Result;
+        }
+
+        [Fact]
+        public void A_claim_with_one_expense_is_submitted_to_the_expense_services()
+        {
+            _device.OnDashboard();
+            // The expense profile page offers the member's user info, saved, then goes on to the signature.
+            _device.Do(() => App.AppNavPage.PushAsync(new ExpenseProfileSettingsPage()));
+            Assert.Equal("ALERT", _device.Answer().Title);
+            _device.Do(() => Commands.Tap("Save"));
+            Assert.IsType<ExpenseSignaturePage>(Screen.Top);
+            var profile = OnDevice(async () => (await App.ExpenseProfileRepo.AllAsync()).Single());
+            Assert.Equal(("Carter", "12 Main St Apt 4", "75201"), (profile.LastName, profile.Address, profile.ZipCode));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+
+            var submitted = OnDevice(async () =>
+            {
+                new ExpenseSignatureViewModel { SignatureBytes = new byte[] { 0x89, 0x50, 0x4E, 0x47 } }.SaveSignatureImageAsync();
+                var claim = new ExpenseClaimViewModel
+                {
+                    Purpose = "Hotel committee meeting",
+                    PeriodOfExpenseStartDate = DateTime.Today.AddDays(-3),
+                    PeriodOfExpenseEndDate = DateTime.Today.AddDays(-2),
+                    SelectedCostCenterNodeId = "135",
+                    SelectedCommitteeName = "Hotel Committee",
+                    Profile = profile
+                };
+                await claim.SaveExpenseClaimAsync();
+                await App.OtherExpenseRepo.InsertAsync(new OtherExpenseDto
+                {
+                    ExpenseClaimId = claim.ExpenseClaimId, OtherExpenseTypeCode = "62020", Type = "Hotel",
+                    StartDate = DateTime.Today.AddDays(-3), EndDate = DateTime.Today.AddDays(-3), OtherExpenseAmount = 120.50m
+                });
+                await claim.RefreshObjectCollectionsAsync(true);
+                await claim.SaveExpenseClaimAsync();
+                return await claim.SubmitExpenseClaimAsync() ? claim : null;
+            });
+
+            Assert.NotNull(submitted);
+            var stored = ExpenseRoutes.Ledgers["123456"].Claims.Single(c => (string)c["Guid"] == submitted.Guid.ToString());
+            Assert.Equal(("Hotel committee meeting", "Carter", "Submitted"), ((string)stored["PurposeOfExpense"], (string)stored["LastName"], (string)stored["Status"]));
+            var expense = Assert.Single(stored["OtherExpenseDtos"].AsArray());
+            Assert.Equal(120.50m, (decimal)expense["OtherExpenseAmount"]);
+            Assert.Equal(120.50m, (decimal)stored["TotalExpenseClaimAmount"]);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Threading.Tasks;
+using DALVINOR.MAP.Helpers;
+using DALVINOR.MAP.Infrastructure.Repositories;
+using DALVINOR.MAP.Pages;
+using DALVINOR.MAP.StandInDevice;
+using Xunit;
+
+namespace DALVINOR.MAP.Tests
+{
+    /// <summary>
+    /// Push registration and incoming push messages on the signed-in device (its dashboard
+    /// registered it when it first appeared).
+    /// </summary>
+    [Collection("Device")]
+    public class PushJobTests
+    {
+        private readonly SignedInDevice _device;
+        private readonly HttpClient _hub = new HttpClient { BaseAddress = NativeHttpMessageHandlerFactory_Device.ServerUrl };
+
+        public PushJobTests(SignedInDevice device)
+        {
+            _device = device;
+        }
+
+        async Task<string[]> TagsOnServerAsync(string type)
+        {
+            var stored = await App.AzureNotificationRegistrationRepo.GetAsync(r => r.RegistrationType == type);
+            var registration = await _hub.GetFromJsonAsync<JsonElement>("/registrations/" + stored.RegistrationId);
+            return registration.GetProperty("Tags").EnumerateArray().Select(t => t.GetString()).ToArray();
+        }
+
+        [Fact]
+        public async Task Saving_general_settings_registers_the_device_with_the_tags_they_imply()
+        {
+            _device.OnDashboard();
+            var hotelSurveys = (await App.GeneralSettingsRepo.GetAsync()).EnableHotelTransportSurveys;
+            _device.Do(() => App.AppNavPage.PushAsync(new ApplicationSettingsTabbedPage()));
+            _device.Do(() => Commands.Tap("Switch_5"));
+            _device.Do(() => Commands.Tap("Save"));
+            _device.Answer();
+
+            var remoteTags = await TagsOnServerAsync("Remote");
+            Assert.Equal(!hotelSurveys, remoteTags.Contains("hotelsurvey:hotelsurveyon"));
+            Assert.Contains("employeeid:123456", remoteTags);
+            Assert.Contains("template:emergency", await TagsOnServerAsync("Emergency"));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task An_inbox_push_lands_in_the_inbox_cache_the_tray_and_the_bell()
+        {
+            _device.OnDashboard();
+            _device.Do(() => Push.Run("inbox Union News | Gate change | Gate B12"));
+
+            var cached = (await InboxNotificationRepository.Instance.AllAsync()).Single(m => m.Subject == "Gate change");
+            var counts = await new NotificationAPIHelper().GetNotificationCounts("123456");
+            Assert.Equal(counts.unseenMsgCount, App.NotificationBadgeCount);
+            Assert.Contains(NotificationManager_Device.Tray.Values, t => t.StartsWith("Gate change"));
+            Assert.Equal("Gate B12", cached.MsgBody);
+        }
+
+        [Fact]
+        public async Task An_emergency_push_is_kept_in_the_push_list_shown_and_counted_on_the_launcher()
+        {
+            _device.OnDashboard();
+            _device.Do(() => Push.Run("emergency Ramp closed | Lightning <a href=\"https://x.example\">nearby</a>"));
+
+            var kept = (await App.RemoteNotificationRepo.AllAsync()).Single(n => n.Title == "Ramp closed");
+            Assert.Equal("Emergency", kept.NotificationType);
+            Assert.IsType<NotificationDetailsPage>(Screen.Top);
+            Assert.Contains("Ramp closed: Lightning nearby", NotificationManager_Device.Tray.Values);
+            Assert.Equal(App.NotificationBadgeCount + App.HotelBadgeCount, NativeHelper_Device.LauncherBadge);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+    }
+}
