@@ -129,6 +129,10 @@ namespace DALVINOR.MAP
         private static int _hotelBadgeCount = 0;
         public static BadgeCountOption BadgeCountOptionSelected { get; set; }
         public static double NotificationFontSize { get; set; }
+        /// <summary>
+        /// A label size between the platform's micro and small sizes.
+        /// </summary>
+        public static double MicroToSmallLabelFontSize => (Device.GetNamedSize(NamedSize.Micro, typeof(Label)) + Device.GetNamedSize(NamedSize.Small, typeof(Label))) / 2;
         public static List<HotelTransportAnsweredSurvey> CurrentlyDisplayedSurveys => _CurrentlyDisplayedSurveys ?? (_CurrentlyDisplayedSurveys = new List<HotelTransportAnsweredSurvey>());
         public static TokenInfo NotificationRegistrationToken { get; set; }
         public static TokenInfo TascToken { get; set; }

@@ -68,6 +68,10 @@ public static class ExpenseRoutes
                 claim["Status"] = "Submitted";
                 claim["DateSubmitted"] = DateTime.UtcNow.ToString("o");
                 claim["RowVersion"] = Convert.ToBase64String(RandomNumberGenerator.GetBytes(8));
+                // Each expense gets the services' own id, the one file requests name.
+                foreach (var list in new[] { "BusinessMealExpenses", "OtherExpenses", "DailyAllowanceExpenses" })
+                    foreach (var expense in (claim[list] as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+                        expense["ServiceId"] = Interlocked.Increment(ref _serviceId);
                 ledger.Claims.Add(claim);
             }
             return Results.Json(claim);
@@ -104,10 +108,10 @@ public static class ExpenseRoutes
         api.MapPost("/DailyAllowance/Prevalidate", (HttpContext ctx, JsonObject dea) => Member(ctx, state, ledger =>
         {
             var month = ((DateTime?)dea["ExpenseMonthYear"])?.ToString("yyyy-MM");
-            int Days(JsonObject d) => (d["SelectedDateDtos"] as JsonArray)?.Count ?? 0;
+            int Days(JsonObject d) => (d["SelectedDates"] as JsonArray)?.Count ?? 0;
             int earlier;
             lock (ledger)
-                earlier = ledger.Claims.SelectMany(c => (c["DailyAllowanceExpenseDtos"] as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+                earlier = ledger.Claims.SelectMany(c => (c["DailyAllowanceExpenses"] as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
                     .Where(d => ((DateTime?)d["ExpenseMonthYear"])?.ToString("yyyy-MM") == month && (string?)d["Guid"] != (string?)dea["Guid"]).Sum(Days);
             var limit = (int)Rates["DeaNormalMonthlyLimit"]!;
             var days = earlier + Days(dea);
@@ -154,17 +158,17 @@ public static class ExpenseRoutes
             {
                 var ids = (request[idsName] as JsonArray)?.Select(i => (int?)i).ToList() ?? new();
                 return ((claim[list] as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
-                    .Where(e => ids.Contains((int?)e["Id"]))
+                    .Where(e => ids.Contains((int?)e["ServiceId"]))
                     .SelectMany(e => ((string?)e[field] ?? "").Split(", ", StringSplitOptions.RemoveEmptyEntries)).ToList();
             }
             var answer = (JsonObject)request.DeepClone();
             foreach (var (name, list, ids, field) in new[]
             {
-                ("BusinessMealExpenseImages", "BusinessMealExpenseDtos", "BusinessMealExpenseIds", "ReceiptUris"),
-                ("BusinessMealExpensePreapprovalImages", "BusinessMealExpenseDtos", "BusinessMealExpenseIds", "PreApproval"),
-                ("BusinessMealExpenseAttachedDocs", "BusinessMealExpenseDtos", "BusinessMealExpenseIds", "AttachedDocUris"),
-                ("OtherExpenseImages", "OtherExpenseDtos", "OtherExpenseIds", "ReceiptUris"),
-                ("OtherExpenseAttachedDocs", "OtherExpenseDtos", "OtherExpenseIds", "AttachedDocUris"),
+                ("BusinessMealExpenseImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "ReceiptUris"),
+                ("BusinessMealExpensePreapprovalImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "PreApproval"),
+                ("BusinessMealExpenseAttachedDocs", "BusinessMealExpenses", "BusinessMealExpenseIds", "AttachedDocUris"),
+                ("OtherExpenseImages", "OtherExpenses", "OtherExpenseIds", "ReceiptUris"),
+                ("OtherExpenseAttachedDocs", "OtherExpenses", "OtherExpenseIds", "AttachedDocUris"),
             })
                 answer[name] = new JsonArray(Files(list, ids, field).Select(f => (JsonNode)f).ToArray());
             return Results.Json(answer);

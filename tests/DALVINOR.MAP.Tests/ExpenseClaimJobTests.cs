@@ -77,7 +77,7 @@ namespace DALVINOR.MAP.Tests
             Assert.NotNull(submitted);
             var stored = ExpenseRoutes.Ledgers["123456"].Claims.Single(c => (string)c["Guid"] == submitted.Guid.ToString());
             Assert.Equal(("Hotel committee meeting", "Carter", "Submitted"), ((string)stored["PurposeOfExpense"], (string)stored["LastName"], (string)stored["Status"]));
-            var expense = Assert.Single(stored["OtherExpenseDtos"].AsArray());
+            var expense = Assert.Single(stored["OtherExpenses"].AsArray());
             Assert.Equal(120.50m, (decimal)expense["OtherExpenseAmount"]);
             Assert.Equal(120.50m, (decimal)stored["TotalExpenseClaimAmount"]);
         }

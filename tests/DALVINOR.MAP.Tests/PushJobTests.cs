@@ -1,10 +1,14 @@
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Threading;
 using System.Threading.Tasks;
+using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure.Repositories;
+using DALVINOR.MAP.Infrastructure.Services;
 using DALVINOR.MAP.Pages;
 using DALVINOR.MAP.StandInDevice;
 using Xunit;
@@ -51,16 +55,39 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public async Task An_inbox_push_lands_in_the_inbox_cache_the_tray_and_the_bell()
+        public async Task A_registration_the_hub_no_longer_has_is_made_again_by_the_start_check()
         {
             _device.OnDashboard();
+            var emergency = await App.AzureNotificationRegistrationRepo.GetAsync(r => r.RegistrationType == "Emergency");
+            _device.Do(() => new NotificationServices().UnregisterNotificationInstallAsync(new[] { emergency.RegistrationId }, null, CancellationToken.None));
+            Assert.Equal(HttpStatusCode.NotFound, (await _hub.GetAsync("/registrations/" + emergency.RegistrationId)).StatusCode);
+
+            _device.Do(() => ServiceHelpers.IsDeviceRegisteredForNotifications());
+
+            var status = HttpStatusCode.NotFound;
+            for (var i = 0; i < 50 && status == HttpStatusCode.NotFound; i++)
+            {
+                await Task.Delay(100);
+                status = (await _hub.GetAsync("/registrations/" + emergency.RegistrationId)).StatusCode;
+            }
+            Assert.Equal(HttpStatusCode.OK, status);
+        }
+
+        [Fact]
+        public async Task An_inbox_push_goes_into_the_open_inbox_the_cache_the_tray_and_the_bell()
+        {
+            _device.OnDashboard();
+            var inbox = new NotificationsPage("123456");
+            _device.Do(() => App.AppNavPage.PushAsync(inbox));
             _device.Do(() => Push.Run("inbox Union News | Gate change | Gate B12"));
 
+            Assert.Equal("Gate change", ((NotificationsViewModel)inbox.BindingContext).FilteredNotifications.First().Subject);
             var cached = (await InboxNotificationRepository.Instance.AllAsync()).Single(m => m.Subject == "Gate change");
             var counts = await new NotificationAPIHelper().GetNotificationCounts("123456");
             Assert.Equal(counts.unseenMsgCount, App.NotificationBadgeCount);
             Assert.Contains(NotificationManager_Device.Tray.Values, t => t.StartsWith("Gate change"));
             Assert.Equal("Gate B12", cached.MsgBody);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
 
         [Fact]

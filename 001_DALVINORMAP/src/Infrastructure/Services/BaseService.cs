@@ -65,7 +65,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     tokenUrl = Constants.SecureProtocol + Constants.TascNewUrl + Constants.TascTokenPath;
                     break;
                 default:
-                    tokenUrl = "https://mobile.example/DALVINOR.MAP.ExpenseServices/token";
+                    tokenUrl = "https://mobile.crewunion.example/DALVINOR.MAP.ExpenseServices/token";
                     break;
             }
 

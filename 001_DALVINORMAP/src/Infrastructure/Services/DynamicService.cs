@@ -57,14 +57,14 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 case ServiceResult.DynamicEnum.UserInfo:
                     dynamicItemName = "Expense Profiles";
                     httpScheme = "https://";
-                    urlAddress = "services.example";
+                    urlAddress = Constants.DalvinorServicesUrl;
                     endpoint = "/User/GetCurrentUserInfo";
                     methodType = HttpMethod.Get;
                     break;
                 case ServiceResult.DynamicEnum.CostCenters:
                     dynamicItemName = "Cost Centers";
                     httpScheme = "https://";
-                    urlAddress = "services.example";
+                    urlAddress = Constants.DalvinorServicesUrl;
                     // urlParams is appended as it is, with no encoding; when it is null the query
                     // value ends up empty.
                     endpoint = "/Nat/MobileNatNodeList?groupIDList=" + urlParams;
@@ -75,7 +75,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 case ServiceResult.DynamicEnum.OtherExpenseType:
                     dynamicItemName = "Other Expense Types";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/OtherExpenseType";
                     methodType = HttpMethod.Get;
                     break;
@@ -86,7 +86,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     var account0 = await App.GenericAccountRepo.GetAsync(App.AccountId).ConfigureAwait(false);
                     dynamicItemName = "Rejected Items";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/RejectItems/EmployeeId/" + account0.EmployeeNumber + "?includeDeleted=false";
                     methodType = HttpMethod.Get;
                     break;
@@ -94,7 +94,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     var account1 = await App.GenericAccountRepo.GetAsync(App.AccountId).ConfigureAwait(false);
                     dynamicItemName = "Amount Edit Items";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/AmountEditItems/EmployeeId/" + account1.EmployeeNumber + "?includeDeleted=false";
                     methodType = HttpMethod.Get;
                     break;
@@ -102,7 +102,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                     var account2 = await App.GenericAccountRepo.GetAsync(App.AccountId).ConfigureAwait(false);
                     dynamicItemName = "Rejected Claims/Expenses";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/RejectClaims/EmployeeId/" + account2.EmployeeNumber + "?includeDeleted=false";
                     methodType = HttpMethod.Get;
                     break;
@@ -284,19 +284,19 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 case ServiceResult.DynamicEnum.RejectedItems:
                     dynamicItemName = "Rejected Item";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/RejectItems";
                     break;
                 case ServiceResult.DynamicEnum.AmountEditItems:
                     dynamicItemName = "Amount Edit Item";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/AmountEditItems";
                     break;
                 case ServiceResult.DynamicEnum.RejectedClaimsExpenses:
                     dynamicItemName = "Rejected Claim";
                     httpScheme = "https://";
-                    urlAddress = "mobile.example/DALVINOR.MAP.ExpenseServices";
+                    urlAddress = "mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
                     endpoint = "/api/RejectClaims";
                     break;
                 default:

@@ -16,12 +16,12 @@ using Newtonsoft.Json;
 namespace DALVINOR.MAP.Infrastructure.Services
 {
     /// <summary>
-    /// The expense services (https://mobile.example/DALVINOR.MAP.ExpenseServices), under the
+    /// The expense services (https://mobile.crewunion.example/DALVINOR.MAP.ExpenseServices), under the
     /// member-site session and the expense token.
     /// </summary>
     public partial class ExpenseService : BaseService, IExpenseService
     {
-        private const string ExpenseServicesUrl = "https://mobile.example/DALVINOR.MAP.ExpenseServices";
+        private const string ExpenseServicesUrl = "https://mobile.crewunion.example/DALVINOR.MAP.ExpenseServices";
 
         public Task<ServiceResult> GetExpensesByCriteriaAsync(ExpenseCriteria criteria, CancellationToken cancellationToken)
         {
@@ -190,7 +190,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
                 }
 
                 var content = new StringContent(JsonConvert.SerializeObject(new { AppName = appName, ActivationCode = activationCode }), Encoding.UTF8, "application/json");
-                using (var request = new HttpRequestMessage(HttpMethod.Post, "https://mobile.example/DALVINOR.MAP.ExpenseServices/api/BetaTest/Verify") { Content = content })
+                using (var request = new HttpRequestMessage(HttpMethod.Post, "https://mobile.crewunion.example/DALVINOR.MAP.ExpenseServices/api/BetaTest/Verify") { Content = content })
                 using (var client = CreateHttpClient(App.CookieContainer))
                 {
                     request.Headers.Authorization = new AuthenticationHeaderValue(App.ExpenseToken.TokenType, App.ExpenseToken.AccessToken);

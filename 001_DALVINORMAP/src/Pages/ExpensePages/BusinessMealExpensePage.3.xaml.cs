@@ -15,7 +15,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         /// </summary>
         protected override async void OnAppearing()
         {
-            InitializeComponent();
+            base.OnAppearing();
             OnSizeChanged(null, null);
             SizeChanged += OnSizeChanged;
 
@@ -25,30 +25,29 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             MessagingCenter.Subscribe<ExpenseGeneralModalView>(
                 this,
                 "ExpenseGeneralModalCancel",
-                sender => ActivityPopup.DismissPopup()
+                ExpenseGeneralModalView_CancelButtonClicked
             );
 
-            // The calendar cancel and date-selected messages both just close the popup; the page
-            // does not read the chosen date here.
+            // A picked date is stored by CalendarModalView_SelectedDateChanged.
             MessagingCenter.Unsubscribe<CalendarModalView>(this, "ExpenseCalendarModalCancel");
             MessagingCenter.Subscribe<CalendarModalView>(
                 this,
                 "ExpenseCalendarModalCancel",
-                sender => ActivityPopup.DismissPopup()
+                CalendarModalView_ModalViewClicked
             );
 
             MessagingCenter.Unsubscribe<CalendarModalView>(this, "ExpenseCalendarModalDateSelected");
             MessagingCenter.Subscribe<CalendarModalView>(
                 this,
                 "ExpenseCalendarModalDateSelected",
-                sender => ActivityPopup.DismissPopup()
+                CalendarModalView_SelectedDateChanged
             );
 
             MessagingCenter.Unsubscribe<ExpenseAttachedDocListModalView, DocumentTypes.Types>(this, "ExpenseModalCancel");
             MessagingCenter.Subscribe<ExpenseAttachedDocListModalView, DocumentTypes.Types>(
                 this,
                 "ExpenseModalCancel",
-                (sender, args) => ActivityPopup.DismissPopup()
+                ExpenseGeneralModalView_AttachedDocListClicked
             );
 
             MessagingCenter.Unsubscribe<ExpenseAttachedDocListModalView, DocumentTypes.Types>(
@@ -58,7 +57,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             MessagingCenter.Subscribe<ExpenseAttachedDocListModalView, DocumentTypes.Types>(
                 this,
                 "ExpenseModalItemSelected",
-                (sender, args) => ActivityPopup.DismissPopup()
+                ExpenseGeneralModalView_DocButtonClicked
             );
 
             // Counts are shown wrapped in parentheses, e.g. three receipts gives "(3)"; an empty

@@ -1,21 +1,10 @@
-using DALVINOR.MAP.Clients.Data;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
-using DALVINOR.MAP.Data.Models.ExpenseModels.DocumentTypes;
-using DALVINOR.MAP.Forms.Controls;
-using DALVINOR.MAP.Framework.Data;
-using DALVINOR.MAP.Framework.Data.Models;
-using DALVINOR.MAP.Framework.Exceptions;
-using DALVINOR.MAP.Framework.Validations.RuleSupports;
-using DALVINOR.MAP.Framework.Validations.Rules.FiledRules;
-using DALVINOR.MAP.Framework.Validations.Rules.FiledRules.StringRules;
-using DALVINOR.MAP.Framework.Validations.Rules.FormRules;
 using DALVINOR.MAP.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static DALVINOR.MAP.Helpers.HelperExtensions;
 
 namespace DALVINOR.MAP.Pages.ExpensePages
 {
@@ -26,14 +15,14 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         /// pre-approval image, then runs the chosen action. With no image passed only attach and
         /// list-view options are offered; with an image, remove, viewer and save options are added.
         /// </summary>
-        private async Task ShowDocumentImageActionsAsync(DocumentTypes.Types imageType, ListViewDocument image)
+        private async Task PhotoButtonOptionAsync(DocumentTypes.Types imageType, ListViewDocument image)
         {
             _uploadingDocIsInProgress = true;
 
             string actionToTake = string.Empty;
             bool isPhotoLibraryOrCameraAvailable, photoLibHasPermission, cameraHasPermission;
 
-            string localImageType = imageType == DocumentTypes.Types.Receipt ? "Receipt" : "Pre-Approval Image";
+            string localImageType = imageType == DocumentTypes.Types.BusinessReceipt ? "Receipt" : "Pre-Approval Image";
 
             // A meal amount is required before any action, even viewing; an amount that strips
             // down to empty or whitespace counts as not entered.
@@ -134,7 +123,6 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         App.PhotoButtonClicked = true;
                     }
 
-                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
                     // Keeps the PIN prompt from being raised while the app is left for the camera;
                     // it is reset here only on failure.
                     App.SkipPinCheck = true;
@@ -146,14 +134,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                     {
                         App.SkipPinCheck = false;
 
-                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         await DisplayAlert("ERROR", "An error occurred while taking the image.", "OK");
                         return;
                     }
 
-                    // Clears the loading indicator on success; the failure branch clears it before
-                    // its alert.
-                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                     break;
                 case "Photo Library":
                     // Picking needs storage and photo permissions but not the camera permission.
@@ -198,7 +182,6 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         App.PhotoButtonClicked = true;
                     }
 
-                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
                     App.SkipPinCheck = true;
                     string path = await _viewModel.PickPictureAsync(imageType, image);
 
@@ -208,12 +191,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                     {
                         App.SkipPinCheck = false;
 
-                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         await DisplayAlert("ERROR", $@"An error occurred while selecting the image: {path.Replace(@"false:", string.Empty)}", "OK");
                         return;
                     }
 
-                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                     break;
                 case $@"Open Viewer":
                     {
@@ -237,7 +218,6 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         AssignReceiptViewerModalAction(imageType, parsedReceiptDateTime.ToString("d"), _viewModel.ExternalDocumentStoragePathToFile(image.Name));
                         CreateReceiptViewerModalAction?.Invoke();
 
-                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         // Setting the modal type is what shows the viewer, so the viewer action is
                         // assigned and created first.
                         VisibleModalViewType = ModalViewType.ImageViewer;
@@ -247,12 +227,8 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                 case "View Attached Pre-Approval Images":
                     {
                         CreateReceiptListModalAction?.Invoke(imageType);
-                        // Sets the indicator to loading rather than clearing it; the list modal is
-                        // expected to take it from here.
-                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
-
                         // Show the Receipt List Viewer Modal
-                        VisibleModalViewType = imageType == DocumentTypes.Types.Receipt ? ModalViewType.ReceiptListViewer : ModalViewType.PreApprovalImageListViewer;
+                        VisibleModalViewType = imageType == DocumentTypes.Types.BusinessReceipt ? ModalViewType.BusinessReceiptList : ModalViewType.BusinessPreApprovalList;
 
                         break;
                     }
@@ -280,12 +256,8 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                             return;
                         }
 
-                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
 
-                        // Removal runs on the calling thread between the two marshalled indicator
-                        // updates, so the loading state may not be visible before it finishes.
                         _viewModel.RemoveDocument(imageType, image);
-                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.Receipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         // Removal marks the expense edited itself and returns, skipping the common
                         // flag at the end.
                         _viewModel.ExpenseIsEdited = true;

@@ -1031,12 +1031,6 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
         }
 
         /// <summary>
-        /// Returns false, after showing an alert and clearing the calendar cell, when a new date
-        /// would break a rule. The rules are checked in this order: the monthly cap, no future
-        /// dates, and the date must fall in the displayed month. Only dates not already processed
-        /// reach this check, so editing an existing date is never blocked by the cap.
-        /// </summary>
-        /// <summary>
         /// A month whose last day is more than MaxDaysPastAllowed days ago (from the set effective
         /// for that month) is outside the window in which its dates may still be claimed.
         /// </summary>
@@ -1052,6 +1046,12 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             return Task.FromResult((false, (string)null));
         }
 
+        /// <summary>
+        /// Returns false, after showing an alert and clearing the calendar cell, when a new date
+        /// would break a rule. The rules are checked in this order: the monthly cap, no future
+        /// dates, and the date must fall in the displayed month. Only dates not already processed
+        /// reach this check, so editing an existing date is never blocked by the cap.
+        /// </summary>
         public async Task<bool> ValidateDateSelectionAsync(DateTime date)
         {
             // Selected Month's RateSet, used for subsequent checks
