@@ -31,6 +31,8 @@ namespace DALVINOR.MAP.StandInDevice
         /// <summary>MainApplication.OnCreate.</summary>
         public static void OnCreateApplication()
         {
+            // The phone's locale: the app writes and reads amounts with "$".
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
             AppCenter.Start("<appcenter-app-secret>", typeof(Analytics), typeof(Crashes));
 
             AccessTokenRepository.Init();

@@ -62,7 +62,7 @@ namespace DALVINOR.MAP.Tests
                 .OfType<Button>().Single(b => b.Text == DateTime.Today.Day.ToString()).SendClicked());
             // The date modal: Local is the default location; its Save keeps the date on the page.
             _device.Do(() => Screen.Views(page).OfType<Button>().First(b => b.Text == "Save").SendClicked());
-            Assert.Equal("Total: $35.00", Screen.Views(page).OfType<Label>().Select(l => l.Text).Single(t => t?.StartsWith("Total") == true));
+            Assert.Equal($"Total: {35m:C}", Screen.Views(page).OfType<Label>().Select(l => l.Text).Single(t => t?.StartsWith("Total") == true));
             _device.Do(() => Commands.Tap("Save"));
             Assert.IsNotType<DailyAllowanceExpensePage>(Screen.Top);
 

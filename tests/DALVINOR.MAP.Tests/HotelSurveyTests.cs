@@ -90,30 +90,16 @@ namespace DALVINOR.MAP.Tests
         sealed class Phone : IDisposable
         {
             readonly WebApplication _server;
-            readonly MainThread _mainThread;
-            readonly Screen _screen = new Screen();
 
             public Phone()
             {
-                Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Directory.CreateTempSubdirectory("survey-device").FullName);
                 _server = Server.Program.Build("http://127.0.0.1:0");
                 _server.StartAsync().GetAwaiter().GetResult();
-                Environment.SetEnvironmentVariable("DALVINOR_SERVER_URL", _server.Urls.First());
-
-                _mainThread = new MainThread { AfterEachWork = _screen.Follow };
-                Do(() =>
-                {
-                    MainActivity.OnCreateApplication();
-                    MainActivity.OnCreate(_mainThread);
-                });
+                SharedDevice.StartApp(_server.Urls.First());
                 Run(SignUpAsync);
             }
 
-            public void Do(Action action)
-            {
-                _mainThread.Post(action);
-                _mainThread.RunUntilQuiet();
-            }
+            public void Do(Action action) => SharedDevice.Do(action);
 
             public T Run<T>(Func<Task<T>> work)
             {
@@ -121,18 +107,17 @@ namespace DALVINOR.MAP.Tests
                 Do(() => task = work());
                 for (var deadline = DateTime.UtcNow.AddMinutes(1); !task.IsCompleted && DateTime.UtcNow < deadline;)
                 {
-                    _mainThread.RunUntilQuiet();
+                    Do(() => { });
                 }
 
                 return task.GetAwaiter().GetResult();
             }
 
-            public void Answer(string button) => Do(() => Commands.Answer(_screen, button));
+            public void Answer(string button) => Do(() => Commands.Answer(SharedDevice.Screen, button));
 
             public void Dispose()
             {
                 Connectivity.SetNetworkAccess(NetworkAccess.Internet);
-                SynchronizationContext.SetSynchronizationContext(null);
                 _server.StopAsync().GetAwaiter().GetResult();
             }
 

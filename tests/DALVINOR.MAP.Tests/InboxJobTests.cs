@@ -39,17 +39,12 @@ namespace DALVINOR.MAP.Tests
 
         public async Task InitializeAsync()
         {
-            Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Directory.CreateTempSubdirectory("inbox").FullName);
             _server = Server.Program.Build("http://127.0.0.1:0");
             await _server.StartAsync();
-            Environment.SetEnvironmentVariable("DALVINOR_SERVER_URL", _server.Urls.First());
+            SharedDevice.NewPhone(_server.Urls.First());
             _union = new HttpClient { BaseAddress = new Uri(_server.Urls.First()) };
 
-            MainThread mainThread = null;
-            var thread = new Thread(() => mainThread = new MainThread());
-            thread.Start();
-            thread.Join();
-            Xamarin.Forms.Device.PlatformServices = new PlatformServices(mainThread);
+            Xamarin.Forms.Device.PlatformServices = new PlatformServices(SharedDevice.MainThread);
             MainActivity.OnCreateApplication();
             DependencyService.RegisterSingleton<INativeHelper>(new NativeHelper_Device());
             await AccountRepository.Instance.InsertAsync(new Account { EmployeeNumber = "123456", DalvinorPassword = "Pilot#2026" });

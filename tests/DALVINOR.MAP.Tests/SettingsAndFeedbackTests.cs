@@ -20,38 +20,15 @@ namespace DALVINOR.MAP.Tests
     /// </summary>
     public sealed class SignedInDevice : IDisposable
     {
-        private readonly BlockingCollection<(Action work, TaskCompletionSource<bool> done)> _steps = new();
         private readonly WebApplication _server;
 
-        public Screen Screen { get; private set; }
+        public Screen Screen => SharedDevice.Screen;
 
         public SignedInDevice()
         {
             _server = DALVINOR.MAP.Server.Program.Build("http://127.0.0.1:0");
             _server.StartAsync().GetAwaiter().GetResult();
-            Environment.SetEnvironmentVariable("DALVINOR_SERVER_URL", _server.Urls.First());
-            Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Directory.CreateTempSubdirectory("settings-device").FullName);
-            // App's repositories live as long as the process: earlier tests may have stored an account there.
-            App.GenericAccountRepo.DeleteAllAsync().Wait();
-
-            new Thread(() =>
-            {
-                var mainThread = new MainThread();
-                Screen = new Screen();
-                mainThread.AfterEachWork = Screen.Follow;
-                foreach (var (work, done) in _steps.GetConsumingEnumerable())
-                {
-                    mainThread.Post(work);
-                    mainThread.RunUntilQuiet();
-                    done.SetResult(true);
-                }
-            }) { IsBackground = true }.Start();
-
-            Do(() =>
-            {
-                MainActivity.OnCreateApplication();
-                MainActivity.OnCreate(MainThread.Instance);
-            });
+            SharedDevice.StartApp(_server.Urls.First());
             Do(() => Commands.Type("EmployeeNumber", "123456"));
             Do(() => Commands.Type("DalvinorPassword", "Pilot#2026"));
             Do(() => Commands.Tap("Save"));
@@ -81,6 +58,15 @@ namespace DALVINOR.MAP.Tests
                     {
                         Commands.Tap("Not Now");
                     }
+                    // A page an earlier test left open (e.g. one that failed half-way).
+                    else if (App.AppNavPage.Navigation.ModalStack.Count > 0)
+                    {
+                        App.AppNavPage.Navigation.PopModalAsync();
+                    }
+                    else
+                    {
+                        App.AppNavPage.PopToRootAsync();
+                    }
                 });
             }
 
@@ -88,12 +74,7 @@ namespace DALVINOR.MAP.Tests
         }
 
         /// <summary>Runs the step on the device's main thread and waits until the device is quiet.</summary>
-        public void Do(Action work)
-        {
-            var done = new TaskCompletionSource<bool>();
-            _steps.Add((work, done));
-            done.Task.GetAwaiter().GetResult();
-        }
+        public void Do(Action work) => SharedDevice.Do(work);
 
         /// <summary>The oldest alert the pages wait on (waiting up to 30 s for one), answered with its accept button.</summary>
         public AlertArguments Answer()
@@ -118,7 +99,6 @@ namespace DALVINOR.MAP.Tests
 
         public void Dispose()
         {
-            _steps.CompleteAdding();
             _server.StopAsync().GetAwaiter().GetResult();
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using DALVINOR.MAP.Pages;
 using DALVINOR.MAP.StandInDevice;
 using Xunit;
@@ -14,17 +13,7 @@ namespace DALVINOR.MAP.Tests
         [Fact]
         public void A_device_without_an_account_starts_on_account_setup()
         {
-            Environment.SetEnvironmentVariable("DALVINOR_DEVICE_DIR", Directory.CreateTempSubdirectory("start").FullName);
-            // App's repositories live as long as the process: earlier tests may have stored an account there.
-            App.GenericAccountRepo.DeleteAllAsync().Wait();
-            var mainThread = new MainThread();
-
-            mainThread.Post(() =>
-            {
-                MainActivity.OnCreateApplication();
-                MainActivity.OnCreate(mainThread);
-            });
-            mainThread.RunUntilQuiet();
+            SharedDevice.StartApp(Environment.GetEnvironmentVariable("DALVINOR_SERVER_URL"));
 
             Assert.IsType<AccountSetupPage>(Screen.Top);
             Assert.Same(App.AppNavPage, Xamarin.Forms.Application.Current.MainPage);

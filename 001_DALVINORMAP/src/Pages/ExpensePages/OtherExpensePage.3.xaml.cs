@@ -53,6 +53,8 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         private void InitializeComponent()
         {
             Resources = new ResourceDictionary();
+            // As on the business meal page: 0 lets the entries take the device width.
+            Resources.Add("EntryWidthConstant", 0d);
             Resources.Add(new Style(typeof(StackLayout))
             {
                 BasedOn = (Style)GetStaticResource("ExpenseTypeStackLayoutStyle")
