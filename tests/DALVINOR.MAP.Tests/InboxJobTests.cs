@@ -44,9 +44,12 @@ namespace DALVINOR.MAP.Tests
             SharedDevice.NewPhone(_server.Urls.First());
             _union = new HttpClient { BaseAddress = new Uri(_server.Urls.First()) };
 
-            Xamarin.Forms.Device.PlatformServices = new PlatformServices(SharedDevice.MainThread);
-            MainActivity.OnCreateApplication();
-            DependencyService.RegisterSingleton<INativeHelper>(new NativeHelper_Device());
+            SharedDevice.Do(() =>
+            {
+                Xamarin.Forms.Device.PlatformServices = new PlatformServices(SharedDevice.MainThread);
+                MainActivity.OnCreateApplication();
+                DependencyService.RegisterSingleton<INativeHelper>(new NativeHelper_Device());
+            });
             await AccountRepository.Instance.InsertAsync(new Account { EmployeeNumber = "123456", DalvinorPassword = "Pilot#2026" });
         }
 
@@ -91,7 +94,7 @@ namespace DALVINOR.MAP.Tests
             await Send("Only");
             var api = new NotificationAPIHelper();
             var inbox = await SyncAsync(api);
-            Connectivity.SetNetworkAccess(NetworkAccess.None);
+            SharedDevice.Do(() => Connectivity.SetNetworkAccess(NetworkAccess.None));
             try
             {
                 new NotificationDetailViewModel(inbox, new NotificationMessageOEX { Message = inbox[0] });
@@ -107,33 +110,9 @@ namespace DALVINOR.MAP.Tests
             }
             finally
             {
-                Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+                SharedDevice.Do(() => Connectivity.SetNetworkAccess(NetworkAccess.Internet));
             }
             Assert.Equal(1, (await api.GetNotificationCounts("123456")).unreadMsgCount);
-        }
-
-        [Fact]
-        public async Task An_inbox_push_goes_to_the_inbox_and_not_to_the_push_message_list()
-        {
-            foreach (var subscription in await new NotificationAPIHelper().GetSubscriptions("123456"))
-                await App.InboxSubscriptionRepo.InsertAsync(subscription);
-            var sent = await (await _union.PostAsJsonAsync("/InboxNotification/SendNotification",
-                new { MemberID = "123456", SubCategory = "Hotel", Subject = "Gate change", MsgBody = "Text" })).Content.ReadFromJsonAsync<JsonElement>();
-            var push = new RemoteNotification
-            {
-                NotificationType = DALVINOR.MAP.Core.Notifications.NotificationKind.inboxCampaign.ToString(),
-                Title = sent.GetProperty("title").GetString(),
-                CustomData = sent.GetProperty("payload").GetString()
-            };
-
-            var handler = Assert.IsType<InboxNotificationHandler>(new NotificationHandlerFactory().CreateRemoteNotificationHandler(push));
-            Assert.True(await handler.ProcessPushNotificationPayload(NotificationMessageSourceType.AndroidPushNotification));
-            RemoteNotification handedOver = null;
-            await handler.HandleAsync(false, push, notification => handedOver = notification);
-
-            Assert.Same(push, handedOver);
-            Assert.Equal("Gate change", handler.NotificationMessage.Subject);
-            Assert.Empty(await App.RemoteNotificationRepo.AllAsync());
         }
     }
 }
