@@ -99,6 +99,13 @@ namespace DALVINOR.MAP
         public static int ExpenseProfileId { get; set; } = -1;
         public static Framework.UserProfile CachedUserProfile { get; set; }
         public static string ParameterValue;
+
+        // The Android notification channels, one for each kind of notification.
+        public const string Notifications_EmergencyChannelId = "dalvinor_emergency";
+        public const string Notifications_BroadcastChannelId = "dalvinor_broadcast";
+        public const string Notifications_RemoteChannelId = "dalvinor_remote";
+        public const string Notifications_UserChannelId = "dalvinor_user";
+        public const string Notifications_OtherChannelId = "dalvinor_other";
         public static bool DoesAppNeedUpdate;
         public static bool DownloadNotificationsQuestion;
         public static ISettingsImplementation SettingsInstance { get; private set; }

@@ -22,7 +22,8 @@ namespace DALVINOR.MAP
         TextChanged,
         PageLoad,
         Stepper,
-        FingerprintAuth
+        FingerprintAuth,
+        RemoteTag
     }
 
     /// <summary>

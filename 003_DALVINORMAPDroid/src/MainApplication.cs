@@ -15,7 +15,7 @@ using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Droid {
     [Application(Debuggable = false)]
-    public class MainApplication : Application {
+    public class MainApplication : Android.App.Application {
         /// <summary>
         /// Xamarin.Android needs this constructor to wrap the Java-side application object when the
         /// runtime creates it.
@@ -58,9 +58,9 @@ namespace DALVINOR.MAP.Droid {
         }
 
         private void InitPlatformDependencies() {
-            NotificationManager.Init(new NotificationManager_Android());
+            Infrastructure.NotificationManager.Init(new NotificationManager_Android());
             // Must follow Init so the registered singleton is the instance just created.
-            DependencyService.RegisterSingleton<INotificationManager>(NotificationManager.Instance);
+            DependencyService.RegisterSingleton<INotificationManager>(Infrastructure.NotificationManager.Instance);
         }
     }
 }

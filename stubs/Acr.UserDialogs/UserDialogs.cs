@@ -16,6 +16,11 @@ namespace Acr.UserDialogs
 
         public static IUserDialogs Instance { get; } = new UserDialogs();
 
+        /// <summary>Android: the activity the dialogs are shown over.</summary>
+        public static void Init(Android.App.Activity activity)
+        {
+        }
+
         readonly List<string> toasts = new List<string>();
         readonly List<Alert> alerts = new List<Alert>();
 

@@ -25,9 +25,6 @@ namespace DALVINOR.MAP.StandInDevice
             _mainThread = mainThread;
         }
 
-        /// <summary>Everything the app asked the phone to open (Device.OpenUri, mail drafts, the store page), oldest first.</summary>
-        public static List<string> OpenedUris { get; } = new List<string>();
-
         public bool IsInvokeRequired => !_mainThread.IsCurrent;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
@@ -75,7 +72,7 @@ namespace DALVINOR.MAP.StandInDevice
 
         public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
         {
-            var client = new HttpClient(new NativeHttpMessageHandlerFactory_Device().CreateNativeHandler());
+            var client = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler());
             var response = await client.GetAsync(uri, cancellationToken);
             return response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync() : null;
         }
@@ -84,8 +81,7 @@ namespace DALVINOR.MAP.StandInDevice
 
         public void OpenUriAction(Uri uri)
         {
-            lock (OpenedUris)
-                OpenedUris.Add(uri.AbsoluteUri);
+            Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(uri.AbsoluteUri)));
         }
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)

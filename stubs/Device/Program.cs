@@ -1,10 +1,11 @@
-// The stand-in device's program: starts the app as Android would (MainActivity), then takes the
+// The stand-in device's program: boots the phone and starts the app (Phone), then takes the
 // user's commands, one a line, from standard input (so a run can be piped), and shows the screen
 // after each. Commands:
 //   tap TEXT              a button, toolbar item, list row, switch, tab or tappable label by its text
 //   type TARGET = TEXT    into an entry or editor by its placeholder or name (StyleId)
 //   answer TEXT           the open alert's button with that text
 //   back | sleep | resume | online | offline
+//   tray TEXT             a tap on the tray notification whose title or text holds TEXT
 //   wait SECONDS | screen | quit
 //   push KIND ...         a push message from the union (see Push.cs)
 using System;
@@ -24,12 +25,8 @@ namespace DALVINOR.MAP.StandInDevice
             var screen = new Screen();
             mainThread.AfterEachWork = screen.Follow;
 
-            Console.WriteLine($"(device folder {DeviceFolder.Path}, server {NativeHttpMessageHandlerFactory_Device.ServerUrl})");
-            mainThread.Post(() =>
-            {
-                MainActivity.OnCreateApplication();
-                MainActivity.OnCreate(mainThread);
-            });
+            Console.WriteLine($"(device folder {Android.App.DeviceRuntime.Folder()}, server {Android.App.DeviceRuntime.ServerUrl})");
+            mainThread.Post(() => Phone.Start(mainThread));
             mainThread.RunUntilQuiet();
             screen.Print(true);
 
@@ -88,16 +85,21 @@ namespace DALVINOR.MAP.StandInDevice
                     Commands.Answer(screen, rest);
                     break;
                 case "back":
-                    MainActivity.OnBackPressed();
+                    Phone.Back();
                     break;
                 case "sleep":
-                    MainActivity.Sleep();
+                    Phone.Sleep();
                     break;
                 case "resume":
-                    MainActivity.Resume();
+                    Phone.Resume();
+                    break;
+                case "tray":
+                    if (!Phone.TapNotification(rest))
+                        Console.WriteLine($"?? no notification in the tray says \"{rest}\"");
                     break;
                 case "online":
                 case "offline":
+                    Android.App.DeviceRuntime.Online = verb == "online";
                     Connectivity.SetNetworkAccess(verb == "online" ? NetworkAccess.Internet : NetworkAccess.None);
                     break;
                 case "wait":

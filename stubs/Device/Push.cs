@@ -1,30 +1,18 @@
-// Stand-in for Firebase bringing a push message to the phone, and for 003's
-// DALVINORFirebaseMessagingService.OnMessageReceived and NotificationFactory_Android (Create,
-// CreateLocalNotification) that take it. The command has the union send one to this device:
+// Stand-in for Firebase bringing a push message to the phone: the command has the union send one to
+// this device, and what the phone receives goes to the app's messaging service (Phone.Deliver):
 //   push inbox SUBCATEGORY | SUBJECT | BODY   (the inbox campaign tool: POST /InboxNotification/SendNotification)
 //   push emergency TITLE | MESSAGE
 //   push broadcast TITLE | MESSAGE
 // The hub stand-in (POST /messages) fills the template this device registered for that type; its
-// "data" is what the phone receives. A local notification goes to the tray.
+// "data" is what the phone receives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Data.Models.HotelSurvey;
-using DALVINOR.MAP.Data.Models.Inbox;
-using DALVINOR.MAP.Data.ViewModels;
-using DALVINOR.MAP.Handlers;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Infrastructure.Repositories;
-using DALVINOR.MAP.NotificationManager.Client;
-using DALVINOR.MAP.Pages;
-using Newtonsoft.Json;
-using Xamarin.Forms;
 using NotificationKind = DALVINOR.MAP.Core.Notifications.NotificationKind;
 
 namespace DALVINOR.MAP.StandInDevice
@@ -74,7 +62,7 @@ namespace DALVINOR.MAP.StandInDevice
                         return;
                 }
 
-                var handle = NotificationSettingsRepository.Instance.Get().NotificationAppHandle;
+                var handle = Phone.Token;
                 var messages = await Post("/messages", new { NotificationType = type, Properties = properties });
                 var mine = messages.EnumerateArray().FirstOrDefault(m => m.GetProperty("Handle").GetString() == handle);
                 if (mine.ValueKind == JsonValueKind.Undefined)
@@ -84,7 +72,7 @@ namespace DALVINOR.MAP.StandInDevice
                 }
 
                 var data = JsonDocument.Parse(mine.GetProperty("Payload").GetString()).RootElement.GetProperty("data");
-                await OnMessageReceivedAsync(data.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString()));
+                Phone.Deliver(data.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.GetString()));
             }
             catch (Exception ex)
             {
@@ -98,131 +86,11 @@ namespace DALVINOR.MAP.StandInDevice
 
         static async Task<JsonElement> Post(string path, object body)
         {
-            using (var response = await Union.PostAsJsonAsync(new Uri(NativeHttpMessageHandlerFactory_Device.ServerUrl, path), body))
+            using (var response = await Union.PostAsJsonAsync(new Uri(Android.App.DeviceRuntime.ServerUrl, path), body))
             {
                 response.EnsureSuccessStatusCode();
                 return await response.Content.ReadFromJsonAsync<JsonElement>();
             }
-        }
-
-        /// <summary>DALVINORFirebaseMessagingService.OnMessageReceived / HandleMessageAsync.</summary>
-        public static async Task OnMessageReceivedAsync(IDictionary<string, string> message)
-        {
-            var appNotOpen = App.AppNavPage == null;
-            var notification = Create(message);
-            if (notification == null)
-                return;
-
-            var handlerFactory = new NotificationHandlerFactory();
-            if (notification.NotificationType == NotificationKind.InboxNotification.ToString() && notification is RemoteNotification inboxNotification)
-            {
-                var handler = handlerFactory.CreateRemoteNotificationHandler(inboxNotification) as InboxNotificationHandler;
-                if (handler != null && await handler.ProcessPushNotificationPayload(NotificationMessageSourceType.AndroidPushNotification))
-                {
-                    await handler.HandleAsync(appNotOpen, inboxNotification, async remoteNotif =>
-                    {
-                        // Local notification ids are ints: ids above 9999 keep their last four digits.
-                        var msgId = handler.NotificationMessage.MsgID.ToString();
-                        remoteNotif.Id = Convert.ToInt32(msgId.Length > 4 ? msgId.Substring(msgId.Length - 4) : msgId);
-                        CreateLocalNotification(remoteNotif);
-                        await new NotificationAPIHelper().StoreInMessageCache(handler.NotificationMessage);
-                        if (!appNotOpen)
-                        {
-                            foreach (var page in Application.Current.MainPage.Navigation.NavigationStack)
-                            {
-                                if (page is NotificationsPage notificationsPage && (notificationsPage.BindingContext as NotificationsViewModel).FilteredOption == "All")
-                                {
-                                    Device.BeginInvokeOnMainThread(() => (notificationsPage.BindingContext as NotificationsViewModel).FilteredNotifications.Insert(0, handler.NotificationMessage));
-                                    break;
-                                }
-                            }
-                        }
-                    });
-                }
-
-                App.NotificationBadgeCount = inboxNotification.Badge;
-                return;
-            }
-
-            if (notification is RemoteNotification remoteNotification)
-            {
-                var handler = handlerFactory.CreateRemoteNotificationHandler(remoteNotification);
-                if (handler != null)
-                    await handler.HandleAsync(appNotOpen, remoteNotification, remoteNotif => { });
-
-                CreateLocalNotification(notification);
-                new NativeHelper_Device().SetAppBadge(await SharedNotificationHelper.GetBadgeCount());
-            }
-        }
-
-        /// <summary>NotificationFactory_Android.Create, for the keys the registered templates carry.</summary>
-        static BaseNotification Create(IDictionary<string, string> message)
-        {
-            string Get(string key) => message.TryGetValue(key, out var value) ? value : null;
-            try
-            {
-                if ((Get("payloadType") ?? string.Empty).IndexOf(ConstantNotifications.NotificationPayloadInboxType, StringComparison.InvariantCultureIgnoreCase) >= 0)
-                {
-                    var customData = Get("payload");
-                    var info = JsonConvert.DeserializeObject<InboxNotificationInfo>(customData);
-                    return new RemoteNotification
-                    {
-                        NotificationType = NotificationKind.InboxNotification.ToString(),
-                        Title = Get("title"),
-                        Message = Get("message"),
-                        Badge = Convert.ToInt32(Get("badge")),
-                        DateSent = info.CreateDateTime,
-                        CustomData = customData,
-                        New = true
-                    };
-                }
-
-                if ((Get("remoteTags") ?? string.Empty).IndexOf("hotelsurvey", StringComparison.InvariantCultureIgnoreCase) >= 0)
-                {
-                    return new RemoteNotification
-                    {
-                        NotificationType = "Remote",
-                        Title = Get("remoteTitle"),
-                        Message = Get("remoteMessage"),
-                        DateSent = RemoteHotelSurvey.FromJson(Get("remoteSentOn")).SentOn.ToUniversalTime(),
-                        Tags = Get("remoteTags"),
-                        CustomData = Get("remoteSentOn"),
-                        New = true
-                    };
-                }
-
-                foreach (var kind in new[] { "emergency", "broadcast" })
-                {
-                    if ((Get(kind + "Tags") ?? string.Empty).IndexOf(ConstantNotifications.TemplateTagSubject + kind, StringComparison.InvariantCultureIgnoreCase) >= 0)
-                    {
-                        return new RemoteNotification
-                        {
-                            NotificationType = kind == "emergency" ? "Emergency" : "Broadcast",
-                            Title = Get(kind + "Title"),
-                            Message = Get(kind + "Message"),
-                            DateSent = DateTime.Parse(Get(kind + "SentOn")).ToUniversalTime(),
-                            Tags = Get(kind + "Tags"),
-                            CustomData = string.Empty,
-                            New = true
-                        };
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("Could not create local notification: " + e.Message);
-            }
-
-            return null;
-        }
-
-        /// <summary>NotificationFactory_Android.CreateLocalNotification: the tray entry, links shown as their text.</summary>
-        static void CreateLocalNotification(BaseNotification notification)
-        {
-            var text = NotificationType.IsBlastNotification(notification.NotificationType)
-                ? Regex.Replace(notification.Message, @"<a [^>]+>(.*?)<\/a>", "$1")
-                : notification.Message;
-            NotificationManager_Device.Post(notification.NotificationType, notification.Id, notification.Title, text);
         }
     }
 }

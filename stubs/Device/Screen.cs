@@ -9,11 +9,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Runtime.CompilerServices;
 using Acr.UserDialogs;
+using DeviceRuntime = Android.App.DeviceRuntime;
 using Rg.Plugins.Popup.Services;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
 namespace DALVINOR.MAP.StandInDevice
 {
@@ -25,7 +28,7 @@ namespace DALVINOR.MAP.StandInDevice
         Page _mainPage, _root, _leaf;
         string _lastPrinted;
         readonly HashSet<string> _toastsShown = new HashSet<string>();
-        int _openedShown, _essentialsOpenedShown;
+        int _openedShown;
 
         public Screen()
         {
@@ -88,10 +91,24 @@ namespace DALVINOR.MAP.StandInDevice
                 page.IsPlatformEnabled = true;
             root.SendAppearing();
             leaf.SendAppearing();
-            WebViews.Attach(leaf);
+            Render(leaf);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
                 popup.IsPlatformEnabled = true;
         }
+
+        /// <summary>Makes a renderer, as Xamarin.Forms' Android platform does, for each element on screen whose renderer the app exports.</summary>
+        static void Render(Page page)
+        {
+            foreach (var element in Views(page).Concat(PopupNavigation.Instance.PopupStack.SelectMany(Views)).OfType<VisualElement>())
+            {
+                if (Rendered.TryGetValue(element, out _))
+                    continue;
+                Rendered.Add(element, null);
+                Platform.CreateRendererWithContext(element, Phone.Activity);
+            }
+        }
+
+        static readonly ConditionalWeakTable<VisualElement, object> Rendered = new ConditionalWeakTable<VisualElement, object>();
 
         static IEnumerable<Page> PagesShown(Page page)
         {
@@ -115,7 +132,7 @@ namespace DALVINOR.MAP.StandInDevice
             var sb = new StringBuilder();
             var root = Root;
             var top = Leaf(root);
-            sb.AppendLine($"==== {top?.Title ?? "(no page)"} [{top?.GetType().Name}]{(MainActivity.IsMinimized ? " (app in background)" : string.Empty)}");
+            sb.AppendLine($"==== {top?.Title ?? "(no page)"} [{top?.GetType().Name}]{(DALVINOR.MAP.Droid.MainActivity.IsMinimized ? " (app in background)" : string.Empty)}");
             if (top != null)
             {
                 if (top.Parent is TabbedPage tabs)
@@ -148,21 +165,17 @@ namespace DALVINOR.MAP.StandInDevice
             foreach (var toast in Dialogs.Toasts.Where(t => _toastsShown.Add(t)))
                 sb.AppendLine("toast: " + toast);
 
-            lock (NotificationManager_Device.Tray)
-                foreach (var notification in NotificationManager_Device.Tray)
-                    sb.AppendLine($"tray: {notification.Value}");
+            var tray = (Android.App.NotificationManager)Android.App.Application.Context?.GetSystemService(Android.Content.Context.NotificationService);
+            foreach (var notification in tray?.GetActiveNotifications() ?? new Android.Service.Notification.StatusBarNotification[0])
+                sb.AppendLine("tray: " + string.Join(": ", Phone.Texts(notification.Notification)));
 
-            lock (PlatformServices.OpenedUris)
+            lock (DeviceRuntime.Opened)
             {
-                foreach (var uri in PlatformServices.OpenedUris.Skip(_openedShown))
-                    sb.AppendLine("opened: " + uri);
-                _openedShown = PlatformServices.OpenedUris.Count;
+                foreach (var intent in DeviceRuntime.Opened.Skip(_openedShown))
+                    sb.AppendLine("opened: " + intent);
+                _openedShown = DeviceRuntime.Opened.Count;
             }
 
-            var essentialsOpened = Xamarin.Essentials.OpenedUris.All;
-            foreach (var uri in essentialsOpened.Skip(_essentialsOpenedShown))
-                sb.AppendLine("opened: " + uri);
-            _essentialsOpenedShown = essentialsOpened.Count;
             return sb.ToString();
         }
 
@@ -265,8 +278,8 @@ namespace DALVINOR.MAP.StandInDevice
                     return $"date \"{datePicker.StyleId}\": {datePicker.Date:d}";
                 case TimePicker timePicker:
                     return $"time \"{timePicker.StyleId}\": {timePicker.Time}";
-                case DALVINOR.MAP.Views.WebViews.BaseWebView baseWebView:
-                    return "web: " + WebViews.Address(baseWebView);
+                case WebView webView when Platform.GetRenderer(webView)?.View is Android.Views.ViewGroup renderer && renderer.ChildCount > 0 && renderer.GetChildAt(0) is Android.Webkit.WebView nativeWebView:
+                    return "web: " + nativeWebView.Url;
                 case WebView webView:
                     return "web: " + (webView.Source is UrlWebViewSource url ? url.Url : webView.Source is HtmlWebViewSource html ? "(page) " + html.BaseUrl : string.Empty);
                 case ActivityIndicator indicator when indicator.IsRunning:

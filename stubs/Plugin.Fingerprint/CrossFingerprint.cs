@@ -56,6 +56,11 @@ namespace Plugin.Fingerprint
     {
         public static IFingerprint Current { get; } = new NoSensor();
 
+        /// <summary>Android: where the prompt would find the activity to show in.</summary>
+        public static void SetCurrentActivityResolver(System.Func<Android.App.Activity> resolver)
+        {
+        }
+
         class NoSensor : IFingerprint
         {
             public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(false);

@@ -5,5 +5,7 @@ namespace Rg.Plugins.Popup.Pages
 {
     public class PopupPage : ContentPage
     {
+        /// <summary>A popup does not handle back itself unless it says so: back closes it.</summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }

@@ -118,3 +118,14 @@ namespace Xamarin.Essentials
         public class StorageWrite : BasePlatformPermission { }
     }
 }
+
+namespace Xamarin.Essentials
+{
+    /// <summary>Android: the activity Essentials works with, given at its start.</summary>
+    public static class Platform
+    {
+        public static global::Android.App.Activity CurrentActivity { get; private set; }
+
+        public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle) => CurrentActivity = activity;
+    }
+}

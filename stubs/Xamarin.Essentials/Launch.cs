@@ -1,26 +1,19 @@
-// Stand-in for Xamarin.Essentials (Browser, Email, PhoneDialer, AppInfo.ShowSettingsUI): the device
-// has no other apps, so each request to open something is written down in OpenedUris.All, in order,
-// as a URI ("https://...", "mailto:...", "tel:...", "app-settings:"), for the device's screen to show.
+// Stand-in for Xamarin.Essentials (Browser, Email, PhoneDialer, Launcher, AppInfo.ShowSettingsUI): as on
+// Android, each asks another app to open an address ("https://...", "mailto:...", "tel:...",
+// "package:..." for the app's settings) with an intent; the stand-in phone lists those it opened.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Content;
 
 namespace Xamarin.Essentials
 {
-    public static class OpenedUris
+    static class OpenedUris
     {
-        static readonly List<string> Uris = new List<string>();
-
-        /// <summary>Everything asked to be opened so far, oldest first.</summary>
-        public static IReadOnlyList<string> All
-        {
-            get { lock (Uris) return Uris.ToArray(); }
-        }
-
         internal static void Add(string uri)
         {
-            lock (Uris) Uris.Add(uri);
+            global::Android.App.Application.Context.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri)).SetFlags(ActivityFlags.NewTask));
         }
     }
 
@@ -71,6 +64,21 @@ namespace Xamarin.Essentials
             var to = string.Join(",", (message.To ?? new List<string>()).Select(Uri.EscapeDataString));
             OpenedUris.Add("mailto:" + to + (fields.Count > 0 ? "?" + string.Join("&", fields) : string.Empty));
             return Task.CompletedTask;
+        }
+    }
+
+    public static class Launcher
+    {
+        public static Task OpenAsync(string uri)
+        {
+            OpenedUris.Add(uri);
+            return Task.CompletedTask;
+        }
+
+        public static Task<bool> TryOpenAsync(string uri)
+        {
+            OpenedUris.Add(uri);
+            return Task.FromResult(true);
         }
     }
 

@@ -100,7 +100,7 @@ namespace Xamarin.Essentials
 
         public static string BuildString => Math.Max(Version.Revision, 0).ToString();
 
-        public static void ShowSettingsUI() => OpenedUris.Add("app-settings:");
+        public static void ShowSettingsUI() => OpenedUris.Add("package:" + global::Android.App.Application.Context.PackageName);
     }
 
     public static class FileSystem

@@ -47,8 +47,7 @@ namespace DALVINOR.MAP.Tests
             SharedDevice.Do(() =>
             {
                 Xamarin.Forms.Device.PlatformServices = new PlatformServices(SharedDevice.MainThread);
-                MainActivity.OnCreateApplication();
-                DependencyService.RegisterSingleton<INativeHelper>(new NativeHelper_Device());
+                new DALVINOR.MAP.Droid.MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer).OnCreate();
             });
             await AccountRepository.Instance.InsertAsync(new Account { EmployeeNumber = "123456", DalvinorPassword = "Pilot#2026" });
         }

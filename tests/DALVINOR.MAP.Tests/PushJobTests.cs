@@ -23,11 +23,18 @@ namespace DALVINOR.MAP.Tests
     public class PushJobTests
     {
         private readonly SignedInDevice _device;
-        private readonly HttpClient _hub = new HttpClient { BaseAddress = NativeHttpMessageHandlerFactory_Device.ServerUrl };
+        private readonly HttpClient _hub = new HttpClient { BaseAddress = Android.App.DeviceRuntime.ServerUrl };
 
         public PushJobTests(SignedInDevice device)
         {
             _device = device;
+        }
+
+        /// <summary>The phone's tray, as "title: text".</summary>
+        static string[] Tray()
+        {
+            var tray = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            return tray.GetActiveNotifications().Select(n => string.Join(": ", Phone.Texts(n.Notification))).ToArray();
         }
 
         async Task<string[]> TagsOnServerAsync(string type)
@@ -85,7 +92,7 @@ namespace DALVINOR.MAP.Tests
             var cached = (await InboxNotificationRepository.Instance.AllAsync()).Single(m => m.Subject == "Gate change");
             var counts = await new NotificationAPIHelper().GetNotificationCounts("123456");
             Assert.Equal(counts.unseenMsgCount, App.NotificationBadgeCount);
-            Assert.Contains(NotificationManager_Device.Tray.Values, t => t.StartsWith("Gate change"));
+            Assert.Contains(Tray(), t => t.StartsWith("Gate change"));
             Assert.Equal("Gate B12", cached.MsgBody);
             _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
@@ -99,8 +106,8 @@ namespace DALVINOR.MAP.Tests
             var kept = (await App.RemoteNotificationRepo.AllAsync()).Single(n => n.Title == "Ramp closed");
             Assert.Equal("Emergency", kept.NotificationType);
             Assert.IsType<NotificationDetailsPage>(Screen.Top);
-            Assert.Contains("Ramp closed: Lightning nearby", NotificationManager_Device.Tray.Values);
-            Assert.Equal(App.NotificationBadgeCount + App.HotelBadgeCount, NativeHelper_Device.LauncherBadge);
+            Assert.Contains("Ramp closed: Lightning nearby", Tray());
+            Assert.Equal(App.NotificationBadgeCount + App.HotelBadgeCount, Plugin.Badge.CrossBadge.Current.Count);
             _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
     }

@@ -65,15 +65,14 @@ namespace DALVINOR.MAP.Tests
             App.NotificationRegistrationToken = App.AnalyticsToken = App.TascToken = App.ExpenseToken = null;
         }
 
-        /// <summary>Starts the app on a new phone as MainApplication and MainActivity do.</summary>
+        /// <summary>Starts the app on a new phone: 003's MainApplication, then its MainActivity.</summary>
         public static void StartApp(string serverUrl)
         {
             NewPhone(serverUrl);
             Do(() =>
             {
                 Screen.PageAlerts.Clear();
-                MainActivity.OnCreateApplication();
-                MainActivity.OnCreate(MainThread);
+                Phone.Start(MainThread);
             });
         }
     }

@@ -68,7 +68,7 @@ namespace DALVINOR.MAP.Tests
 
             var logbook = Assert.Single(Directory.GetFiles(_deviceFolder, "logbook.pdf", SearchOption.AllDirectories));
             Assert.StartsWith("%PDF-", File.ReadAllText(logbook));
-            Assert.Contains("opened: file://" + logbook, screens);
+            Assert.Contains("opened: content://com.dalvinor.map.fileprovider/external/logbook.pdf (application/pdf)", screens);
         }
 
         [Fact]

@@ -19,6 +19,11 @@ namespace DALVINOR.MAP.Infrastructure
 
         public static IResiliencePolicyRegistry Instance { get; set; } = new ResiliencePolicyRegistry();
 
+        public static void Init()
+        {
+            Instance = new ResiliencePolicyRegistry();
+        }
+
         public IPolicyRegistry<string> Registry { get; } = new PolicyRegistry();
 
         public ResiliencePolicyRegistry()

@@ -110,7 +110,7 @@ public static class NotificationHelpers
     /// </summary>
     /// <param name="notificationManager">Notification Manager.</param>
     /// <param name="channelType">Channel Type to create.</param>
-    public static void CreateNotificationChannel(this NotificationManager notificationManager, NotificationTypes channelType)
+    public static void CreateNotificationChannel(this global::Android.App.NotificationManager notificationManager, NotificationTypes channelType)
     {
         string channelId;
         string channelName;

@@ -184,6 +184,53 @@ namespace DALVINOR.MAP.Droid.Implementations
         }
 
         /// <summary>
+        /// The path of filename in the documents folder of the app's external files (expense receipts).
+        /// </summary>
+        public string ExternalDocumentStoragePathToFile(string filename = null)
+        {
+            string path = Context.GetExternalFilesDir(Environment.DirectoryDocuments).AbsolutePath;
+            return string.IsNullOrEmpty(filename) ? path : System.IO.Path.Combine(path, filename);
+        }
+
+        public bool Exists(string fullPath)
+        {
+            return System.IO.File.Exists(fullPath);
+        }
+
+        public byte[] ReadAllBytes(string fullPath)
+        {
+            return System.IO.File.ReadAllBytes(fullPath);
+        }
+
+        public string CopyFile(string fromPath, string toPath, bool overwrite)
+        {
+            System.IO.File.Copy(fromPath, toPath, overwrite);
+            return toPath;
+        }
+
+        public void MoveFile(string fromPath, string toPath)
+        {
+            if (System.IO.File.Exists(toPath))
+                System.IO.File.Delete(toPath);
+            System.IO.File.Move(fromPath, toPath);
+        }
+
+        public string CombinePath(string folder, string filename)
+        {
+            return System.IO.Path.Combine(folder, filename);
+        }
+
+        public string GetDirectoryNameFromPath(string path)
+        {
+            return System.IO.Path.GetDirectoryName(path);
+        }
+
+        public string GetFileNameFromPath(string path)
+        {
+            return System.IO.Path.GetFileName(path);
+        }
+
+        /// <summary>
         /// Creates a fully qualified path to where a file is located, 
         /// or is to be located, on an android device for internal files.
         /// </summary>
@@ -438,9 +485,16 @@ namespace DALVINOR.MAP.Droid.Implementations
                     // this method.
                     throw new ArgumentOutOfRangeException(nameof(fileType), $"In {nameof(FileHelper_Android)}.{nameof(GetPathForFileType)}() - FileType.{nameof(FileType.None)} is not a valid value to pass into this method.");
 
+                case FileType.CommuterInfoFile:
                 case FileType.Application:
                     return InternalStoragePathToFile(filename);
 
+                case FileType.SeniorityIntegration:
+                case FileType.ContractFile:
+                case FileType.Flightline:
+                case FileType.Logbook:
+                case FileType.Other:
+                case FileType.DownloadedPdf:
                 case FileType.Download:
                     // Every type other than Application shares the external files directory, so
                     // file names must not clash across these types.

@@ -317,5 +317,27 @@ namespace DALVINOR.MAP.Droid.Implementations
         {
             return task;
         }
+
+        /// <summary>
+        /// Adds the image file to the device's photo gallery (the media store).
+        /// </summary>
+        public bool AddPhotoGalleryImageAsync(string filePath)
+        {
+            try
+            {
+                return Android.Provider.MediaStore.Images.Media.InsertImage(Context.ContentResolver, filePath, System.IO.Path.GetFileName(filePath), null) != null;
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                Console.WriteLine("\nIn NativeHelper_Android.AddPhotoGalleryImageAsync() - Exception:\n{0}\n", ex);
+                return false;
+            }
+        }
+
+        public void DeleteAllCookies()
+        {
+            new WebHelper_Android(Context).DeleteAllCookies();
+        }
     }
 }

@@ -35,6 +35,19 @@ namespace DALVINOR.MAP.Droid.Implementations
             return SettingsImplementation_Android.Instance;
         }
 
+        // Settings that the app reads and writes under these names.
+        public bool ShouldRegisterForNotifications => GetValueOrDefault(nameof(ShouldRegisterForNotifications), false);
+
+        public string LastSavedVersionAndBuild => GetValueOrDefault(nameof(LastSavedVersionAndBuild), string.Empty);
+
+        public bool ShowOnboardingPagePage => GetValueOrDefault(nameof(ShowOnboardingPagePage), true);
+
+        public bool DontShowOnboardingAtStartup => GetValueOrDefault(nameof(DontShowOnboardingAtStartup), false);
+
+        public bool FirstTimeLoading => GetValueOrDefault(nameof(FirstTimeLoading), true);
+
+        public bool FirstTimeOpeningDashboardPage => GetValueOrDefault(nameof(FirstTimeOpeningDashboardPage), true);
+
         /// <summary>
         /// Checks whether a key exists in settings
         /// </summary>

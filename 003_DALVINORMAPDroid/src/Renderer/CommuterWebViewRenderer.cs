@@ -80,7 +80,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                 Control.LayoutParameters = new global::Android.Views.ViewGroup.LayoutParams(global::Android.Views.ViewGroup.LayoutParams.MatchParent, global::Android.Views.ViewGroup.LayoutParams.MatchParent);
             }
 
-            Unbind(e.OldElement);
+            _helper.Unbind(e.OldElement);
             _helper.Bind();
         }
 
@@ -93,7 +93,7 @@ namespace DALVINOR.MAP.Droid.Renderer
             if (disposing && Element != null)
             {
                 Control?.StopLoading();
-                Unbind(Element);
+                _helper.Unbind(Element);
             }
             base.Dispose(disposing);
         }

@@ -78,7 +78,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                 Control.LayoutParameters = new global::Android.Views.ViewGroup.LayoutParams(global::Android.Views.ViewGroup.LayoutParams.MatchParent, global::Android.Views.ViewGroup.LayoutParams.MatchParent);
             }
 
-            Unbind(e.OldElement);
+            _helper.Unbind(e.OldElement);
             _helper.Bind();
         }
 
@@ -91,7 +91,7 @@ namespace DALVINOR.MAP.Droid.Renderer
             if (disposing && Element != null)
             {
                 Control?.StopLoading();
-                Unbind(Element);
+                _helper.Unbind(Element);
             }
             base.Dispose(disposing);
         }

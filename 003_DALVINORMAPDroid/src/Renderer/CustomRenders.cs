@@ -66,7 +66,7 @@ namespace DALVINOR.MAP.Droid.Renderer
 
             // The old element is detached before the helper binds, so the previous element is no
             // longer bound to this renderer. On first attach OldElement is null.
-            Unbind(e.OldElement);
+            _helper.Unbind(e.OldElement);
             _helper.Bind();
         }
 
@@ -77,7 +77,7 @@ namespace DALVINOR.MAP.Droid.Renderer
             if (disposing && Element != null)
             {
                 Control?.StopLoading();
-                Unbind(Element);
+                _helper.Unbind(Element);
             }
             base.Dispose(disposing);
         }
@@ -215,7 +215,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                 webView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             }
 
-            Unbind(e.OldElement);
+            _helper.Unbind(e.OldElement);
             _helper.Bind();
         }
 
@@ -224,7 +224,7 @@ namespace DALVINOR.MAP.Droid.Renderer
             if (disposing && Element != null)
             {
                 Control?.StopLoading();
-                Unbind(Element);
+                _helper.Unbind(Element);
             }
             base.Dispose(disposing);
         }
@@ -273,7 +273,7 @@ namespace DALVINOR.MAP.Droid.Renderer
 
                 // This host is a marker for an in-app refresh command, not a real site. The link's
                 // path is passed as the refresh parameter and the page is not loaded.
-                if (uri.Host.Equals("apafakeurl.com", StringComparison.OrdinalIgnoreCase))
+                if (uri.Host.Equals(Constants.FakeUrlHost, StringComparison.OrdinalIgnoreCase))
                 {
                     MessagingCenter.Send(new RenderMessage() { Command = "RefreshPage", Param = uri.Path }, "RefreshTripInfo");
                     return true;
@@ -348,7 +348,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                 webView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
             }
 
-            Unbind(e.OldElement);
+            _helper.Unbind(e.OldElement);
             _helper.Bind();
         }
 
@@ -357,7 +357,7 @@ namespace DALVINOR.MAP.Droid.Renderer
             if (disposing && Element != null)
             {
                 Control?.StopLoading();
-                Unbind(Element);
+                _helper.Unbind(Element);
             }
             base.Dispose(disposing);
         }

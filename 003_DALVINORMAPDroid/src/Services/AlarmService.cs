@@ -12,7 +12,7 @@ using Microsoft.AppCenter.Crashes;
 
 using DALVINOR.MAP.Droid.Implementations;
 using System.Collections.Generic;
-using DALVINOR.MAP.Data.Models.HotelSurvey.HotelTransportAnsweredSurvey;
+using static DALVINOR.MAP.Data.Models.HotelSurvey.HotelTransportAnsweredSurvey;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Droid.Helpers;
@@ -127,11 +127,11 @@ namespace DALVINOR.MAP.Droid.Services
                 switch(Enum.Parse<HotelTransSurveyStatus>(notification.Status))
                 {
                     case HotelTransSurveyStatus.Default:
-                        await ServiceHelpers.ShowPrefilledHotelSurveyAsync(isNotified: true);
+                        await ServiceHelpers.ShowPrefilledHotelSurveyAsync(showErrors: true);
                         break;
 
                     case HotelTransSurveyStatus.RemindLater:
-                        await ServiceHelpers.ShowRemindLaterHotelSurveyAsync(isNotified: true);
+                        await ServiceHelpers.ShowRemindLaterHotelSurveyAsync(showErrors: true);
                         break;
                 }
             }
@@ -146,11 +146,11 @@ namespace DALVINOR.MAP.Droid.Services
 
                 using var builder = NotificationHelpers.CreateNotificationBuilder(
                     Application.Context,
-                    resultIntent: resultIntent,
-                    notificationTypes: NotificationTypes.Alarm,
+                    startupIntent: resultIntent,
+                    channelType: NotificationTypes.Alarm,
                     notificationId: notification.Id,
                     title: notification.Title,
-                    message: notification.Message);
+                    text: notification.Message);
 
                 using var notificationManagerCompat = NotificationManagerCompat.From(Application.Context);
                 // Tag plus id identify the notification, so a later reminder with the same type

@@ -9,6 +9,16 @@ namespace DALVINOR.MAP.Data.Models
         Broadcast,
         Remote,
         Other,
-        User
+        User,
+        EMERGENCY = Emergency,
+        BROADCAST = Broadcast,
+        REMOTE = Remote,
+        OTHER = Other,
+        USER = User,
+        Alarm,
+        RemoteNotification,
+        SurveyNotification,
+        InboxRefreshNotification,
+        InboxNotification
     }
 }

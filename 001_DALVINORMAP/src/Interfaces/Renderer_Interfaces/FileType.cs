@@ -11,6 +11,13 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         Flightline,
         Logbook,
         None,
-        Other
+        Other,
+        Application,
+        Download,
+        DownloadedPdf,
+        Cache,
+        Temp,
+        Log,
+        Trash
     }
 }

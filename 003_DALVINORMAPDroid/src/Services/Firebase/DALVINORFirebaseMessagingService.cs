@@ -17,6 +17,7 @@ using DALVINOR.MAP.Pages;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Data.Models.Inbox;
 using Application = Xamarin.Forms.Application;
+using NotificationKind = DALVINOR.MAP.Core.Notifications.NotificationKind;
 
 namespace DALVINOR.MAP.Droid.Services.Firebase
 {
@@ -82,7 +83,7 @@ namespace DALVINOR.MAP.Droid.Services.Firebase
                         await TrackingEventHelper.TrackActivityAsync($"INBOX: Entered inbox block");
                         var handler = _notificationHandlerFactory.CreateRemoteNotificationHandler(inboxNotification)
                              as InboxNotificationHandler;
-                        if (handler != null && await handler.ProcessPushNotificationPayload(NotificationMessageSourceType.Inbox))
+                        if (handler != null && await handler.ProcessPushNotificationPayload(NotificationMessageSourceType.AndroidPushNotification))
                         {
                             await handler.HandleAsync(appNotOpen, inboxNotification, async (RemoteNotification remoteNotif) =>
                             {

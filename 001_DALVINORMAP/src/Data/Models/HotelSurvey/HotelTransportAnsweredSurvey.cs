@@ -11,6 +11,7 @@ namespace DALVINOR.MAP.Data.Models.HotelSurvey
         public enum HotelTransSurveyStatus
         {
             Prefilled = 0,
+            Default = Prefilled,
             New,
             RemindLater,
             AwaitingSubmission,
