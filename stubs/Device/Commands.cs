@@ -8,6 +8,7 @@ using System.Reflection;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
 namespace DALVINOR.MAP.StandInDevice
 {
@@ -22,6 +23,36 @@ namespace DALVINOR.MAP.StandInDevice
             else
                 target.tap();
         }
+
+        /// <summary>
+        /// A finger stroke through the points ("x,y" in dp, from the view's top left) on the view on
+        /// screen that takes touches (a drawing surface); the view is laid out at the phone's width
+        /// and a quarter of its height if nothing laid it out yet.
+        /// </summary>
+        public static void Draw(string points)
+        {
+            var stroke = points.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Split(',').Select(c => float.Parse(c, System.Globalization.CultureInfo.InvariantCulture) * 3).ToArray()).ToList();
+            var surfaces = Screen.Views(Screen.Top).OfType<VisualElement>()
+                .Select(e => Platform.GetRenderer(e)?.View as Android.Views.ViewGroup)
+                .Where(r => r != null && r.ChildCount > 0)
+                .Select(r => r.GetChildAt(0));
+            foreach (var surface in surfaces)
+            {
+                if (surface.Width == 0)
+                    surface.Layout(0, 0, 1080, 480);
+                if (!surface.DispatchTouchEvent(Touch(Android.Views.MotionEventActions.Down, stroke[0])))
+                    continue;
+                foreach (var point in stroke.Skip(1))
+                    surface.DispatchTouchEvent(Touch(Android.Views.MotionEventActions.Move, point));
+                surface.DispatchTouchEvent(Touch(Android.Views.MotionEventActions.Up, stroke[stroke.Count - 1]));
+                return;
+            }
+
+            Console.WriteLine("?? nothing on screen to draw on");
+        }
+
+        static Android.Views.MotionEvent Touch(Android.Views.MotionEventActions action, float[] point) => Android.Views.MotionEvent.Obtain(0, 0, action, point[0], point[1], 0);
 
         public static void Type(string name, string text)
         {

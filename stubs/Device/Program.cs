@@ -6,6 +6,7 @@
 //   answer TEXT           the open alert's button with that text
 //   back | sleep | resume | online | offline
 //   tray TEXT             a tap on the tray notification whose title or text holds TEXT
+//   draw X,Y X,Y ...      a finger stroke on the drawing surface on screen (dp from its top left)
 //   wait SECONDS | screen | quit
 //   push KIND ...         a push message from the union (see Push.cs)
 using System;
@@ -92,6 +93,9 @@ namespace DALVINOR.MAP.StandInDevice
                     break;
                 case "resume":
                     Phone.Resume();
+                    break;
+                case "draw":
+                    Commands.Draw(rest);
                     break;
                 case "tray":
                     if (!Phone.TapNotification(rest))

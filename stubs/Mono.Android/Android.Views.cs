@@ -31,6 +31,35 @@ namespace Android.Views
         IMenuItem GetItem(int index);
     }
 
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+        Cancel = 3,
+    }
+
+    /// <summary>A touch on the screen, at a point of the view, in pixels.</summary>
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        readonly float _x, _y;
+
+        MotionEvent(MotionEventActions action, float x, float y)
+        {
+            Action = action;
+            _x = x;
+            _y = y;
+        }
+
+        public MotionEventActions Action { get; }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+
+        public float GetX() => _x;
+
+        public float GetY() => _y;
+    }
+
     public class View : Java.Lang.Object
     {
         public View(Context context) => Context = context;
@@ -54,6 +83,11 @@ namespace Android.Views
             Width = right - left;
             Height = bottom - top;
         }
+
+        /// <summary>A touch on the view goes to its OnTouchEvent.</summary>
+        public bool DispatchTouchEvent(MotionEvent e) => OnTouchEvent(e);
+
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         /// <summary>Draws the view on the canvas.</summary>
         public void Draw(Android.Graphics.Canvas canvas) => OnDraw(canvas);
