@@ -12,7 +12,7 @@ mkdir -p "$DALVINOR_DEVICE_DIR"
 dotnet build stubs/Server/Server.csproj -nologo -v q -clp:ErrorsOnly >&2
 dotnet build stubs/Device/Device.csproj -nologo -v q -clp:ErrorsOnly >&2
 
-dotnet run --no-build --project stubs/Server/Server.csproj > "$DALVINOR_DEVICE_DIR/server.log" 2>&1 &
+DALVINOR_SERVER_DIR="$DALVINOR_DEVICE_DIR/server" DALVINOR_SERVER_DATA="$PWD/stubs/Server/server-data.json" dotnet run --no-build --project stubs/Server/Server.csproj > "$DALVINOR_DEVICE_DIR/server.log" 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 hostport="${DALVINOR_SERVER_URL#*://}"; hostport="${hostport%%/*}"

@@ -1,6 +1,7 @@
 // The expense services (…/DALVINOR.MAP.ExpenseServices/api, ExpenseService and DynamicService) and
 // the member services' cost centre list (/Nat/MobileNatNodeList): each member's submitted claims,
-// rejections and amount edits are kept in memory and computed from what the app sends.
+// rejections and amount edits are kept (in memory, or in the server's folder) and computed from what
+// the app sends.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -12,14 +13,20 @@ public static class ExpenseRoutes
     /// <summary>What the expense services hold for one member.</summary>
     public class Ledger
     {
-        public readonly List<JsonObject> Claims = new();
-        public readonly List<JsonObject> RejectItems = new();
-        public readonly List<JsonObject> RejectClaims = new();
-        public readonly List<JsonObject> AmountEditItems = new();
+        public List<JsonObject> Claims = new();
+        public List<JsonObject> RejectItems = new();
+        public List<JsonObject> RejectClaims = new();
+        public List<JsonObject> AmountEditItems = new();
     }
 
-    public static readonly ConcurrentDictionary<string, Ledger> Ledgers = new();
-    static int _claimNumber = 100000, _serviceId;
+    /// <summary>The last claim number and service id given out.</summary>
+    public class Numbers
+    {
+        public int ClaimNumber = 100000, ServiceId;
+    }
+
+    public static ConcurrentDictionary<string, Ledger> Ledgers = new();
+    static Numbers _numbers = new();
 
     // The expense limits and rates the expense services give out (Framework.DynamicProperty).
     static readonly JsonObject Rates = new()
@@ -42,13 +49,15 @@ public static class ExpenseRoutes
 
     public static void Map(WebApplication app, State state)
     {
+        state.Keep("expense-ledgers", ref Ledgers);
+        state.Keep("expense-numbers", ref _numbers);
         var api = app.MapGroup("/DALVINOR.MAP.ExpenseServices/api");
 
         api.MapGet("/DynamicProperty", (HttpContext ctx) => Member(ctx, state, _ =>
             Results.Json(new { StatusCode = 10, StatusMessage = "Success", ObjectList = new[] { Rates } })));
 
         api.MapGet("/RequiredAppUpdateVersion/Platform/{platform}", (HttpContext ctx, string platform) => Member(ctx, state, _ =>
-            state.RequiredAppUpdateVersions.FirstOrDefault(v => string.Equals((string?)v["AppPlatform"], platform, StringComparison.OrdinalIgnoreCase)) is { } version
+            state.Reread().RequiredAppUpdateVersions.FirstOrDefault(v => string.Equals((string?)v["AppPlatform"], platform, StringComparison.OrdinalIgnoreCase)) is { } version
                 ? Results.Json(new { StatusCode = 1, StatusMessage = "Success", Object = version })
                 : Results.Json(new { StatusCode = 0, StatusMessage = $"No required app version for platform '{platform}'." }, statusCode: 404)));
 
@@ -56,6 +65,7 @@ public static class ExpenseRoutes
             Results.Json(OtherExpenseTypes.Select((t, i) => new { Id = i + 1, OtherExpenseTypeCode = t[..5], Name = t[6..] }))));
 
         // A claim is filed under the next claim number; sent again (same Guid), it replaces the earlier one.
+        // Its lists the app leaves null are kept as empty lists, as the services answer them.
         api.MapPost("/ExpenseClaims", (HttpContext ctx, JsonObject claim) => Member(ctx, state, ledger =>
         {
             if ((string?)claim["EmployeeId"] != ctx.Items["emp"] as string)
@@ -64,14 +74,16 @@ public static class ExpenseRoutes
             {
                 var earlier = ledger.Claims.FirstOrDefault(c => (string?)c["Guid"] == (string?)claim["Guid"]);
                 if (earlier != null) ledger.Claims.Remove(earlier);
-                claim["ExpenseClaimNumber"] = (string?)earlier?["ExpenseClaimNumber"] ?? "EC" + Interlocked.Increment(ref _claimNumber);
+                claim["ExpenseClaimNumber"] = (string?)earlier?["ExpenseClaimNumber"] ?? "EC" + Interlocked.Increment(ref _numbers.ClaimNumber);
                 claim["Status"] = "Submitted";
                 claim["DateSubmitted"] = DateTime.UtcNow.ToString("o");
                 claim["RowVersion"] = Convert.ToBase64String(RandomNumberGenerator.GetBytes(8));
+                foreach (var list in new[] { "Comments", "BusinessMealExpenses", "OtherExpenses", "DailyAllowanceExpenses" })
+                    claim[list] ??= new JsonArray();
                 // Each expense gets the services' own id, the one file requests name.
                 foreach (var list in new[] { "BusinessMealExpenses", "OtherExpenses", "DailyAllowanceExpenses" })
                     foreach (var expense in (claim[list] as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
-                        expense["ServiceId"] = Interlocked.Increment(ref _serviceId);
+                        expense["ServiceId"] = Interlocked.Increment(ref _numbers.ServiceId);
                 ledger.Claims.Add(claim);
             }
             return Results.Json(claim);
@@ -131,7 +143,7 @@ public static class ExpenseRoutes
                 stored["RowVersion"] = Convert.ToBase64String(RandomNumberGenerator.GetBytes(8));
                 ledger.RejectClaims.Add(new JsonObject
                 {
-                    ["ServiceId"] = Interlocked.Increment(ref _serviceId), ["EmployeeId"] = stored["EmployeeId"]?.DeepClone(),
+                    ["ServiceId"] = Interlocked.Increment(ref _numbers.ServiceId), ["EmployeeId"] = stored["EmployeeId"]?.DeepClone(),
                     ["ExpenseClaimNum"] = stored["ExpenseClaimNumber"]?.DeepClone(), ["Status"] = "Rejected",
                     ["Amount"] = stored["TotalExpenseClaimAmount"]?.DeepClone(), ["StartDate"] = stored["PeriodOfExpenseStartDate"]?.DeepClone(),
                     ["EndDate"] = stored["PeriodOfExpenseEndDate"]?.DeepClone(), ["ReasonForRejection"] = "Replaced by a later Daily Expense Allowance claim.",

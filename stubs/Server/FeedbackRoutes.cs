@@ -1,5 +1,5 @@
 // The registration services' feedback endpoint (FeedbackClient.PostAsync): stores each piece of
-// feedback with the member whose registration token sent it.
+// feedback with the member whose registration token sent it; a GET reads it back.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
@@ -8,12 +8,15 @@ namespace DALVINOR.MAP.Server;
 public static class FeedbackRoutes
 {
     /// <summary>
-    /// The feedback received since the server started, in order.
+    /// The feedback received since the server started (or kept in its folder), in order.
     /// </summary>
-    public static readonly ConcurrentQueue<JsonObject> Received = new();
+    public static ConcurrentQueue<JsonObject> Received = new();
 
     public static void Map(WebApplication app, State state)
     {
+        state.Keep("feedback", ref Received);
+        app.MapGet("/DALVINOR.MAP.RegistrationServices/api/Feedback", () => Results.Json(Received));
+
         // FeedbackRequest {FeedbackType (1 Suggestion, 2 Problem), FeedbackContent, ClientInfo{…}}.
         app.MapPost("/DALVINOR.MAP.RegistrationServices/api/Feedback", (HttpContext ctx, JsonObject feedback) =>
         {

@@ -46,10 +46,10 @@ public static class InboxRoutes
     class InboxState
     {
         public long LastMsgId;
-        public readonly ConcurrentDictionary<long, InboxMessage> Messages = new();
+        public ConcurrentDictionary<long, InboxMessage> Messages = new();
         /// <summary>Subscriptions a member opted out of, by employee number.</summary>
-        public readonly ConcurrentDictionary<string, ConcurrentDictionary<int, bool>> OptOuts = new();
-        public readonly ConcurrentDictionary<string, ConcurrentDictionary<string, DateTime>> Features = new();
+        public ConcurrentDictionary<string, ConcurrentDictionary<int, bool>> OptOuts = new();
+        public ConcurrentDictionary<string, ConcurrentDictionary<string, DateTime>> Features = new();
 
         public InboxMessage Add(SendRequest r)
         {
@@ -71,6 +71,7 @@ public static class InboxRoutes
     public static void Map(WebApplication app, State state)
     {
         var inbox = new InboxState();
+        state.Keep("inbox", ref inbox);
         var g = app.MapGroup("/InboxNotification");
 
         g.MapPost("/SendNotification", (SendRequest r) =>
@@ -168,11 +169,8 @@ public static class InboxRoutes
             return Results.Json(new { flag = true, error = (string?)null, state = "OK" });
         });
 
-        g.MapPost("/GetHelpContext", () => Results.Json(new[]
-        {
-            JsonSerializer.Serialize(new { type = "paragraph", display = "Pull down to fetch new messages. Tap a message to read it; press and hold to select several." }),
-            JsonSerializer.Serialize(new { type = "QA", display = "Where are deleted messages?", answer = new[] { new { type = "paragraph", display = "Choose the Deleted filter; Manage Storage restores or purges them." } } })
-        }));
+        // The help's elements, each as JSON text, from the data file ("HelpContext").
+        g.MapPost("/GetHelpContext", () => Results.Json(state.HelpContext.Select(e => e.ToJsonString())));
     }
 
     /// <summary>

@@ -1,12 +1,14 @@
 // Stand-in for the union's back-end services: the ADFS password grant, the TASC DECS/RES tokens, the
 // member site's login, the registration and analytics services' tokens and calls, and the user info.
 // It routes on path only (every host is accepted) and keeps its state in memory, seeded from
-// server-data.json.
+// server-data.json; given a folder (setting DALVINOR_SERVER_DIR), it keeps there what it issued and
+// was sent, one JSON file each, written after every request that may change it, so a restart goes on.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Mvc;
 
 namespace DALVINOR.MAP.Server;
@@ -15,19 +17,21 @@ public static class Program
 {
     public const string SiteCookie = ".APADNNID";
     public const string AdfsCookie = "MSISAuth";
+    public const string TascCookie = "TascAuth";
 
     public static void Main(string[] args)
     {
         var i = Array.IndexOf(args, "--urls");
         var url = i >= 0 && i + 1 < args.Length ? args[i + 1]
             : Environment.GetEnvironmentVariable("DALVINOR_SERVER_URL") ?? "http://127.0.0.1:5080";
-        Build(url).Run();
+        Build(url, Environment.GetEnvironmentVariable("DALVINOR_SERVER_DATA"), Environment.GetEnvironmentVariable("DALVINOR_SERVER_DIR")).Run();
     }
 
     /// <summary>
-    /// Builds the server on the given URL (port 0 picks a free port; read app.Urls after StartAsync).
+    /// Builds the server on the given URL (port 0 picks a free port; read app.Urls after StartAsync),
+    /// keeping its state in the folder if one is given.
     /// </summary>
-    public static WebApplication Build(string url, string? dataFile = null)
+    public static WebApplication Build(string url, string? dataFile = null, string? folder = null)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         builder.WebHost.UseUrls(url);
@@ -35,6 +39,25 @@ public static class Program
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
         var app = builder.Build();
         var state = State.Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, "server-data.json"));
+        if (folder != null)
+        {
+            state.Folder = Directory.CreateDirectory(folder).FullName;
+            // One request that may change the state at a time, written out once it is done.
+            var saving = new SemaphoreSlim(1);
+            app.Use(async (ctx, next) =>
+            {
+                if (HttpMethods.IsGet(ctx.Request.Method)) { await next(); return; }
+                await saving.WaitAsync();
+                try { await next(); state.Save(); }
+                finally { saving.Release(); }
+            });
+        }
+        state.Keep("tokens", ref state.Tokens);
+        state.Keep("adfs-sessions", ref state.AdfsSessions);
+        state.Keep("site-sessions", ref state.SiteSessions);
+        state.Keep("tasc-sessions", ref state.TascSessions);
+        state.Keep("registrations", ref state.Registrations);
+        state.Keep("analytics", ref state.Analytics);
 
         // ADFS: OAuth2 resource-owner password grant (TokenService).
         app.MapPost("/adfs/oauth2/token", async (HttpRequest req) =>
@@ -46,7 +69,7 @@ public static class Program
         });
 
         // TASC self-issued tokens: a password grant for the DECS or RES account, authorized by the
-        // member's primary token.
+        // member's primary token; the TASC site's session cookie comes with it (TascSabrePage).
         foreach (var (path, system) in new[] { ("/tokenDecs", "DECS"), ("/tokenRes", "RES") })
         {
             app.MapPost(path, async (HttpContext ctx) =>
@@ -58,6 +81,9 @@ public static class Program
                 var password = system == "DECS" ? member?.DecsPassword : member?.ResPassword;
                 if (member != primary || string.IsNullOrEmpty(password) || password != f["password"])
                     return Error("invalid_grant", $"{system} credentials could not validated.");
+                var session = NewId();
+                state.TascSessions[session] = member;
+                ctx.Response.Cookies.Append(TascCookie, session);
                 return state.Issue(member);
             });
         }
@@ -108,16 +134,17 @@ public static class Program
         reg.MapGet("/User/UserID", (HttpContext ctx) => state.Bearer(ctx) is { } m ? Results.Json(m.UserId) : Denied());
         reg.MapGet("/DynamicProperty", (HttpContext ctx) => state.Bearer(ctx) == null ? Denied()
             : Results.Json(new { StatusCode = 10, StatusMessage = "Success", ObjectList = state.DynamicProperties }));
+        // The required version and the release notes are read from the data file at each request.
         reg.MapGet("/RequiredAppUpdateVersion/Platform/{platform}", (HttpContext ctx, string platform) =>
         {
             if (state.Bearer(ctx) == null) return Denied();
-            var version = state.RequiredAppUpdateVersions.FirstOrDefault(v => Is(v["AppPlatform"], platform));
+            var version = state.Reread().RequiredAppUpdateVersions.FirstOrDefault(v => Is(v["AppPlatform"], platform));
             return version == null
                 ? Results.Json(new { StatusCode = 0, StatusMessage = $"No required app version for platform '{platform}'." }, statusCode: 404)
                 : Results.Json(new { StatusCode = 1, StatusMessage = "Success", Object = version });
         });
         reg.MapGet("/ReleaseNotes/GetReleaseNotes/{build}/{platform}", (string build, string platform) =>
-            state.ReleaseNotes.FirstOrDefault(n => Is(n["Version"], build) && Is(n["Platform"], platform) && (bool?)n["IsActive"] == true) is { } notes
+            state.Reread().ReleaseNotes.FirstOrDefault(n => Is(n["Version"], build) && Is(n["Platform"], platform) && (bool?)n["IsActive"] == true) is { } notes
                 ? Results.Json(notes) : Results.NotFound());
         reg.MapPut("/Registration", (HttpContext ctx, List<JsonObject> registrations) =>
         {
@@ -148,6 +175,7 @@ public static class Program
             state.Analytics.Enqueue(data);
             return Results.Ok();
         });
+        app.MapGet("/DALVINOR.MAP.AnalyticsServices/api/AnalyticsReceiving", () => Results.Json(state.Analytics));
 
         // Member services.
         app.MapGet("/User/GetCurrentUserInfo", (HttpContext ctx) => state.Caller(ctx) is { } m ? Results.Json(m.Profile) : Denied());
@@ -160,6 +188,7 @@ public static class Program
         InboxRoutes.Map(app, state);
         ExpenseRoutes.Map(app, state);
         PushRoutes.Map(app, state);
+        PageRoutes.Map(app, state);
 
         return app;
     }
@@ -211,12 +240,15 @@ public class Member
     public string? ResPassword { get; set; }
     public string UserId { get; set; } = "";
     public JsonObject Profile { get; set; } = new();
+    /// <summary>Trips {Trip, Legs [{Flight, Date, From, To, Out, In, ...}]}, as TripRoutes reads them.</summary>
+    public JsonArray Trips { get; set; } = new();
 }
 
 public record Grant(Member Member, DateTime ExpiresAtUtc);
 
 /// <summary>
-/// The data file's members and settings, and what the server has been sent since it started.
+/// The data file's members and settings, and what the server has been sent since it started (or, in
+/// its folder, ever).
 /// </summary>
 public class State
 {
@@ -226,16 +258,58 @@ public class State
     public List<JsonObject> RequiredAppUpdateVersions { get; set; } = new();
     public List<JsonObject> ReleaseNotes { get; set; } = new();
     public List<JsonObject> BetaTesters { get; set; } = new();
+    public JsonObject Stations { get; set; } = new();
+    public List<JsonObject> HelpContext { get; set; } = new();
+    public List<JsonObject> Pages { get; set; } = new();
 
-    public readonly ConcurrentDictionary<string, Grant> Tokens = new();
-    public readonly ConcurrentDictionary<string, Member> AdfsSessions = new();
-    public readonly ConcurrentDictionary<string, Member> SiteSessions = new();
+    public ConcurrentDictionary<string, Grant> Tokens = new();
+    public ConcurrentDictionary<string, Member> AdfsSessions = new();
+    public ConcurrentDictionary<string, Member> SiteSessions = new();
+    public ConcurrentDictionary<string, Member> TascSessions = new();
     public readonly ConcurrentDictionary<string, Member> Tickets = new();
-    public readonly ConcurrentDictionary<string, JsonObject> Registrations = new();
-    public readonly ConcurrentQueue<JsonObject> Analytics = new();
+    public ConcurrentDictionary<string, JsonObject> Registrations = new();
+    public ConcurrentQueue<JsonObject> Analytics = new();
 
-    public static State Load(string path) =>
-        JsonSerializer.Deserialize<State>(File.ReadAllText(path), new JsonSerializerOptions { PropertyNameCaseInsensitive = true })!;
+    [JsonIgnore] public string DataFile { get; private set; } = "";
+    [JsonIgnore] public string? Folder { get; set; }
+    readonly List<(string File, object Value)> _kept = new();
+    JsonSerializerOptions? _keptJson;
+
+    public static State Load(string path)
+    {
+        var state = JsonSerializer.Deserialize<State>(File.ReadAllText(path), new JsonSerializerOptions { PropertyNameCaseInsensitive = true })!;
+        state.DataFile = path;
+        return state;
+    }
+
+    /// <summary>The data file as it is now.</summary>
+    public State Reread() => Load(DataFile);
+
+    /// <summary>
+    /// Takes the value kept in the folder under this name, if any, and keeps the value there from
+    /// now on. Without a folder, the value stays as it is.
+    /// </summary>
+    public void Keep<T>(string name, ref T value) where T : class
+    {
+        if (Folder == null) return;
+        _keptJson ??= new JsonSerializerOptions { IncludeFields = true, Converters = { new MemberByNumber(this) } };
+        var file = Path.Combine(Folder, name + ".json");
+        if (File.Exists(file)) value = JsonSerializer.Deserialize<T>(File.ReadAllText(file), _keptJson)!;
+        _kept.Add((file, value));
+    }
+
+    public void Save()
+    {
+        foreach (var (file, value) in _kept)
+            File.WriteAllText(file, JsonSerializer.Serialize(value, value.GetType(), _keptJson));
+    }
+
+    /// <summary>A member is kept by employee number and read back from the data file.</summary>
+    class MemberByNumber(State state) : JsonConverter<Member>
+    {
+        public override Member? Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) => state.Find(reader.GetString());
+        public override void Write(Utf8JsonWriter writer, Member value, JsonSerializerOptions options) => writer.WriteStringValue(value.EmployeeNumber);
+    }
 
     /// <summary>
     /// Accepts "123456", "123456@members.example" and the like.
@@ -267,6 +341,12 @@ public class State
     /// </summary>
     public Member? Site(HttpContext ctx) =>
         ctx.Request.Cookies.TryGetValue(Program.SiteCookie, out var c) && SiteSessions.TryGetValue(c, out var m) ? m : null;
+
+    /// <summary>
+    /// The member signed in to the TASC site by cookie.
+    /// </summary>
+    public Member? Tasc(HttpContext ctx) =>
+        ctx.Request.Cookies.TryGetValue(Program.TascCookie, out var c) && TascSessions.TryGetValue(c, out var m) ? m : null;
 
     public Member? Caller(HttpContext ctx) => Bearer(ctx) ?? Site(ctx);
 }

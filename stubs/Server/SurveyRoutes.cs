@@ -1,9 +1,12 @@
 // The hotel/transport survey routes (HotelTransSurveyServices): the latest version of the hotel
 // debrief, with the options the member last sent marked as selected; the answers the member sends;
 // the survey notifications the member cancels. The member is the caller of the member-site session.
+// The union sends a member a survey after a stay (SendHotelSurvey, the stand-in for its survey tool;
+// it answers with the push message's data fields that NotificationFactory_Android reads).
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 
 namespace DALVINOR.MAP.Server;
 
@@ -15,13 +18,17 @@ public static class SurveyRoutes
     public record DebriefRequest(Guid Id, string? VersionNumber);
     public record QuestionAnswer(string Key, string? Value);
     public record AnswerRoot(Guid DebriefId, string? VersionNumber, string? DebriefName, List<QuestionAnswer>? QuestionAnswerDict, int? NotificationId);
+    public record SendRequest(string MemberID, string HotelStation, string HotelName, DateTime HotelCheckInDate, DateTime NextDepartureDate);
 
     class SurveyState
     {
         /// <summary>The last answers each member sent, by employee number.</summary>
-        public readonly ConcurrentDictionary<string, AnswerRoot> LatestAnswers = new();
+        public ConcurrentDictionary<string, AnswerRoot> LatestAnswers = new();
         /// <summary>Cancelled survey notifications and who cancelled them.</summary>
-        public readonly ConcurrentDictionary<int, string> CanceledNotifications = new();
+        public ConcurrentDictionary<int, string> CanceledNotifications = new();
+        /// <summary>The surveys sent, by notification id.</summary>
+        public int LastNotificationId;
+        public ConcurrentDictionary<int, SendRequest> Sent = new();
     }
 
     static readonly string[] Rating = { "10 – Best hotel. Please keep", "9 – Great hotel. Please keep", "8 – Very nice", "7 – Nice", "6 – Above average", "5 – Average hotel", "4 – Below average", "3 – Issues/problems", "2 – Unsuitable", "1 – Worst/unsuitable hotel" };
@@ -54,6 +61,7 @@ public static class SurveyRoutes
     public static void Map(WebApplication app, State state)
     {
         var surveys = new SurveyState();
+        state.Keep("surveys", ref surveys);
         var group = app.MapGroup("/HotelMobileDebrief");
 
         group.MapPost("/GetLatestHotelMobileDebrief", (HttpContext ctx, DebriefRequest request) =>
@@ -104,6 +112,22 @@ public static class SurveyRoutes
             if (state.Caller(ctx) is not { } member) return Denied();
             surveys.CanceledNotifications[notificationId] = member.EmployeeNumber;
             return Results.Ok();
+        });
+        group.MapGet("/CancelHotelMobileDebriefNotification", () => Results.Json(surveys.CanceledNotifications));
+
+        // The push's data fields: remoteTags (the hub's hotel survey tag), remoteTitle, remoteMessage
+        // and remoteSentOn, which holds the survey (RemoteHotelSurvey) as JSON.
+        group.MapPost("/SendHotelSurvey", (SendRequest r) =>
+        {
+            if (state.Find(r.MemberID) == null) return Results.NotFound();
+            var id = Interlocked.Increment(ref surveys.LastNotificationId);
+            surveys.Sent[id] = r;
+            var survey = new { SentOn = DateTime.UtcNow, r.HotelCheckInDate, r.NextDepartureDate, r.HotelStation, r.HotelName, NotificationId = id };
+            return Results.Json(new
+            {
+                sent = true, remoteTags = "hotelsurvey:hotelsurveyon", remoteTitle = "Hotel Survey",
+                remoteMessage = $"How was your stay at {r.HotelName} ({r.HotelStation})?", remoteSentOn = JsonSerializer.Serialize(survey)
+            });
         });
     }
 

@@ -1,6 +1,7 @@
 // Trip info, the logbook and the member site's documents: the trip info service answers the panels
-// the request's flags ask for, written from the member's own data; the logbook and the documents are
-// small PDF files written here (FileServices.GetFileAsync, DocumentDownloadViewModel).
+// the request's flags ask for, written from the member's trips in the data file (the leg asked for,
+// else the first) and the stations' weather; the logbook and the documents are small PDF files
+// written here (FileServices.GetFileAsync, DocumentDownloadViewModel).
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -23,33 +24,50 @@ public static class TripRoutes
                 || (string?)decs?["Password"] != member.DecsPassword)
                 return Results.Json(new { StatusCode = 40, StatusMessage = "DECS credentials could not validated." });
 
-            bool Asked(string flag) => (bool?)request[flag] == true;
+            // The leg asked for (the path of a leg link in HI3), else the first leg of the member's trips.
+            var trips = member.Trips.OfType<JsonObject>().ToList();
+            var legs = trips.SelectMany(t => (t["Legs"] as JsonArray ?? new()).OfType<JsonObject>()).ToList();
+            var asked = (string?)request["LegInfo"];
+            var leg = asked == null ? legs.FirstOrDefault() : legs.FirstOrDefault(l => Link(l) == asked);
+            if (leg == null)
+                return Results.Json(new { StatusCode = 20, StatusMessage = asked == null ? "No trips were found for this member." : $"No leg {asked} was found on this member's trips." });
+
+            string F(string name) => leg[name]?.ToString() ?? "";
+            string Station(string code, string report) => (string?)state.Stations[code]?[report] ?? $"NO {report.ToUpperInvariant()} FOR {code}";
             var p = member.Profile;
-            var station = (string?)p["Base"] ?? "DFW";
-            var leg = (string?)request["LegInfo"];
-            var trip = $"{member.EmployeeNumber} {station} {(string?)p["Equipment"]} {(string?)p["Position"]}";
+            var hi3 = new StringBuilder();
+            foreach (var trip in trips)
+            {
+                hi3.Append($"HI3 TRIP {(string?)trip["Trip"]} {member.EmployeeNumber} {(string?)p["Base"]} {(string?)p["Equipment"]} {(string?)p["Position"]}\n");
+                foreach (var l in (trip["Legs"] as JsonArray ?? new()).OfType<JsonObject>())
+                {
+                    var line = $"<a href=\"{Link(l)}\">{(string?)l["Flight"]}</a> {(string?)l["Date"]} {(string?)l["From"]} {(string?)l["Out"]} {(string?)l["To"]} {(string?)l["In"]}";
+                    hi3.Append(l == leg ? $"<span class=\"active\">{line}</span>" : line).Append('\n');
+                }
+            }
+            var flight = $"{F("Flight")} {F("Date")} {F("From")}-{F("To")}";
             var panels = new Dictionary<string, string>
             {
-                ["HI3"] = $"<div class=\"hi3\">HI3 {DateTime.UtcNow:ddMMM} TRIP {trip}{(leg == null ? "" : " LEG " + leg)}</div>",
-                ["HI117"] = $"<pre>HI117 {trip}\nQUALIFIED {(string?)p["Equipment"]}</pre>",
-                ["FlightPlan"] = $"<pre>FLIGHT PLAN {station}-LAX FL350</pre>",
-                ["TPS"] = $"<pre>TPS {station}-LAX FUEL 24500</pre>",
-                ["MEL"] = "<pre>MEL NONE</pre>",
-                ["WeatherDeparture"] = $"<pre>METAR K{station} 10008KT 10SM FEW250 24/12 A3001</pre>",
-                ["WeatherArrival"] = "<pre>METAR KLAX 25010KT 10SM SKC 21/14 A2998</pre>",
-                ["ForecastDeparture"] = $"<pre>TAF K{station} 10010KT P6SM SCT250</pre>",
-                ["ForecastArrival"] = "<pre>TAF KLAX 25012KT P6SM SKC</pre>",
-                ["VolcanicAsh"] = "<pre>VOLCANIC ASH NONE</pre>",
-                ["CrewInfo"] = $"<pre>CA {(string?)p["FirstName"]} {(string?)p["LastName"]} {(string?)p["Cell"]}</pre>",
-                ["StandbyListLoad"] = "<pre>LOAD 150/160</pre>",
-                ["StandbyListAll"] = "<pre>STANDBY 4</pre>",
-                ["StandbyListSpecial"] = "<pre>SPECIAL 0</pre>",
-                ["StandbyListArmed"] = "<pre>ARMED 1</pre>",
-                ["Hotel"] = "<pre>HOTEL LAX AIRPORT INN 310-555-0199</pre>",
+                ["HI3"] = hi3.ToString(),
+                ["HI117"] = $"HI117 {member.EmployeeNumber} {(string?)p["FirstName"]} {(string?)p["LastName"]}\nQUALIFIED {(string?)p["Equipment"]} {(string?)p["Position"]}",
+                ["FlightPlan"] = $"FLIGHT PLAN {flight} {F("Altitude")} ETD {F("Out")} ETA {F("In")}",
+                ["TPS"] = $"TPS {flight} FUEL {F("Fuel")}",
+                ["MEL"] = $"MEL {flight}: {F("Mel")}",
+                ["WeatherDeparture"] = Station(F("From"), "Metar"),
+                ["WeatherArrival"] = Station(F("To"), "Metar"),
+                ["ForecastDeparture"] = Station(F("From"), "Taf"),
+                ["ForecastArrival"] = Station(F("To"), "Taf"),
+                ["VolcanicAsh"] = $"VOLCANIC ASH {F("From")}-{F("To")}: NONE",
+                ["CrewInfo"] = $"CREW {flight}\n{F("Crew")}",
+                ["StandbyListLoad"] = $"LOAD {flight} {F("Load")}",
+                ["StandbyListAll"] = $"STANDBY {flight} {F("Standby")}",
+                ["StandbyListSpecial"] = $"SPECIAL {flight} {F("Special")}",
+                ["StandbyListArmed"] = $"ARMED {flight} {F("Armed")}",
+                ["Hotel"] = leg["Hotel"] == null ? $"NO LAYOVER AFTER {flight}" : $"HOTEL {F("To")} {F("Hotel")}",
             };
             var response = new JsonObject { ["StatusCode"] = 10, ["StatusMessage"] = "Success" };
             foreach (var (flag, text) in panels)
-                response[flag] = Asked(flag) ? text : null;
+                response[flag] = (bool?)request[flag] == true ? text : null;
             return Results.Json(response);
         });
 
@@ -74,6 +92,12 @@ public static class TripRoutes
         app.MapGet("/{**document:regex(\\.pdf$)}", (HttpContext ctx, string document) =>
             Document(state, ctx, Path.GetFileName(document)));
     }
+
+    /// <summary>
+    /// A leg's link in HI3, root-relative as the trip info service writes them: the app follows it
+    /// with its path as the request's LegInfo (TripInfoPage, TripInfoWebViewRenderer).
+    /// </summary>
+    static string Link(JsonObject leg) => $"/{(string?)leg["Flight"]}/{(string?)leg["Date"]}";
 
     static IResult Document(State state, HttpContext ctx, string name)
     {

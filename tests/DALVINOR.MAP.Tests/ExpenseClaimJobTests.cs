@@ -80,6 +80,14 @@ namespace DALVINOR.MAP.Tests
             var expense = Assert.Single(stored["OtherExpenses"].AsArray());
             Assert.Equal(120.50m, (decimal)expense["OtherExpenseAmount"]);
             Assert.Equal(120.50m, (decimal)stored["TotalExpenseClaimAmount"]);
+
+            // The historical claims take it back from the services, the second time as an update.
+            var historical = new HistoricalExpenseDashboardViewModel();
+            var latest = new ExpenseCriteria { AmountToPull = 10 };
+            Assert.True(OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
+            Assert.True(OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
+            _device.Do(() => { });
+            Assert.DoesNotContain(_device.Screen.PageAlerts.OfType<Xamarin.Forms.Internals.AlertArguments>(), a => a.Title == "Error");
         }
     }
 }

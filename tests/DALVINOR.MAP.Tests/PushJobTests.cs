@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -88,6 +89,25 @@ namespace DALVINOR.MAP.Tests
             Assert.Contains(NotificationManager_Device.Tray.Values, t => t.StartsWith("Gate change"));
             Assert.Equal("Gate B12", cached.MsgBody);
             _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task A_hotel_survey_the_union_sends_opens_on_the_phone_and_is_kept()
+        {
+            _device.OnDashboard();
+            var send = await _hub.PostAsJsonAsync("/HotelMobileDebrief/SendHotelSurvey", new
+            {
+                MemberID = "123456", HotelStation = "LAX", HotelName = "LAX Airport Inn",
+                HotelCheckInDate = DateTime.UtcNow.AddHours(-20), NextDepartureDate = DateTime.UtcNow.AddHours(2)
+            });
+            var sent = await send.Content.ReadFromJsonAsync<JsonElement>();
+            var data = new[] { "remoteTags", "remoteTitle", "remoteMessage", "remoteSentOn" }.ToDictionary(k => k, k => sent.GetProperty(k).GetString());
+
+            _device.Do(() => Push.OnMessageReceivedAsync(data));
+
+            Assert.IsType<HotelSurveyPage>(Screen.Top);
+            Assert.Contains(await App.HotelTransAnsweredSurveyRepo.AllAsync(), s => s.HotelNameAnswer == "LAX Airport Inn" && s.CityCodeAnswer == "LAX");
+            _device.Do(async () => { while (App.AppNavPage.Navigation.ModalStack.Count > 0) await App.AppNavPage.Navigation.PopModalAsync(); });
         }
 
         [Fact]

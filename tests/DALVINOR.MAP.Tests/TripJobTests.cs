@@ -1,25 +1,32 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using DALVINOR.MAP.Data.Models;
+using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
+using DALVINOR.MAP.Pages;
+using DALVINOR.MAP.StandInDevice;
 using Microsoft.AspNetCore.Builder;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DALVINOR.MAP.Tests
 {
     /// <summary>
     /// Trip info and the logbook, driven on the stand-in device from the app's start (first run:
-    /// sign-in, PIN, flight profile, PIN check) against the stand-in server.
+    /// sign-in, PIN, flight profile, PIN check) against the stand-in server; and a second start.
     /// </summary>
     public class TripJobTests : IAsyncLifetime
     {
-        static readonly string[] FirstRun =
+        static string[] FirstRun(string member = "123456", string password = "Pilot#2026", string decs = "decs1234") => new[]
         {
-            "type EmployeeNumber = 123456", "type DalvinorPassword = Pilot#2026", "type DecPassword = decs1234", "tap Save",
+            "type EmployeeNumber = " + member, "type DalvinorPassword = " + password, "type DecPassword = " + decs, "tap Save",
             "type PinCode = 1234", "type ConfirmPinCode = 1234", "tap Create", "tap Create",
             "tap 1", "tap 2", "tap 3", "tap 4", "answer OK", "tap Not Now",
         };
@@ -39,7 +46,9 @@ namespace DALVINOR.MAP.Tests
         /// <summary>
         /// Runs the device program with the first run and these commands typed in; returns the screens.
         /// </summary>
-        string OnDevice(params string[] commands)
+        string OnDevice(params string[] commands) => OnDevice(_server.Urls.First(), _deviceFolder, FirstRun().Concat(commands));
+
+        static string OnDevice(string serverUrl, string deviceFolder, IEnumerable<string> commands)
         {
             var start = new ProcessStartInfo("dotnet")
             {
@@ -50,11 +59,11 @@ namespace DALVINOR.MAP.Tests
                 StandardOutputEncoding = Encoding.UTF8,
             };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "DALVINOR.MAP.Device.dll"));
-            start.Environment["DALVINOR_SERVER_URL"] = _server.Urls.First();
-            start.Environment["DALVINOR_DEVICE_DIR"] = _deviceFolder;
+            start.Environment["DALVINOR_SERVER_URL"] = serverUrl;
+            start.Environment["DALVINOR_DEVICE_DIR"] = deviceFolder;
             using var device = Process.Start(start);
             var errors = device.StandardError.ReadToEndAsync();
-            foreach (var command in FirstRun.Concat(commands).Append("quit"))
+            foreach (var command in commands.Append("quit"))
                 device.StandardInput.WriteLine(command);
             var screens = device.StandardOutput.ReadToEnd();
             device.WaitForExit();
@@ -72,12 +81,34 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public void Trip_info_fills_the_profile_s_panels_from_the_server_and_keeps_them_in_history()
+        public void Trip_info_fills_each_member_s_panels_from_their_trips_and_keeps_them_in_history()
         {
-            var screens = OnDevice("tap Trip/Commuter Info", "tap Trip Info", "back", "tap Trip Info History");
+            string[] tripInfo = { "tap Trip/Commuter Info", "tap Trip Info", "back", "tap Trip Info History" };
+            var screens = OnDevice(tripInfo);
+            var other = OnDevice(_server.Urls.First(), Directory.CreateTempSubdirectory("trip").FullName, FirstRun("654321", "Captain#2026", "decs4321").Concat(tripInfo));
 
             var history = screens.Substring(screens.LastIndexOf("==== Trip Info History", StringComparison.Ordinal));
-            Assert.Contains("TRIP 123456 DFW 737 CA", history);
+            var otherHistory = other.Substring(other.LastIndexOf("==== Trip Info History", StringComparison.Ordinal));
+            Assert.Contains("TRIP 3412 123456 DFW 737 CA", history);
+            Assert.Contains("TRIP 5120 654321 ORD A321 FO", otherHistory);
+        }
+
+        [Fact]
+        public async Task A_second_start_after_the_server_restarts_keeps_the_member_signed_in()
+        {
+            var serverFolder = Directory.CreateTempSubdirectory("server").FullName;
+            var server = Server.Program.Build("http://127.0.0.1:0", null, serverFolder);
+            await server.StartAsync();
+            var url = server.Urls.First();
+            OnDevice(url, _deviceFolder, FirstRun());
+            await server.DisposeAsync();
+
+            await using var restarted = Server.Program.Build(url, null, serverFolder);
+            await restarted.StartAsync();
+            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap Sabre" });
+
+            Assert.Contains("web: https://tasc.crewunion.example/Sabre/Decs.aspx", screens);
+            Assert.DoesNotContain("Unauthorized", screens);
         }
 
         [Fact]
@@ -87,6 +118,52 @@ namespace DALVINOR.MAP.Tests
             Assert.Equal(FileType.ContractFile, DownloadHelper.GetFileType("https://www.member-portal.example/ContractResources"));
             Assert.Equal(FileType.SeniorityIntegration, DownloadHelper.GetFileType("https://www.union-portal.example/Indexes/Seniority-Integration"));
             Assert.Equal(FileType.Other, DownloadHelper.GetFileType("https://www.members.example/MobileNews"));
+        }
+    }
+
+    /// <summary>
+    /// Trip info's leg links on the signed-in device: a leg's link in HI3, as the trip info web view
+    /// reports its tap, brings that leg, and Reset Trip the whole trip again.
+    /// </summary>
+    [Collection("Device")]
+    public class TripLegJobTests
+    {
+        private readonly SignedInDevice _device;
+
+        public TripLegJobTests(SignedInDevice device)
+        {
+            _device = device;
+        }
+
+        [Fact]
+        public void A_leg_link_in_HI3_brings_that_leg_and_Reset_Trip_the_first_again()
+        {
+            _device.OnDashboard();
+            var decPassword = SetDecPassword("decs1234");
+            var page = new TripInfoPage();
+            var trip = (TripInfoViewModel)page.BindingContext;
+            _device.Do(() => App.AppNavPage.PushAsync(page));
+
+            var link = Regex.Match(trip.HI3, "<a href=\"(/[^\"]+)\">1235<").Groups[1].Value;
+            _device.Do(() => MessagingCenter.Send(new RenderMessage { Command = "RefreshPage", Param = link }, "RefreshTripInfo"));
+            var leg = trip.FlightPlan;
+            _device.Do(() => Commands.Tap("Reset Trip"));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+            SetDecPassword(decPassword);
+
+            Assert.Contains("1235 16MAR LAX-DFW", leg);
+            Assert.Contains("1234 15MAR DFW-LAX", trip.FlightPlan);
+            Assert.DoesNotContain(page.ToolbarItems, item => item.Text == "Reset Trip");
+        }
+
+        /// <summary>Gives the device's account this DEC password (UpdateAsync encrypts the row it is given); returns the one it had.</summary>
+        static string SetDecPassword(string password)
+        {
+            var account = App.AccountRepo.GetAsync(App.AccountId).Result;
+            var had = account.DecPassword;
+            account.DecPassword = password;
+            App.AccountRepo.UpdateAsync(account).Wait();
+            return had;
         }
     }
 }
