@@ -3,6 +3,7 @@
 //   push inbox SUBCATEGORY | SUBJECT | BODY   (the inbox campaign tool: POST /InboxNotification/SendNotification)
 //   push emergency TITLE | MESSAGE
 //   push broadcast TITLE | MESSAGE
+//   push survey HOTEL | STATION               (the union's survey after a stay: POST /HotelMobileDebrief/SendHotelSurvey)
 // The hub stand-in (POST /messages) fills the template this device registered for that type; its
 // "data" is what the phone receives.
 using System;
@@ -46,6 +47,12 @@ namespace DALVINOR.MAP.StandInDevice
                         type = NotificationKind.User.ToString();
                         properties = new[] { "payloadType", "payload", "title", "message", "badge" }.ToDictionary(k => k, k => sent.GetProperty(k).ToString());
                         break;
+                    case "survey" when parts.Length == 2:
+                        var surveyed = (await App.AccountRepo.GetAsync(App.AccountId))?.EmployeeNumber;
+                        var survey = await Post("/HotelMobileDebrief/SendHotelSurvey", new { MemberID = surveyed, HotelName = parts[0], HotelStation = parts[1], HotelCheckInDate = DateTime.UtcNow.AddHours(-20), NextDepartureDate = DateTime.UtcNow.AddHours(2) });
+                        type = "Remote";
+                        properties = new[] { "remoteTags", "remoteTitle", "remoteMessage", "remoteSentOn" }.ToDictionary(k => k, k => survey.GetProperty(k).GetString());
+                        break;
                     case "emergency" when parts.Length == 2:
                     case "broadcast" when parts.Length == 2:
                         type = kind == "emergency" ? "Emergency" : "Broadcast";
@@ -58,7 +65,7 @@ namespace DALVINOR.MAP.StandInDevice
                         };
                         break;
                     default:
-                        Console.WriteLine("?? push inbox SUBCATEGORY | SUBJECT | BODY, push emergency|broadcast TITLE | MESSAGE");
+                        Console.WriteLine("?? push inbox SUBCATEGORY | SUBJECT | BODY, push emergency|broadcast TITLE | MESSAGE, push survey HOTEL | STATION");
                         return;
                 }
 

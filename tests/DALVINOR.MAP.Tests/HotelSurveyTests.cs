@@ -1,133 +1,82 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
 using System.Threading.Tasks;
-using DALVINOR.MAP.Data.Models;
-using DALVINOR.MAP.Data.Models.HotelSurvey;
-using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Infrastructure.Services;
-using DALVINOR.MAP.StandInDevice;
 using Microsoft.AspNetCore.Builder;
-using Newtonsoft.Json;
 using Xunit;
-using Connectivity = Xamarin.Essentials.Connectivity;
-using NetworkAccess = Xamarin.Essentials.NetworkAccess;
 
 namespace DALVINOR.MAP.Tests
 {
     /// <summary>
-    /// Hotel/transport surveys on the stand-in device against the stand-in server.
+    /// Hotel/transport surveys, each run on a stand-in device of its own from the app's start: the
+    /// union sends the member a survey after a stay, and it is answered on the phone.
     /// </summary>
-    public class HotelSurveyTests
+    public class HotelSurveyTests : IAsyncLifetime
     {
-        [Fact(Skip = "Passes alone (--filter HotelSurveyTests); in the full run state left by an earlier in-process test breaks it: to be run in its own device process")]
-        public void A_survey_answered_on_its_page_reaches_the_server()
+        /// <summary>The survey brought by its push, answered up to Submit: a green hotel with a comment, green transportation both ways.</summary>
+        static readonly string[] Answered =
         {
-            using (var phone = new Phone())
-            {
-                AnswerOnPage(phone);
-                phone.Answer("Yes");
+            "push survey Grand Hotel | DFW", "tap GeneralHotelRectangle", "tap GreenHotelRatingRectangle", "tap HiddenHotelCommentContentView",
+            "type Hotel comment = Noisy ice machine", "tap GreenTransportToCircle", "tap GreenTransportFromCircle",
+        };
 
-                var questions = phone.Run(LatestQuestionsAsync);
-                Assert.True(questions.Single(q => q.Question == "Rating").Options.Single(o => o.Value == "10").Selected);
-                Assert.True(questions.Single(q => q.Question == "HotelAnswers").Options.Single(o => o.Value == "GREEN-Hotel is great").Selected);
-                Assert.Equal("Noisy ice machine", questions.Single(q => q.Question == "HotelComments").Text);
-            }
+        WebApplication _server;
+        string _deviceFolder;
+
+        public async Task InitializeAsync()
+        {
+            _deviceFolder = Directory.CreateTempSubdirectory("survey").FullName;
+            _server = Server.Program.Build("http://127.0.0.1:0");
+            await _server.StartAsync();
         }
 
-        [Fact(Skip = "Passes alone (--filter HotelSurveyTests); in the full run state left by an earlier in-process test breaks it: to be run in its own device process")]
-        public void Answers_submitted_offline_are_sent_once_the_device_is_online()
+        public async Task DisposeAsync() => await _server.DisposeAsync();
+
+        string OnDevice(IEnumerable<string> commands) => DeviceProcess.Run(_server.Urls.First(), _deviceFolder, commands);
+
+        [Fact]
+        public async Task A_survey_the_union_sends_is_answered_on_the_phone_and_reaches_the_server()
         {
-            using (var phone = new Phone())
-            {
-                AnswerOnPage(phone);
-                Connectivity.SetNetworkAccess(NetworkAccess.None);
-                phone.Answer("Yes");
-                Assert.Single(phone.Run(() => App.HotelTransAnsweredDtoSurveyRepo.AllAsync()));
+            var screens = OnDevice(DeviceProcess.FirstRun().Concat(Answered).Concat(new[] { "tap Submit", "answer Yes" }));
 
-                phone.Do(() => Connectivity.SetNetworkAccess(NetworkAccess.Internet));
-
-                Assert.Empty(phone.Run(() => App.HotelTransAnsweredDtoSurveyRepo.AllAsync()));
-                var questions = phone.Run(LatestQuestionsAsync);
-                Assert.True(questions.Single(q => q.Question == "Rating").Options.Single(o => o.Value == "10").Selected);
-            }
+            Assert.Contains("GRAND HOTEL - DFW", screens);
+            var questions = await LatestAnswersAsync();
+            Assert.Equal("10", SelectedValue(questions, "Rating"));
+            Assert.Equal("GREEN-Hotel is great", SelectedValue(questions, "HotelAnswers"));
+            Assert.Equal("Noisy ice machine", questions.Single(q => q.GetProperty("Question").GetString() == "HotelComments").GetProperty("Text").GetString());
         }
 
-        /// <summary>
-        /// A survey as a push message brings it, answered on its page up to the confirmation of
-        /// Submit: a green hotel with a comment, green transportation both ways.
-        /// </summary>
-        static void AnswerOnPage(Phone phone)
+        [Fact]
+        public async Task Answers_submitted_offline_are_sent_at_the_next_start_online()
         {
-            var survey = HotelTransportAnsweredSurvey.From(new RemoteHotelSurvey { HotelName = "Grand Hotel", HotelStation = "DFW", HotelCheckInDate = new DateTime(2026, 12, 10), NextDepartureDate = new DateTime(2026, 12, 11, 14, 0, 0), NotificationId = 41 });
-            phone.Run(() => ServiceHelpers.ShowHotelSurveyPageAsync(survey));
-            phone.Do(() => Commands.Tap("GeneralHotelRectangle"));
-            phone.Do(() => Commands.Tap("GreenHotelRatingRectangle"));
-            phone.Do(() => Commands.Tap("HiddenHotelCommentContentView"));
-            phone.Do(() => Commands.Type("Hotel comment", "Noisy ice machine"));
-            phone.Do(() => Commands.Tap("GreenTransportToCircle"));
-            phone.Do(() => Commands.Tap("GreenTransportFromCircle"));
-            phone.Do(() => Commands.Tap("Submit"));
+            OnDevice(DeviceProcess.FirstRun().Concat(Answered).Concat(new[] { "offline", "tap Submit", "answer Yes" }));
+            Assert.Null(SelectedValue(await LatestAnswersAsync(), "Rating"));
+
+            OnDevice(new[] { "tap 1", "tap 2", "tap 3", "tap 4" });
+
+            Assert.Equal("10", SelectedValue(await LatestAnswersAsync(), "Rating"));
         }
 
-        /// <summary>
-        /// The server's latest survey for the member, with the answers it was sent.
-        /// </summary>
-        static async Task<List<HotelTransportSurveyDebriefQuestion>> LatestQuestionsAsync()
+        static string SelectedValue(List<JsonElement> questions, string question)
         {
-            var questions = HotelTransportSurveyQuestionsAndAnswers.GetHardCodedVersion();
-            var latest = await new HotelTransSurveyServices().GetHotelTransSurveyInfoAsync(questions.DebriefId, questions.VersionNumber.ToString(), CancellationToken.None);
-            Assert.True(latest.Result, latest.ValidationErrors);
-            return JsonConvert.DeserializeObject<HotelTransportSurveyDebriefDto>(latest.JsonResponse).Debrief.Sections[0].Questions;
+            var options = questions.Single(q => q.GetProperty("Question").GetString() == question).GetProperty("Options").EnumerateArray();
+            return options.Where(o => o.GetProperty("Selected").GetBoolean()).Select(o => o.GetProperty("Value").GetString()).SingleOrDefault();
         }
 
-        /// <summary>
-        /// The stand-in server and the app started on the stand-in device, with a member's account;
-        /// work runs on the device's main thread until it is quiet.
-        /// </summary>
-        sealed class Phone : IDisposable
+        /// <summary>The server's latest survey for the member, with the answers it was sent, asked as the member.</summary>
+        async Task<List<JsonElement>> LatestAnswersAsync()
         {
-            readonly WebApplication _server;
-
-            public Phone()
-            {
-                _server = Server.Program.Build("http://127.0.0.1:0");
-                _server.StartAsync().GetAwaiter().GetResult();
-                SharedDevice.StartApp(_server.Urls.First());
-                Run(SignUpAsync);
-            }
-
-            public void Do(Action action) => SharedDevice.Do(action);
-
-            public T Run<T>(Func<Task<T>> work)
-            {
-                Task<T> task = null;
-                Do(() => task = work());
-                for (var deadline = DateTime.UtcNow.AddMinutes(1); !task.IsCompleted && DateTime.UtcNow < deadline;)
-                {
-                    Do(() => { });
-                }
-
-                return task.GetAwaiter().GetResult();
-            }
-
-            public void Answer(string button) => Do(() => Commands.Answer(SharedDevice.Screen, button));
-
-            public void Dispose()
-            {
-                Connectivity.SetNetworkAccess(NetworkAccess.Internet);
-                _server.StopAsync().GetAwaiter().GetResult();
-            }
-
-            static async Task<int> SignUpAsync()
-            {
-                var account = new Account { EmployeeNumber = "123456", DalvinorPassword = "Pilot#2026" };
-                await App.AccountRepo.InsertAsync(account);
-                App.AccountId = account.Id;
-                return account.Id;
-            }
+            using var client = new HttpClient { BaseAddress = new System.Uri(_server.Urls.First()) };
+            var token = await client.PostAsync("/adfs/oauth2/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "123456", ["password"] = "Pilot#2026" }));
+            var accessToken = (await token.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            var latest = await client.PostAsJsonAsync("/HotelMobileDebrief/GetLatestHotelMobileDebrief", new { Id = Server.SurveyRoutes.HotelDebriefId, VersionNumber = "4" });
+            var debrief = (await latest.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("Debrief");
+            return debrief.GetProperty("Sections")[0].GetProperty("Questions").EnumerateArray().ToList();
         }
     }
 }

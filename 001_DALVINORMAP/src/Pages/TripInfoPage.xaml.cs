@@ -817,7 +817,7 @@ namespace DALVINOR.MAP.Pages
                         // The section text fills the first placeholder of Constants.TripInfoHtml,
                         // and an empty string fills the second. Root-relative anchors are
                         // rewritten to an absolute host so links resolve outside the app.
-                        clickedOnPanelsWebView.Source = new HtmlWebViewSource { Html = string.Format(Constants.TripInfoHtml, (_page._viewModel.GetProfileValues(type) ?? string.Empty).Replace("<a href=\"/", "<a href=\"https://trip-links.example/"), string.Empty) };
+                        clickedOnPanelsWebView.Source = new HtmlWebViewSource { Html = string.Format(Constants.TripInfoHtml, (_page._viewModel.GetProfileValues(type) ?? string.Empty).Replace("<a href=\"/", "<a href=\"" + Constants.FakeUrl), string.Empty) };
                         stackLayout.Children.RemoveAt(0);
                         stackLayout.Children.Add(clickedOnPanelsWebView);
                     });
@@ -875,7 +875,7 @@ namespace DALVINOR.MAP.Pages
                 Content = stackLayout;
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    webView.Source = new HtmlWebViewSource { Html = string.Format(Constants.TripInfoHtml, (data ?? string.Empty).Replace("<a href=\"/", "<a href=\"https://trip-links.example/"), string.Empty) };
+                    webView.Source = new HtmlWebViewSource { Html = string.Format(Constants.TripInfoHtml, (data ?? string.Empty).Replace("<a href=\"/", "<a href=\"" + Constants.FakeUrl), string.Empty) };
                 });
             }
         }

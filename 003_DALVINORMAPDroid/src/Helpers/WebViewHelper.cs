@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Text;
 using Android.Content;
 using Android.Graphics;
@@ -153,7 +154,17 @@ namespace DALVINOR.MAP.Droid.Helpers
                 _baseWebView.JavaScriptLoadRequested = OnInjectRequest;
                 _baseWebView.LoadFromContentRequested = LoadFromContent;
                 _baseWebView.LoadContentRequested = LoadContent;
+                _baseWebView.PropertyChanged += OnElementPropertyChanged;
             }
+        }
+
+        /// <summary>
+        /// A new address set on the element is loaded.
+        /// </summary>
+        private void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if(e.PropertyName == nameof(BaseWebView.Uri))
+                Load(_baseWebView.Uri);
         }
 
         public void LoadSource()
@@ -175,6 +186,7 @@ namespace DALVINOR.MAP.Droid.Helpers
                 oldElement.JavaScriptLoadRequested -= OnInjectRequest;
                 oldElement.LoadFromContentRequested -= LoadFromContent;
                 oldElement.LoadContentRequested -= LoadContent;
+                oldElement.PropertyChanged -= OnElementPropertyChanged;
             }
         }
 
