@@ -36,45 +36,89 @@ namespace DALVINOR.MAP.Pages
             Device.BeginInvokeOnMainThread(() => { ActivityPopup.ShowIndicatorPopup(); });
         }
 
-        /// <summary>
-        /// Runs on every appearance, so the account fields are reloaded each time the page is shown
-        /// unless the password switch is on.
-        /// </summary>
+#if false // another app's OnAppearing, left out of the build (README, "Not built here")
         protected override async void OnAppearing()
         {
+            EmployeeNumber.ExtendedEntryAction = ExtendedEntryAction.AccountSettingsLookup;
+            await _viewModel.Load();
             base.OnAppearing();
-            // Applies the layout for the current size right away, since the handler only fires on
-            // later size changes.
-            OnSizeChanged(null, null);
+
+            // Cleared before the account check so that, with no current account (index -1), typing
+            // still auto-advances between entries.
+            _skipFirstFocus = false;
+            // Subscribed on every appearance and removed in OnDisappearing, so the handler is
+            // never attached twice.
             SizeChanged += OnSizeChanged;
 
-            if (ShowPasswordSwitch.IsToggled)
-            {
-                ChangeIsPassword(false);
-            }
-            else
-            {
-                await _viewModel.GetAccountInfoAsync();
+            Device.BeginInvokeOnMainThread(() => { ActivityPopup.DismissPopup(); });
 
-                // Set while fields are filled so focus handlers can tell programmatic text from
-                // user input.
-                _skipFirstFocus = true;
-                EmployeeNumber.Text = _viewModel.EmployeeNumber;
-                DalvinorPassword.Text = _viewModel.DalvinorPassword;
-                DecPassword.Text = _viewModel.DecPassword;
-                ResPassword.Text = _viewModel.ResPassword;
-                PinCode.Text = _viewModel.PinCode;
-                // Prefilled with the same PIN so a stored PIN passes the confirmation match.
-                ConfirmPinCode.Text = PinCode.Text;
-                _viewModel.HasResAccount = !_viewModel.ResPassword.IsNullOrEmpty();
-                _skipFirstFocus = false;
+        #region PIN
+            // With no selected account there is nothing to prefill and no feature record to
+            // create, so the rest of the method is skipped.
+            if (AccountHelper.Instance.CurrentAccountIndex == -1)
+            {
+                Device.BeginInvokeOnMainThread(() => { ActivityPopup.DismissPopup(); });
+                return;
             }
 
-            Device.BeginInvokeOnMainThread(() =>
+            EmployeeNumber.Text = AccountHelper.Instance.Login.EmployeeNumber;
+            // The PIN entries are locked once an existing account's PIN is shown; they stay
+            // editable only when no account is selected.
+            PinCode.IsEnabled = false;
+            ConfirmPinCode.IsEnabled = false;
+
+            PinCode.Text = AccountHelper.Instance.CurrentAccount.Pin;
+            ConfirmPinCode.Text = AccountHelper.Instance.CurrentAccount.Pin;
+            PinCodeTimeoutSwitch.IsToggled = AccountHelper.Instance.CurrentAccount.PinTimeout;
+
+            _viewModel.Account.UseFingerPrint = AccountHelper.Instance.Login.UseFingerPrint;
+            AccountHelper.Instance.CurrentAccount.UseFingerPrint = AccountHelper.Instance.Login.UseFingerPrint;
+            AccountHelper.Instance.CurrentAccount.UseAlternateUsername =
+                AccountHelper.Instance.Login.UseAlternateUsername;
+
+            // Set only after the stored employee number and PIN are written into the entries, so
+            // those writes do not move focus; the early return above leaves it false.
+            _skipFirstFocus = true;
+
+            var accountFeatureObj = await _viewModel.GetAccountFeature();
+            var downloadForm = await _viewModel.GetAgencyAssignedFeature();
+
+
+            // An empty Id means no stored feature record exists yet; every feature is switched on
+            // before the record is created below.
+            if (accountFeatureObj != null && accountFeatureObj.Id == Guid.Empty)
             {
-                ActivityPopup.DismissPopup();
-            });
+                accountFeatureObj.AptCondition = true;
+                accountFeatureObj.MarketingMaterials = true;
+                accountFeatureObj.MstrOfCapn = true;
+                accountFeatureObj.IntrntExprnc = true;
+                accountFeatureObj.BgrndChk = true;
+                accountFeatureObj.RepInstmnt = true;
+                accountFeatureObj.EquipmentLst = true;
+                accountFeatureObj.MgmtExecCnfrmtn = true;
+                accountFeatureObj.TchSpprt = true;
+                accountFeatureObj.LocksmthCrdntls = true;
+                accountFeatureObj.FrmDwnlds = true;
+                accountFeatureObj.CntntBlog = true;
+                accountFeatureObj.LndLrd = true;
+            }
+
+            // A non-empty assigned form id turns on FrmDwnlds whatever the stored record held.
+            if (downloadForm != null && downloadForm != Guid.Empty)
+            {
+                accountFeatureObj.FrmDwnlds = true;
+            }
+            #endregion
+
+            // Runs after both feature branches, so IntrntExprnc is always saved as false, even
+            // when the defaults block just set it to true.
+            accountFeatureObj.IntrntExprnc = false;
+
+            await _viewModel.CreateAccountFeature(accountFeatureObj);
+
+
         }
+#endif
 
         protected override void OnDisappearing()
         {
