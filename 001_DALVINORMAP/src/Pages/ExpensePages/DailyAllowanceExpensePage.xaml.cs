@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Helpers;
-using DALVINOR.MAP.Views.ExpenseViews;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -109,10 +108,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         }
 
         /// <summary>
-        /// async void, so base.OnAppearing runs only after the edit window alert is closed. Admins
-        /// skip the check.
+        /// Awaited first by OnAppearing (.4), so base.OnAppearing runs only after the edit window
+        /// alert is closed. Admins skip the check.
         /// </summary>
-        protected override async void OnAppearing()
+        private async Task OnAppearingEditWindowCheckAsync()
         {
             if (!_viewModel.IsAdmin)
             {
@@ -125,154 +124,6 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             }
 
             base.OnAppearing();
-
-            // The list is copied first because the awaits below give other code a chance to change
-            // ProcessedDates mid-loop. The override holds one date at a time, so each Away date is
-            // set in turn and held for 100 ms before the next one replaces it.
-            foreach (var pd in _viewModel.ProcessedDates.Where(pd => pd.LocationType == Framework.DeaLocationType.Away).ToList())
-            {
-                _viewModel.DateToColorOverride = pd.Date.Date;
-                await Task.Delay(100);
-            }
-
-            await _viewModel.CheckIsAdminAsync();
-
-            // OnAppearing runs every time the page comes back into view. Unsubscribing before
-            // subscribing keeps exactly one handler attached, so a change attempt is never handled
-            // twice.
-            _viewModel.ProcessedDatesChangeAttempted -= OnProcessedDatesChanged;
-            _viewModel.ProcessedDatesChangeAttempted += OnProcessedDatesChanged;
-            // Runs the size handler once with the current Width and Height, because no SizeChanged
-            // event may follow if the size has not changed since the last appearance.
-            OnSizeChanged(null, null);
-            SizeChanged -= OnSizeChanged;
-            SizeChanged += OnSizeChanged;
-
-            // Each MessagingCenter subscription is removed and added again for the same reason as
-            // the events above. A second subscription would run the callback once per
-            // registration.
-            MessagingCenter.Unsubscribe<ExpenseGeneralModalView>(this, "ExpenseGeneralModalCancel");
-            MessagingCenter.Subscribe<ExpenseGeneralModalView>(this, "ExpenseGeneralModalCancel", async (o) => await OnCancelSelectedDateAsync());
-
-            MessagingCenter.Unsubscribe<ExpenseGeneralGroupModalView>(this, "ExpenseModalCancel");
-            MessagingCenter.Subscribe<ExpenseGeneralGroupModalView>(this, "ExpenseModalCancel", async (o) => await OnCancelSelectedCostCenterAsync());
-
-            MessagingCenter.Unsubscribe<ExpenseGeneralGroupModalView>(this, "ExpenseGroupModalItemSelected");
-            // Fired when a cost centre is picked in the group modal. The date modal is then
-            // rebuilt and reopened with that choice applied.
-            MessagingCenter.Subscribe<ExpenseGeneralGroupModalView>(this, "ExpenseGroupModalItemSelected", (expenseGroupModalView) =>
-            {
-                _viewModel.SelectedCostCenter = expenseGroupModalView.SelectedCostCenter;
-                _viewModel.SelectedCostCenterName = expenseGroupModalView.SelectedCostCenter?.Name;
-                _viewModel.SelectedCostCenterNodeId = expenseGroupModalView.SelectedCostCenter?.Id;
-                // A null selection falls back to the enum default, so CostCenterType always holds
-                // a value.
-                _viewModel.SelectedCostCenterType = expenseGroupModalView.SelectedCostCenter?.Type ?? default(Framework.ClaimGroupSource);
-                // The date, location type and location value come from the fields saved before the
-                // cost centre modal replaced the date modal. Using them means the reopened modal
-                // shows the date being edited, not whatever SelectedDate held before.
-                _viewModel.SelectedDate = new Data.Models.ExpenseModels.DailyAllowanceExpenseDateDto
-                {
-                    Date = _tempDateSave,
-                    LocationType = _tempLocationTypeSave,
-                    LocationValue = _tempLocationValueSave,
-                    CostCenterId = _viewModel.SelectedCostCenterNodeId,
-                    CostCenterName = _viewModel.SelectedCostCenterName,
-                    CostCenterType = _viewModel.SelectedCostCenterType,
-                    Purpose = _viewModel.Purpose,
-                    OverlapBusinessMeal = _viewModel.IsOverlappedBusinessMeal
-                };
-                // From here on the modal is titled as an edit, even if the date was being added
-                // when the cost centre picker opened.
-                _viewModel.SelectedDateModalTitle = "Edit Date Info";
-
-                // Once the multi-date save has finished, any later reopening uses the single-date
-                // modal.
-                if (_viewModel.IsMultiDateModalSaveComplete)
-                {
-                    _multiDateSelectedModal = false;
-                }
-
-                if (_multiDateSelectedModal)
-                {
-                    CreateDeaMultiDateSelectedModalAction?.Invoke();
-                }
-                else
-                {
-                    CreateDeaDateSelectedModalAction?.Invoke();
-                }
-
-                // The popup is shown through the main thread because this runs inside a message
-                // callback. It covers the whole page: origin 0,0, sized to the current Width and
-                // Height.
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    ActivityPopup.ShowCustomPopup(CurrentCustomModalContentView, Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(Width), Constraint.Constant(Height));
-                });
-            });
-
-            // These flags are reset on every appearance so that state from a previous visit, such
-            // as a skipped auto-save after submission, does not carry over.
-            _preventEvents = false;
-            _viewModel.ExpenseIsEdited = false;
-            _skipAutoSave = false;
-
-            // If the page appears again while a claim with dates was set to be submitted, that
-            // submission did not finish on this page, so it is reported as a failure.
-            if (_viewModel.SubmitAsClaim && _viewModel.ProcessedDates.IsNotNullOrEmpty())
-            {
-                _viewModel.OnClaimSubmissionProgressed(null, Outcomes.Failure);
-            }
-
-            // The validation alert is not shown while App.SkipPinCheck is set. Otherwise it
-            // appears only when there are errors and saving is blocked.
-            if (!App.SkipPinCheck)
-            {
-                if (_viewModel.HasValidationErrors && !_viewModel.CanSaveExpense)
-                {
-                    await DisplayAlert("ALERT", _viewModel.ValidationErrors, "OK");
-                }
-            }
-
-            // The help text is rebuilt from the latest dynamic property set on each appearance, so
-            // the limits and rates shown match the newest values. "C" formats the rates in the
-            // device's current culture.
-            Framework.DynamicProperty dyn = App.GetLatestDynamicPropertySet();
-            HelpStackLayout = new StackLayout
-            {
-                Children =
-                {
-                    new Label
-                    {
-                        Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"],
-                        Text = "1. Maximum number of days per month that can be claimed: " + dyn.DeaNormalMonthlyLimit
-                    },
-                    new Label
-                    {
-                        Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"],
-                        Text = "2. Current Local rate: " + dyn.DeaLocalRate.ToString("C")
-                    },
-                    new Label
-                    {
-                        Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"],
-                        Text = "3. Current Away rate: " + dyn.DeaAwayRate.ToString("C")
-                    },
-                    new Label
-                    {
-                        Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"],
-                        Text = "4. DALVINOR Staff may claim mileage under Other Expenses, while pilots do not claim mileage."
-                    },
-                    new Label
-                    {
-                        Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"],
-                        Margin = new Thickness(0,5,0,0),
-                        Text = string.Format("{0}", dyn.StartDate.Date == DateTime.MinValue.Date ? "Effective until the next time your device is online again." : "Effective from " + dyn.StartDate.ToString("MMMM d, yyyy") + " to " + dyn.EndDate.ToString("MMMM d, yyyy")),
-                    }
-                }
-            };
-
-            await _viewModel.GetUserProfile();
-            await new ProfileSyncingHelper().CheckForNewProfileInfoAndPromptToUpdateLocalDB(this);
         }
 
         /// <summary>
