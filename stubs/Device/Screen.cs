@@ -8,6 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Acr.UserDialogs;
 using Rg.Plugins.Popup.Services;
@@ -219,16 +220,30 @@ namespace DALVINOR.MAP.StandInDevice
                     yield return view;
         }
 
+        /// <summary>Each list's rows as last made, by item: a list keeps the cells it made, as Android's does.</summary>
+        static readonly ConditionalWeakTable<BindableObject, Dictionary<object, (DataTemplate template, BindableObject row)>> MadeRows = new();
+
         /// <summary>A list's rows: each item made into its template's cell or view, with the item as binding context.</summary>
         public static IEnumerable<object> Rows(IEnumerable items, DataTemplate template, BindableObject list)
         {
             if (items == null)
                 yield break;
+            var made = MadeRows.TryGetValue(list, out var earlier) ? earlier : new();
+            var kept = new Dictionary<object, (DataTemplate template, BindableObject row)>();
+            MadeRows.AddOrUpdate(list, kept);
             foreach (var item in items)
             {
                 var itemTemplate = template is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : template;
-                var row = itemTemplate?.CreateContent() as BindableObject ?? new TextCell { Text = item?.ToString() };
-                row.BindingContext = item;
+                BindableObject row;
+                if (item != null && made.TryGetValue(item, out var cell) && cell.template == itemTemplate)
+                    row = cell.row;
+                else
+                {
+                    row = itemTemplate?.CreateContent() as BindableObject ?? new TextCell { Text = item?.ToString() };
+                    row.BindingContext = item;
+                }
+                if (item != null)
+                    kept[item] = (itemTemplate, row);
                 var listElement = list as Element;
                 if (row is Element rowElement)
                     rowElement.Parent = listElement;

@@ -2,6 +2,7 @@ using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
 using DALVINOR.MAP.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace DALVINOR.MAP.Pages.ExpensePages
 {
@@ -13,12 +14,41 @@ namespace DALVINOR.MAP.Pages.ExpensePages
     {
         #region Xaml
 
+        private ActivityIndicatorPopup ActivityPopup;
+        private StackLayout SubmitClaimStackLayout;
+        private ListView DeaListView;
+        private Button SubmitClaimButton;
+
+        /// <summary>
+        /// Added (the page has no XAML): puts the page together from the code-built body
+        /// (LoadPageContent) and row template (LoadDataTemplate, .7), under the names the page's
+        /// code uses. The page is registered as "DailyAllowanceExpenseContentPage" for the rows'
+        /// Delete binding.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Title = "Daily Expense Allowance";
+            Style = FindStyleResource("ExpenseContentPageStyle");
+            INameScope nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("DailyAllowanceExpenseContentPage", this);
+
+            DeaListView = new ListView { HasUnevenRows = true, ItemTemplate = LoadDataTemplate() };
+            DeaListView.SetBinding(ListView.ItemsSourceProperty, "ProcessedDates");
+            SubmitClaimButton = new Button { IsVisible = false, Style = FindStyleResource("BaseButtonStyle") };
+            SubmitClaimButton.SetBinding(Button.TextProperty, "SubmitClaimButtonText");
+            SubmitClaimButton.Clicked += OnSubmitClaimClicked;
+            SubmitClaimStackLayout = new StackLayout { Spacing = 0, Children = { (View)LoadPageContent(), DeaListView, SubmitClaimButton } };
+            ActivityPopup = new ActivityIndicatorPopup { PageContent = SubmitClaimStackLayout };
+            Content = ActivityPopup;
+        }
+
         /// <summary>
         /// Builds the page body in code: a three-row grid whose star row holds the calendar and
         /// whose two Auto rows hold the comment area and the summary bar. Both columns are
         /// star-sized, so the summary labels split the width evenly.
         /// </summary>
-        internal object LoadDataTemplate()
+        internal object LoadPageContent()
         {
             Grid content = new Grid
             {

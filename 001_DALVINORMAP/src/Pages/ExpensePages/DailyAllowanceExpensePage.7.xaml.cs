@@ -1,18 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using DALVINOR.MAP.Framework;
-using DALVINOR.MAP.Framework.Base.Interface.INavigation;
-using DALVINOR.MAP.Framework.Dependency;
-using DALVINOR.MAP.Framework.Message;
-using DALVINOR.MAP.Framework.Navigation.NavigationContext;
-using DALVINOR.MAP.Models.Cache;
-using DALVINOR.MAP.Models.PageModels.ExpensePageModels;
-using DALVINOR.MAP.Services.WebService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace DALVINOR.MAP.Pages.ExpensePages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [SuppressMessage("ReSharper", "RedundantBlankLines")]
     public partial class DailyAllowanceExpensePage : BaseCreateEditExpensePage
     {
