@@ -13,6 +13,72 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 {
     public partial class BusinessMealExpensePage : BaseCreateEditExpensePage
     {
+        private async void AttachedDocsView_ListViewDocTapped(AttachedDocChooserPageViewModel view, DocumentTypes.Types type)
+        {
+            if (_viewModel.SavedBusinessMealExpense != null || _viewModel.CurrentBusinessMealExpense != null)
+            {
+                // Saved expense is preferred over current when both exist; the entity is re-read
+                // so the doc list reflects what was last persisted, not the in-memory copy.
+                var updatedFromDb = await App.BusinessMealExpenseRepo.GetAsync((_viewModel.SavedBusinessMealExpense ?? _viewModel.CurrentBusinessMealExpense).Id);
+                #region Init With Docs From DB if Any
+                if (updatedFromDb != null)
+                {
+                    // Only business documents are reloaded from the stored record on tap; other
+                    // document types keep their in-memory collections.
+                    if (type == DocumentTypes.Types.BusinessDoc)
+                    {
+                        _viewModel.InitExistingDocs(type, updatedFromDb.AttachedDocUris);
+                        _viewModel.RefreshDocumentCount(type);
+                    }
+                }
+                #endregion
+            }
+
+        }
+
+#if false // another app's: its profile repository, view model members and logger exist nowhere here (README, "Not built here")
+        /// <summary>
+        /// async void: exceptions cannot reach a caller, so everything is caught here and surfaced
+        /// as an alert after the indicator is dismissed.
+        /// </summary>
+        private async void GetRemoteData()
+        {
+            try
+            {
+                // Popup calls are marshalled to the main thread because this method continues on
+                // whatever thread the awaits resume on.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ActivityPopup.ShowIndicatorPopup();
+                });
+                var getSecondsWaitingForGet = App.ExpenseCurrentProfilesRepo.GetSecondsDelta();
+
+                // Profiles are refetched when none are loaded or the cached set is older than the
+                // repository's expiration; otherwise the existing list is kept.
+                if (_viewModel.ExpenseProfiles == null || _viewModel.ExpenseProfiles.Count == 0 || getSecondsWaitingForGet > App.ExpenseCurrentProfilesRepo.Expiration)
+                {
+                    var pr = await Profile.GetCurrentExpenseProfileAsync();
+                    _viewModel.ExpenseProfiles = await pr.ToListAsync();
+                }
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ActivityPopup.DismissPopup();
+                });
+            }
+            catch(Exception ex)
+            {
+                AppCenterLogger.TrackError(ex);
+                // The indicator must be dismissed before the alert, or it stays over the page.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    ActivityPopup.DismissPopup();
+                });
+                await DisplayAlert(Constants.CommonItems.Alert, ex.Message, Constants.CommonItems.Cancel);
+            }
+        }
+#endif
+      
+        
         private void ExpenseOptionModalView_ModalViewClicked()
         {
             ActivityPopup.DismissPopup();

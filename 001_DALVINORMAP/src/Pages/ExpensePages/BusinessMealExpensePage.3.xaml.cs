@@ -15,7 +15,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         /// </summary>
         protected override async void OnAppearing()
         {
-            base.OnAppearing();
+            InitializeComponent();
             OnSizeChanged(null, null);
             SizeChanged += OnSizeChanged;
 
@@ -25,15 +25,16 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             MessagingCenter.Subscribe<ExpenseGeneralModalView>(
                 this,
                 "ExpenseGeneralModalCancel",
-                ExpenseGeneralModalView_CancelButtonClicked
+                sender => ActivityPopup.DismissPopup()
             );
 
-            // A picked date is stored by CalendarModalView_SelectedDateChanged.
+            // The calendar's cancel just closes the popup; a picked date is stored by
+            // CalendarModalView_SelectedDateChanged.
             MessagingCenter.Unsubscribe<CalendarModalView>(this, "ExpenseCalendarModalCancel");
             MessagingCenter.Subscribe<CalendarModalView>(
                 this,
                 "ExpenseCalendarModalCancel",
-                CalendarModalView_ModalViewClicked
+                sender => ActivityPopup.DismissPopup()
             );
 
             MessagingCenter.Unsubscribe<CalendarModalView>(this, "ExpenseCalendarModalDateSelected");

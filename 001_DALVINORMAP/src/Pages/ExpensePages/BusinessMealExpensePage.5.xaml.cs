@@ -1,6 +1,7 @@
 using System;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
+using DALVINOR.MAP.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -10,6 +11,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BusinessMealExpensePage : BaseCreateEditExpensePage
     {
+#if false // another app's constructor: its help dictionary and tax boxes exist nowhere here (README, "Not built here")
         public BusinessMealExpensePage()
         {
             // The page dictionary is filled and assigned before InitializeComponent so that XAML
@@ -34,6 +36,31 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
             // Set up type and display initial tax boxes
             PopulateTaxBoxes(userID);
+        }
+#endif
+
+        private ActivityIndicatorPopup ActivityPopup;
+        private ListView attendeesList;
+        private DocumentImage ReceiptDocumentImage, PreApprovalDocumentImage;
+
+        /// <summary>
+        /// Added (the page has no XAML): the meal expense layout (CreateMealExpenseLayout) with the
+        /// attendee list under it (rows from LoadDataTemplate, .6), inside the busy popup. The
+        /// page dictionary holds EntryWidthConstant, as the constructor above fills it.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Title = "Business Meal Expense";
+            Resources = new ResourceDictionary { { "EntryWidthConstant", 0d } };
+            Style = GetResource<Style>("ExpenseContentPageStyle");
+            attendeesList = new ListView { HeightRequest = 150 };
+            attendeesList.SetBinding(ListView.ItemsSourceProperty, "Attendees");
+            LoadDataTemplate();
+            ActivityPopup = new ActivityIndicatorPopup
+            {
+                PageContent = new ScrollView { Content = new StackLayout { Children = { CreateMealExpenseLayout(), attendeesList } } }
+            };
+            Content = ActivityPopup;
         }
 
         // Builds the meal expense details layout used as template content
@@ -225,7 +252,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             var receiptsTapGesture = new TapGestureRecognizer();
             receiptsTapGesture.Tapped += OnImageTapped;
             receiptsStackLayout.GestureRecognizers.Add(receiptsTapGesture);
-            receiptsStackLayout.Children.Add(new Image
+            receiptsStackLayout.Children.Add(ReceiptDocumentImage = new DocumentImage
             {
                 Style = GetResource<Style>("ExpenseReceiptIconImageStyle")
             });
@@ -302,7 +329,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             var preapprovalTapGesture = new TapGestureRecognizer();
             preapprovalTapGesture.Tapped += OnPreapprovalImageTapped;
             preapprovalStackLayout.GestureRecognizers.Add(preapprovalTapGesture);
-            preapprovalStackLayout.Children.Add(new Image
+            preapprovalStackLayout.Children.Add(PreApprovalDocumentImage = new DocumentImage
             {
                 Style = GetResource<Style>("ExpenseReceiptIconImageStyle")
             });

@@ -123,6 +123,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         App.PhotoButtonClicked = true;
                     }
 
+                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
                     // Keeps the PIN prompt from being raised while the app is left for the camera;
                     // it is reset here only on failure.
                     App.SkipPinCheck = true;
@@ -134,10 +135,14 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                     {
                         App.SkipPinCheck = false;
 
+                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         await DisplayAlert("ERROR", "An error occurred while taking the image.", "OK");
                         return;
                     }
 
+                    // Clears the loading indicator on success; the failure branch clears it before
+                    // its alert.
+                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                     break;
                 case "Photo Library":
                     // Picking needs storage and photo permissions but not the camera permission.
@@ -182,6 +187,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         App.PhotoButtonClicked = true;
                     }
 
+                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
                     App.SkipPinCheck = true;
                     string path = await _viewModel.PickPictureAsync(imageType, image);
 
@@ -191,10 +197,12 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                     {
                         App.SkipPinCheck = false;
 
+                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         await DisplayAlert("ERROR", $@"An error occurred while selecting the image: {path.Replace(@"false:", string.Empty)}", "OK");
                         return;
                     }
 
+                    Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                     break;
                 case $@"Open Viewer":
                     {
@@ -218,6 +226,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         AssignReceiptViewerModalAction(imageType, parsedReceiptDateTime.ToString("d"), _viewModel.ExternalDocumentStoragePathToFile(image.Name));
                         CreateReceiptViewerModalAction?.Invoke();
 
+                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         // Setting the modal type is what shows the viewer, so the viewer action is
                         // assigned and created first.
                         VisibleModalViewType = ModalViewType.ImageViewer;
@@ -227,6 +236,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                 case "View Attached Pre-Approval Images":
                     {
                         CreateReceiptListModalAction?.Invoke(imageType);
+                        // Sets the indicator to loading rather than clearing it; the list modal is
+                        // expected to take it from here.
+                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
+
                         // Show the Receipt List Viewer Modal
                         VisibleModalViewType = imageType == DocumentTypes.Types.BusinessReceipt ? ModalViewType.BusinessReceiptList : ModalViewType.BusinessPreApprovalList;
 
@@ -256,8 +269,12 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                             return;
                         }
 
+                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = true);
 
+                        // Removal runs on the calling thread between the two marshalled indicator
+                        // updates, so the loading state may not be visible before it finishes.
                         _viewModel.RemoveDocument(imageType, image);
+                        Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         // Removal marks the expense edited itself and returns, skipping the common
                         // flag at the end.
                         _viewModel.ExpenseIsEdited = true;
