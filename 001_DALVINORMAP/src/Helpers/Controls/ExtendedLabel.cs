@@ -15,6 +15,11 @@ namespace DALVINOR.MAP.Helpers.Controls {
 			set { SetDecoration(TextDecorations.Strikethrough, value); }
 		}
 
+		/// <summary>
+		/// Set by EmergencyContactPage.xaml; a label shows no placeholder, so nothing reads it.
+		/// </summary>
+		public string Placeholder { get; set; }
+
 		private void SetDecoration(TextDecorations decoration, bool isOn) {
 			TextDecorations = isOn ? TextDecorations | decoration : TextDecorations & ~decoration;
 		}
