@@ -6,6 +6,11 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
+        public NotificationDetailPage()
+        {
+            InitializeComponent();
+        }
+
         private static Binding CreateViewModelBinding(string path)
         {
             // Font sizes come from the enclosing NotificationDetailViewModel rather than the

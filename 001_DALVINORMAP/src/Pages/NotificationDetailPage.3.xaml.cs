@@ -11,6 +11,13 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
+#if false // a repeat of the constructor built in NotificationDetailPage.2 (README, "Not built here")
+        public NotificationDetailPage()
+        {
+            InitializeComponent();
+        }
+#endif
+
         private DataTemplate CreateEmailTemplate()
         {
             return new DataTemplate(() =>

@@ -8,6 +8,13 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
+#if false // a repeat of the constructor built in NotificationDetailPage.2 (README, "Not built here")
+        public NotificationDetailPage()
+        {
+            InitializeComponent();
+        }
+#endif
+
         /// <summary>
         /// Builds the row template for one phone entry in a list of ViewCells. Each item's binding
         /// context must expose "href" (the value handed to the dial command) and "display" (the

@@ -7,6 +7,13 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
+#if false // a repeat of the constructor built in NotificationDetailPage.2 (README, "Not built here")
+        public NotificationDetailPage()
+        {
+            InitializeComponent();
+        }
+#endif
+
         private DataTemplate CreateActionButtonTemplate()
         {
             // Builds a fresh view tree per item; nothing is shared between cells.
@@ -90,5 +97,19 @@ namespace DALVINOR.MAP.Pages
                 return new ViewCell { View = frame };
             });
         }
+
+#if false // a repeat of CreateViewModelBinding in NotificationDetailPage.2 (README, "Not built here")
+        /// <summary>
+        /// Binds to the nearest ancestor whose BindingContext is a NotificationDetailViewModel, so
+        /// a templated cell can read page-level values while its own BindingContext is the action
+        /// item.
+        /// </summary>
+        private static Binding CreateViewModelBinding(string path)
+        {
+            return new Binding(path, source: new RelativeBindingSource(
+                RelativeBindingSourceMode.FindAncestorBindingContext,
+                typeof(NotificationDetailViewModel)));
+        }
+#endif
     }
 }

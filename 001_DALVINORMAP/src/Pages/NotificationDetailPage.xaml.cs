@@ -6,14 +6,49 @@ using Xamarin.Forms.Xaml;
 using DALVINOR.MAP.Data.Models.Inbox;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers.Controls;
+using MdView;
 
 namespace DALVINOR.MAP.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationDetailPage : ContentPage
     {
+        private bool isLaunchNotification = false;
         private NotificationDetailPage NotificationDetail;
         private NotificationDetailViewModel notificationDetailViewModel;
+
+#if false // another app's constructor: its Notification model, ThemeManager.DeviceType and image and label constants exist nowhere here (README, "Not built here")
+        public NotificationDetailPage(Notification notification, bool isLaunchNotification = false)
+        {
+            InitializeComponent();
+            Padding = ThemeManager.DeviceType == Device.iOS ? new Thickness(10, 0, 10, 55) : new Thickness(5);
+
+            this.isLaunchNotification = isLaunchNotification;
+
+            // On iOS a second pair of up/down toolbar items is added after the bound pair from
+            // InitializeComponent, so iOS shows four arrow items.
+            if (ThemeManager.DeviceType == Device.iOS)
+            {
+                ToolbarItems.Add(new ToolbarItem()
+                {
+                    Order = ToolbarItemOrder.Primary,
+                    Priority = 0,
+                    IconImageSource = ImageSource.FromFile($"{ImageNameConstants.UpArrow}"),
+                    Text = $"{LabelValues.DetailNextButtonText}",
+                    Command = new Command(() => NotificationDetail.NavigatePrevious())
+                });
+
+                ToolbarItems.Add(new ToolbarItem()
+                {
+                    Order = ToolbarItemOrder.Primary,
+                    Priority = 0,
+                    IconImageSource = ImageSource.FromFile(ImageNameConstants.DownArrow),
+                    Text = $"{LabelValues.DetailNextButtonText}",
+                    Command = new Command(() => NotificationDetail.NavigateNext())
+                });
+            }
+        }
+#endif
 
         public NotificationDetailPage(ObservableRangeCollection<NotificationMessage> notifications, NotificationMessageOEX notificationOEX)
         {
@@ -383,5 +418,32 @@ namespace DALVINOR.MAP.Pages
 
             return stack;
         }
+
+#if false // another app's: its compose page flag and MainPage exist nowhere here (README, "Not built here")
+        /// <summary>
+        /// Returning true swallows the back press while a compose or reply page is open.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            if (CurrentStaticResources.IsComposeOrReplyPageOpen)
+            {
+                return true;
+            }
+            else
+            {
+                // A page opened from a launch notification pushes MainPage before the default back
+                // handling runs.
+                if (isLaunchNotification)
+                {
+                    Navigation.PushAsync(new MainPage());
+                    return base.OnBackButtonPressed();
+                }
+                else
+                {
+                    return base.OnBackButtonPressed();
+                }
+            }
+        }
+#endif
     }
 }

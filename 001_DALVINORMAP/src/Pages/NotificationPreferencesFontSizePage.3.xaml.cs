@@ -8,6 +8,16 @@ namespace DALVINOR.MAP.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NotificationPreferencesFontSizePage : ContentPage
     {
+#if false // repeats the constructor built in the base file (README, "Not built here")
+		public NotificationPreferencesFontSizePage()
+        {
+			InitializeComponent();
+            // The template is built in code and set after InitializeComponent, so the
+            // notifications layout must already exist.
+            BindableLayout.SetItemTemplate(notifications, new DataTemplate(CreateOptionTemplate));
+        }
+#endif
+
         object CreateOptionTemplate()
         {
             // All children share one cell: the 50 high label sits centred, the divider is pinned

@@ -13,6 +13,20 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationsPage : ContentPage
     {
+        public NotificationsPage()
+        {
+            InitializeComponent();
+            SetupPage();
+        }
+
+        public void SetupPage()
+        {
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                this.SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
+            }
+        }
+
         /// <summary>
         /// Everything here binds by property name to the BindingContext, so a renamed view-model
         /// property fails silently rather than at compile time.
