@@ -73,17 +73,48 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 			});
 		}
 
+#if false // another version of OnAppearing: the one built is .4's; this one calls HasExpenseClaimNumber, which exists nowhere here (README, "Not built here")
+		protected override async void OnAppearing()
+		{
+			if (_viewModel.ExpenseIsEdited)
+			{
+				await _viewModel.RefreshObjectCollectionsAsync(true);
+				
+				// Priority order: a claim number means approved; otherwise the expense types check
+				// gives a warning; otherwise a pending submission (Cancel text) counts as success;
+				// anything else is failure.
+				_viewModel.OnClaimSubmissionProgressed(_viewModel.HasExpenseClaimNumber()
+					? Outcomes.Approved
+					: _viewModel.HasExpenseTypes()
+						? Outcomes.Warn
+						: _viewModel.SubmitClaimButtonText == "Cancel Expense Claim Submission"
+							? Outcomes.Success
+							: Outcomes.Failure);
+			}
+		}
+#endif
+
 		protected override async void OnDisappearing()
 		{
-			base.OnDisappearing();
+			await HandleNavigationAsync(null, true);
+		}
 
-			// Pending edits are kept when the page is left, unless the page itself navigated away.
-			if (!_skipAutoSave && _viewModel.ExpenseIsEdited)
+		/// <summary>
+		/// Added: the overload OnDisappearing calls. With no item it saves the claim's pending edits,
+		/// unless the page itself navigated away; an item is opened as by the overload in .2.
+		/// </summary>
+		private async Task HandleNavigationAsync(IExpenseType item, bool saveEdits)
+		{
+			if (saveEdits && !_skipAutoSave && _viewModel.ExpenseIsEdited)
 			{
 				await SaveClaimErrorsOrNotAsync(false);
 			}
-		}
 
+			if (item != null)
+			{
+				await HandleNavigationAsync(item);
+			}
+		}
 
 		// OnSizeChanged
 		// Implemented this way because can't set request width or height in xaml that way
@@ -593,6 +624,46 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 				ActivityPopup.ShowIndicatorPopup();
 			});
 
+#if false // another app's validator, claimant and user settings (README, "Not built here")
+			// Both local and API validation collect messages into validationErrors. A non-empty
+			// message string counts as a failure even when IsValid passes.
+			var isValid = ExpenseClaimValidator.IsValid(_viewModel.ExpenseClaim,
+				out var validationErrors,
+				Profile);
+
+			if (isValid)
+			{
+				var success = await ExpenseClaimValidator.IsValidAgainstApiAsync(_viewModel.ExpenseClaim,
+					showAlerts ? DisplayAlert : (Func<string, string, string, Task<bool>>) null,
+					validationErrors,
+					false,
+					DateValidationHelper,
+					Profile);
+
+				// A missing account owner (empty Guid) is filled with the claimant's user id
+				// before saving.
+				if (success && _viewModel.ExpenseClaim.AccountOwner.Id == default(Guid))
+				{
+					var user = await App.UserSettingsRepo.GetAsync(_viewModel.ClaimantId);
+					_viewModel.ExpenseClaim.AccountOwner = new IdentifierDto(user.UserId);
+				}
+			}
+
+			if (!isValid || !validationErrors.Equals(string.Empty))
+			{
+				_viewModel.HasValidationErrors = true;
+				_viewModel.ValidationErrors = validationErrors;
+				_viewModel.OnClaimSubmissionProgressed(Outcomes.Failure);
+				if (showAlerts)
+				{
+					await DisplayAlert("ERROR", validationErrors, "OK");
+				}
+			}
+			else
+			{
+				await _viewModel.SaveExpenseClaimAsync();
+			}
+#else
 			// The claim is saved whether or not it is valid, so its expenses can be attached; the
 			// check only marks it and reports the errors.
 			var isValid = _viewModel.CanSaveExpenseClaim();
@@ -607,6 +678,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 					await DisplayAlert("ERROR", _viewModel.ValidationErrors, "OK");
 				}
 			}
+#endif
 
 			Device.BeginInvokeOnMainThread(() =>
 			{
