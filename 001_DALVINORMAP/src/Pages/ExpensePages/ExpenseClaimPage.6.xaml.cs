@@ -3,25 +3,19 @@ using System.Linq;
 using System.Linq.Expressions;
 using Acr.UserDialogs;
 using DALVINOR.MAP.Framework;
-using DALVINOR.MAP.Framework.Constants;
-using DALVINOR.MAP.Framework.Model;
-using DALVINOR.MAP.Framework.Services;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Pages.ApplyNow.EnquirySummary;
-using DALVINOR.MAP.ViewModel;
-using DALVINOR.MAP.ViewModel.Sections;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
+using DALVINOR.MAP.Views;
 
 namespace DALVINOR.MAP.Pages.ExpensePages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExpenseClaimPage : BaseCreateEditExpensePage
     {
+#if false // another app's: its view model, reactive bindings and committee pages exist nowhere here; the constructor and OnCostCenterTapped repeat the base file's (README, "Not built here")
         /// <summary>
         /// Every member below reads the view model through this cast, so BindingContext must be an
         /// ExpenseViewModel whenever they run.
@@ -147,9 +141,51 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             if (Parent is TabbedPage tabbedPage)
                 tabbedPage.BarBackgroundColor = ConstantColors.Transparent;
         }
+#endif
+
+        private ActivityIndicatorPopup ActivityPopup;
+        private AbsoluteLayout SubmitClaimAbsoluteLayout;
+        private ListView ExpenseListView;
+        private Button SubmitClaimButton;
+
+        /// <summary>
+        /// Added (the page has no XAML): the claim header (ExpenseClaimHeaderTemplate) over the
+        /// grouped expense list (rows from CreateClaimItemTemplate, .7) and the submit button,
+        /// inside the busy popup, under the names the page's code uses. The group headers show
+        /// LongName; .7's header template needs a markup library that exists nowhere here.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            Title = "Expense Claim";
+            Style = (Style)Application.Current.Resources["ExpenseContentPageStyle"];
+            ExpenseListView = new ListView
+            {
+                IsGroupingEnabled = true,
+                HasUnevenRows = true,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                ItemTemplate = CreateClaimItemTemplate(),
+                GroupDisplayBinding = new Binding("LongName")
+            };
+            ExpenseListView.SetBinding(ListView.ItemsSourceProperty, "GroupedGroups");
+            SubmitClaimButton = new Button { Style = (Style)Application.Current.Resources["BaseButtonStyle"] };
+            SubmitClaimButton.SetBinding(Button.TextProperty, "SubmitClaimButtonText");
+            SubmitClaimButton.Clicked += OnSubmitClaimClicked;
+            var content = new StackLayout
+            {
+                Padding = 10,
+                Children = { (View)new ExpenseClaimHeaderTemplate { root = this }.LoadDataTemplate(), ExpenseListView, SubmitClaimButton }
+            };
+            AbsoluteLayout.SetLayoutBounds(content, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(content, AbsoluteLayoutFlags.All);
+            SubmitClaimAbsoluteLayout = new AbsoluteLayout { Children = { content } };
+            ActivityPopup = new ActivityIndicatorPopup { PageContent = SubmitClaimAbsoluteLayout };
+            Content = ActivityPopup;
+        }
 
         private sealed partial class ExpenseClaimHeaderTemplate
         {
+            internal ExpenseClaimPage root;
+
             internal object LoadDataTemplate()
             {
                 // The grid has eight auto-height rows and four equal columns. AddToGrid places
@@ -199,7 +235,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
                 // The name scope lets the two entries be found by the names "CostCenterEntry" and
                 // "PurposeEntry".
-                var nameScope = new NameScope();
+                INameScope nameScope = new NameScope();
                 NameScope.SetNameScope(grid, nameScope);
                 nameScope.RegisterName("CostCenterEntry", costCenterEntry);
                 costCenterEntry.StyleId = "CostCenterEntry";

@@ -1,19 +1,8 @@
 using System;
-using DALVINOR.MAP.Services.Client.Expenses.Claims.CreateOrUpdate.TicketRefundExpenseClaim;
-using DALVINOR.MAP.Pages.TicketPages;
-using DALVINOR.MAP.Services.Client.Expenses.Claims.GetCategory;
-using Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DALVINOR.MAP.Services.Client.Expenses.Claims.Get;
-using DALVINOR.MAP.Services.Client.Expenses.Claims.CreateOrUpdate;
-using DALVINOR.MAP.Alerts;
-using DALVINOR.MAP.Services.Client.Expenses.Claims.QueryPreviousClaim;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Helpers.Controls;
-using DALVINOR.MAP.Services.Client.Expenses.CreateOrUpdateClaim;
-using DALVINOR.MAP.Pages.ExpensePages.AttendanceCategory;
-using DALVINOR.MAP.Pages.QrCode;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Media.Abstractions;
 
@@ -23,6 +12,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
     {
         #region Methods
 
+#if false // sets a LoadDataTemplate member with a markup library's Bind/Row/Column, which exist nowhere here (README, "Not built here")
         /// <summary>
         /// Builds the header row template: category long name on the left taking the remaining
         /// width, short name pinned to the right at its own width.
@@ -102,6 +92,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                 }
             });
         }
+#endif
 
         /// <summary>
         /// Claim row template: a TextCell bound to MainText and DetailText, with Delete and Edit
