@@ -331,7 +331,11 @@ namespace Android.Webkit
         }
     }
 
-    /// <summary>The web views' cookies, one jar for the phone, kept in the device folder.</summary>
+    /// <summary>
+    /// The web views' cookies, one jar for the phone, kept in the device folder. The phone's network
+    /// takes every host to the one stand-in server, so a cookie is that server's: by name, whatever
+    /// host set it.
+    /// </summary>
     public sealed class CookieManager : Java.Lang.Object
     {
         static readonly object FileLock = new object();
@@ -340,10 +344,9 @@ namespace Android.Webkit
 
         static string File => Path.Combine(DeviceRuntime.Folder(), "webview-cookies.json");
 
-        /// <summary>Each cookie as it was set: the address and "name=value; attributes".</summary>
-        static List<string[]> Cookies
+        static Dictionary<string, string> Cookies
         {
-            get => System.IO.File.Exists(File) ? JsonConvert.DeserializeObject<List<string[]>>(System.IO.File.ReadAllText(File)) : new List<string[]>();
+            get => System.IO.File.Exists(File) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(System.IO.File.ReadAllText(File)) : new Dictionary<string, string>();
             set => System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(value));
         }
 
@@ -360,37 +363,28 @@ namespace Android.Webkit
         {
         }
 
-        /// <summary>Sets a cookie for an address or a bare host.</summary>
+        /// <summary>Sets a cookie ("name=value; attributes") for an address or a bare host.</summary>
         public void SetCookie(string url, string value)
         {
+            var pair = value.Split(';')[0].Split(new[] { '=' }, 2);
             lock (FileLock)
-                Cookies = Cookies.Append(new[] { url.Contains("://") ? url : "https://" + url, value }).ToList();
+            {
+                var cookies = Cookies;
+                cookies[pair[0].Trim()] = pair.Length > 1 ? pair[1].Trim() : string.Empty;
+                Cookies = cookies;
+            }
         }
 
         public string GetCookie(string url)
         {
-            var jar = new CookieContainer();
             lock (FileLock)
-            {
-                foreach (var cookie in Cookies)
-                {
-                    try
-                    {
-                        jar.SetCookies(new Uri(cookie[0]), cookie[1]);
-                    }
-                    catch (CookieException)
-                    {
-                    }
-                }
-            }
-
-            return jar.GetCookieHeader(new Uri(url));
+                return string.Join("; ", Cookies.Select(c => c.Key + "=" + c.Value));
         }
 
         public void RemoveAllCookies(IValueCallback callback)
         {
             lock (FileLock)
-                Cookies = new List<string[]>();
+                Cookies = new Dictionary<string, string>();
         }
 
         public void RemoveAllCookie() => RemoveAllCookies(null);

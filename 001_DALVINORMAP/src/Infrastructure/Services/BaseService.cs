@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -7,8 +8,10 @@ using DALVINOR.MAP.Common;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure.Services.Factories;
+using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Logging;
 using IdentityModel.Client;
+using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Infrastructure.Services
 {
@@ -43,7 +46,11 @@ namespace DALVINOR.MAP.Infrastructure.Services
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            return await new DnnSiteAuthenticator(Logger.Instance).AuthenticateAsync(cookieContainer, empNumber, dalvinorPassword).ConfigureAwait(false);
+            var signedIn = await new DnnSiteAuthenticator(Logger.Instance).AuthenticateAsync(cookieContainer, empNumber, dalvinorPassword).ConfigureAwait(false);
+            // The app's member-site session is the web views' too.
+            if (signedIn && cookieContainer == App.CookieContainer)
+                await DependencyService.Get<IWebHelper>().SetCookieAsync(Constants.DalvinorCookieUri, cookieContainer.GetCookies(Constants.DalvinorCookieUri).Cast<Cookie>()).ConfigureAwait(false);
+            return signedIn;
         }
 
         /// <summary>

@@ -274,6 +274,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                         // Removal runs on the calling thread between the two marshalled indicator
                         // updates, so the loading state may not be visible before it finishes.
                         _viewModel.RemoveDocument(imageType, image);
+                        _viewModel.RefreshDocumentCount(imageType);
                         Device.BeginInvokeOnMainThread(() => (imageType == DocumentTypes.Types.BusinessReceipt ? ReceiptDocumentImage : PreApprovalDocumentImage).IsLoading = false);
                         // Removal marks the expense edited itself and returns, skipping the common
                         // flag at the end.
@@ -347,6 +348,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
             // Reached after take, pick, view, list and save actions, and when the sheet is
             // dismissed without a listed choice, so merely viewing also marks the expense edited.
+            _viewModel.RefreshDocumentCount(imageType);
             _viewModel.ExpenseIsEdited = true;
         }
     }
