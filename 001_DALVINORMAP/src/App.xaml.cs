@@ -481,11 +481,7 @@ namespace DALVINOR.MAP
                             // prompts for the life of this App instance.
                             SkipPinCheck = true;
                             _skipVersionCheck = true;
-                            try
-                            {
-                                AppInfo.ShowSettingsUI();
-                            }
-                            catch (Exception)
+                            if (!_nativeHelper.OpenAppStorePage())
                             {
                                 await Application.Current.MainPage.DisplayAlert("ERROR", ConstantMessages.AppStoreOpenError, "OK");
                             }

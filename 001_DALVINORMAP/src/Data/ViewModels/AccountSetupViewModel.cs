@@ -4,7 +4,9 @@ using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure.Services;
+using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Interfaces.Service_Interfaces;
+using DALVINOR.MAP.Pages;
 using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Data.ViewModels
@@ -34,6 +36,23 @@ namespace DALVINOR.MAP.Data.ViewModels
         }
 
         public string EmployeeNumber { get; set; }
+
+        /// <summary>
+        /// The version row, built as AccountSettingsViewModel builds it; its tap shows the release notes.
+        /// </summary>
+        public string AppVersion
+        {
+            get
+            {
+                string build = DependencyService.Get<INativeHelper>().GetBuildNumber();
+                return string.IsNullOrEmpty(build) ? string.Empty : $"Version: Pilot GA {build.Replace("Beta ", string.Empty)} ";
+            }
+        }
+
+        public bool IsBetaLabelVisible => false;
+        public string BetaLabelText => string.Empty;
+
+        public Command OnVersionInfo => new Command(async () => await Application.Current.MainPage.Navigation.PushAsync(new VersionInformation()));
 
         public string DalvinorPassword
         {

@@ -430,9 +430,9 @@ namespace DALVINOR.MAP.Data.ViewModels
                     if (currentProfile.Id == _profile.Id)
                     {
                         // This assumes the profile with Id 1 exists, because the result is used
-                        // without a null check. If Id 1 is the profile being edited, the later
-                        // update of _profile overrides this.
-                        var defaultProfile = await App.ProfileRepo.GetAsync(1);
+                        // without a null check. If Id 1 is the profile being edited, it stays
+                        // current.
+                        var defaultProfile = _profile.Id == 1 ? _profile : await App.ProfileRepo.GetAsync(1);
                         defaultProfile.SetCurrentProfile = true;
                         await App.ProfileRepo.ExecuteSafeAsync(async () =>
                         {

@@ -17,5 +17,12 @@ namespace DALVINOR.MAP.Infrastructure.Repositories
         {
             Instance = new InboxNotificationPreferencesRepository();
         }
+
+        /// <summary>
+        /// The badge counts unseen messages (App.OnStart enforces it) and follows the server's
+        /// counts until a local change puts it out of sync.
+        /// </summary>
+        protected override NotificationPreferences NewRow() =>
+            new NotificationPreferences { MessageCountType = (int)BadgeCountOption.Unseen, AreNotifsInSync = true };
     }
 }

@@ -5,8 +5,9 @@ using DALVINOR.MAP.Interfaces.Repository_Interfaces;
 namespace DALVINOR.MAP.Infrastructure.Repositories
 {
     /// <summary>
-    /// A table of one row: reading an empty table stores a new T first, and Reset replaces the
-    /// row with a new T.
+    /// A table of one row: reading an empty table stores a new row first, and Reset replaces the
+    /// row with a new one; a repository whose row starts with other values than a new T's gives
+    /// them in NewRow.
     /// </summary>
     public class SingletonRepository<T> : ISingletonRepository<T>
         where T : class, new()
@@ -23,7 +24,7 @@ namespace DALVINOR.MAP.Infrastructure.Repositories
             var item = await _repository.AsQueryable().FirstOrDefaultAsync().ConfigureAwait(false);
             if (item == null)
             {
-                item = new T();
+                item = NewRow();
                 await _repository.InsertAsync(item).ConfigureAwait(false);
             }
 
@@ -47,10 +48,12 @@ namespace DALVINOR.MAP.Infrastructure.Repositories
             ResetAsync().GetAwaiter().GetResult();
         }
 
-        public async Task ResetAsync()
+        public virtual async Task ResetAsync()
         {
             await _repository.DeleteAllAsync().ConfigureAwait(false);
-            await _repository.InsertAsync(new T()).ConfigureAwait(false);
+            await _repository.InsertAsync(NewRow()).ConfigureAwait(false);
         }
+
+        protected virtual T NewRow() => new T();
     }
 }

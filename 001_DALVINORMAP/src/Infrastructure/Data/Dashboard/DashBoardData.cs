@@ -31,6 +31,7 @@ namespace DALVINOR.MAP.Infrastructure.Data.Dashboard
             ("Known Crewmember", "kcm.png", "DALVINOR.MAP.Pages.KnownCrewmemberPage"),
             ("Accident Emergency Checklist", "emergency.png", "DALVINOR.MAP.Pages.EmergencyContactPage"),
             ("Download Manager", "download.png", "DALVINOR.MAP.Pages.DownloadManagerPage"),
+            ("Section 6", "section6.png", "DALVINOR.MAP.Pages.Section6Page"),
         };
 
         /// <summary>
