@@ -1,4 +1,5 @@
 using DALVINOR.MAP.Data.ViewModels;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace DALVINOR.MAP.Pages
@@ -16,7 +17,9 @@ namespace DALVINOR.MAP.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            _vm.OnAppearing(chart.Width);
+            // Before its first layout the chart has no width (-1): it then spans the display
+            // less the page's padding.
+            _vm.OnAppearing(chart.Width > 0 ? chart.Width : DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density - 40);
         }
 
         void OnManageStorageClicked(object sender, System.EventArgs e)

@@ -336,6 +336,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 _msgs[_msgIndex].MobileReceived = true; //always mark mobile received
 
                 OnPropertyChanged(nameof(MsgReadMarkerColor));
+                OnPropertyChanged(nameof(UnreadReadLabel));
 
                 if (App.BadgeCountOptionSelected == BadgeCountOption.Unread)
                 {
@@ -424,6 +425,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 ConfirmIndexInNotificationList();
 
                 _msgs[_msgIndex].IsFlagged = !_msgs[_msgIndex].IsFlagged;
+                _msgs[_msgIndex].IsModified = true;
                 OnPropertyChanged(nameof(IsFlagged));
                 OnPropertyChanged(nameof(FlaggedLabel));
 

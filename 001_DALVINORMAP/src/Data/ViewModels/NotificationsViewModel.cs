@@ -1458,6 +1458,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 foreach (NotificationMessage msg in _selectedNotifications)
                 {
                     msg.IsFlagged = isFlaggedValue;
+                    msg.IsModified = true;
                     msg.IsSelected = false;
                     await _notificationLocalStore.SaveNotificationMessageToStorageAsync(msg);
                 }
@@ -1760,15 +1761,14 @@ namespace DALVINOR.MAP.Data.ViewModels
                         {
                             await SyncNotifications(IsPullToRefresh: true);
 
+                            // Each message is selected through OnNotificationSelected, which
+                            // also updates the toolbar and label state for the selection.
                             _selectedNotifications.Clear();
                             foreach (var c in FilteredNotifications)
                             {
-                                c.IsSelected = true;
-                                _selectedNotifications.Add(c);
+                                c.IsSelected = false;
+                                OnNotificationSelected(c);
                             }
-                            // The blank message toggles its own selection, which updates the
-                            // toolbar and label state for the real selection.
-                            OnNotificationSelected(new NotificationMessage());
                             OnSetActionText();
                         };
                         await Application.Current.MainPage.Navigation.PushModalAsync(downloadPopup);  //this will call OnNotificationSelected and OnSetActionText

@@ -16,6 +16,7 @@ namespace DALVINOR.MAP.Data.Models.Inbox
         public bool MobilePushDisplayed { get; set; }
         public DateTime? MobilePushDisplayedDateTime { get; set; }
         public bool IsDeleted { get; set; }
+        public bool IsFlagged { get; set; }
         public string MsgFrom { get; set; }
         public string Subject { get; set; }
         public string MsgBody { get; set; }
@@ -43,6 +44,7 @@ namespace DALVINOR.MAP.Data.Models.Inbox
             MessageRead                 = notificationMessage.MessageRead;
             MobileReceivedDateTime      = notificationMessage.MobileReceivedDateTime;
             IsDeleted                   = notificationMessage.IsDeleted;
+            IsFlagged                   = notificationMessage.IsFlagged;
             MsgFrom                     = notificationMessage.MsgFrom;
             Subject                     = notificationMessage.Subject;
             MsgBody                     = notificationMessage.MsgBody;

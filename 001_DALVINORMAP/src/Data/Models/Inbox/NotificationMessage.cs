@@ -170,6 +170,7 @@ namespace DALVINOR.MAP.Data.Models.Inbox
             // notifications.
             _messageRead = msg.MessageRead;
             _isDeleted = msg.IsDeleted;
+            _isFlagged = msg.IsFlagged;
             MsgFrom = msg.MsgFrom;
             Subject = msg.Subject;
             MsgBody = msg.MsgBody;
