@@ -22,7 +22,7 @@ namespace DALVINOR.MAP.Views
             _pageName = pageName;
             ViewModel = new ModalViewModel { LabelText = $"Get the latest {documentName}?" };
 
-            var saveAnswerSwitch = new Switch();
+            var saveAnswerSwitch = new Switch { StyleId = "Remember my answer" };
             saveAnswerSwitch.Toggled += (sender, e) => ViewModel.SaveAnswerSetting = e.Value;
 
             var yesButton = new Button { Text = "Yes", StyleId = "Button_1" };

@@ -141,6 +141,8 @@ namespace DALVINOR.MAP.Data.ViewModels
                 foreach (var survey in await App.HotelTransAnsweredSurveyRepo.AllAsync()) {
                    if(survey.NotificationId.HasValue)
                         notifsToCancel.Add(survey.NotificationId.Value);
+                    // Cancel notification
+                    Device.BeginInvokeOnMainThread(() => _notificationHelper.CancelScheduledNotification("Hotel", survey.Id));
                 }
                 await App.HotelTransAnsweredSurveyRepo.DeleteAllAsync();
 
