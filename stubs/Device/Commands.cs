@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Rg.Plugins.Popup.Services;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -19,6 +20,21 @@ namespace DALVINOR.MAP.StandInDevice
             var target = Find(targets, text);
             if (target.tap == null)
                 Console.WriteLine($"?? nothing to tap called \"{text}\"");
+            else
+                target.tap();
+        }
+
+        /// <summary>A long press on the view or list row named by its text: the toolkit's LongPressCommand.</summary>
+        public static void Hold(string text)
+        {
+            var targets = Screen.Views(Screen.Top)
+                .SelectMany(e => e is Screen.Row row ? Screen.Views((Element)row.View) : new[] { e }).OfType<View>()
+                .Where(v => TouchEffect.GetLongPressCommand(v) != null)
+                .Select(v => (Texts(v).Append(v.StyleId), (Action)(() => TouchEffect.GetLongPressCommand(v).Execute(TouchEffect.GetLongPressCommandParameter(v)))))
+                .ToList();
+            var target = Find(targets, text);
+            if (target.tap == null)
+                Console.WriteLine($"?? nothing to hold called \"{text}\"");
             else
                 target.tap();
         }
@@ -105,15 +121,16 @@ namespace DALVINOR.MAP.StandInDevice
                 case Button button when button.IsEnabled:
                     return (new[] { button.Text, button.StyleId }, button.SendClicked, false);
                 case ImageButton imageButton when imageButton.IsEnabled && !imageButton.InputTransparent:
-                    return (new[] { imageButton.StyleId, imageButton.Source?.ToString() }, imageButton.SendClicked, false);
+                    return (new[] { imageButton.StyleId, Screen.SourceName(imageButton.Source) }, imageButton.SendClicked, false);
                 case Switch @switch when @switch.IsEnabled:
                     return (new[] { @switch.StyleId }, () => @switch.IsToggled = !@switch.IsToggled, false);
                 case CheckBox checkBox when checkBox.IsEnabled:
                     return (new[] { checkBox.StyleId }, () => checkBox.IsChecked = !checkBox.IsChecked, false);
                 case SwitchCell switchCell when switchCell.IsEnabled:
                     return (new[] { switchCell.Text }, () => switchCell.On = !switchCell.On, false);
+                // The finger touches the cell's view: its tap recognizer takes the touch, else the cell.
                 case Cell cell when cell.IsEnabled && cell.Parent is TableView:
-                    return (Texts(cell), () => OnTapped(cell), true);
+                    return (Texts(cell), () => { if (cell is ViewCell { View: View view } && Screen.Tappable(view)) Screen.SendTap(view); else OnTapped(cell); }, true);
                 case Screen.Row row:
                     return (Texts((Element)row.View), () => TapRow(row), true);
                 case View view when view.IsEnabled && Screen.Tappable(view):
@@ -154,6 +171,7 @@ namespace DALVINOR.MAP.StandInDevice
                 {
                     case Label label: return label.FormattedText?.ToString() ?? label.Text;
                     case Button button: return button.Text;
+                    case ImageButton imageButton: return imageButton.StyleId ?? Screen.SourceName(imageButton.Source);
                     case TextCell textCell: return textCell.Text;
                     default: return null;
                 }

@@ -2,6 +2,7 @@
 // user's commands, one a line, from standard input (so a run can be piped), and shows the screen
 // after each. Commands:
 //   tap TEXT              a button, toolbar item, list row, switch, tab or tappable label by its text
+//   hold TEXT             a long press on a list row or view by its text (selects an inbox message)
 //   type TARGET = TEXT    into an entry or editor by its placeholder or name (StyleId)
 //   answer TEXT           the open alert's button with that text
 //   back | sleep | resume | online | offline
@@ -76,6 +77,9 @@ namespace DALVINOR.MAP.StandInDevice
             {
                 case "tap":
                     Commands.Tap(rest);
+                    break;
+                case "hold":
+                    Commands.Hold(rest);
                     break;
                 case "type":
                     var equals = rest.IndexOf(" = ", StringComparison.Ordinal);

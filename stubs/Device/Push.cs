@@ -4,6 +4,7 @@
 //   push inbox SUBCATEGORY | SUBJECT | BODY   (the inbox campaign tool: POST /InboxNotification/SendNotification)
 //   push emergency TITLE | MESSAGE
 //   push broadcast TITLE | MESSAGE
+//   push survey HOTEL | STATION | CHECK-IN | NEXT DEPARTURE | NOTIFICATION ID   (a hotel survey, "Remote")
 // The hub stand-in (POST /messages) fills the template this device registered for that type; its
 // "data" is what the phone receives. A local notification goes to the tray.
 using System;
@@ -69,8 +70,18 @@ namespace DALVINOR.MAP.StandInDevice
                             [kind + "Tags"] = ConstantNotifications.TemplateTagSubject + kind
                         };
                         break;
+                    case "survey" when parts.Length == 5:
+                        type = "Remote";
+                        properties = new Dictionary<string, string>
+                        {
+                            ["remoteTitle"] = ConstantHotelTransportSurveyValues.NotificationTitle,
+                            ["remoteMessage"] = ConstantHotelTransportSurveyValues.NotificationMessage,
+                            ["remoteSentOn"] = JsonConvert.SerializeObject(new RemoteHotelSurvey { SentOn = DateTime.UtcNow, HotelName = parts[0], HotelStation = parts[1], HotelCheckInDate = DateTime.Parse(parts[2]), NextDepartureDate = DateTime.Parse(parts[3]), NotificationId = int.Parse(parts[4]) }),
+                            ["remoteTags"] = ConstantNotifications.HotelSurveyTemplateTag
+                        };
+                        break;
                     default:
-                        Console.WriteLine("?? push inbox SUBCATEGORY | SUBJECT | BODY, push emergency|broadcast TITLE | MESSAGE");
+                        Console.WriteLine("?? push inbox SUBCATEGORY | SUBJECT | BODY, push emergency|broadcast TITLE | MESSAGE, push survey HOTEL | STATION | CHECK-IN | NEXT DEPARTURE | NOTIFICATION ID");
                         return;
                 }
 

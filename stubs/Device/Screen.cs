@@ -206,8 +206,9 @@ namespace DALVINOR.MAP.StandInDevice
                 case ItemsView itemsView:
                     children = Rows(itemsView.ItemsSource, itemsView.ItemTemplate, itemsView).OfType<Element>();
                     break;
+                // The navigation bar's title view (e.g. the dashboard's bell and menu), then the content.
                 case ContentPage page:
-                    children = new[] { page.Content };
+                    children = new[] { NavigationPage.GetTitleView(page), page.Content };
                     break;
                 default:
                     children = ((IElementController)element).LogicalChildren;
@@ -256,7 +257,7 @@ namespace DALVINOR.MAP.StandInDevice
                 case Button button:
                     return string.IsNullOrWhiteSpace(button.Text) && button.ImageSource == null ? null : $"[button] {button.Text ?? button.ImageSource.ToString()}{Disabled(button)}";
                 case ImageButton imageButton when !imageButton.InputTransparent:
-                    return $"[button] {imageButton.StyleId ?? imageButton.Source?.ToString()}";
+                    return $"[button] {imageButton.StyleId ?? SourceName(imageButton.Source)}";
                 case Image image when Tappable(image):
                     return $"[tap] {image.StyleId ?? image.Source?.ToString()}";
                 case Picker picker:
@@ -281,6 +282,10 @@ namespace DALVINOR.MAP.StandInDevice
                     return null;
             }
         }
+
+        /// <summary>An image's name: a font icon by its glyph's code point (e.g. "icon E7F4"), else its source.</summary>
+        public static string SourceName(ImageSource source) =>
+            source is FontImageSource font && !string.IsNullOrEmpty(font.Glyph) ? $"icon {char.ConvertToUtf32(font.Glyph, 0):X4}" : source?.ToString();
 
         /// <summary>A view that takes taps: a tap recognizer, or the toolkit's TouchEffect command.</summary>
         public static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || TouchEffect.GetCommand(view) != null;
