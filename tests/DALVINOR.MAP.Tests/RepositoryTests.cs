@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
+using DALVINOR.MAP.Data.Models.Inbox;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Infrastructure.Repositories;
 using Xunit;
@@ -76,6 +77,23 @@ namespace DALVINOR.MAP.Tests
             settings.Reset();
             Assert.Equal(0, (await settings.GetAsync()).HotelSurveyRemindLaterMinutes);
             Assert.Single(await new GenericRepository<GeneralSettings>().AllAsync());
+        }
+
+        [Fact]
+        public async Task The_notification_rows_start_and_reset_as_the_badge_and_push_registration_expect()
+        {
+            var preferences = new InboxNotificationPreferencesRepository();
+            var settings = new NotificationSettingsRepository();
+            await settings.UpdateAsync(s => (s.NotificationAppHandle, s.BroadcastNotificationsEnabled) = ("fcm-token", true));
+
+            var created = await preferences.GetAsync();
+            await settings.ResetAsync();
+            await preferences.ResetAsync();
+
+            foreach (var row in new[] { created, await preferences.GetAsync() })
+                Assert.Equal(((int)BadgeCountOption.Unseen, true), (row.MessageCountType, row.AreNotifsInSync));
+            var reset = await settings.GetAsync();
+            Assert.Equal(("fcm-token", false), (reset.NotificationAppHandle, reset.BroadcastNotificationsEnabled));
         }
 
         [Fact]

@@ -81,6 +81,27 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public void The_default_profile_switched_off_as_current_stays_current_for_trip_info()
+        {
+            var screens = OnDevice("tap icon E5D4", "answer Settings", "tap Profiles", "tap Default Profile", "tap CurrentProfileSwitch", "tap Save",
+                "back", "tap Not Now", "tap Trip/Commuter Info", "tap Trip Info");
+
+            var tripInfo = screens.Substring(screens.LastIndexOf("> tap Trip Info", StringComparison.Ordinal));
+            Assert.Contains("==== Trip Info [TripInfoPage]", tripInfo);
+            Assert.Contains("label: HI3", tripInfo);
+            Assert.DoesNotContain("Exception", screens);
+        }
+
+        [Fact]
+        public void The_logbook_remembers_the_get_latest_answer_and_its_menu_turns_it_off()
+        {
+            var screens = OnDevice("tap Logbook", "back", "tap Not Now", "tap Logbook", "tap Remember my answer", "tap Yes", "tap Menu");
+
+            Assert.Contains("switch \"Remember my answer\": on", screens);
+            Assert.Contains("!! choose: Logbook Menu [Get Latest] [Turn the Get Latest Setting Off] [Cancel]", screens);
+        }
+
+        [Fact]
         public void A_download_is_filed_by_the_page_visited_before_it()
         {
             Assert.Equal(FileType.Flightline, DownloadHelper.GetFileType("https://www.union-portal.example/Portals/0/Publications/Flightline/2019/03/index.html"));

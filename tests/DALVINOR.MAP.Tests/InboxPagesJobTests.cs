@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using DALVINOR.MAP.Data.ViewModels;
+using DALVINOR.MAP.Helpers;
+using DALVINOR.MAP.Pages;
+using DALVINOR.MAP.StandInDevice;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DALVINOR.MAP.Tests
+{
+    /// <summary>
+    /// The inbox's pages on the signed-in device: the list, a message's page, help, storage counts and
+    /// download all, as the member taps them.
+    /// </summary>
+    [Collection("Device")]
+    public class InboxPagesJobTests
+    {
+        private readonly SignedInDevice _device;
+        private readonly HttpClient _union = new HttpClient { BaseAddress = NativeHttpMessageHandlerFactory_Device.ServerUrl };
+
+        public InboxPagesJobTests(SignedInDevice device)
+        {
+            _device = device;
+        }
+
+        NotificationsViewModel OpenInbox()
+        {
+            _device.OnDashboard();
+            var inbox = new NotificationsPage("123456");
+            _device.Do(() => App.AppNavPage.PushAsync(inbox));
+            return (NotificationsViewModel)inbox.BindingContext;
+        }
+
+        async Task SendAsync(string subject, string body) =>
+            (await _union.PostAsJsonAsync("/InboxNotification/SendNotification", new { MemberID = "123456", SubCategory = "Union News", Subject = subject, MsgBody = body })).EnsureSuccessStatusCode();
+
+        /// <summary>Lets timers and late answers run on the device for a while.</summary>
+        void Settle(int milliseconds)
+        {
+            Thread.Sleep(milliseconds);
+            _device.Do(() => { });
+        }
+
+        [Fact]
+        public void Help_from_the_inbox_shows_the_server_s_help()
+        {
+            OpenInbox();
+            _device.Do(() => Commands.Tap("icon E887"));
+
+            var help = (NotificationHelpViewModel)Assert.IsType<NotificationHelpPage>(Screen.Top).BindingContext;
+            Settle(500);
+            Assert.Contains(help.Elements, e => e.display?.StartsWith("Pull down to fetch new messages") == true);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task Storage_shows_the_server_s_unread_and_read_counts()
+        {
+            await SendAsync("Counted", "Counted body");
+            OpenInbox();
+            var page = new NotificationPreferencesCountsPage();
+            _device.Do(() => App.AppNavPage.PushAsync(page));
+            Settle(1500);
+
+            var counts = await new NotificationAPIHelper().GetNotificationCounts("123456");
+            var storage = (NotificationPreferencesCountsViewModel)page.BindingContext;
+            Assert.Equal(counts.unreadMsgCount.ToString(), storage.UnreadCount.Key);
+            Assert.True(storage.IsUnreadVisible);
+            Assert.True(storage.UnreadCountGraph > 0);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task Messages_flagged_in_the_list_and_on_their_page_are_flagged_on_the_server_after_the_sync()
+        {
+            var inbox = OpenInbox();
+            _device.Do(() => Push.Run("inbox Union News | Flag in list | Flagged from the list"));
+            _device.Do(() => Push.Run("inbox Union News | Flag on page | Flagged from its page"));
+
+            _device.Do(() => Commands.Hold("Flagged from the list"));
+            _device.Do(() => Commands.Tap("Flag"));
+            _device.Do(() => Commands.Tap("Flagged from its page"));
+            Settle(1500);
+            var readLabel = Screen.Views(Screen.Top).OfType<Label>().Select(l => l.Text).Intersect(new[] { "Read", "Unread" });
+            _device.Do(() => Commands.Tap("Flag"));
+            _device.Do(MainActivity.OnBackPressed);
+            _device.Do(() => inbox.PullToRefreshCommand.Execute(null));
+            Settle(1500);
+
+            Assert.Equal("Unread", Assert.Single(readLabel));
+            var flagged = await new NotificationAPIHelper().GetNotificationsRange("-1", 20, "123456", "Flagged");
+            Assert.Contains(flagged, m => m.Subject == "Flag in list");
+            Assert.Contains(flagged, m => m.Subject == "Flag on page");
+            Assert.All(inbox.FilteredNotifications.Where(m => m.Subject.StartsWith("Flag ")), m => Assert.True(m.IsFlagged));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task Download_all_from_select_all_leaves_every_message_selected_once()
+        {
+            var inbox = OpenInbox();
+            for (var i = 1; i <= 25; i++)
+                await SendAsync("Bulk " + i, "Bulk message " + i);
+            _device.Do(() => inbox.PullToRefreshCommand.Execute(null));
+            Settle(1000);
+
+            _device.Do(() => Commands.Hold("Bulk message 25"));
+            _device.Do(() => Commands.Tap("Select All"));
+            Assert.Contains("would you like to download them?", _device.Answer().Message);
+            for (var i = 0; i < 50 && !Screen.Views(Screen.Top).OfType<Label>().Any(l => l.Text == "Download Completed"); i++)
+                Settle(200);
+            _device.Do(() => Commands.Tap("Back"));
+            Settle(1500);
+
+            Assert.True(inbox.FilteredNotifications.Count >= 25, inbox.FilteredNotifications.Count + " shown");
+            Assert.Equal($"{inbox.FilteredNotifications.Count} Selected", inbox.SelectionNumber);
+            Assert.Equal("Unselect All", inbox.SelectAllLabel);
+            _device.Do(() => inbox.UnselectSelectedNotifications.Execute(null));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+    }
+}
