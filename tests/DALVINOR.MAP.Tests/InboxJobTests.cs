@@ -32,6 +32,7 @@ namespace DALVINOR.MAP.Tests
     /// The inbox against the stand-in server, with the stand-in device's storage and network (as
     /// MainApplication.OnCreate sets them up).
     /// </summary>
+    [Collection(SharedDevice.OwnPhone)]
     public class InboxJobTests : IAsyncLifetime
     {
         WebApplication _server;

@@ -17,6 +17,9 @@ namespace DALVINOR.MAP.Tests
     /// </summary>
     public static class SharedDevice
     {
+        /// <summary>Tests that start the app on a phone of their own run alone, not beside the signed-in device's.</summary>
+        public const string OwnPhone = "Phone of its own";
+
         private static readonly BlockingCollection<(Action work, TaskCompletionSource<bool> done)> Steps = new();
 
         public static MainThread MainThread { get; private set; }
@@ -75,5 +78,10 @@ namespace DALVINOR.MAP.Tests
                 Phone.Start(MainThread);
             });
         }
+    }
+
+    [Xunit.CollectionDefinition(SharedDevice.OwnPhone, DisableParallelization = true)]
+    public class OwnPhoneCollection
+    {
     }
 }
