@@ -75,6 +75,8 @@ namespace DALVINOR.MAP.Tests
             Do(() =>
             {
                 Screen.PageAlerts.Clear();
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                    Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync();
                 Phone.Start(MainThread);
             });
         }

@@ -38,7 +38,7 @@ namespace DALVINOR.MAP.Tests
             await server.StartAsync();
             SharedDevice.StartApp(server.Urls.First());
 
-            SharedDevice.Do(() => Commands.Tap("Version: Pilot GA"));
+            SharedDevice.Do(() => Commands.Tap("Version:"));
 
             var notes = (VersionInformationViewModel)Assert.IsType<VersionInformation>(Screen.Top).BindingContext;
             for (var i = 0; i < 50 && string.IsNullOrEmpty(notes.MdText); i++)
