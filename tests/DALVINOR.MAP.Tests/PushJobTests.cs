@@ -99,21 +99,23 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public async Task A_hotel_survey_the_union_sends_opens_on_the_phone_and_is_kept()
+        public async Task A_survey_put_off_comes_back_when_its_reminder_fires_through_the_alarm_service()
         {
             _device.OnDashboard();
-            var send = await _hub.PostAsJsonAsync("/HotelMobileDebrief/SendHotelSurvey", new
-            {
-                MemberID = "123456", HotelStation = "LAX", HotelName = "LAX Airport Inn",
-                HotelCheckInDate = DateTime.UtcNow.AddHours(-20), NextDepartureDate = DateTime.UtcNow.AddHours(2)
-            });
-            var sent = await send.Content.ReadFromJsonAsync<JsonElement>();
-            var data = new[] { "remoteTags", "remoteTitle", "remoteMessage", "remoteSentOn" }.ToDictionary(k => k, k => sent.GetProperty(k).GetString());
-
-            _device.Do(() => Phone.Deliver(data));
-
+            _device.Do(() => Push.Run("survey LAX Airport Inn | LAX"));
             Assert.IsType<HotelSurveyPage>(Screen.Top);
-            Assert.Contains(await App.HotelTransAnsweredSurveyRepo.AllAsync(), s => s.HotelNameAnswer == "LAX Airport Inn" && s.CityCodeAnswer == "LAX");
+            var minutes = (await GeneralSettingsRepository.Instance.GetAsync()).HotelSurveyRemindLaterMinutes;
+            await GeneralSettingsRepository.Instance.UpdateAsync(s => s.HotelSurveyRemindLaterMinutes = 0);
+
+            _device.Do(() => Commands.Tap("Remind Later"));
+            _device.Answer();
+            for (var i = 0; i < 50 && !(Screen.Top is HotelSurveyPage); i++)
+                _device.Do(() => Thread.Sleep(100));
+
+            await GeneralSettingsRepository.Instance.UpdateAsync(s => s.HotelSurveyRemindLaterMinutes = minutes);
+            Assert.IsType<HotelSurveyPage>(Screen.Top);
+            Assert.Contains(await App.HotelTransAnsweredSurveyRepo.AllAsync(), s => s.HotelNameAnswer == "LAX Airport Inn" && s.Status == Data.Models.HotelSurvey.HotelTransportAnsweredSurvey.HotelTransSurveyStatus.RemindLater);
+            Assert.Empty(DALVINOR.MAP.Droid.Implementations.SettingsImplementation_Android.Instance.GetValueOrDefault("LocalNotificationSharedPrefIndexesKey", string.Empty));
             _device.Do(async () => { while (App.AppNavPage.Navigation.ModalStack.Count > 0) await App.AppNavPage.Navigation.PopModalAsync(); });
         }
 
