@@ -1,10 +1,11 @@
-// Stand-in for the phone's touch screen and keyboard: a tap or a typed text goes to the view the
-// user names by its text, as the Android renderers pass touches and keys on to Xamarin.Forms.
-// Taps go to the top popup if one is open, else to the page's tabs, toolbar and views.
+// Stand-in for the phone's touch screen and keyboard: a tap, a long press or a typed text goes to
+// the spot on screen the user names (see Screen: what a touch there reaches, as the Android
+// renderers pass touches and keys on to Xamarin.Forms); a pull refreshes the list on screen, a
+// scroll takes it to its end, a link in a loaded page is followed as the page's own navigation.
+// Taps go to the top popup if one is open, else to the page's title bar, toolbar, tabs and views.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -16,13 +17,87 @@ namespace DALVINOR.MAP.StandInDevice
     {
         public static void Tap(string text)
         {
-            var targets = Tappables().ToList();
-            var target = Find(targets, text);
-            if (target.tap == null)
+            var spot = Find(Screen.Spots().Where(s => s.Tap != null), text);
+            Screen.ContextRow = null;
+            if (spot == null)
                 Console.WriteLine($"?? nothing to tap called \"{text}\"");
             else
-                target.tap();
+                spot.Tap();
         }
+
+        /// <summary>A long press: the toolkit's long-press command, or a list row's context actions (shown until the next touch).</summary>
+        public static void Hold(string text)
+        {
+            var spot = Find(Screen.Spots().Where(s => s.Hold != null), text);
+            Screen.ContextRow = null;
+            if (spot == null)
+                Console.WriteLine($"?? nothing to hold called \"{text}\"");
+            else
+                spot.Hold();
+        }
+
+        public static void Type(string name, string text)
+        {
+            var spot = Find(Screen.Spots().Where(s => s.Type != null), name);
+            if (spot == null)
+                Console.WriteLine($"?? no entry called \"{name}\"");
+            else
+                spot.Type(text);
+        }
+
+        /// <summary>Pull to refresh on the list on screen: a RefreshView (as its renderer, by setting IsRefreshing) or a ListView that allows it.</summary>
+        public static void Pull()
+        {
+            Screen.ContextRow = null;
+            foreach (var view in OnScreen())
+            {
+                if (view is RefreshView refreshView && refreshView.IsEnabled)
+                {
+                    refreshView.IsRefreshing = true;
+                    return;
+                }
+
+                if (view is ListView listView && listView.IsPullToRefreshEnabled && listView.RefreshAllowed)
+                {
+                    listView.SendRefreshing();
+                    return;
+                }
+            }
+
+            Console.WriteLine("?? nothing on screen to pull down");
+        }
+
+        /// <summary>Scrolls the list on screen to its end: a CollectionView then asks for its remaining items.</summary>
+        public static void Scroll()
+        {
+            Screen.ContextRow = null;
+            var list = OnScreen().OfType<ItemsView>().FirstOrDefault(l => l.ItemsSource?.Cast<object>().Any() == true);
+            if (list == null)
+                Console.WriteLine("?? no list on screen to scroll");
+            else if (list.RemainingItemsThreshold >= 0)
+                list.SendRemainingItemsThresholdReached();
+        }
+
+        /// <summary>Follows the link of a loaded page by its text, as a touch on it: the app's WebViewClient decides, as on Android.</summary>
+        public static void Link(string text)
+        {
+            var pages = OnScreen().OfType<WebView>().Select(Screen.NativeWebView).Where(w => w?.Content != null).ToList();
+            var links = pages.SelectMany(w => Screen.PageLinks(w.Content).Select(l => (page: w, l.text, l.href))).ToList();
+            var link = links.FirstOrDefault(l => Same(l.text, text));
+            if (link.page == null)
+                link = links.FirstOrDefault(l => l.text.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
+            if (link.page == null)
+            {
+                Console.WriteLine($"?? no link \"{text}\" in a page on screen");
+                return;
+            }
+
+            var address = Uri.TryCreate(link.page.Url, UriKind.Absolute, out var baseUrl) && Uri.TryCreate(baseUrl, link.href, out var url) ? url.AbsoluteUri : link.href;
+            link.page.FollowLink(address);
+        }
+
+        /// <summary>The views that can be touched now: the top popup's, else the page's.</summary>
+        static IEnumerable<Element> OnScreen() => Screen.Views((Element)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? Screen.Top);
 
         /// <summary>
         /// A finger stroke through the points ("x,y" in dp, from the view's top left) on the view on
@@ -53,16 +128,6 @@ namespace DALVINOR.MAP.StandInDevice
         }
 
         static Android.Views.MotionEvent Touch(Android.Views.MotionEventActions action, float[] point) => Android.Views.MotionEvent.Obtain(0, 0, action, point[0], point[1], 0);
-
-        public static void Type(string name, string text)
-        {
-            var fields = Screen.Views(Screen.Top).Select(Field).Where(f => f.set != null).ToList();
-            var field = Find(fields.Select(f => (f.names, f.set == null ? (Action)null : () => f.set(text))).ToList(), name);
-            if (field.tap == null)
-                Console.WriteLine($"?? no entry called \"{name}\"");
-            else
-                field.tap();
-        }
 
         public static void Answer(Screen screen, string text)
         {
@@ -98,113 +163,15 @@ namespace DALVINOR.MAP.StandInDevice
 
         static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>The first target named exactly so, else the first whose name starts with or contains the text.</summary>
-        static (IEnumerable<string> names, Action tap) Find(List<(IEnumerable<string> names, Action tap)> targets, string text)
+        /// <summary>
+        /// The first spot named exactly so (numbered names included: "Save #2"), else the first whose name
+        /// holds the text; those under an overlay only when no other is so named.
+        /// </summary>
+        static Screen.Spot Find(IEnumerable<Screen.Spot> spots, string text)
         {
-            var exact = targets.FirstOrDefault(t => t.names.Any(n => Same(n, text)));
-            return exact.tap != null ? exact : targets.FirstOrDefault(t => t.names.Any(n => n != null && n.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0));
-        }
-
-        static IEnumerable<(IEnumerable<string> names, Action tap)> Tappables()
-        {
-            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
-            if (popup != null)
-            {
-                var popupViews = Screen.Views(popup).Select(Tappable).Where(t => t.tap != null).ToList();
-                foreach (var t in popupViews.Where(t => !t.container).Concat(popupViews.Where(t => t.container)))
-                    yield return (t.names, t.tap);
-                yield break;
-            }
-
-            var root = Screen.Root;
-            var top = Screen.Top;
-            if (top?.Parent is TabbedPage tabs)
-                foreach (var child in tabs.Children)
-                    yield return (new[] { child.Title }, () => tabs.CurrentPage = child);
-            foreach (var item in Screen.ToolbarItems(root).Where(i => i.IsEnabled))
-                yield return (new[] { Screen.ItemText(item) }, () => ((IMenuItemController)item).Activate());
-            // A button in a tappable row or cell is what the finger touches: controls come before rows and cells.
-            var views = Screen.Views(top).Select(Tappable).Where(t => t.tap != null).ToList();
-            foreach (var t in views.Where(t => !t.container).Concat(views.Where(t => t.container)))
-                yield return (t.names, t.tap);
-        }
-
-        static (IEnumerable<string> names, Action tap, bool container) Tappable(Element element)
-        {
-            switch (element)
-            {
-                case Button button when button.IsEnabled:
-                    return (new[] { button.Text, button.StyleId }, button.SendClicked, false);
-                case ImageButton imageButton when imageButton.IsEnabled && !imageButton.InputTransparent:
-                    return (new[] { imageButton.StyleId, imageButton.Source?.ToString() }, imageButton.SendClicked, false);
-                case Switch @switch when @switch.IsEnabled:
-                    return (new[] { @switch.StyleId }, () => @switch.IsToggled = !@switch.IsToggled, false);
-                case CheckBox checkBox when checkBox.IsEnabled:
-                    return (new[] { checkBox.StyleId }, () => checkBox.IsChecked = !checkBox.IsChecked, false);
-                case SwitchCell switchCell when switchCell.IsEnabled:
-                    return (new[] { switchCell.Text }, () => switchCell.On = !switchCell.On, false);
-                case Cell cell when cell.IsEnabled && cell.Parent is TableView:
-                    return (Texts(cell), () => OnTapped(cell), true);
-                case Screen.Row row:
-                    return (Texts((Element)row.View), () => TapRow(row), true);
-                case View view when view.IsEnabled && Screen.Tappable(view):
-                    return (Texts(view).Append(view.StyleId), () => Screen.SendTap(view), !(view is Label || view is Image));
-                default:
-                    return (null, null, false);
-            }
-        }
-
-        static void TapRow(Screen.Row row)
-        {
-            switch (row.Parent)
-            {
-                case ListView listView:
-                    var index = listView.ItemsSource.Cast<object>().ToList().IndexOf(row.Item);
-                    listView.NotifyRowTapped(index, listView.TemplatedItems[index]);
-                    break;
-                case SelectableItemsView collectionView when collectionView.SelectionMode != SelectionMode.None:
-                    collectionView.SelectedItem = row.Item;
-                    break;
-            }
-
-            foreach (var view in Screen.Views((Element)row.View).OfType<View>().Where(Screen.Tappable))
-                Screen.SendTap(view);
-        }
-
-        static void OnTapped(Cell cell)
-        {
-            typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(cell, null);
-        }
-
-        /// <summary>The texts shown in an element: its own and its views'.</summary>
-        static IEnumerable<string> Texts(Element element)
-        {
-            return Screen.Views(element).Select(e =>
-            {
-                switch (e)
-                {
-                    case Label label: return label.FormattedText?.ToString() ?? label.Text;
-                    case Button button: return button.Text;
-                    case TextCell textCell: return textCell.Text;
-                    default: return null;
-                }
-            }).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
-        }
-
-        /// <summary>An input field: its names and how text goes into it.</summary>
-        static (IEnumerable<string> names, Action<string> set) Field(Element element)
-        {
-            switch (element)
-            {
-                case InputView input when input.IsEnabled:
-                    return (new[] { input.Placeholder, input.StyleId, input.AutomationId }, text => input.Text = text);
-                case EntryCell entryCell when entryCell.IsEnabled:
-                    return (new[] { entryCell.Placeholder, entryCell.Label }, text => entryCell.Text = text);
-                case Picker picker when picker.IsEnabled:
-                    return (new[] { picker.Title, picker.StyleId }, text => picker.SelectedIndex = picker.Items.ToList().FindIndex(i => Same(i, text)));
-                default:
-                    return (null, null);
-            }
+            var list = spots.OrderBy(s => s.Covered).ToList();
+            return list.FirstOrDefault(s => s.Names.Any(n => Same(n, text)))
+                ?? list.FirstOrDefault(s => s.Names.Any(n => n.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0));
         }
     }
 }

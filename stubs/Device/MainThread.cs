@@ -1,6 +1,7 @@
 // Stand-in for Android's main (UI) thread and its looper: one thread runs queued work in order. It is
 // also the thread's SynchronizationContext, so async continuations of the app come back to it.
-// "Quiet" means no work has run for a short while and no request of the app is still on its way;
+// "Quiet" means no work has run for a short while and no request of the app is still on its way,
+// or one has been on its way for WaitingTime (the user may act meanwhile, e.g. cancel a download);
 // the screen is printed, and the next command taken, only then.
 using System;
 using System.Collections.Concurrent;
@@ -56,6 +57,20 @@ namespace DALVINOR.MAP.StandInDevice
 
         public override SynchronizationContext CreateCopy() => this;
 
+        public int RequestsOnTheirWay => Volatile.Read(ref _requestsOnTheirWay);
+
+        /// <summary>How long a request on its way, with nothing else to run, keeps the device from being quiet; null: until it is answered.</summary>
+        public TimeSpan? WaitingTime { get; set; }
+
+        public bool IsQuiet
+        {
+            get
+            {
+                var idle = DateTime.UtcNow - _lastWork;
+                return idle >= QuietTime && (RequestsOnTheirWay == 0 || idle >= WaitingTime);
+            }
+        }
+
         public void RequestStarted() => Interlocked.Increment(ref _requestsOnTheirWay);
 
         public void RequestEnded()
@@ -67,21 +82,37 @@ namespace DALVINOR.MAP.StandInDevice
         /// <summary>Runs queued work on this thread until the device is quiet.</summary>
         public void RunUntilQuiet()
         {
-            while (true)
+            while (RunNext(50) || !IsQuiet)
             {
-                if (_queue.TryTake(out var item, 50))
-                {
-                    if (item.counts)
-                        _lastWork = DateTime.UtcNow;
-                    Run(item.work);
-                    if (item.counts && AfterEachWork != null)
-                        Run(AfterEachWork);
-                    continue;
-                }
-
-                if (Volatile.Read(ref _requestsOnTheirWay) == 0 && DateTime.UtcNow - _lastWork >= QuietTime)
-                    return;
             }
+        }
+
+        /// <summary>Runs the main loop for a while: the app's timers, delays and answers run as they come due.</summary>
+        public void RunFor(TimeSpan time)
+        {
+            var end = DateTime.UtcNow + time;
+            for (var left = time; left > TimeSpan.Zero; left = end - DateTime.UtcNow)
+                RunNext((int)Math.Min(50, Math.Ceiling(left.TotalMilliseconds)));
+        }
+
+        /// <summary>Runs what is queued now, waiting for none.</summary>
+        public void RunPending()
+        {
+            while (RunNext(0))
+            {
+            }
+        }
+
+        bool RunNext(int millisecondsToWait)
+        {
+            if (!_queue.TryTake(out var item, millisecondsToWait))
+                return false;
+            if (item.counts)
+                _lastWork = DateTime.UtcNow;
+            Run(item.work);
+            if (item.counts && AfterEachWork != null)
+                Run(AfterEachWork);
+            return true;
         }
 
         static void Run(Action work)

@@ -1,13 +1,22 @@
 // The stand-in device's program: boots the phone and starts the app (Phone), then takes the
 // user's commands, one a line, from standard input (so a run can be piped), and shows the screen
-// after each. Commands:
-//   tap TEXT              a button, toolbar item, list row, switch, tab or tappable label by its text
-//   type TARGET = TEXT    into an entry or editor by its placeholder or name (StyleId)
+// after each. A name is what the screen shows for a spot (a text, an image's file name, a font
+// glyph's code as "glyph E7F4", a numbered name "Save #2"), or its StyleId, AutomationId or ClassId;
+// an exact name is taken before a partial one. Commands:
+//   tap NAME              a button, title-bar or toolbar item, tab, list row, switch, tappable view
+//   hold NAME             a long press: its long-press command, or a list row's context actions
+//                         (shown as "context actions:", then tapped by name)
+//   type NAME = TEXT      into an entry, editor, picker (an item's text) or date/time picker, by its
+//                         placeholder, title, name or the label beside or above it
+//   pull | scroll         pull the list on screen down to refresh it | scroll it to its end
+//   link TEXT             follow the link with that text in a page the web view on screen loaded
 //   answer TEXT           the open alert's button with that text
-//   back | sleep | resume | online | offline
+//   back                  Android's back key (closes open context actions first)
+//   sleep | resume | online | offline
 //   tray TEXT             a tap on the tray notification whose title or text holds TEXT
 //   draw X,Y X,Y ...      a finger stroke on the drawing surface on screen (dp from its top left)
-//   wait SECONDS | screen | quit
+//   wait SECONDS          the phone runs on for that long (timers, delays, answers) before the next command
+//   screen | quit
 //   push KIND ...         a push message from the union (see Push.cs)
 using System;
 using System.Collections.Concurrent;
@@ -22,7 +31,8 @@ namespace DALVINOR.MAP.StandInDevice
         public static int Main(string[] args)
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
-            var mainThread = new MainThread();
+            // Commands are taken while a request is on its way once it has taken a while: soon when typed, later when piped.
+            var mainThread = new MainThread { WaitingTime = TimeSpan.FromSeconds(Console.IsInputRedirected ? 10 : 2) };
             var screen = new Screen();
             mainThread.AfterEachWork = screen.Follow;
 
@@ -47,8 +57,9 @@ namespace DALVINOR.MAP.StandInDevice
                     if (lines.IsCompleted)
                         return 0;
                     // Between commands: timers, alarms and late answers may change the screen.
-                    mainThread.RunUntilQuiet();
-                    screen.Print(false);
+                    mainThread.RunPending();
+                    if (mainThread.IsQuiet)
+                        screen.Print(false);
                     continue;
                 }
 
@@ -59,7 +70,10 @@ namespace DALVINOR.MAP.StandInDevice
                 if (line == "quit")
                     return 0;
 
-                mainThread.Post(() => Run(line, screen));
+                if (line.StartsWith("wait ", StringComparison.Ordinal) && double.TryParse(line.Substring(5), NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds))
+                    mainThread.RunFor(TimeSpan.FromSeconds(seconds));
+                else
+                    mainThread.Post(() => Run(line, screen));
                 mainThread.RunUntilQuiet();
                 screen.Print(true);
             }
@@ -75,6 +89,18 @@ namespace DALVINOR.MAP.StandInDevice
                 case "tap":
                     Commands.Tap(rest);
                     break;
+                case "hold":
+                    Commands.Hold(rest);
+                    break;
+                case "pull":
+                    Commands.Pull();
+                    break;
+                case "scroll":
+                    Commands.Scroll();
+                    break;
+                case "link":
+                    Commands.Link(rest);
+                    break;
                 case "type":
                     var equals = rest.IndexOf(" = ", StringComparison.Ordinal);
                     if (equals < 0)
@@ -86,7 +112,10 @@ namespace DALVINOR.MAP.StandInDevice
                     Commands.Answer(screen, rest);
                     break;
                 case "back":
-                    Phone.Back();
+                    if (Screen.ContextRow != null)
+                        Screen.ContextRow = null;
+                    else
+                        Phone.Back();
                     break;
                 case "sleep":
                     Phone.Sleep();
@@ -107,7 +136,7 @@ namespace DALVINOR.MAP.StandInDevice
                     Connectivity.SetNetworkAccess(verb == "online" ? NetworkAccess.Internet : NetworkAccess.None);
                     break;
                 case "wait":
-                    Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+                    Console.WriteLine("?? wait SECONDS");
                     break;
                 case "push":
                     Push.Run(rest);

@@ -13,11 +13,11 @@ namespace DALVINOR.MAP.Tests
     /// </summary>
     public static class DeviceProcess
     {
-        /// <summary>A new user's first run: sign-in, PIN, flight profile, and the inbox offer put off.</summary>
+        /// <summary>A new user's first run: sign-in, PIN, flight profile, the inbox offer put off and the dashboard's scroll hint tapped away.</summary>
         public static string[] FirstRun(string member = "123456", string password = "Pilot#2026", string decs = "decs1234") => new[]
         {
             "type EmployeeNumber = " + member, "type DalvinorPassword = " + password, "type DecPassword = " + decs, "tap Save",
-            "type PinCode = 1234", "type ConfirmPinCode = 1234", "tap Create", "tap Create", "tap Not Now",
+            "type PinCode = 1234", "type ConfirmPinCode = 1234", "tap Create", "tap Create", "tap Not Now", "tap overlay",
         };
 
         /// <summary>Runs the device on the folder against the server with these commands; returns the screens.</summary>

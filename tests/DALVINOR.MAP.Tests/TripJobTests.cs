@@ -76,7 +76,7 @@ namespace DALVINOR.MAP.Tests
 
             await using var restarted = Server.Program.Build(url, null, serverFolder);
             await restarted.StartAsync();
-            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap Sabre" });
+            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap overlay", "tap Sabre" });
 
             Assert.Contains("web: https://tasc.crewunion.example/Sabre/Decs.aspx", screens);
             Assert.DoesNotContain("Unauthorized", screens);
