@@ -77,7 +77,9 @@ namespace DALVINOR.MAP.Droid
         }
 
         /// <summary>
-        /// Back goes to an open popup first, then to a page that overrides it, then to Xamarin.Forms.
+        /// Back goes to an open popup first; a page that overrides it gets its action run, and then, as
+        /// every page, goes to Xamarin.Forms, which pops it (its action, which pops only on iOS, runs
+        /// again from OnDisappearing on Android).
         /// </summary>
         public override void OnBackPressed()
         {
@@ -85,10 +87,7 @@ namespace DALVINOR.MAP.Droid
                 return;
 
             if (App.AppNavPage?.CurrentPage is IBackButtonOverride page && page.EnableBackButtonOverride)
-            {
                 page.CustomBackButtonAction?.Invoke();
-                return;
-            }
 
             base.OnBackPressed();
         }
