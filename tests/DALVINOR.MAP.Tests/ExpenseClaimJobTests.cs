@@ -39,6 +39,26 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public void A_claim_started_from_the_expense_dashboard_s_header_is_saved_and_listed_there()
+        {
+            _device.OnDashboard();
+            _device.Do(() => App.AppNavPage.PushAsync(new ExpenseDashboard()));
+            _device.Do(() => Commands.Tap("Expense Claim"));
+            Assert.IsType<ExpenseClaimPage>(Screen.Top);
+            foreach (var step in new[] { "Cost Center", "Hotel Committee", "Period Start", "1", "Period End", "1" })
+                _device.Do(() => Commands.Tap(step));
+            _device.Do(() => Commands.Type("Purpose", "Layover hotel walk-through"));
+            _device.Do(() => Commands.Tap("Save"));
+            _device.Do(() => Phone.Back());
+
+            Assert.IsType<ExpenseDashboard>(Screen.Top);
+            var row = Assert.Single(Screen.Draw().Lines, l => l.Contains("Layover hotel walk-through"));
+            Assert.StartsWith("  row: Layover hotel walk-through", row);
+            var saved = OnDevice(async () => (await App.ExpenseClaimRepo.AllAsync()).Single(c => c.PurposeOfExpense == "Layover hotel walk-through"));
+            Assert.Equal("Hotel Committee", saved.CommitteeName);
+        }
+
+        [Fact]
         public void A_claim_with_one_expense_is_submitted_to_the_expense_services()
         {
             _device.OnDashboard();

@@ -1,17 +1,21 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
+using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Pages.ExpensePages;
 using DALVINOR.MAP.Server;
 using DALVINOR.MAP.StandInDevice;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DALVINOR.MAP.Tests
 {
     /// <summary>
-    /// Expense follow-ups on the signed-in device: a rejected claim read and deleted.
+    /// Expense follow-ups on the signed-in device: a historical claim's receipt downloaded and opened, a
+    /// rejected claim read and deleted.
     /// </summary>
     [Collection("Device")]
     public class ExpenseFollowUpJobTests
@@ -21,6 +25,48 @@ namespace DALVINOR.MAP.Tests
         public ExpenseFollowUpJobTests(SignedInDevice device)
         {
             _device = device;
+        }
+
+        [Fact]
+        public void A_historical_claim_s_receipt_is_downloaded_from_its_tile_and_opened()
+        {
+            _device.OnDashboard();
+            // A claim the services hold for the member, its hotel expense with one receipt (a PNG, as the app sends it).
+            var receipt = Convert.ToBase64String(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+            var claim = new JsonObject
+            {
+                ["Guid"] = Guid.NewGuid().ToString(), ["EmployeeId"] = "123456", ["ExpenseClaimNumber"] = "EC-9001", ["Status"] = "Submitted",
+                ["PurposeOfExpense"] = "Crew hotel review", ["CommitteeName"] = "Hotel Committee", ["RowVersion"] = "AQID",
+                ["PeriodOfExpenseStartDate"] = DateTime.Today.AddDays(-5), ["PeriodOfExpenseEndDate"] = DateTime.Today.AddDays(-4),
+                ["DateSubmitted"] = DateTime.UtcNow.ToString("o"), ["TotalOtherAmount"] = 80m, ["TotalExpenseClaimAmount"] = 80m,
+                ["Comments"] = new JsonArray(), ["BusinessMealExpenses"] = new JsonArray(), ["DailyAllowanceExpenses"] = new JsonArray(),
+                ["OtherExpenses"] = new JsonArray(new JsonObject
+                {
+                    ["ServiceId"] = 9001, ["EmployeeId"] = "123456", ["OtherExpenseTypeCode"] = "62020", ["Type"] = "Hotel", ["OtherExpenseAmount"] = 80m,
+                    ["StartDate"] = DateTime.Today.AddDays(-5), ["EndDate"] = DateTime.Today.AddDays(-5), ["ReceiptUris"] = receipt,
+                }),
+            };
+            var ledger = ExpenseRoutes.Ledgers.GetOrAdd("123456", _ => new ExpenseRoutes.Ledger());
+            lock (ledger)
+                ledger.Claims.Add(claim);
+
+            _device.Do(() => App.AppNavPage.PushAsync(new ExpenseDashboard()));
+            _device.Do(() => Commands.Tap("Historical Expense"));
+            _device.Do(() => Commands.Type("Latest Number of Claims", "5"));
+            _device.Do(() => Commands.Tap("Search #2"));
+            foreach (var step in new[] { "Crew hotel review", "$80.00", "camera.png" })
+                _device.Do(() => Commands.Tap(step));
+            Assert.Equal("Receipt Download", _device.Answer().Title);
+            Assert.Equal("SUCCESS", _device.Answer().Title);
+
+            // The tile now shows the receipt kept on the phone; a tap on it offers the image viewer.
+            const string file = "ExpenseReceipt_EC-9001_OtherExpense_9001_0.jpg";
+            var kept = DependencyService.Get<IFileHelper>().ExternalDocumentStoragePathToFile(file);
+            Assert.Equal(Convert.FromBase64String(receipt), File.ReadAllBytes(kept));
+            _device.Do(() => Commands.Tap(file));
+            _device.Do(() => Commands.Answer(_device.Screen, "Open in Image Viewer"));
+            Assert.Contains("  label: Other Expense Receipt", Screen.Draw().Lines);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
 
         [Fact]
