@@ -50,7 +50,7 @@ namespace DALVINOR.MAP.Tests
         public void Help_from_the_inbox_shows_the_server_s_help()
         {
             OpenInbox();
-            _device.Do(() => Commands.Tap("icon E887"));
+            _device.Do(() => Commands.Tap("glyph E887"));
 
             var help = (NotificationHelpViewModel)Assert.IsType<NotificationHelpPage>(Screen.Top).BindingContext;
             Settle(500);

@@ -71,6 +71,8 @@ namespace DALVINOR.MAP.Tests
             }
 
             Assert.IsType<Dashboard>(Screen.Top);
+            // The dashboard's help overlay, shown the first time, lies over the tiles.
+            Do(() => Commands.Tap("overlay"));
         }
 
         /// <summary>Runs the step on the device's main thread and waits until the device is quiet.</summary>

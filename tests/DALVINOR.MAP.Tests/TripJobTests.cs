@@ -76,7 +76,7 @@ namespace DALVINOR.MAP.Tests
 
             await using var restarted = Server.Program.Build(url, null, serverFolder);
             await restarted.StartAsync();
-            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap Sabre" });
+            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap overlay", "tap Sabre" });
 
             Assert.Contains("web: https://tasc.crewunion.example/Sabre/Decs.aspx", screens);
             Assert.DoesNotContain("Unauthorized", screens);
@@ -85,12 +85,12 @@ namespace DALVINOR.MAP.Tests
         [Fact]
         public void The_default_profile_switched_off_as_current_stays_current_for_trip_info()
         {
-            var screens = OnDevice("tap icon E5D4", "answer Settings", "tap Profiles", "tap Default Profile", "tap CurrentProfileSwitch", "tap Save",
+            var screens = OnDevice("tap glyph E5D4", "answer Settings", "tap Profiles", "tap Default Profile", "tap CurrentProfileSwitch", "tap Save",
                 "back", "tap Not Now", "tap Trip/Commuter Info", "tap Trip Info");
 
             var tripInfo = screens.Substring(screens.LastIndexOf("> tap Trip Info", StringComparison.Ordinal));
             Assert.Contains("==== Trip Info [TripInfoPage]", tripInfo);
-            Assert.Contains("label: HI3", tripInfo);
+            Assert.Contains("[tap] HI3", tripInfo);
             Assert.DoesNotContain("Exception", screens);
         }
 
