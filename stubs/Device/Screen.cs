@@ -886,6 +886,9 @@ namespace DALVINOR.MAP.StandInDevice
             void Field(Context context, Element element, string kind, string value, Action tap, Action<string> type, params string[] names)
             {
                 var beside = _lastLabel != null && Near(_lastLabel, element) ? (_lastLabel.FormattedText?.ToString() ?? _lastLabel.Text)?.Trim() : null;
+                // Else the label that follows it in its layout (a switch with its text on the right).
+                if (beside == null && element.Parent is Layout<View> layout && layout.Children.SkipWhile(c => c != element).Skip(1).FirstOrDefault() is Label next)
+                    beside = (next.FormattedText?.ToString() ?? next.Text)?.Trim();
                 var spot = tap != null ? Handler(context, element, tap, null) : type != null && !context.Covered ? NewSpot(element, null) : null;
                 var allNames = names.Concat(Ids(element)).Append(beside).Where(n => !string.IsNullOrWhiteSpace(n)).Select(n => n.Trim()).ToArray();
                 var shown = allNames.FirstOrDefault() ?? string.Empty;

@@ -111,3 +111,62 @@ namespace DALVINOR.MAP.Tests
         }
     }
 }
+
+namespace DALVINOR.MAP.Tests
+{
+    /// <summary>
+    /// An expense claim made on a stand-in device of its own from the app's start: an other expense and
+    /// a business meal, each with a receipt from the photo library, signed on the pad and submitted.
+    /// </summary>
+    public class ExpenseSubmitJobTests : Xunit.IAsyncLifetime
+    {
+        Microsoft.AspNetCore.Builder.WebApplication _server;
+
+        public async Task InitializeAsync()
+        {
+            _server = Server.Program.Build("http://127.0.0.1:0");
+            await _server.StartAsync();
+        }
+
+        public async Task DisposeAsync() => await _server.DisposeAsync();
+
+        [Fact]
+        public void A_claim_signed_on_the_pad_is_submitted_with_the_drawn_signature()
+        {
+            var folder = System.IO.Directory.CreateTempSubdirectory("claim").FullName;
+            var screens = DeviceProcess.Run(_server.Urls.First(), folder, DeviceProcess.FirstRun().Concat(new[]
+            {
+                "tap Expenses", "tap Expense Claim", "tap Cost Center", "tap Hotel Committee", "tap Period Start", "tap 1", "tap Period End", "tap 1",
+                "type Purpose = Committee hotel walk-through", "tap Save",
+                "tap + New Expense Type", "tap Other Expense", "tap Expense Type", "tap Hotel", "type Expense Amount = 120.50", "type Purpose = Layover hotel",
+                "tap (0)", "answer Photo Library", "tap Save",
+                "tap + New Expense Type", "tap Business Meal", "type Select Type = Dinner", "type MealAmountEntry = 45.00", "type TipAmountEntry = 9.00",
+                "type CommentsEntry = Committee dinner", "type Name = Dana Lee", "tap add.png", "type Name = Alex Carter", "tap add.png",
+                "tap (0)", "answer Photo Library", "tap Save",
+                "tap Submit Claim", "answer To Expense Profile", "answer Yes", "tap Save", "back",
+                "tap Submit Claim", "answer OK", "draw 20,40 60,20 100,60 140,30", "tap Save", "back",
+                "tap Submit Claim", "tap By including my electronic signature", "tap Submit",
+            }));
+
+            var picked = screens.Substring(screens.LastIndexOf("> answer Photo Library", StringComparison.Ordinal));
+            Assert.Contains("[tap] (1)", picked.Substring(0, picked.IndexOf("> tap Save", StringComparison.Ordinal)));
+            var claim = ExpenseRoutes.Ledgers["123456"].Claims.Single(c => (string)c["PurposeOfExpense"] == "Committee hotel walk-through");
+            Assert.Equal(("Submitted", 174.50m), ((string)claim["Status"], (decimal)claim["TotalExpenseClaimAmount"]));
+            var signature = Convert.FromBase64String((string)claim["Signature"]);
+            Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, "external", "ExpenseSignatureImage.png")), signature);
+            Assert.True(HasInk(signature), "the signature is blank");
+        }
+
+        /// <summary>Whether a PNG (one IDAT, RGBA rows each behind a filter byte) has a pixel that is not transparent.</summary>
+        static bool HasInk(byte[] png)
+        {
+            var idat = png.AsSpan().IndexOf("IDAT"u8.ToArray());
+            var length = (png[idat - 4] << 24) | (png[idat - 3] << 16) | (png[idat - 2] << 8) | png[idat - 1];
+            using var pixels = new System.IO.Compression.ZLibStream(new System.IO.MemoryStream(png, idat + 4, length), System.IO.Compression.CompressionMode.Decompress);
+            var raw = new System.IO.MemoryStream();
+            pixels.CopyTo(raw);
+            var width = (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19];
+            return raw.ToArray().Where((b, i) => i % (width * 4 + 1) != 0).Any(b => b != 0);
+        }
+    }
+}
