@@ -107,17 +107,14 @@ namespace Android.App
 
     public class Activity : ContextWrapper
     {
-        View _content;
-
         public Intent Intent { get; set; }
 
         public View CurrentFocus => null;
 
         public Application Application => Application.Context as Application;
 
-        public View FindViewById(int id) => _content?.FindViewById(id);
-
-        public void SetContentView(View view) => _content = view;
+        /// <summary>No native views are laid out here (the device shows Xamarin.Forms' views).</summary>
+        public View FindViewById(int id) => null;
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) => Application.Dispatch(c => c.OnActivityCreated(this, savedInstanceState));
 
@@ -254,7 +251,6 @@ namespace Android.App
     public enum AlarmType
     {
         RtcWakeup = 0,
-        Rtc = 1,
     }
 
     /// <summary>Alarms are kept while the phone runs (not across a restart, as on Android); a due one is sent.</summary>

@@ -59,13 +59,6 @@ namespace Android.Content
 
     public class ContextWrapper : Context
     {
-        public ContextWrapper()
-        {
-        }
-
-        public ContextWrapper(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
-        {
-        }
     }
 
     [Flags]
@@ -74,9 +67,7 @@ namespace Android.Content
         GrantReadUriPermission = 0x1,
         GrantWriteUriPermission = 0x2,
         IncludeStoppedPackages = 0x20,
-        SingleTop = 0x20000000,
         NewTask = 0x10000000,
-        ClearTop = 0x4000000,
         NewDocument = 0x80000,
     }
 

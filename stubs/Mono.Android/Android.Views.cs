@@ -134,7 +134,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
@@ -175,8 +174,6 @@ namespace Android.Graphics
         public byte A { get; }
 
         public static Color Transparent => new Color(0, 0, 0, 0);
-
-        public static Color White => new Color(255, 255, 255, 255);
 
         public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
     }
@@ -276,8 +273,6 @@ namespace Android.Graphics
         readonly Bitmap _bitmap;
 
         public Canvas(Bitmap bitmap) => _bitmap = bitmap;
-
-        public void DrawColor(Color color) => Fill((x, y) => true, color);
 
         public void DrawRect(RectF rect, Paint paint) => Fill((x, y) => x >= rect.Left && x < rect.Right && y >= rect.Top && y < rect.Bottom, paint.Color);
 

@@ -73,9 +73,6 @@ namespace Java.Lang
 
     public static class Math
     {
-        public static double Max(double a, double b) => System.Math.Max(a, b);
-
-        public static double Min(double a, double b) => System.Math.Min(a, b);
     }
 }
 
