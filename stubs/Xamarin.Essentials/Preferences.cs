@@ -11,27 +11,12 @@ using Newtonsoft.Json;
 
 namespace Xamarin.Essentials
 {
-    internal static class DeviceFolder
-    {
-        public static string Path
-        {
-            get
-            {
-                var dir = Environment.GetEnvironmentVariable("DALVINOR_DEVICE_DIR");
-                if (string.IsNullOrEmpty(dir))
-                    dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dalvinor-device");
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
-        }
-    }
-
     public static class Preferences
     {
         internal const string DefaultStore = "preferences";
         static readonly object Sync = new object();
 
-        static string FilePath => System.IO.Path.Combine(DeviceFolder.Path, "preferences.json");
+        static string FilePath => System.IO.Path.Combine(global::Android.App.DeviceRuntime.Folder(), "preferences.json");
 
         public static string Get(string key, string defaultValue) => Get(key, defaultValue, DefaultStore);
 
@@ -105,6 +90,6 @@ namespace Xamarin.Essentials
 
     public static class FileSystem
     {
-        public static string AppDataDirectory => Directory.CreateDirectory(System.IO.Path.Combine(DeviceFolder.Path, "files")).FullName;
+        public static string AppDataDirectory => global::Android.App.DeviceRuntime.Folder("files");
     }
 }
