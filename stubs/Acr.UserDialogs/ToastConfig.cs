@@ -1,5 +1,4 @@
 // Stand-in for Acr.UserDialogs.ToastConfig: what a toast shows and how.
-using System;
 using System.Drawing;
 
 namespace Acr.UserDialogs
@@ -24,7 +23,5 @@ namespace Acr.UserDialogs
         public Color? BackgroundColor { get; set; }
 
         public ToastPosition Position { get; set; }
-
-        public TimeSpan Duration { get; set; } = TimeSpan.FromSeconds(2.5);
     }
 }

@@ -25,23 +25,11 @@ namespace DALVINOR.MAP.Tests
             _device = device;
         }
 
-        private T OnDevice<T>(Func<Task<T>> work)
-        {
-            var result = new TaskCompletionSource<T>();
-            _device.Do(async () =>
-            {
-                try { result.SetResult(await work()); }
-                catch (Exception e) { result.SetException(e); }
-            });
-            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(60)), "the work did not finish");
-            return result.Task.Result;
-        }
-
         [Fact]
         public void A_date_added_on_the_allowance_page_is_saved_and_listed_on_the_claim()
         {
             _device.OnDashboard();
-            var claimId = OnDevice(async () =>
+            var claimId = SharedDevice.OnDevice(async () =>
             {
                 var claim = new ExpenseClaimViewModel
                 {
@@ -66,7 +54,7 @@ namespace DALVINOR.MAP.Tests
             _device.Do(() => Commands.Tap("Save"));
             Assert.IsNotType<DailyAllowanceExpensePage>(Screen.Top);
 
-            var listed = OnDevice(async () =>
+            var listed = SharedDevice.OnDevice(async () =>
             {
                 var claim = new ExpenseClaimViewModel((await App.ExpenseClaimRepo.GetAsync(claimId)));
                 await claim.RefreshObjectCollectionsAsync(false);

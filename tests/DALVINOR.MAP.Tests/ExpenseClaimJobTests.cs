@@ -25,19 +25,6 @@ namespace DALVINOR.MAP.Tests
             _device = device;
         }
 
-        /// <summary>Runs the work on the device's main thread and waits for its result.</summary>
-        private T OnDevice<T>(Func<Task<T>> work)
-        {
-            var result = new TaskCompletionSource<T>();
-            _device.Do(async () =>
-            {
-                try { result.SetResult(await work()); }
-                catch (Exception e) { result.SetException(e); }
-            });
-            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(60)), "the work did not finish");
-            return result.Task.Result;
-        }
-
         [Fact]
         public void A_claim_started_from_the_expense_dashboard_s_header_is_saved_and_listed_there()
         {
@@ -54,7 +41,7 @@ namespace DALVINOR.MAP.Tests
             Assert.IsType<ExpenseDashboard>(Screen.Top);
             var row = Assert.Single(Screen.Draw().Lines, l => l.Contains("Layover hotel walk-through"));
             Assert.StartsWith("  row: Layover hotel walk-through", row);
-            var saved = OnDevice(async () => (await App.ExpenseClaimRepo.AllAsync()).Single(c => c.PurposeOfExpense == "Layover hotel walk-through"));
+            var saved = SharedDevice.OnDevice(async () => (await App.ExpenseClaimRepo.AllAsync()).Single(c => c.PurposeOfExpense == "Layover hotel walk-through"));
             Assert.Equal("Hotel Committee", saved.CommitteeName);
         }
 
@@ -67,11 +54,11 @@ namespace DALVINOR.MAP.Tests
             Assert.Equal("ALERT", _device.Answer().Title);
             _device.Do(() => Commands.Tap("Save"));
             Assert.IsType<ExpenseSignaturePage>(Screen.Top);
-            var profile = OnDevice(async () => (await App.ExpenseProfileRepo.AllAsync()).Single());
+            var profile = SharedDevice.OnDevice(async () => (await App.ExpenseProfileRepo.AllAsync()).Single());
             Assert.Equal(("Carter", "12 Main St Apt 4", "75201"), (profile.LastName, profile.Address, profile.ZipCode));
             _device.Do(() => App.AppNavPage.PopToRootAsync());
 
-            var submitted = OnDevice(async () =>
+            var submitted = SharedDevice.OnDevice(async () =>
             {
                 new ExpenseSignatureViewModel { SignatureBytes = new byte[] { 0x89, 0x50, 0x4E, 0x47 } }.SaveSignatureImageAsync();
                 var claim = new ExpenseClaimViewModel
@@ -104,8 +91,8 @@ namespace DALVINOR.MAP.Tests
             // The historical claims take it back from the services, the second time as an update.
             var historical = new HistoricalExpenseDashboardViewModel();
             var latest = new ExpenseCriteria { AmountToPull = 10 };
-            Assert.True(OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
-            Assert.True(OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
+            Assert.True(SharedDevice.OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
+            Assert.True(SharedDevice.OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
             _device.Do(() => { });
             Assert.DoesNotContain(_device.Screen.PageAlerts.OfType<Xamarin.Forms.Internals.AlertArguments>(), a => a.Title == "Error");
         }

@@ -55,6 +55,19 @@ namespace DALVINOR.MAP.Tests
             done.Task.GetAwaiter().GetResult();
         }
 
+        /// <summary>Runs the work on the device's main thread and waits for its result.</summary>
+        public static T OnDevice<T>(Func<Task<T>> work)
+        {
+            var result = new TaskCompletionSource<T>();
+            Do(async () =>
+            {
+                try { result.SetResult(await work()); }
+                catch (Exception e) { result.SetException(e); }
+            });
+            Xunit.Assert.True(result.Task.Wait(TimeSpan.FromSeconds(60)), "the work did not finish");
+            return result.Task.Result;
+        }
+
         /// <summary>
         /// A new phone, as far as the process allows: a device folder of its own, the repositories and shown
         /// surveys App keeps in its statics made again, no token of an earlier test's server.

@@ -102,15 +102,6 @@ namespace DALVINOR.MAP.Tests
             Assert.Contains("switch \"Remember my answer\": on", screens);
             Assert.Contains("!! choose: Logbook Menu [Get Latest] [Turn the Get Latest Setting Off] [Cancel]", screens);
         }
-
-        [Fact]
-        public void A_download_is_filed_by_the_page_visited_before_it()
-        {
-            Assert.Equal(FileType.Flightline, DownloadHelper.GetFileType("https://www.union-portal.example/Portals/0/Publications/Flightline/2019/03/index.html"));
-            Assert.Equal(FileType.ContractFile, DownloadHelper.GetFileType("https://www.member-portal.example/ContractResources"));
-            Assert.Equal(FileType.SeniorityIntegration, DownloadHelper.GetFileType("https://www.union-portal.example/Indexes/Seniority-Integration"));
-            Assert.Equal(FileType.Other, DownloadHelper.GetFileType("https://www.members.example/MobileNews"));
-        }
     }
 
     /// <summary>

@@ -7,18 +7,9 @@ namespace DALVINOR.MAP.Helpers.Controls {
 	public class ExtendedEntry : Entry {
 		public Entry NextEntry { get; set; }
 
-		/// <summary>
-		/// What the keyboard's action key stands for on this entry.
-		/// </summary>
-		public ExtendedEntryAction ExtendedEntryAction { get; set; }
-
 		public ExtendedEntry() {
 			Completed += (sender, e) => NextEntry?.Focus();
 		}
 	}
 
-	public enum ExtendedEntryAction {
-		None,
-		AccountSettingsLookup
-	}
 }
