@@ -158,6 +158,9 @@ namespace Android.Net
 
         public string Path => Parsed == null ? null : System.Uri.UnescapeDataString(Parsed.AbsolutePath);
 
+        /// <summary>What follows the scheme's colon, decoded (a tel: address's number).</summary>
+        public string SchemeSpecificPart => System.Uri.UnescapeDataString(_text.Substring(_text.IndexOf(':') + 1).Split('#')[0]);
+
         public override string ToString() => _text;
     }
 }

@@ -81,7 +81,7 @@ namespace DALVINOR.MAP.Droid.Helpers
                 case "tel":
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        var sentPhoneCall = await NetworkHelper.ToDevicePhoneAsync(uri.ToString());
+                        var sentPhoneCall = await NetworkHelper.ToDevicePhoneAsync(uri.SchemeSpecificPart);
 
                         if(!sentPhoneCall)
                         {

@@ -159,12 +159,14 @@ namespace DALVINOR.MAP.Droid.Helpers
         }
 
         /// <summary>
-        /// A new address set on the element is loaded.
+        /// A new address or source set on the element is loaded.
         /// </summary>
         private void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if(e.PropertyName == nameof(BaseWebView.Uri))
                 Load(_baseWebView.Uri);
+            else if(e.PropertyName == nameof(BaseWebView.Source) && _baseWebView.Uri == null)
+                LoadSource();
         }
 
         public void LoadSource()
