@@ -429,7 +429,7 @@ namespace DALVINOR.MAP
             }
         }
 
-        internal static readonly string TascBaseUrl = "https://tasc.crewunion.example";
+        public static readonly string TascBaseUrl = "https://tasc.crewunion.example";
 
         /// <summary>
         /// Cookies set for the site domain are keyed on this URI. The leading-dot domain below

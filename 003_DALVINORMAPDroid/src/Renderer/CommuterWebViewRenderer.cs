@@ -216,7 +216,7 @@ namespace DALVINOR.MAP.Droid.Renderer
 
                 }
 
-                if (lowerUrl.Contains( "portal.crewbase.example/Sabre/SabreLogin.aspx".ToLowerInvariant()))
+                if (lowerUrl.Contains( (Constants.TascBaseUrl + Constants.TascDecsLoginPath).ToLowerInvariant()))
                 {
                     #region IF LOGIN PAGE
 
@@ -241,7 +241,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                         //go to the login page
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            view.LoadUrl("https://portal.crewbase.example/Sabre/QuickFltMobile.aspx");
+                            view.LoadUrl(Constants.TascBaseUrl + Constants.TascCommuterSitePath);
                         });
                     }	
 
@@ -261,7 +261,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                     //go to the login page
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        view.LoadUrl("https://portal.crewbase.example/Sabre/QuickFltMobile.aspx");
+                        view.LoadUrl(Constants.TascBaseUrl + Constants.TascCommuterSitePath);
                     });
                }
 
@@ -271,7 +271,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                     //go to the login page
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            view.LoadUrl("https://portal.crewbase.example/Sabre/QuickFltMobile.aspx");
+                            view.LoadUrl(Constants.TascBaseUrl + Constants.TascCommuterSitePath);
                         });
                 }
 
@@ -287,9 +287,9 @@ namespace DALVINOR.MAP.Droid.Renderer
                 }
 
                 if (!rendererTarget.BackButtonWasPressed && _webView.StoragePermissionGranted && lowerUrl.Contains(
-                        "portal.crewbase.example/Sabre/QuickFlt".ToLowerInvariant())
+                        (Constants.TascBaseUrl + Constants.TascCommuterSitePathPart).ToLowerInvariant())
                     && !string.IsNullOrEmpty(_previousUrl)
-                    && _previousUrl.Contains("portal.crewbase.example/Sabre/QuickFlt".ToLowerInvariant()))
+                    && _previousUrl.Contains((Constants.TascBaseUrl + Constants.TascCommuterSitePathPart).ToLowerInvariant()))
                 {
                     MessagingCenter.Send("start", "StartStopActivityIndicator");
                     view.LoadUrl("javascript:{(function(){" +
