@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
+using DALVINOR.MAP.Droid.Renderer;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
+using DALVINOR.MAP.Views.WebViews;
 using DALVINOR.MAP.Pages;
 using DALVINOR.MAP.StandInDevice;
 using Microsoft.AspNetCore.Builder;
@@ -114,8 +116,8 @@ namespace DALVINOR.MAP.Tests
     }
 
     /// <summary>
-    /// Trip info's leg links on the signed-in device: a leg's link in HI3, as the trip info web view
-    /// reports its tap, brings that leg, and Reset Trip the whole trip again.
+    /// Trip info's links on the signed-in device, followed in the panels' web views: a phone number
+    /// dials it, a leg's link in HI3 brings that leg, and Reset Trip the whole trip again.
     /// </summary>
     [Collection("Device")]
     public class TripLegJobTests
@@ -128,7 +130,7 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public void A_leg_link_in_HI3_brings_that_leg_and_Reset_Trip_the_first_again()
+        public void A_phone_number_dials_it_a_leg_link_in_HI3_brings_that_leg_and_Reset_Trip_the_first_again()
         {
             _device.OnDashboard();
             var decPassword = SetDecPassword("decs1234");
@@ -136,26 +138,84 @@ namespace DALVINOR.MAP.Tests
             var trip = (TripInfoViewModel)page.BindingContext;
             _device.Do(() => App.AppNavPage.PushAsync(page));
 
-            var link = Regex.Match(trip.HI3, "<a href=\"(/[^\"]+)\">1235<").Groups[1].Value;
-            _device.Do(() => MessagingCenter.Send(new RenderMessage { Command = "RefreshPage", Param = link }, "RefreshTripInfo"));
+            _device.Do(() => Commands.Link("310-555-0199"));
+            Android.Content.Intent dialed;
+            lock (Android.App.DeviceRuntime.Opened)
+                dialed = Android.App.DeviceRuntime.Opened.LastOrDefault();
+            _device.Do(() => Commands.Link("1235"));
             var leg = trip.FlightPlan;
             _device.Do(() => Commands.Tap("Reset Trip"));
             _device.Do(() => App.AppNavPage.PopToRootAsync());
             SetDecPassword(decPassword);
 
+            Assert.Equal("tel:310-555-0199", dialed?.DataString);
             Assert.Contains("1235 16MAR LAX-DFW", leg);
             Assert.Contains("1234 15MAR DFW-LAX", trip.FlightPlan);
             Assert.DoesNotContain(page.ToolbarItems, item => item.Text == "Reset Trip");
         }
 
-        /// <summary>Gives the device's account this DEC password (UpdateAsync encrypts the row it is given); returns the one it had.</summary>
-        static string SetDecPassword(string password)
+        /// <summary>
+        /// Gives the device's account this DEC password (UpdateAsync encrypts the row it is given), taken as
+        /// valid as the sign-in's check of it leaves it; returns the one it had.
+        /// </summary>
+        internal static string SetDecPassword(string password)
         {
             var account = App.AccountRepo.GetAsync(App.AccountId).Result;
             var had = account.DecPassword;
             account.DecPassword = password;
             App.AccountRepo.UpdateAsync(account).Wait();
+            App.SettingsInstance.AddOrUpdateValue(ConstantKeys.IsSabrePassowrdValid, true);
             return had;
+        }
+    }
+
+    /// <summary>
+    /// Commuter Info on the signed-in device: a search on QuickFlt (its answer is QuickFlt again) is
+    /// saved by the renderer as a copy, listed in Commuter Info History.
+    /// </summary>
+    [Collection("Device")]
+    public class CommuterJobTests
+    {
+        private readonly SignedInDevice _device;
+
+        public CommuterJobTests(SignedInDevice device)
+        {
+            _device = device;
+        }
+
+        [Fact]
+        public void A_QuickFlt_search_is_saved_and_listed_in_Commuter_Info_History()
+        {
+            _device.OnDashboard();
+            var decPassword = TripLegJobTests.SetDecPassword("decs1234");
+            var page = new CommuterInfoPage();
+            var asked = false;
+            MessagingCenter.Subscribe<string>(this, "StartStopActivityIndicator", s => asked |= s == "start");
+            _device.Do(() => App.AppNavPage.PushAsync(page));
+            var view = Screen.Views(page).OfType<CommuterWebView>().Single();
+            var quickFlt = Screen.NativeWebView(view);
+            for (var i = 0; i < 50 && quickFlt.Content == null; i++)
+                _device.Do(() => Thread.Sleep(100));
+            var first = quickFlt.Url;
+
+            _device.Do(() => quickFlt.LoadUrl(first));
+            // The renderer then runs the page's script, which alerts the search's inputs and the page;
+            // the stand-in web view runs no script, so its alert is given to the renderer's chrome client here.
+            if (asked)
+                _device.Do(() => new CommuterWebViewRenderer.CommuterWebChromeClient((CommuterWebViewRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(view))
+                    .OnJsAlert(quickFlt, quickFlt.Url, "DALVINOR.MAP.InputValues=+=1234_03/15/2026_DFW_LAX=+=DALVINOR.MAP.HtmlContent=+=" + quickFlt.Content, new Android.Webkit.JsResult()));
+            MessagingCenter.Unsubscribe<string>(this, "StartStopActivityIndicator");
+            for (var i = 0; i < 50 && App.CommuterInfoFileRepo.AllAsync().Result.Count == 0; i++)
+                Thread.Sleep(100);
+            _device.Do(Phone.Back);
+            _device.Do(() => App.AppNavPage.PushAsync(new CommuterInfoHistoryListPage()));
+            var history = Screen.Views(Screen.Top).OfType<TextCell>().Select(c => c.Text).ToList();
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+            TripLegJobTests.SetDecPassword(decPassword);
+
+            Assert.Equal("https://tasc.crewunion.example/Sabre/QuickFltMobile.aspx", first);
+            Assert.Contains("1234 | 03/15/2026 | DFW | LAX", history);
+            Assert.Contains("QuickFlt Commuter", File.ReadAllText(App.CommuterInfoFileRepo.AllAsync().Result.Last().FullPath));
         }
     }
 }
