@@ -508,6 +508,7 @@ namespace DALVINOR.MAP
                 // These setters persist only on change, so restoring the cached values here writes
                 // nothing back unless they differ from the current fields.
                 HotelBadgeCount = _notificationPreferences.CachedHotelBadgeCount;
+                NotificationBadgeCount = _notificationPreferences.CachedNotificationBadgeCount;
                 IsNotificationCountInSync = _notificationPreferences.AreNotifsInSync;
 
                 // Prior to the inbox release, we enforced notification preferences to be Unseen

@@ -112,6 +112,8 @@ namespace DALVINOR.MAP.Pages
         {
             On<iOS>().SetUseSafeArea(true);
             NavigationPage.SetTitleView(this, CreateDashboardNavigationBar());
+            // The bell starts from the counts the app holds (at start, the stored ones).
+            UpdateBellBadge();
             AuthServices = authService;
             _pageName = GetType().Name;
             _dashboardViewModel = new DashboardViewModel();

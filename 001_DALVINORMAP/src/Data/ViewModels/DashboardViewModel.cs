@@ -62,11 +62,12 @@ namespace DALVINOR.MAP.Data.ViewModels
         }
 
         /// <summary>
-        /// Asks the dashboard to lay out its tiles again.
+        /// Asks the dashboard to lay out its tiles again and refreshes the bell's count from the server.
         /// </summary>
         public void UpdateDashboardCallback()
         {
             MessagingCenter.Send(string.Empty, "DashboardIconSorting");
+            _ = SharedNotificationHelper.GetBadgeCount();
         }
     }
 }
