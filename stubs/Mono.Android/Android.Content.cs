@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -338,11 +339,13 @@ namespace Android.Content.PM
 
     public class PackageManager : Java.Lang.Object
     {
-        /// <summary>The app's version, as its assembly gives it (what the manifest would say).</summary>
+        /// <summary>The app's version, as its manifest (AndroidManifest.xml, next to the program) declares it.</summary>
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
-            var version = Launcher()?.Assembly.GetName().Version ?? new Version(1, 0);
-            return new PackageInfo { VersionName = $"{version.Major}.{version.Minor}", VersionCode = version.Build, LongVersionCode = version.Build };
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+            var code = (int)manifest.Attribute(android + "versionCode");
+            return new PackageInfo { VersionName = (string)manifest.Attribute(android + "versionName"), VersionCode = code, LongVersionCode = code };
         }
 
         /// <summary>The intent that starts the app: its activity marked MainLauncher.</summary>
