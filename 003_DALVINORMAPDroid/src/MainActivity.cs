@@ -48,7 +48,10 @@ namespace DALVINOR.MAP.Droid
 
             // Neither has a Dependency attribute: the app finds them through these registrations.
             DependencyService.RegisterSingleton<ISettingsImplementation>(SettingsImplementation_Android.Instance);
-            DependencyService.RegisterSingleton<INotificationHelper>(new NotificationHelper_Android(this));
+            var notificationHelper = new NotificationHelper_Android(this);
+            DependencyService.RegisterSingleton<INotificationHelper>(notificationHelper);
+            // Android's start: the Play services check and the notification channels, before anything is posted.
+            notificationHelper.NativeRegisterForPushNotifications();
 
             LoadApplication(new App(new NativeHelper_Android(this), SettingsImplementation_Android.Instance, Intent?.GetStringExtra(NotificationTypeKey)));
 

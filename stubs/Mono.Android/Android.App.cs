@@ -356,22 +356,40 @@ namespace Android.App
         }
     }
 
-    /// <summary>The phone's notification tray, one for the whole phone.</summary>
+    /// <summary>
+    /// The phone's notification tray, one for the whole phone, and the app's channels, kept in the device
+    /// folder as Android keeps them from one start to the next.
+    /// </summary>
     public class NotificationManager : Java.Lang.Object
     {
         static readonly List<Android.Service.Notification.StatusBarNotification> Tray = new List<Android.Service.Notification.StatusBarNotification>();
 
+        static string ChannelsFile => System.IO.Path.Combine(DeviceRuntime.Folder(), "notification-channels");
+
+        static string[] Channels() => System.IO.File.Exists(ChannelsFile) ? System.IO.File.ReadAllLines(ChannelsFile) : new string[0];
+
         public void CreateNotificationChannel(NotificationChannel channel)
         {
+            lock (Tray)
+                if (!Channels().Contains(channel.Id))
+                    System.IO.File.AppendAllLines(ChannelsFile, new[] { channel.Id });
         }
 
         public void Notify(int id, Notification notification) => Notify(null, id, notification);
 
-        /// <summary>Posting with a tag and id already shown replaces that notification.</summary>
+        /// <summary>
+        /// Posting with a tag and id already shown replaces that notification. As on Android 8 and later,
+        /// a notification on a channel that was not created is not shown.
+        /// </summary>
         public void Notify(string tag, int id, Notification notification)
         {
             lock (Tray)
             {
+                if (!Channels().Contains(notification.ChannelId))
+                {
+                    Android.Util.Log.Error("NotificationService", "No Channel found for notification " + id + " on channel " + notification.ChannelId);
+                    return;
+                }
                 Tray.RemoveAll(n => n.Tag == tag && n.Id == id);
                 Tray.Add(new Android.Service.Notification.StatusBarNotification(tag, id, notification));
             }

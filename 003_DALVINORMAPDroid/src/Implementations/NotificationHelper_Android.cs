@@ -256,8 +256,8 @@ namespace DALVINOR.MAP.Droid.Implementations
         }
 
         /// <summary>
-        /// Channels exist only from API 26. One channel is created for every NotificationTypes
-        /// value.
+        /// Channels exist only from API 26. One channel is created for each channel type of
+        /// NotificationTypes (Emergency to User); its other members name kinds of notification.
         /// </summary>
         public void CreateNotificationChannels()
         {
@@ -270,7 +270,7 @@ namespace DALVINOR.MAP.Droid.Implementations
 
             var notificationManager = (global::Android.App.NotificationManager)this._context.GetSystemService(Context.NotificationService);
 
-            foreach (NotificationTypes notificationType in Enum.GetValues(typeof(NotificationTypes)))
+            foreach (var notificationType in new[] { NotificationTypes.EMERGENCY, NotificationTypes.BROADCAST, NotificationTypes.REMOTE, NotificationTypes.OTHER, NotificationTypes.USER })
             {
                 NotificationHelpers.CreateNotificationChannel(notificationManager, notificationType);
             }
