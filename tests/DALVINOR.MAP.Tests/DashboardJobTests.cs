@@ -79,11 +79,14 @@ namespace DALVINOR.MAP.Tests
             DeviceProcess.Run(_server.Urls.First(), _deviceFolder, DeviceProcess.FirstRun().TakeWhile(c => c != "tap Not Now").Concat(commands));
 
         [Fact]
-        public void The_bell_opens_the_inbox_once_the_inbox_is_activated()
+        public void The_bell_counts_the_welcome_message_once_the_inbox_is_activated_and_after_a_restart_and_opens_the_inbox()
         {
-            var screens = OnDevice("tap Activate Inbox", "wait 5", "tap Done", "tap glyph E7F4");
+            var screens = OnDevice("tap Activate Inbox", "wait 5", "tap Done").Replace("\r\n", "\n");
+            var restarted = DeviceProcess.Run(_server.Urls.First(), _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap glyph E7F4" }).Replace("\r\n", "\n");
 
-            Assert.Contains("> tap glyph E7F4\n====  [NotificationsPage]\n  title bar: label: Notifications | [button] filter | [button] glyph E887 | [button] glyph E8B8", screens.Replace("\r\n", "\n"));
+            Assert.Contains("title bar: label: Dashboard | [tap] glyph E7F4 · 1 |", screens.Substring(screens.IndexOf("> tap Done", StringComparison.Ordinal)));
+            Assert.Contains("title bar: label: Dashboard | [tap] glyph E7F4 · 1 |", restarted.Substring(restarted.IndexOf("> tap 4", StringComparison.Ordinal)));
+            Assert.Contains("> tap glyph E7F4\n====  [NotificationsPage]\n  title bar: label: Notifications | [button] filter | [button] glyph E887 | [button] glyph E8B8", restarted);
         }
 
         [Fact]

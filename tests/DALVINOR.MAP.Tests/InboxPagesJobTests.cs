@@ -59,7 +59,7 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public async Task Storage_shows_the_server_s_unread_and_read_counts()
+        public async Task Storage_shows_the_server_s_unread_count_by_name()
         {
             await SendAsync("Counted", "Counted body");
             OpenInbox();
@@ -69,7 +69,7 @@ namespace DALVINOR.MAP.Tests
 
             var counts = await new NotificationAPIHelper().GetNotificationCounts("123456");
             var storage = (NotificationPreferencesCountsViewModel)page.BindingContext;
-            Assert.Equal(counts.unreadMsgCount.ToString(), storage.UnreadCount.Key);
+            Assert.Contains($"Unread: {counts.unreadMsgCount}", Screen.Views(page).OfType<Label>().Select(l => l.Text));
             Assert.True(storage.IsUnreadVisible);
             Assert.True(storage.UnreadCountGraph > 0);
             _device.Do(() => App.AppNavPage.PopToRootAsync());

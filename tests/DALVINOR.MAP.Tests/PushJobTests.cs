@@ -31,11 +31,11 @@ namespace DALVINOR.MAP.Tests
             _device = device;
         }
 
-        /// <summary>The phone's tray, as "title: text".</summary>
-        static string[] Tray()
+        /// <summary>The phone's tray (or what it shows on one channel), as "title: text".</summary>
+        static string[] Tray(string channel = null)
         {
             var tray = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
-            return tray.GetActiveNotifications().Select(n => string.Join(": ", Phone.Texts(n.Notification))).ToArray();
+            return tray.GetActiveNotifications().Where(n => channel == null || n.Notification.ChannelId == channel).Select(n => string.Join(": ", Phone.Texts(n.Notification))).ToArray();
         }
 
         async Task<string[]> TagsOnServerAsync(string type)
@@ -120,7 +120,7 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public async Task An_emergency_push_is_kept_in_the_push_list_shown_and_counted_on_the_launcher()
+        public async Task An_emergency_push_is_kept_in_the_push_list_shown_on_its_channel_and_counted_on_the_launcher()
         {
             _device.OnDashboard();
             _device.Do(() => Push.Run("emergency Ramp closed | Lightning <a href=\"https://x.example\">nearby</a>"));
@@ -128,7 +128,7 @@ namespace DALVINOR.MAP.Tests
             var kept = (await App.RemoteNotificationRepo.AllAsync()).Single(n => n.Title == "Ramp closed");
             Assert.Equal("Emergency", kept.NotificationType);
             Assert.IsType<NotificationDetailsPage>(Screen.Top);
-            Assert.Contains("Ramp closed: Lightning nearby", Tray());
+            Assert.Contains("Ramp closed: Lightning nearby", Tray(App.Notifications_EmergencyChannelId));
             Assert.Equal(App.NotificationBadgeCount + App.HotelBadgeCount, Plugin.Badge.CrossBadge.Current.Count);
             _device.Do(() => App.AppNavPage.PopToRootAsync());
         }

@@ -2,8 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
@@ -67,7 +71,7 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public async Task A_second_start_after_the_server_restarts_keeps_the_member_signed_in()
+        public async Task A_second_start_after_the_server_restarts_keeps_the_member_signed_in_and_runs_no_update_steps_again()
         {
             var serverFolder = Directory.CreateTempSubdirectory("server").FullName;
             var server = Server.Program.Build("http://127.0.0.1:0", null, serverFolder);
@@ -78,10 +82,16 @@ namespace DALVINOR.MAP.Tests
 
             await using var restarted = Server.Program.Build(url, null, serverFolder);
             await restarted.StartAsync();
-            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap overlay", "tap Sabre" });
+            var screens = OnDevice(url, _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap Not Now", "tap Sabre" });
+            var sent = await new HttpClient().GetFromJsonAsync<JsonElement>(url + "/DALVINOR.MAP.AnalyticsServices/api/AnalyticsReceiving");
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+            var version = manifest.Attribute(android + "versionName").Value + "-" + manifest.Attribute(android + "versionCode").Value;
 
             Assert.Contains("web: https://tasc.crewunion.example/Sabre/Decs.aspx", screens);
             Assert.DoesNotContain("Unauthorized", screens);
+            Assert.All(sent.EnumerateArray(), batch => Assert.Equal(version, batch.GetProperty("AppVersion").GetString()));
+            Assert.Single(sent.EnumerateArray().SelectMany(b => b.GetProperty("Events").EnumerateArray()), e => e.GetProperty("Custom").GetString() == "App updated to version " + version);
         }
 
         [Fact]
