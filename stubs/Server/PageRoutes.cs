@@ -1,8 +1,8 @@
 // The union's web pages that the tiles and messages open (news, need to know, mobile links, hotel
 // pages, compass, contract, reports, reserve, member lookup, known crewmember, Sabre/DECS, the QuickFlt
-// commuter page, Flightline): the data file's "Pages" name each page's path, its file in pages/ (read
-// at each request) and its login: "Site" (the member site's session, else its sign-in), "Tasc" (the
-// TASC session that comes with a DECS/RES token) or none. A path not listed answers 404.
+// commuter page, Flightline, Section 6, Sound Off): the data file's "Pages" name each page's path, its
+// file in pages/ (read at each request) and its login: "Site" (the member site's session, else its
+// sign-in), "Tasc" (the TASC session that comes with a DECS/RES token) or none. A path not listed answers 404.
 using System.Text.Json.Nodes;
 
 namespace DALVINOR.MAP.Server;

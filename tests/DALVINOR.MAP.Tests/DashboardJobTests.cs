@@ -8,6 +8,7 @@ using DALVINOR.MAP.Data.Models.HotelSurvey;
 using DALVINOR.MAP.Helpers;
 using DALVINOR.MAP.Pages;
 using DALVINOR.MAP.StandInDevice;
+using Xamarin.Forms;
 using Xunit;
 
 namespace DALVINOR.MAP.Tests
@@ -34,6 +35,9 @@ namespace DALVINOR.MAP.Tests
 
             Assert.IsType<Section6Page>(Screen.Top);
             Assert.Equal("Section 6", Screen.Top.Title);
+            var shown = Screen.Views(Screen.Top).ToList();
+            Assert.Contains("Hours of service and rest", Screen.NativeWebView(shown.OfType<WebView>().Single()).Content);
+            Assert.DoesNotContain(shown.OfType<ActivityIndicator>(), indicator => indicator.IsRunning);
             _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
 

@@ -138,6 +138,18 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public void SoundOff_on_the_feedback_page_shows_the_union_s_Sound_Off_page()
+        {
+            _device.OnDashboard();
+            _device.Do(() => App.AppNavPage.PushAsync(new FeedbackPage()));
+            _device.Do(() => Commands.Tap("SoundOff"));
+
+            Assert.IsType<SoundOffPage>(Screen.Top);
+            Assert.Contains("a board member answers each message", Screen.NativeWebView(Screen.Views(Screen.Top).OfType<WebView>().Single()).Content);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
         public async Task Account_settings_refuse_a_wrong_DALVINOR_password()
         {
             _device.OnDashboard();
