@@ -277,10 +277,9 @@ namespace Android.Webkit
                                 if (response.Headers.TryGetValues("Set-Cookie", out var setCookies))
                                     foreach (var setCookie in setCookies)
                                         CookieManager.Instance.SetCookie(url, setCookie);
+                                // An error status (404, 401) shows its page, as Android does.
                                 if ((int)response.StatusCode >= 300 && (int)response.StatusCode < 400 && response.Headers.Location != null)
                                     location = new Uri(new Uri(url), response.Headers.Location).AbsoluteUri;
-                                else if (!response.IsSuccessStatusCode)
-                                    throw new HttpRequestException((int)response.StatusCode + " " + response.ReasonPhrase);
                                 content = await response.Content.ReadAsStringAsync();
                             }
                         }
