@@ -1,8 +1,11 @@
 // Stand-in for Xamarin.Android.Net.AndroidClientHandler, the phone's network stack: every request goes
-// to the stand-in server (DALVINOR_SERVER_URL), keeping its path and query. Cookies stay with the host
-// the app named, as if that host had answered; redirects are followed only when AllowAutoRedirect is
-// set, to the server likewise. Offline (DeviceRuntime.Online false), a request fails as with no network.
+// to the stand-in server (DALVINOR_SERVER_URL), keeping its path and query. Cookies are kept for the host
+// the app named, as if that host had answered, and sent with every request whatever its host, as the web
+// views' CookieManager sends its own (the server stands for the union's sites as one); redirects are
+// followed only when AllowAutoRedirect is set, to the server likewise. Offline (DeviceRuntime.Online
+// false), a request fails as with no network.
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -34,7 +37,9 @@ namespace Xamarin.Android.Net
                     if (UseCookies && CookieContainer != null)
                     {
                         request.Headers.Remove("Cookie");
-                        if (CookieContainer.GetCookieHeader(asked) is string cookieHeader && cookieHeader.Length > 0)
+                        // CookieContainer.GetAllCookies, which the phone's .NET has and netstandard2.0 does not show.
+                        var cookies = (CookieCollection)typeof(CookieContainer).GetMethod("GetAllCookies").Invoke(CookieContainer, null);
+                        if (string.Join("; ", cookies.Cast<Cookie>().Select(c => c.Name + "=" + c.Value)) is string cookieHeader && cookieHeader.Length > 0)
                             request.Headers.Add("Cookie", cookieHeader);
                     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using DALVINOR.MAP.Data.Models;
@@ -39,6 +40,45 @@ namespace DALVINOR.MAP.Tests
             Assert.Contains("Hours of service and rest", Screen.NativeWebView(shown.OfType<WebView>().Single()).Content);
             Assert.DoesNotContain(shown.OfType<ActivityIndicator>(), indicator => indicator.IsRunning);
             _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public void The_Contract_page_s_PDF_link_downloads_the_contract()
+        {
+            _device.OnDashboard();
+            _device.Do(() => Commands.Tap("Contract"));
+            _device.Do(() => Commands.Link("JCBA (PDF)"));
+            Assert.Equal("Do you want to download the file?", _device.Answer().Message);
+
+            Assert.StartsWith("%PDF-", Downloaded("JCBA.pdf"));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public void A_Flightline_issue_from_the_News_tile_is_downloaded_from_the_menu()
+        {
+            _device.OnDashboard();
+            _device.Do(() => Commands.Tap("News"));
+            _device.Do(() => Commands.Link("Flightline"));
+            _device.Do(() => Commands.Link("March 2026"));
+            _device.Do(() => Commands.Tap("Menu"));
+            _device.Do(() => Commands.Answer(_device.Screen, "Download Document"));
+
+            Assert.Equal("SUCCESS", _device.Answer().Title);
+            Assert.StartsWith("%PDF-", Downloaded("FL032026.pdf"));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        /// <summary>The file's text once the app has written it to the phone's external files (waiting up to 10 s).</summary>
+        string Downloaded(string name)
+        {
+            var file = Path.Combine(Android.App.DeviceRuntime.Folder("external"), name);
+            for (var i = 0; i < 50 && !File.Exists(file); i++)
+            {
+                Thread.Sleep(200);
+                _device.Do(() => { });
+            }
+            return File.ReadAllText(file);
         }
 
         [Fact]
