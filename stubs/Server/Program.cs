@@ -39,6 +39,14 @@ public static class Program
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
         var app = builder.Build();
         var state = State.Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, "server-data.json"));
+        // A slow network: each answer comes the seconds of DALVINOR_SERVER_DELAY late (read at each request),
+        // so what the app offers while a request is on its way can be tried.
+        app.Use(async (ctx, next) =>
+        {
+            if (double.TryParse(Environment.GetEnvironmentVariable("DALVINOR_SERVER_DELAY"), out var delay))
+                await Task.Delay(TimeSpan.FromSeconds(delay));
+            await next();
+        });
         if (folder != null)
         {
             state.Folder = Directory.CreateDirectory(folder).FullName;

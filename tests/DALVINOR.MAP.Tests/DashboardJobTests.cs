@@ -82,6 +82,31 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public void Cancel_Download_in_the_logbook_s_menu_stops_getting_the_latest_logbook_on_a_slow_network()
+        {
+            _device.OnDashboard();
+            _device.Do(() => Commands.Tap("Logbook"));
+            // The server answers 3 s late; the device takes a touch once a request has been on its way 1 s.
+            Environment.SetEnvironmentVariable("DALVINOR_SERVER_DELAY", "3");
+            SharedDevice.MainThread.WaitingTime = TimeSpan.FromSeconds(1);
+            try
+            {
+                _device.Do(() => Commands.Tap("Menu"));
+                _device.Do(() => Commands.Answer(_device.Screen, "Get Latest"));
+                _device.Do(() => Commands.Tap("Menu"));
+                _device.Do(() => Commands.Answer(_device.Screen, "Cancel Download"));
+
+                Assert.Equal("The Logbook download has been canceled.", _device.Answer().Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DALVINOR_SERVER_DELAY", null);
+                SharedDevice.MainThread.WaitingTime = null;
+            }
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
         public void Delete_all_in_the_survey_list_removes_the_surveys_put_off_and_their_reminders()
         {
             _device.OnDashboard();
