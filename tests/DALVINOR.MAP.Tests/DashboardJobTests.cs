@@ -86,6 +86,8 @@ namespace DALVINOR.MAP.Tests
         {
             _device.OnDashboard();
             _device.Do(() => Commands.Tap("Logbook"));
+            // As on the run's first download, the TASC token is fetched before the logbook.
+            App.TascToken = null;
             // The server answers 3 s late; the device takes a touch once a request has been on its way 1 s.
             Environment.SetEnvironmentVariable("DALVINOR_SERVER_DELAY", "3");
             SharedDevice.MainThread.WaitingTime = TimeSpan.FromSeconds(1);

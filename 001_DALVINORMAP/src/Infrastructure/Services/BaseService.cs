@@ -115,6 +115,11 @@ namespace DALVINOR.MAP.Infrastructure.Services
 
                 return null;
             }
+            catch (OperationCanceledException)
+            {
+                // A cancel is the caller's to report, as it does for the request that follows.
+                throw;
+            }
             catch (Exception ex)
             {
                 return ex.GetInnerExceptionsForDebugOrQa("An error has been thrown while trying to retrieve a service token.", "Try again and contact the IT Help Desk if the problem persists.");
