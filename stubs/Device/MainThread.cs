@@ -110,7 +110,8 @@ namespace DALVINOR.MAP.StandInDevice
             if (item.counts)
                 _lastWork = DateTime.UtcNow;
             Run(item.work);
-            if (item.counts && AfterEachWork != null)
+            // After animation frames too: a page pushed or popped from one gets its Appearing.
+            if (AfterEachWork != null)
                 Run(AfterEachWork);
             return true;
         }

@@ -48,6 +48,8 @@ namespace DALVINOR.MAP.Tests
             var reminders = () => DALVINOR.MAP.Droid.Implementations.SettingsImplementation_Android.Instance.GetValueOrDefault("LocalNotificationSharedPrefIndexesKey", string.Empty);
             Assert.NotEmpty(reminders());
 
+            // The dashboard is back on top and offers the inbox again.
+            _device.OnDashboard();
             _device.Do(() => App.AppNavPage.PushAsync(new HotelSurveySubscriptionListPage()));
             _device.Do(() => Commands.Tap("Delete All"));
 
@@ -81,9 +83,11 @@ namespace DALVINOR.MAP.Tests
         [Fact]
         public void The_bell_opens_the_inbox_once_the_inbox_is_activated()
         {
-            var screens = OnDevice("tap Activate Inbox", "wait 5", "tap Done", "tap glyph E7F4");
+            var screens = OnDevice("tap Activate Inbox", "wait 5", "tap Done", "tap glyph E7F4", "wait 3");
 
             Assert.Contains("> tap glyph E7F4\n====  [NotificationsPage]\n  title bar: label: Notifications | [button] filter | [button] glyph E887 | [button] glyph E8B8", screens.Replace("\r\n", "\n"));
+            // Its messages are synced as it appears: the welcome message is listed.
+            Assert.Contains("Union messages, broadcasts and hotel surveys now arrive here.", screens.Substring(screens.LastIndexOf("> wait 3", StringComparison.Ordinal)));
         }
 
         [Fact]
