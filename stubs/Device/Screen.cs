@@ -1,6 +1,6 @@
 // Stand-in for the phone's screen (what Xamarin.Forms' Android renderers draw): the page on top as
 // text: title, title bar (NavigationPage.TitleView), toolbar items, tabs, then the visible views in
-// order (labels, entries, switches, buttons, list headers, rows and footers, a list's empty view,
+// order (labels, entries, switches, steppers, sliders, buttons, list headers, rows and footers, a list's empty view,
 // a web view's text, the busy indicator), the open popups (Rg.Plugins.Popup), pending alerts
 // (Page.DisplayAlert / DisplayActionSheet, Acr.UserDialogs), toasts, the notification tray and what
 // was opened outside the app. It also does the renderers' part of a page's life: a page that comes
@@ -674,8 +674,23 @@ namespace DALVINOR.MAP.StandInDevice
                         Field(context, searchBar, "search", searchBar.Text, null, Typing(takesTouches && searchBar.IsEnabled, text => searchBar.Text = text), searchBar.Placeholder);
                         return;
                     case Picker picker:
-                        Field(context, picker, "picker", picker.SelectedItem?.ToString(), null,
-                            Typing(takesTouches && picker.IsEnabled, text => picker.SelectedIndex = picker.Items.ToList().FindIndex(i => string.Equals(i.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase))), picker.Title);
+                        Field(context, picker, "picker", picker.SelectedItem?.ToString(), null, Typing(takesTouches && picker.IsEnabled, text =>
+                        {
+                            // Only one of its items can be chosen.
+                            var index = picker.Items.ToList().FindIndex(i => string.Equals(i.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
+                            if (index < 0)
+                                Console.WriteLine($"?? \"{text}\" is not an item of the picker: {string.Join(" | ", picker.Items)}");
+                            else
+                                picker.SelectedIndex = index;
+                        }), picker.Title);
+                        return;
+                    case Stepper stepper:
+                        Field(context, stepper, "stepper", stepper.Value + Disabled(stepper), null,
+                            Typing(takesTouches && stepper.IsEnabled, text => stepper.Value = double.Parse(text, System.Globalization.CultureInfo.CurrentCulture)));
+                        return;
+                    case Slider slider:
+                        Field(context, slider, "slider", slider.Value + Disabled(slider), null,
+                            Typing(takesTouches && slider.IsEnabled, text => slider.Value = double.Parse(text, System.Globalization.CultureInfo.CurrentCulture)));
                         return;
                     case DatePicker datePicker:
                         Field(context, datePicker, "date", datePicker.Date.ToString("d"), null,

@@ -144,7 +144,7 @@ namespace DALVINOR.MAP.Tests
                 "type CommentsEntry = Committee dinner", "type Name = Dana Lee", "tap add.png", "type Name = Alex Carter", "tap add.png",
                 "tap (0)", "answer Photo Library", "tap Save",
                 "tap Submit Claim", "answer To Expense Profile", "answer Yes", "tap Save", "back",
-                "tap Submit Claim", "answer OK", "draw 20,40 60,20 100,60 140,30", "tap Save", "back",
+                "tap Submit Claim", "answer OK", "type Pen Width = 7", "draw 20,40 60,20 100,60 140,30", "tap Save", "back",
                 "tap Submit Claim", "tap By including my electronic signature", "tap Submit",
             }));
 
@@ -154,11 +154,12 @@ namespace DALVINOR.MAP.Tests
             Assert.Equal(("Submitted", 174.50m), ((string)claim["Status"], (decimal)claim["TotalExpenseClaimAmount"]));
             var signature = Convert.FromBase64String((string)claim["Signature"]);
             Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, "external", "ExpenseSignatureImage.png")), signature);
-            Assert.True(HasInk(signature), "the signature is blank");
+            // The stroke from (20,40) to (60,20) crosses x = 40 dp (120 px) 7 dp (21 px) wide, times √1.25 down the column.
+            Assert.InRange(InkDown(signature, 120), 21, 27);
         }
 
-        /// <summary>Whether a PNG (one IDAT, RGBA rows each behind a filter byte) has a pixel that is not transparent.</summary>
-        static bool HasInk(byte[] png)
+        /// <summary>The pixels that are not transparent down a column of a PNG (one IDAT, RGBA rows each behind filter byte 0).</summary>
+        static int InkDown(byte[] png, int x)
         {
             var idat = png.AsSpan().IndexOf("IDAT"u8.ToArray());
             var length = (png[idat - 4] << 24) | (png[idat - 3] << 16) | (png[idat - 2] << 8) | png[idat - 1];
@@ -166,7 +167,7 @@ namespace DALVINOR.MAP.Tests
             var raw = new System.IO.MemoryStream();
             pixels.CopyTo(raw);
             var width = (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19];
-            return raw.ToArray().Where((b, i) => i % (width * 4 + 1) != 0).Any(b => b != 0);
+            return raw.ToArray().Where((b, i) => i % (width * 4 + 1) == 1 + x * 4 + 3).Count(a => a != 0);
         }
     }
 }

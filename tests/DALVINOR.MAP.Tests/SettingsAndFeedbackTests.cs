@@ -138,6 +138,21 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public async Task The_hotel_survey_remind_me_interval_set_on_the_general_settings_popup_is_stored()
+        {
+            _device.OnDashboard();
+            _device.Do(() => App.AppNavPage.PushAsync(new ApplicationSettingsTabbedPage()));
+            _device.Do(() => Commands.Tap("Remind Me Later Minutes Interval"));
+            _device.Do(() => Commands.Type("Stepper_1", "25"));
+            _device.Do(() => Commands.Tap("X"));
+            _device.Do(() => Commands.Tap("Save"));
+
+            Assert.Equal("SUCCESS", _device.Answer().Title);
+            Assert.Equal(25, (await DALVINOR.MAP.Infrastructure.Repositories.GeneralSettingsRepository.Instance.GetAsync()).HotelSurveyRemindLaterMinutes);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
         public async Task Account_settings_refuse_a_wrong_DALVINOR_password()
         {
             _device.OnDashboard();
