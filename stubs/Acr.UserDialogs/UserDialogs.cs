@@ -1,6 +1,7 @@
 // Stand-in for Acr.UserDialogs.UserDialogs: keeps what it shows so the stand-in device can show it.
 // - Toasts: the messages of the last toasts shown, oldest first (a toast's message is copied when shown,
 //   since the app reuses one ToastConfig); disposing the handle Toast returns takes that toast away.
+//   ToastCount counts every toast shown.
 // - Alerts: an alert waits for its answer. PendingAlert is the oldest unanswered alert (null if none);
 //   PendingAlert.Answer() closes it and completes the AlertAsync that showed it.
 // - Changed: raised whenever a toast or alert appears or goes.
@@ -31,6 +32,9 @@ namespace Acr.UserDialogs
             get { lock (toasts) return toasts.ToArray(); }
         }
 
+        /// <summary>How many toasts were shown in all (a text shown twice counts twice).</summary>
+        public int ToastCount { get; private set; }
+
         public Alert PendingAlert
         {
             get { lock (alerts) return alerts.Count > 0 ? alerts[0] : null; }
@@ -42,6 +46,7 @@ namespace Acr.UserDialogs
             lock (toasts)
             {
                 toasts.Add(message);
+                ToastCount++;
                 if (toasts.Count > ToastsKept)
                     toasts.RemoveAt(0);
             }

@@ -43,7 +43,7 @@ namespace DALVINOR.MAP.StandInDevice
 
         Page _mainPage, _root, _leaf;
         string _lastPrinted;
-        readonly HashSet<string> _toastsShown = new HashSet<string>();
+        int _toastsShown;
         int _openedShown;
 
         public Screen()
@@ -162,8 +162,11 @@ namespace DALVINOR.MAP.StandInDevice
             if (Dialogs.PendingAlert is UserDialogs.Alert dialog)
                 sb.AppendLine($"!! alert: {dialog.Title} | {dialog.Message} [{dialog.OkText}]");
 
-            foreach (var toast in Dialogs.Toasts.Where(t => _toastsShown.Add(t)))
+            // Each toast shown since the last screen, a repeated text too.
+            var toasts = Dialogs.Toasts;
+            foreach (var toast in toasts.Skip(toasts.Count - Math.Min(toasts.Count, Dialogs.ToastCount - _toastsShown)))
                 sb.AppendLine("toast: " + toast);
+            _toastsShown = Dialogs.ToastCount;
 
             var tray = (Android.App.NotificationManager)Android.App.Application.Context?.GetSystemService(Android.Content.Context.NotificationService);
             foreach (var notification in tray?.GetActiveNotifications() ?? new Android.Service.Notification.StatusBarNotification[0])
