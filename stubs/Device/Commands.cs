@@ -161,6 +161,25 @@ namespace DALVINOR.MAP.StandInDevice
                 Console.WriteLine($"?? no alert with a button \"{text}\"");
         }
 
+        /// <summary>Back while an alert is open: Android cancels a page's alert (its answer false) or action sheet (null); the app's own dialogs' alert can't be cancelled.</summary>
+        public static void Dismiss(Screen screen)
+        {
+            switch (screen.PageAlerts.FirstOrDefault())
+            {
+                case AlertArguments a:
+                    screen.PageAlerts.Remove(a);
+                    a.SetResult(false);
+                    break;
+                case ActionSheetArguments s:
+                    screen.PageAlerts.Remove(s);
+                    s.SetResult(null);
+                    break;
+                default:
+                    Console.WriteLine("?? the alert can't be dismissed: answer it");
+                    break;
+            }
+        }
+
         static bool Same(string a, string b) => a != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
 
         /// <summary>

@@ -6,12 +6,13 @@
 //   tap NAME              a button, title-bar or toolbar item, tab, list row, switch, tappable view
 //   hold NAME             a long press: its long-press command, or a list row's context actions
 //                         (shown as "context actions:", then tapped by name)
-//   type NAME = TEXT      into an entry, editor, picker (an item's text) or date/time picker, by its
-//                         placeholder, title, name or the label beside or above it
+//   type NAME = TEXT      into an entry, editor, picker (one of its items), date/time picker, stepper
+//                         or slider (a number), by its placeholder, title, name or the label beside
+//                         or above it; an empty TEXT empties an entry
 //   pull | scroll         pull the list on screen down to refresh it | scroll it to its end
 //   link TEXT             follow the link with that text in a page the web view on screen loaded
-//   answer TEXT           the open alert's button with that text
-//   back                  Android's back key (closes open context actions first)
+//   answer TEXT           the open alert's button with that text (while an alert is open, touches are refused)
+//   back                  Android's back key (closes open context actions, else dismisses an open alert, first)
 //   sleep | resume | online | offline
 //   tray TEXT             a tap on the tray notification whose title or text holds TEXT
 //   draw X,Y X,Y ...      a finger stroke on the drawing surface on screen (dp from its top left)
@@ -21,6 +22,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Xamarin.Essentials;
 
@@ -84,6 +86,14 @@ namespace DALVINOR.MAP.StandInDevice
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+            // An open alert is modal, as on a phone: no touch reaches the page under it, and back dismisses it.
+            var alertOpen = screen.PageAlerts.Count > 0 || Screen.Dialogs.PendingAlert != null;
+            if (alertOpen && new[] { "tap", "hold", "pull", "scroll", "link", "type", "draw" }.Contains(verb))
+            {
+                Console.WriteLine("?? an alert is open: answer it (or back)");
+                return;
+            }
+
             switch (verb)
             {
                 case "tap":
@@ -102,11 +112,12 @@ namespace DALVINOR.MAP.StandInDevice
                     Commands.Link(rest);
                     break;
                 case "type":
-                    var equals = rest.IndexOf(" = ", StringComparison.Ordinal);
+                    // The line comes trimmed: "type NAME =" types an empty text.
+                    var equals = (rest + " ").IndexOf(" = ", StringComparison.Ordinal);
                     if (equals < 0)
                         Console.WriteLine("?? type TARGET = TEXT");
                     else
-                        Commands.Type(rest.Substring(0, equals).Trim(), rest.Substring(equals + 3));
+                        Commands.Type(rest.Substring(0, equals).Trim(), equals + 3 < rest.Length ? rest.Substring(equals + 3) : string.Empty);
                     break;
                 case "answer":
                     Commands.Answer(screen, rest);
@@ -114,6 +125,8 @@ namespace DALVINOR.MAP.StandInDevice
                 case "back":
                     if (Screen.ContextRow != null)
                         Screen.ContextRow = null;
+                    else if (alertOpen)
+                        Commands.Dismiss(screen);
                     else
                         Phone.Back();
                     break;
