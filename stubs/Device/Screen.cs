@@ -1,6 +1,6 @@
 // Stand-in for the phone's screen (what Xamarin.Forms' Android renderers draw): the page on top as
 // text: title, title bar (NavigationPage.TitleView), toolbar items, tabs, then the visible views in
-// order (labels, entries, switches, buttons, list headers, rows and footers, a list's empty view,
+// order (labels, entries, switches, steppers, sliders, buttons, list headers, rows and footers, a list's empty view,
 // a web view's text, the busy indicator), the open popups (Rg.Plugins.Popup), pending alerts
 // (Page.DisplayAlert / DisplayActionSheet, Acr.UserDialogs), toasts, the notification tray and what
 // was opened outside the app. It also does the renderers' part of a page's life: a page that comes
@@ -43,7 +43,7 @@ namespace DALVINOR.MAP.StandInDevice
 
         Page _mainPage, _root, _leaf;
         string _lastPrinted;
-        readonly HashSet<string> _toastsShown = new HashSet<string>();
+        int _toastsShown;
         int _openedShown;
 
         public Screen()
@@ -162,8 +162,11 @@ namespace DALVINOR.MAP.StandInDevice
             if (Dialogs.PendingAlert is UserDialogs.Alert dialog)
                 sb.AppendLine($"!! alert: {dialog.Title} | {dialog.Message} [{dialog.OkText}]");
 
-            foreach (var toast in Dialogs.Toasts.Where(t => _toastsShown.Add(t)))
+            // Each toast shown since the last screen, a repeated text too.
+            var toasts = Dialogs.Toasts;
+            foreach (var toast in toasts.Skip(toasts.Count - Math.Min(toasts.Count, Dialogs.ToastCount - _toastsShown)))
                 sb.AppendLine("toast: " + toast);
+            _toastsShown = Dialogs.ToastCount;
 
             var tray = (Android.App.NotificationManager)Android.App.Application.Context?.GetSystemService(Android.Content.Context.NotificationService);
             foreach (var notification in tray?.GetActiveNotifications() ?? new Android.Service.Notification.StatusBarNotification[0])
@@ -674,8 +677,23 @@ namespace DALVINOR.MAP.StandInDevice
                         Field(context, searchBar, "search", searchBar.Text, null, Typing(takesTouches && searchBar.IsEnabled, text => searchBar.Text = text), searchBar.Placeholder);
                         return;
                     case Picker picker:
-                        Field(context, picker, "picker", picker.SelectedItem?.ToString(), null,
-                            Typing(takesTouches && picker.IsEnabled, text => picker.SelectedIndex = picker.Items.ToList().FindIndex(i => string.Equals(i.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase))), picker.Title);
+                        Field(context, picker, "picker", picker.SelectedItem?.ToString(), null, Typing(takesTouches && picker.IsEnabled, text =>
+                        {
+                            // Only one of its items can be chosen.
+                            var index = picker.Items.ToList().FindIndex(i => string.Equals(i.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
+                            if (index < 0)
+                                Console.WriteLine($"?? \"{text}\" is not an item of the picker: {string.Join(" | ", picker.Items)}");
+                            else
+                                picker.SelectedIndex = index;
+                        }), picker.Title);
+                        return;
+                    case Stepper stepper:
+                        Field(context, stepper, "stepper", stepper.Value + Disabled(stepper), null,
+                            Typing(takesTouches && stepper.IsEnabled, text => stepper.Value = double.Parse(text, System.Globalization.CultureInfo.CurrentCulture)));
+                        return;
+                    case Slider slider:
+                        Field(context, slider, "slider", slider.Value + Disabled(slider), null,
+                            Typing(takesTouches && slider.IsEnabled, text => slider.Value = double.Parse(text, System.Globalization.CultureInfo.CurrentCulture)));
                         return;
                     case DatePicker datePicker:
                         Field(context, datePicker, "date", datePicker.Date.ToString("d"), null,

@@ -119,6 +119,8 @@ namespace DALVINOR.MAP.Tests
             var reminders = () => DALVINOR.MAP.Droid.Implementations.SettingsImplementation_Android.Instance.GetValueOrDefault("LocalNotificationSharedPrefIndexesKey", string.Empty);
             Assert.NotEmpty(reminders());
 
+            // The dashboard is back on top and offers the inbox again.
+            _device.OnDashboard();
             _device.Do(() => App.AppNavPage.PushAsync(new HotelSurveySubscriptionListPage()));
             _device.Do(() => Commands.Tap("Delete All"));
 
@@ -153,11 +155,13 @@ namespace DALVINOR.MAP.Tests
         public void The_bell_counts_the_welcome_message_once_the_inbox_is_activated_and_after_a_restart_and_opens_the_inbox()
         {
             var screens = OnDevice("tap Activate Inbox", "wait 5", "tap Done").Replace("\r\n", "\n");
-            var restarted = DeviceProcess.Run(_server.Urls.First(), _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap glyph E7F4" }).Replace("\r\n", "\n");
+            var restarted = DeviceProcess.Run(_server.Urls.First(), _deviceFolder, new[] { "tap 1", "tap 2", "tap 3", "tap 4", "tap glyph E7F4", "wait 3" }).Replace("\r\n", "\n");
 
             Assert.Contains("title bar: label: Dashboard | [tap] glyph E7F4 · 1 |", screens.Substring(screens.IndexOf("> tap Done", StringComparison.Ordinal)));
             Assert.Contains("title bar: label: Dashboard | [tap] glyph E7F4 · 1 |", restarted.Substring(restarted.IndexOf("> tap 4", StringComparison.Ordinal)));
             Assert.Contains("> tap glyph E7F4\n====  [NotificationsPage]\n  title bar: label: Notifications | [button] filter | [button] glyph E887 | [button] glyph E8B8", restarted);
+            // Its messages are synced as it appears: the welcome message is listed.
+            Assert.Contains("Union messages, broadcasts and hotel surveys now arrive here.", restarted.Substring(restarted.LastIndexOf("> wait 3", StringComparison.Ordinal)));
         }
 
         [Fact]
