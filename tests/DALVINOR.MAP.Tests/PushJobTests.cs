@@ -120,6 +120,27 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public async Task Pushes_handled_while_the_member_taps_around_are_each_kept_under_their_own_id()
+        {
+            _device.OnDashboard();
+            var pushes = Enumerable.Range(1, 40).Select(i => new Data.Models.RemoteNotification { NotificationType = "Broadcast", Title = "Crew bus " + i, Message = "Bay " + i, DateSent = DateTime.UtcNow }).ToList();
+            var taps = Task.Run(async () =>
+            {
+                for (var i = 0; i < 40; i++)
+                    await TrackingEventHelper.SaveTrackingEventAsync("Dashboard", "Tile", ElementType.Button);
+            });
+
+            // As 003's messaging service hands each push to the app's handler, beside the taps' tracking events.
+            foreach (var push in pushes)
+                await new Handlers.NotificationHandlerFactory().CreateRemoteNotificationHandler(push).HandleAsync(true, push, null);
+            await taps;
+
+            foreach (var push in pushes)
+                Assert.Equal(push.Title, (await App.RemoteNotificationRepo.GetAsync(push.Id))?.Title);
+            await App.RemoteNotificationRepo.DeleteAllAsync(pushes);
+        }
+
+        [Fact]
         public async Task An_emergency_push_is_kept_in_the_push_list_shown_and_counted_on_the_launcher()
         {
             _device.OnDashboard();

@@ -83,11 +83,17 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public void The_default_profile_switched_off_as_current_stays_current_for_trip_info()
+        public void After_a_reset_the_default_profile_switched_off_or_deleted_stays_current_for_trip_info()
         {
-            var screens = OnDevice("tap glyph E5D4", "answer Settings", "tap Profiles", "tap Default Profile", "tap CurrentProfileSwitch", "tap Save",
-                "back", "tap Not Now", "tap Trip/Commuter Info", "tap Trip Info");
+            OnDevice();
+            var screens = OnDevice(_server.Urls.First(), _deviceFolder, new[] { "tap Reset", "answer Confirm Reset" }.Concat(DeviceProcess.FirstRun()).Concat(new[]
+            {
+                "tap glyph E5D4", "answer Settings", "tap Profiles", "tap Default Profile", "tap CurrentProfileSwitch", "tap Save",
+                "tap Default Profile", "tap Delete", "back", "tap Not Now", "tap Trip/Commuter Info", "tap Trip Info",
+            }));
 
+            var deleted = screens.Substring(screens.LastIndexOf("> tap Delete", StringComparison.Ordinal));
+            Assert.Contains("row: Default Profile", deleted.Substring(0, deleted.IndexOf("> back", StringComparison.Ordinal)));
             var tripInfo = screens.Substring(screens.LastIndexOf("> tap Trip Info", StringComparison.Ordinal));
             Assert.Contains("==== Trip Info [TripInfoPage]", tripInfo);
             Assert.Contains("[tap] HI3", tripInfo);

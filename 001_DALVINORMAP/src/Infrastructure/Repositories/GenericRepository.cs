@@ -20,7 +20,9 @@ namespace DALVINOR.MAP.Infrastructure.Repositories
 
         public GenericRepository()
         {
-            Connection = new SQLiteAsyncConnection(Constants.SqliteDbFilePathName);
+            // Without FullMutex sqlite-net locks the connection around each call, so an insert
+            // and the row id it reads back are not split by another insert.
+            Connection = new SQLiteAsyncConnection(Constants.SqliteDbFilePathName, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             Connection.CreateTableAsync<T>().GetAwaiter().GetResult();
         }
 
@@ -106,9 +108,19 @@ namespace DALVINOR.MAP.Infrastructure.Repositories
             return Connection.DeleteAsync(entity);
         }
 
-        public Task<int> DeleteAllAsync()
+        /// <summary>
+        /// Empties the table; its ids start again at 1, as on a new phone.
+        /// </summary>
+        public async Task<int> DeleteAllAsync()
         {
-            return Connection.DeleteAllAsync<T>();
+            var count = await Connection.DeleteAllAsync<T>().ConfigureAwait(false);
+            var table = await Connection.GetMappingAsync<T>().ConfigureAwait(false);
+            if (table.PK?.IsAutoInc == true)
+            {
+                await Connection.ExecuteAsync("DELETE FROM sqlite_sequence WHERE name = ?", table.TableName).ConfigureAwait(false);
+            }
+
+            return count;
         }
 
         public async Task<int> DeleteAllAsync(IEnumerable<T> entities)
