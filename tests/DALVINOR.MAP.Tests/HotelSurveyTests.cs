@@ -61,6 +61,23 @@ namespace DALVINOR.MAP.Tests
             Assert.Equal("10", SelectedValue(await LatestAnswersAsync(), "Rating"));
         }
 
+        [Fact]
+        public async Task A_survey_left_open_and_answered_later_from_the_survey_list_does_not_come_back_at_the_next_start()
+        {
+            string[] pin = { "tap 1", "tap 2", "tap 3", "tap 4" };
+            OnDevice(DeviceProcess.FirstRun().Append("push survey Grand Hotel | DFW"));
+            OnDevice(pin.Concat(new[]
+            {
+                "tap Not Now", "tap overlay", "tap glyph E5D4", "answer Remind Me Later Hotel Surveys", "tap Grand Hotel", "tap GeneralHotelRectangle",
+                "tap GreenHotelRatingRectangle", "tap GreenTransportToCircle", "tap GreenTransportFromCircle", "tap Submit", "answer Yes", "wait 2",
+            }));
+
+            var screens = OnDevice(pin.Append("wait 2"));
+
+            Assert.Equal("GREEN-Hotel is great", SelectedValue(await LatestAnswersAsync(), "HotelAnswers"));
+            Assert.DoesNotContain("GRAND HOTEL - DFW", screens);
+        }
+
         static string SelectedValue(List<JsonElement> questions, string question)
         {
             var options = questions.Single(q => q.GetProperty("Question").GetString() == question).GetProperty("Options").EnumerateArray();

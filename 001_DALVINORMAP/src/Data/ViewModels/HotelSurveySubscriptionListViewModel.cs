@@ -103,6 +103,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 }
 
                 if (notifId.HasValue) {
+                    await HotelTransportSurveyViewModel.DeleteHotelSurveyRemoteNotificationAsync(notifId);
                     var tmp = App.CurrentlyDisplayedSurveys.FirstOrDefault(x => x.NotificationId == notifId);
                     if (tmp != null)
                         App.CurrentlyDisplayedSurveys.Remove(tmp);
@@ -155,6 +156,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 // Ids held by both answered and finished surveys appear twice here; the
                 // cancelled-record check keeps the second one from being inserted again.
                 foreach (int notifId in notifsToCancel) {
+                    await HotelTransportSurveyViewModel.DeleteHotelSurveyRemoteNotificationAsync(notifId);
                     var notif = App.CurrentlyDisplayedSurveys.FirstOrDefault(x => x.NotificationId == notifId);
                     if (notif != null)
                         App.CurrentlyDisplayedSurveys.Remove(notif); 

@@ -25,7 +25,6 @@ namespace DALVINOR.MAP.Data.ViewModels
         private static HotelTransportSurveyViewModel _instance;
 
         private readonly IHotelTransSurveyServices _hotelTransSurveyServices;
-        private readonly RemoteNotification _hotelSurveyRemoteNotification;
 
         private string _selectedHotelRatingDisplayAnswer;
         private string _selectedHotelRatingRectangleAnswer;
@@ -173,7 +172,6 @@ namespace DALVINOR.MAP.Data.ViewModels
         {
             AnsweredSurvey = answeredSurvey;
             NotificationId = answeredSurvey.NotificationId;
-            _hotelSurveyRemoteNotification = hotelSurveyRemoteNotification;
         }
 
         /// <summary>
@@ -481,13 +479,19 @@ namespace DALVINOR.MAP.Data.ViewModels
         }
 
         /// <summary>
-        /// Removes the push message the survey came with, if any.
+        /// Removes the push message the survey came with, found by the survey's NotificationId, so
+        /// the next start does not show the survey again.
         /// </summary>
-        public async Task DeleteHotelSurveyRemoteNotification()
+        public Task DeleteHotelSurveyRemoteNotification() => DeleteHotelSurveyRemoteNotificationAsync(NotificationId);
+
+        public static async Task DeleteHotelSurveyRemoteNotificationAsync(int? notificationId)
         {
-            if (_hotelSurveyRemoteNotification != null)
+            foreach (var push in await App.RemoteNotificationRepo.AllAsync())
             {
-                await App.RemoteNotificationRepo.DeleteAsync(_hotelSurveyRemoteNotification);
+                if (push.NotificationType == "Remote" && push.Tags.Contains("hotelsurvey") && RemoteHotelSurvey.FromJson(push.CustomData).NotificationId == notificationId)
+                {
+                    await App.RemoteNotificationRepo.DeleteAsync(push);
+                }
             }
         }
 
