@@ -103,7 +103,7 @@ public static class ExpenseRoutes
                 else
                     claims = claims.Where(c => (DateTime?)c["PeriodOfExpenseStartDate"] >= (DateTime?)criteria["StartDate"]
                                             && (DateTime?)c["PeriodOfExpenseStartDate"] <= (DateTime?)criteria["EndDate"]);
-                return Results.Json(claims.Select(c => c.DeepClone()).ToList());
+                return Results.Json(claims.Select(c => WithoutFiles(c.DeepClone().AsObject())).ToList());
             }
         }));
 
@@ -219,6 +219,20 @@ public static class ExpenseRoutes
             return Results.Json(Nodes.Where(n => groups.Contains(n.Group))
                 .Select(n => new { GroupID = n.Group, Category = n.Group switch { 2 => "Domicile", 3 => "Committee", 4 => "Department", _ => "Other" }, HQDesg = n.Name, n.Node, UnitSortType = 0 }));
         });
+    }
+
+    /// <summary>
+    /// A claim as a search answers it: each receipt, pre-approval and document of its expenses is a
+    /// "0" (not on the phone yet), its content given by /ExpenseFiles by its position.
+    /// </summary>
+    static JsonObject WithoutFiles(JsonObject claim)
+    {
+        foreach (var list in new[] { "BusinessMealExpenses", "OtherExpenses" })
+            foreach (var expense in (claim[list] as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+                foreach (var field in new[] { "ReceiptUris", "PreApproval", "AttachedDocUris" })
+                    if ((string?)expense[field] is { } files)
+                        expense[field] = string.Join(", ", files.Split(", ", StringSplitOptions.RemoveEmptyEntries).Select(_ => "0"));
+        return claim;
     }
 
     /// <summary>

@@ -14,8 +14,8 @@ using Xunit;
 namespace DALVINOR.MAP.Tests
 {
     /// <summary>
-    /// Expense follow-ups on the signed-in device: a historical claim's receipt downloaded and opened, a
-    /// rejected claim read and deleted.
+    /// Expense follow-ups on the signed-in device: a historical claim searched again, its receipt
+    /// downloaded and opened, updated and cleared; a rejected claim read and deleted.
     /// </summary>
     [Collection("Device")]
     public class ExpenseFollowUpJobTests
@@ -28,11 +28,11 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
-        public void A_historical_claim_s_receipt_is_downloaded_from_its_tile_and_opened()
+        public void A_historical_claim_is_searched_again_its_receipt_downloaded_and_opened_then_updated_and_cleared()
         {
             _device.OnDashboard();
-            // A claim the services hold for the member, its hotel expense with one receipt (a PNG, as the app sends it).
-            var receipt = Convert.ToBase64String(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+            // A claim the services hold for the member, its hotel expense with one receipt (a PNG, as the app sends it: its base64 has a '/').
+            var receipt = Convert.ToBase64String(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0xFF, 0xFF, 0xFF });
             var claim = new JsonObject
             {
                 ["Guid"] = Guid.NewGuid().ToString(), ["EmployeeId"] = "123456", ["ExpenseClaimNumber"] = "EC-9001", ["Status"] = "Submitted",
@@ -54,6 +54,8 @@ namespace DALVINOR.MAP.Tests
             _device.Do(() => Commands.Tap("Historical Expense"));
             _device.Do(() => Commands.Type("Latest Number of Claims", "5"));
             _device.Do(() => Commands.Tap("Search #2"));
+            // A second latest-N search clears the claims found by the first, their receipts not downloaded yet.
+            _device.Do(() => Commands.Tap("Search #2"));
             foreach (var step in new[] { "Crew hotel review", "$80.00", "camera.png" })
                 _device.Do(() => Commands.Tap(step));
             Assert.Equal("Receipt Download", _device.Answer().Title);
@@ -66,6 +68,21 @@ namespace DALVINOR.MAP.Tests
             _device.Do(() => Commands.Tap(file));
             _device.Do(() => Commands.Answer(_device.Screen, "Open in Image Viewer"));
             Assert.Contains("  label: Other Expense Receipt", Screen.Draw().Lines);
+
+            // The services change the claim; the dashboard's Update All lists it as it is now, and Clear All takes it and its receipt away.
+            for (var i = 0; i < 3 && !(Screen.Top is HistoricalExpenseDashboard); i++)
+                _device.Do(() => Phone.Back());
+            Assert.IsType<HistoricalExpenseDashboard>(Screen.Top);
+            lock (ledger)
+                (claim["PurposeOfExpense"], claim["RowVersion"]) = ("Crew hotel review, approved", "BAUG");
+            _device.Do(() => Commands.Tap("Settings"));
+            _device.Do(() => Commands.Answer(_device.Screen, "Update All"));
+            Assert.Equal("SUCCESS", _device.Answer().Title);
+            Assert.Contains(Screen.Draw().Lines, l => l.StartsWith("  row: Crew hotel review, approved"));
+            _device.Do(() => Commands.Tap("Settings"));
+            _device.Do(() => Commands.Answer(_device.Screen, "Clear All"));
+            Assert.DoesNotContain(Screen.Draw().Lines, l => l.Contains("Crew hotel review") || l.Contains("(busy…)"));
+            Assert.False(File.Exists(kept));
             _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
 

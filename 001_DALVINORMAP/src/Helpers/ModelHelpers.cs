@@ -114,14 +114,19 @@ namespace DALVINOR.MAP.Helpers
         }
 
         /// <summary>
-        /// Deletes an expense's receipt files; the names are stored joined by ", ".
+        /// Deletes an expense's receipt files; the names are stored joined by ", ". An entry of a
+        /// receipt not downloaded yet (a historical claim's "0") is no file of the phone's.
         /// </summary>
         public static void DeleteReceiptImages(string receiptUris)
         {
             var fileHelper = DependencyService.Get<IFileHelper>();
             foreach (var receiptUri in receiptUris.Split(new[] { ", " }, StringSplitOptions.RemoveEmptyEntries))
             {
-                fileHelper.DeleteFile(fileHelper.ExternalDocumentStoragePathToFile(receiptUri));
+                var path = fileHelper.ExternalDocumentStoragePathToFile(receiptUri);
+                if (fileHelper.Exists(path))
+                {
+                    fileHelper.DeleteFile(path);
+                }
             }
         }
     }

@@ -143,6 +143,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                                                 : _viewModel.ValidationErrors, "OK");
                                     }
 
+                                    // As in UpdateAllClaims: the list is reloaded from the
+                                    // database, where the retrieval stored the updated claims.
+                                    await RefreshCollectionAsync();
+
                                     _viewModel.SearchButtonText = "Search";
                                     _viewModel.SearchButtonColor = ConstantColors.DalvinorBlueColor;
                                     _viewModel.RetrievalInProgress = false;
