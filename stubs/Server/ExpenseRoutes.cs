@@ -174,15 +174,16 @@ public static class ExpenseRoutes
                     .SelectMany(e => ((string?)e[field] ?? "").Split(", ", StringSplitOptions.RemoveEmptyEntries)).ToList();
             }
             var answer = (JsonObject)request.DeepClone();
-            foreach (var (name, list, ids, field) in new[]
+            // A file number other than -1 asks for that one file alone.
+            foreach (var (name, list, ids, field, number) in new[]
             {
-                ("BusinessMealExpenseImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "ReceiptUris"),
-                ("BusinessMealExpensePreapprovalImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "PreApproval"),
-                ("BusinessMealExpenseAttachedDocs", "BusinessMealExpenses", "BusinessMealExpenseIds", "AttachedDocUris"),
-                ("OtherExpenseImages", "OtherExpenses", "OtherExpenseIds", "ReceiptUris"),
-                ("OtherExpenseAttachedDocs", "OtherExpenses", "OtherExpenseIds", "AttachedDocUris"),
+                ("BusinessMealExpenseImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "ReceiptUris", "BusinessMealReceiptNumber"),
+                ("BusinessMealExpensePreapprovalImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "PreApproval", "BusinessMealPreapprovalImageNumber"),
+                ("BusinessMealExpenseAttachedDocs", "BusinessMealExpenses", "BusinessMealExpenseIds", "AttachedDocUris", "BusinessMealAttachedDocNumber"),
+                ("OtherExpenseImages", "OtherExpenses", "OtherExpenseIds", "ReceiptUris", "OtherReceiptNumber"),
+                ("OtherExpenseAttachedDocs", "OtherExpenses", "OtherExpenseIds", "AttachedDocUris", "OtherAttachedDocNumber"),
             })
-                answer[name] = new JsonArray(Files(list, ids, field).Select(f => (JsonNode)f).ToArray());
+                answer[name] = new JsonArray(Files(list, ids, field).Where((_, i) => (int?)request[number] is not >= 0 || i == (int?)request[number]).Select(f => (JsonNode)f).ToArray());
             return Results.Json(answer);
         }));
 
