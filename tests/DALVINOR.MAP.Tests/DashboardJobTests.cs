@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.Models.HotelSurvey;
 using DALVINOR.MAP.Helpers;
@@ -133,20 +132,8 @@ namespace DALVINOR.MAP.Tests
     /// <summary>
     /// The dashboard's title bar on the stand-in device, from the app's start: the bell and the ⋮ menu.
     /// </summary>
-    public class DashboardMenuJobTests : IAsyncLifetime
+    public class DashboardMenuJobTests : DeviceProcessTests
     {
-        WebApplication _server;
-        string _deviceFolder;
-
-        public async Task InitializeAsync()
-        {
-            _deviceFolder = Directory.CreateTempSubdirectory("dashboard").FullName;
-            _server = Server.Program.Build("http://127.0.0.1:0");
-            await _server.StartAsync();
-        }
-
-        public async Task DisposeAsync() => await _server.DisposeAsync();
-
         /// <summary>The first run up to the inbox offer, then these commands; returns the screens.</summary>
         string OnDevice(params string[] commands) =>
             DeviceProcess.Run(_server.Urls.First(), _deviceFolder, DeviceProcess.FirstRun().TakeWhile(c => c != "tap Not Now").Concat(commands));

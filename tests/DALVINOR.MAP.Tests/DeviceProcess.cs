@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
 
 namespace DALVINOR.MAP.Tests
 {
@@ -42,5 +45,21 @@ namespace DALVINOR.MAP.Tests
             device.WaitForExit();
             return screens;
         }
+    }
+
+    /// <summary>Tests that run the device process on a folder of their own, against a stand-in server of their own.</summary>
+    public abstract class DeviceProcessTests : IAsyncLifetime
+    {
+        protected WebApplication _server;
+        protected string _deviceFolder;
+
+        public async Task InitializeAsync()
+        {
+            _deviceFolder = Directory.CreateTempSubdirectory("device").FullName;
+            _server = Server.Program.Build("http://127.0.0.1:0");
+            await _server.StartAsync();
+        }
+
+        public async Task DisposeAsync() => await _server.DisposeAsync();
     }
 }

@@ -105,23 +105,12 @@ namespace DALVINOR.MAP.Tests
     /// An expense claim made on a stand-in device of its own from the app's start: an other expense and
     /// a business meal, each with a receipt from the photo library, signed on the pad and submitted.
     /// </summary>
-    public class ExpenseSubmitJobTests : Xunit.IAsyncLifetime
+    public class ExpenseSubmitJobTests : DeviceProcessTests
     {
-        Microsoft.AspNetCore.Builder.WebApplication _server;
-
-        public async Task InitializeAsync()
-        {
-            _server = Server.Program.Build("http://127.0.0.1:0");
-            await _server.StartAsync();
-        }
-
-        public async Task DisposeAsync() => await _server.DisposeAsync();
-
         [Fact]
         public void A_claim_signed_on_the_pad_is_submitted_with_the_drawn_signature()
         {
-            var folder = System.IO.Directory.CreateTempSubdirectory("claim").FullName;
-            var screens = DeviceProcess.Run(_server.Urls.First(), folder, DeviceProcess.FirstRun().Concat(new[]
+            var screens = DeviceProcess.Run(_server.Urls.First(), _deviceFolder, DeviceProcess.FirstRun().Concat(new[]
             {
                 "tap Expenses", "tap Expense Claim", "tap Cost Center", "tap Hotel Committee", "tap Period Start", "tap 1", "tap Period End", "tap 1",
                 "type Purpose = Committee hotel walk-through", "tap Save",
@@ -140,7 +129,7 @@ namespace DALVINOR.MAP.Tests
             var claim = ExpenseRoutes.Ledgers["123456"].Claims.Single(c => (string)c["PurposeOfExpense"] == "Committee hotel walk-through");
             Assert.Equal(("Submitted", 174.50m), ((string)claim["Status"], (decimal)claim["TotalExpenseClaimAmount"]));
             var signature = Convert.FromBase64String((string)claim["Signature"]);
-            Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder, "external", "ExpenseSignatureImage.png")), signature);
+            Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(_deviceFolder, "external", "ExpenseSignatureImage.png")), signature);
             // The stroke from (20,40) to (60,20) crosses x = 40 dp (120 px) 7 dp (21 px) wide, times √1.25 down the column.
             Assert.InRange(InkDown(signature, 120), 21, 27);
         }

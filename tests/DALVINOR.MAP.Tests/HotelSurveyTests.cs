@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace DALVINOR.MAP.Tests
@@ -15,7 +14,7 @@ namespace DALVINOR.MAP.Tests
     /// Hotel/transport surveys, each run on a stand-in device of its own from the app's start: the
     /// union sends the member a survey after a stay, and it is answered on the phone.
     /// </summary>
-    public class HotelSurveyTests : IAsyncLifetime
+    public class HotelSurveyTests : DeviceProcessTests
     {
         /// <summary>The survey brought by its push, answered up to Submit: a green hotel with a comment, green transportation both ways.</summary>
         static readonly string[] Answered =
@@ -23,18 +22,6 @@ namespace DALVINOR.MAP.Tests
             "push survey Grand Hotel | DFW", "tap GeneralHotelRectangle", "tap GreenHotelRatingRectangle", "tap HiddenHotelCommentContentView",
             "type Hotel comment = Noisy ice machine", "tap GreenTransportToCircle", "tap GreenTransportFromCircle",
         };
-
-        WebApplication _server;
-        string _deviceFolder;
-
-        public async Task InitializeAsync()
-        {
-            _deviceFolder = Directory.CreateTempSubdirectory("survey").FullName;
-            _server = Server.Program.Build("http://127.0.0.1:0");
-            await _server.StartAsync();
-        }
-
-        public async Task DisposeAsync() => await _server.DisposeAsync();
 
         string OnDevice(IEnumerable<string> commands) => DeviceProcess.Run(_server.Urls.First(), _deviceFolder, commands);
 

@@ -26,20 +26,8 @@ namespace DALVINOR.MAP.Tests
     /// Trip info and the logbook, driven on the stand-in device from the app's start (first run:
     /// sign-in, PIN, flight profile, PIN check) against the stand-in server; and a second start.
     /// </summary>
-    public class TripJobTests : IAsyncLifetime
+    public class TripJobTests : DeviceProcessTests
     {
-        WebApplication _server;
-        string _deviceFolder;
-
-        public async Task InitializeAsync()
-        {
-            _deviceFolder = Directory.CreateTempSubdirectory("trip").FullName;
-            _server = Server.Program.Build("http://127.0.0.1:0");
-            await _server.StartAsync();
-        }
-
-        public async Task DisposeAsync() => await _server.DisposeAsync();
-
         /// <summary>
         /// Runs the device program with the first run and these commands typed in; returns the screens.
         /// </summary>
