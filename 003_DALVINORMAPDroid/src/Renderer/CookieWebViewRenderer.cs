@@ -204,7 +204,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                             #endregion
                         }
 
-                        else if (lowerCurrentUrl.Contains("portal.crewbase.example/Sabre/SabreLogin.aspx".ToLowerInvariant()))
+                        else if (lowerCurrentUrl.Contains((Constants.TascBaseUrl + Constants.TascDecsLoginPath).ToLowerInvariant()))
                         {
                             #region IF LOGIN PAGE
 
@@ -229,7 +229,7 @@ namespace DALVINOR.MAP.Droid.Renderer
                             #endregion
                         }
 
-                        else if (lowerCurrentUrl.Contains("portal.crewbase.example/Sabre/ResLogin.aspx".ToLowerInvariant()))
+                        else if (lowerCurrentUrl.Contains((Constants.TascBaseUrl + Constants.TascResLoginPath).ToLowerInvariant()))
                         {
                             #region IF LOGIN PAGE
 
