@@ -110,6 +110,9 @@ namespace DALVINOR.MAP.StandInDevice
             Render(leaf);
             foreach (var popup in PopupNavigation.Instance.PopupStack)
                 popup.IsPlatformEnabled = true;
+            // A page that pushes or pops in its Appearing has changed what is on top.
+            if (Root != root || Leaf(Root) != leaf)
+                Follow();
         }
 
         /// <summary>Makes a renderer, as Xamarin.Forms' Android platform does, for each element on screen whose renderer the app exports.</summary>
@@ -745,8 +748,8 @@ namespace DALVINOR.MAP.StandInDevice
                         return;
                     case ViewCell viewCell when viewCell.Parent is TableView:
                     {
-                        // A table's cell is drawn as its view's lines; a touch not taken inside goes to the cell.
-                        var tap = CellTap(viewCell);
+                        // A table's cell is drawn as its view's lines; a touch not taken inside goes to the cell, if it is enabled.
+                        var tap = viewCell.IsEnabled ? CellTap(viewCell) : null;
                         Walk(viewCell.View, tap == null || context.Transparent ? context : context.With(c => c.Handler = Handler(context, viewCell, tap, null, Ids(viewCell))));
                         return;
                     }

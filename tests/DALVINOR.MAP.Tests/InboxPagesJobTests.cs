@@ -76,6 +76,54 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public async Task Purge_behind_the_PIN_empties_the_deleted_items_and_only_five_wrong_PINs_lock_reopened_keypads()
+        {
+            var inbox = OpenInbox();
+            async Task DeleteOneAndPurge(string subject)
+            {
+                await SendAsync(subject, subject + " body");
+                _device.Do(() => inbox.PullToRefreshCommand.Execute(null));
+                Settle(1000);
+                _device.Do(() => Commands.Hold(subject + " body"));
+                _device.Do(() => Commands.Tap("Delete"));
+                _device.Do(() => inbox.PullToRefreshCommand.Execute(null));
+                Settle(1000);
+                _device.Do(() => App.AppNavPage.PushAsync(new NotificationPreferencesCountsPage()));
+                Settle(1500);
+                _device.Do(() => Commands.Tap("Manage Storage"));
+                _device.Do(() => Commands.Tap("Purge All Deleted Items"));
+            }
+            void Enter(string pin)
+            {
+                foreach (var digit in pin)
+                    _device.Do(() => Commands.Tap(digit.ToString()));
+                Settle(500);
+            }
+            bool ReopenedLocked()
+            {
+                _device.Do(() => Commands.Tap("Abort"));
+                _device.Do(() => Commands.Tap("Purge All Deleted Items"));
+                return ((PasscodeEntryViewModel)Screen.Top.BindingContext).IsKeypadLocked;
+            }
+
+            await DeleteOneAndPurge("Purged");
+            Enter("9999");
+            Assert.False(ReopenedLocked());
+            Enter("1234");
+            _device.Do(() => Commands.Answer(_device.Screen, "Purge All Deleted Items"));
+            Settle(1000);
+            Assert.Equal(0, (await new NotificationAPIHelper().GetNotificationCounts("123456")).deletedMsgCount);
+
+            _device.Do(() => App.AppNavPage.PopAsync());
+            await DeleteOneAndPurge("Locked out");
+            for (var i = 0; i < 5; i++)
+                Enter("9999");
+            Assert.True(ReopenedLocked());
+            _device.Do(() => Commands.Tap("Abort"));
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
         public async Task Messages_flagged_in_the_list_and_on_their_page_are_flagged_on_the_server_after_the_sync()
         {
             var inbox = OpenInbox();

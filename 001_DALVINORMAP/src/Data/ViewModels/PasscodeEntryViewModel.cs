@@ -95,13 +95,12 @@ namespace DALVINOR.MAP.Data.ViewModels
                 }
                 else
                 {
-                    await App.NotificationPreferencesRepo.UpdateAsync(Preferences =>
-                    {
-                        Preferences.LockdownStartTime = DateTime.Now;
-                    });
                     // Each wrong passcode clears the entry and counts one attempt; only the fifth
-                    // in a row starts the 59-second countdown.
+                    // in a row starts the 59-second countdown, whose start time is stored so that
+                    // a reopen resumes it.
                     KeypadLockdown(59);
+                    if (IsKeypadLocked)
+                        UpdatNotificationPreferences();
 
                 }   
             }
