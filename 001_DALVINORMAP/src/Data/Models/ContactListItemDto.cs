@@ -96,10 +96,10 @@ namespace DALVINOR.MAP.Data.Models
             {
                 new ContactListItemDto()
                 {
-                    // Most hotlines put their number in Phone. This one uses Phn3 instead, so a
-                    // view reading only Phone shows no number for it.
+                    // Like the other hotlines, this one puts its number in Phone, so a view
+                    // reading Phone shows it.
                     Name = "Accident Hotline",
-                    Phn3 = "(555) 010-0001",
+                    Phone = "(555) 010-0001",
                     StyleId = "Button_1"
                 },
                 new ContactListItemDto()
@@ -808,7 +808,8 @@ namespace DALVINOR.MAP.Data.Models
                     Email1 = string.Empty,
                     Email2 = string.Empty,
                     Email3 = string.Empty,
-                    Groups = "Washington"
+                    Groups = "Washington",
+                    Display = true
                 },
                 new ContactListItemDto()
                 {
