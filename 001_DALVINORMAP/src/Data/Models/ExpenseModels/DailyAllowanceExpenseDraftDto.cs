@@ -9,8 +9,7 @@ namespace DALVINOR.MAP.Data.Models.ExpenseModels
 {
     /// <summary>
     /// Draft copy of a daily allowance. Unlike DailyAllowanceExpenseDto, its dates, serialized
-    /// dates, validation flag and server date stay in JSON, and its dates list is not marked Ignore
-    /// for SQLite.
+    /// dates, validation flag and server date stay in JSON.
     /// </summary>
     public class DailyAllowanceExpenseDraftDto : DailyAllowanceExpense, IExpenseType
     {
@@ -33,7 +32,7 @@ namespace DALVINOR.MAP.Data.Models.ExpenseModels
         /// <summary>
         /// Appears in JSON as "SelectedDates", the same name DailyAllowanceExpenseDto uses.
         /// </summary>
-        [JsonProperty("SelectedDates")]
+        [JsonProperty("SelectedDates"), Ignore]
         public List<DailyAllowanceExpenseDateDto> SelectedDateDtos { get; set; }
 
         /// <summary>
