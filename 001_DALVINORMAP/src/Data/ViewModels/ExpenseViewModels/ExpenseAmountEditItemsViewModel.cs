@@ -122,7 +122,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
         {
             ServiceErrors = string.Empty;
 
-            if (!App.IsConnected)
+            if (App.IsConnected)
             {
                 var originalValue = item.ClientDeleted;
 
