@@ -659,10 +659,10 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             SelectedCommitteeName = claim.CommitteeName;
             SelectedDepartmentName = claim.Department;
             SelectedOtherCostCenterName = claim.OtherCostCenter;
-            // Both errors and warnings are loaded from OfflineError. OfflineWarning, where the
-            // offline DEA check stores its messages, is not read here.
+            // Errors are loaded from OfflineError and warnings from OfflineWarning, where the
+            // offline DEA check stores its messages.
             SubmissionErrors = claim.OfflineError;
-            SubmissionWarnings = claim.OfflineError;
+            SubmissionWarnings = claim.OfflineWarning;
         }
 
         #endregion Constructors
@@ -1142,13 +1142,13 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             // The three repository reads are awaited before RunAsBackgroundTaskAsync is called, so
             // the lists are loaded on the calling context. The business meal and other lists built
             // into fullClaim just above are empty and are not the ones submitted; the freshly read
-            // lists are passed instead. The daily allowance read here does not filter on IsClaim,
-            // unlike every other daily allowance query in this class.
+            // lists are passed instead. The daily allowance read here filters on IsClaim,
+            // like every other daily allowance query in this class.
             _submissionResults = await _nativeHelper.RunAsBackgroundTaskAsync(SubmitExpenseClaimAsync(false, false, Profile, fullClaim,
                 CancelTokenSource.Token,
                 await App.BusinessMealExpenseRepo.GetAsync<BusinessMealExpenseDto>(exp => exp.ExpenseClaimId == fullClaim.Id),
                 await App.OtherExpenseRepo.GetAsync<OtherExpenseDto>(exp => exp.ExpenseClaimId == fullClaim.Id),
-                await App.DailyAllowanceRepo.GetAsync<DailyAllowanceExpenseDto>(exp => exp.ExpenseClaimId == fullClaim.Id)));
+                await App.DailyAllowanceRepo.GetAsync<DailyAllowanceExpenseDto>(exp => exp.ExpenseClaimId == fullClaim.Id && !exp.IsClaim)));
 
             // A null result means the service gave back no result even though no exception was
             // raised. The claim may still exist on the server, so it is reported as unknown rather
@@ -1200,13 +1200,15 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
 
         public static async Task OfflineExpenseClaimSubmissionAsync(INativeHelper nativeHelper, IAlertService alertService)
         {
-            // This guards against re-entry from repeated ConnectivityChanged events. The check and
-            // the set further down are separated by awaits, so two events that arrive close
-            // together can both get past this check.
+            // This guards against re-entry from repeated ConnectivityChanged events. The flag is
+            // set straight after the check, with no await between them, and cleared in finally.
             if (App.OfflineSubmissionInProgress)
             {
                 return;
             }
+            App.OfflineSubmissionInProgress = true;
+            try
+            {
 
             // Status strings are compared exactly. "Pending Submission" must match the value
             // written in SubmitExpenseClaimAsync when the user queues a claim offline.
@@ -1216,10 +1218,9 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             {
                 var vm = new ExpenseClaimViewModel();
 
-                // The out-of-date check does not stop the loop below. With a page showing, the
-                // user is only prompted and the claims still go through submission. Without a
-                // page, the claims are marked "Submission Error" in memory and saved, but the same
-                // in-memory objects are then still iterated and submitted.
+                // When the app is out of date, the loop below is skipped. With a page showing, the
+                // user is prompted and the claims stay pending. Without a page, the claims are
+                // marked "Submission Error" and saved.
                 if (await ExpenseHelpers.CheckIfAppNeedsUpdate(new CancellationTokenSource(ConstantNetworkSettings.RequestTimeout).Token))
                 {
                     App.AppVersionCheckTimestamp = DateTime.UtcNow;
@@ -1246,14 +1247,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                             await App.ExpenseClaimRepo.UpdateAllAsync(pendingClaims), nameof(OfflineExpenseClaimSubmissionAsync));
                         MessagingCenter.Send("something", "ExpenseDashboardRefreshCollection");
                     }
+                    return;
                 }
 
-                // The flag is set only after the app-update check, so that check can run even if
-                // another pass later starts. Every exit path below must clear it, or offline
-                // submission will never run again. Today it is cleared on the incomplete-profile
-                // return and after the loop; a new early return or an exception inside the loop
-                // would leave it set.
-                App.OfflineSubmissionInProgress = true;
+                // The flag is already set on entry. The finally block at the end of this method
+                // clears it on every exit path, including an exception inside the loop.
 
                 var failedClaims = 0;
                 var succeededClaims = 0;
@@ -1415,6 +1413,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 {
                     await alertService.DisplayAlert("ERROR", $"{failedClaims.ToString()} Expense Claim submission(s) failed after detecting a good internet connection. Select each failed claim from the Expense Dashboard to view any errors.", "OK");
                 }
+            }
+            }
+            finally
+            {
+                App.OfflineSubmissionInProgress = false;
             }
         }
 
