@@ -240,8 +240,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 // returns false, so a valid empty answer never clears old rejected items.
                 if (rejectedItemsList.Count > 0)
                 {
-                    // purge the personalised data, ready to save a fresh batch
+                    // purge the personalised data, ready to save a fresh batch, keeping records still pending deletion
+                    var stillPendingItems = await App.RejectedItemClaimRepo.GetAsync<RejectItemDto>(i => i.ClientDeleted);
                     await App.RejectedItemClaimRepo.DeleteAllAsync();
+                    rejectedItemsList.RemoveAll(i => stillPendingItems.Exists(p => p.ServiceId == i.ServiceId));
+                    await App.RejectedItemClaimRepo.ExecuteSafeAsync(async () => await App.RejectedItemClaimRepo.InsertAllAsync(stillPendingItems), "GetRejectedItemsAsync");
 
                     await App.RejectedItemClaimRepo.ExecuteSafeAsync(async () => await App.RejectedItemClaimRepo.InsertAllAsync(rejectedItemsList), "GetRejectedItemsAsync");
                 }
@@ -344,8 +347,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 // the rejected items.
                 if (amountEditItemsList.Count > 0)
                 {
-                    // purge the personalised data, ready to save a fresh batch
+                    // purge the personalised data, ready to save a fresh batch, keeping records still pending deletion
+                    var stillPendingItems = await App.AmountEditItemClaimRepo.GetAsync<AmountEditItemDto>(i => i.ClientDeleted);
                     await App.AmountEditItemClaimRepo.DeleteAllAsync();
+                    amountEditItemsList.RemoveAll(i => stillPendingItems.Exists(p => p.ServiceId == i.ServiceId));
+                    await App.AmountEditItemClaimRepo.ExecuteSafeAsync(async () => await App.AmountEditItemClaimRepo.InsertAllAsync(stillPendingItems), "GetAmountEditItemsAsync");
 
                     await App.AmountEditItemClaimRepo.ExecuteSafeAsync(async () => await App.AmountEditItemClaimRepo.InsertAllAsync(amountEditItemsList), "GetAmountEditItemsAsync");
                 }
@@ -431,8 +437,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 // An empty result keeps the old cached claims and returns false.
                 if (rejectedClaimsList.Count > 0)
                 {
-                    // purge the personalised data, ready to save a fresh batch
+                    // purge the personalised data, ready to save a fresh batch, keeping records still pending deletion
+                    var stillPendingClaims = await App.RejectedClaimExpenseRepo.GetAsync<RejectClaimDto>(c => c.ClientDeleted);
                     await App.RejectedClaimExpenseRepo.DeleteAllAsync();
+                    rejectedClaimsList.RemoveAll(c => stillPendingClaims.Exists(p => p.ServiceId == c.ServiceId));
+                    await App.RejectedClaimExpenseRepo.ExecuteSafeAsync(async () => await App.RejectedClaimExpenseRepo.InsertAllAsync(stillPendingClaims), "GetRejectedClaimsAsync");
 
                     await App.RejectedClaimExpenseRepo.ExecuteSafeAsync(async () => await App.RejectedClaimExpenseRepo.InsertAllAsync(rejectedClaimsList), "GetRejectedClaimsAsync");
                 }
