@@ -187,9 +187,13 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             {
                 case "Business Meal":
                     var businessServiceId = fileResponse.BusinessMealExpenseIds[0];
-                    // If no local record has this ServiceId, business is null and the first URI
-                    // update throws.
+                    // If no local record has this ServiceId, nothing is saved and false is returned.
                     var business = await App.BusinessMealExpenseRepo.GetAsync(m => m.ServiceId == businessServiceId);
+                    if (business == null)
+                    {
+                        ServiceErrors = $"No local {fileResponse.ExpenseType} Expense was found to store the {DocumentTypes.ToName(fileResponse.FileType)}.";
+                        return false;
+                    }
                     if (fileResponse.BusinessMealExpenseImages.IsNotNullOrEmpty())
                     {
                         //Calculate where to begin storing images if receipt number not -1
@@ -265,6 +269,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 case "Other":
                     var otherServiceId = fileResponse.OtherExpenseIds[0];
                     var other = await App.OtherExpenseRepo.GetAsync(m => m.ServiceId == otherServiceId);
+                    if (other == null)
+                    {
+                        ServiceErrors = $"No local {fileResponse.ExpenseType} Expense was found to store the {DocumentTypes.ToName(fileResponse.FileType)}.";
+                        return false;
+                    }
 
                     if (fileResponse.OtherExpenseImages.IsNotNullOrEmpty())
                     {
