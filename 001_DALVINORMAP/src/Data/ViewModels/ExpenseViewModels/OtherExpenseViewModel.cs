@@ -265,7 +265,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 {
                     // Currency style accepts the symbol and group separators, so "$1,234.50"
                     // parses to 1234.50 under the current culture.
-                    _expenseDecimal = decimal.Parse(_expenseAmount, System.Globalization.NumberStyles.Currency);
+                    if (!decimal.TryParse(_expenseAmount, System.Globalization.NumberStyles.Currency,
+                        System.Globalization.CultureInfo.CurrentCulture, out _expenseDecimal))
+                    {
+                        valErrors.Add("Please enter a valid Expense Amount for your Other Expense.");
+                    }
                 }
                 // At least one receipt or one attached document is required; either kind alone is
                 // enough.
