@@ -90,7 +90,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                 await _notificationLocalStore.ClearNotificationMessagesCacheAsync();
 
                 NotificationMessageCount inboxCounts = new NotificationMessageCount();
-                Account account = await App.AccountRepo.GetAsync(App.AccountId).ConfigureAwait(false);
+                Account account = await App.AccountRepo.GetAsync(App.AccountId);
 
 
                 // The account is fetched before this check, so a negative AccountId still reaches
@@ -115,7 +115,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                     // loop first.
                     while (sw.Elapsed.TotalSeconds < 90 && inboxCounts.unseenMsgCount == 0 && counter < 46)
                     {
-                        inboxCounts = await _notificationAPIHelper.GetNotificationCounts(account.EmployeeNumber).ConfigureAwait(false);
+                        inboxCounts = await _notificationAPIHelper.GetNotificationCounts(account.EmployeeNumber);
                         await Task.Delay(2000);
                         ++counter;
                     }
