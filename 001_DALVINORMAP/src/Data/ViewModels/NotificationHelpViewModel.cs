@@ -127,7 +127,9 @@ namespace DALVINOR.MAP.Data.ViewModels
                     "inbox.crewportal.example".IndexOf('.') + 1);
                 var inboxRoute = inboxPath.TrimEnd('/');
 
-                if (url.Contains(inboxRoute))
+                if (Uri.TryCreate(url, UriKind.Absolute, out var linkUri) &&
+                    (linkUri.Host.Equals(inboxRoute, StringComparison.OrdinalIgnoreCase) ||
+                     linkUri.Host.EndsWith("." + inboxRoute, StringComparison.OrdinalIgnoreCase)))
                 {
                     // The Sabre page is pushed with its back button hidden; other in-app links use
                     // the generic web view.
@@ -166,9 +168,9 @@ namespace DALVINOR.MAP.Data.ViewModels
             }
             catch (Exception e)
             {
-                // This runs in an async void method, so the exception is not caught by the caller
-                // and goes to the synchronization context.
-                throw new InvalidOperationException();
+                // This runs in an async void method, so the exception is handled here rather than
+                // reaching the synchronization context.
+                //ignored
             }
         }
 
