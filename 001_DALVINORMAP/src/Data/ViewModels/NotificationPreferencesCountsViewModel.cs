@@ -399,10 +399,10 @@ namespace DALVINOR.MAP.Data.ViewModels
                 if (IsAppConnected)
                 {
                     NotificationMessageCount msgCounts = null;
-                    var loginUser = await App.AccountRepo.GetAsync(App.AccountId).ConfigureAwait(false);
+                    var loginUser = await App.AccountRepo.GetAsync(App.AccountId);
                     if (loginUser != null)
                     {
-                        msgCounts = await _notificationsApiHelper.GetNotificationCounts(loginUser.EmployeeNumber).ConfigureAwait(false);
+                        msgCounts = await _notificationsApiHelper.GetNotificationCounts(loginUser.EmployeeNumber);
                     }
                     if (msgCounts != null)
                     {
