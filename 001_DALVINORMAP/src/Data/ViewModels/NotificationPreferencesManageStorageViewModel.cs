@@ -55,6 +55,7 @@ namespace DALVINOR.MAP.Data.ViewModels
 
         internal void OnDisappearing()
         {
+            Xamarin.Essentials.Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
            
         }
 
@@ -78,6 +79,7 @@ namespace DALVINOR.MAP.Data.ViewModels
                     await Application.Current.MainPage.Navigation.PopAsync();
             }
 
+            Xamarin.Essentials.Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
             Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
         }
 
