@@ -69,8 +69,8 @@ namespace DALVINOR.MAP.Data.ViewModels
             if (Subscriptions.IsNotNullOrEmpty())
             {
                 //Check for any changes
-                var changesExist = Subscriptions.Any(sub => sub.IsTouched);
-                // The prompt appears only when at least one top-level row is touched. Yes closes
+                var changesExist = Subscriptions.Any(sub => sub.IsTouched || (sub.SubcategoryList != null && sub.SubcategoryList.Any(subcat => subcat.IsTouched)));
+                // The prompt appears only when at least one row, top-level or within a category, is touched. Yes closes
                 // the page only if the save succeeds, and No discards all edits.
                 if (changesExist)
                 {
