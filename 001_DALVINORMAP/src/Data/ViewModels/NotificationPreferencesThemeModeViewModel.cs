@@ -130,6 +130,8 @@ namespace DALVINOR.MAP.Data.ViewModels
             {
                 SetProperty(ref _isDarkModeSelected, value);
 
+                _darkModeCheckBoxChecked = value;
+                _lightModeCheckBoxChecked = !value;
                 OnPropertyChanged(nameof(DarkModeCheckBoxChecked));
                 OnPropertyChanged(nameof(LightModeCheckBoxChecked));
 
@@ -155,6 +157,11 @@ namespace DALVINOR.MAP.Data.ViewModels
                     // system theme. The dark flag then mirrors it, and its setter saves
                     // Unspecified.
                     IsDarkModeSelected = Application.Current.RequestedTheme == OSAppTheme.Dark;
+                }
+                else
+                {
+                    Application.Current.UserAppTheme = IsDarkModeSelected ? OSAppTheme.Dark : OSAppTheme.Light;
+                    UpdatNotificationPreferences();
                 }
             }
         }
