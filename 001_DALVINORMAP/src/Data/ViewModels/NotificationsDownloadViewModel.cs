@@ -268,7 +268,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             {
                 if (IsDownloadPaused)
                 {
-                    if (_dwonloadToken == null) _dwonloadToken = new CancellationTokenSource();
+                    if (_dwonloadToken == null || _dwonloadToken.IsCancellationRequested) _dwonloadToken = new CancellationTokenSource();
 
                     // The loop blocks on a worker thread until the token is cancelled. Any
                     // assignment to IsDownloadPaused cancels it, so resuming releases this wait
@@ -297,7 +297,10 @@ namespace DALVINOR.MAP.Data.ViewModels
                 }
 
                 //save to local
-                notificationsToSave.ForEach(async msg => await _notificationLocalStore.SaveNotificationMessageToStorageAsync(msg));
+                foreach (var msg in notificationsToSave)
+                {
+                    await _notificationLocalStore.SaveNotificationMessageToStorageAsync(msg);
+                }
 
                 _downloadedCount += notificationsToSave.Count;
                 LocalTotalCount = (int) _downloadedCount;
