@@ -126,19 +126,19 @@ namespace DALVINOR.MAP.Data.ViewModels
             {
                 // The part before the new text is the earlier text plus a blank line, or nothing
                 // when none came before; e.g. departure "A" and arrival "B" give "A\n\nB".
-                weatherText = string.Format("{0}" + this.WeatherArrival, !string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty);
+                weatherText = (!string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty) + this.WeatherArrival;
             }
             if (!string.IsNullOrEmpty(this.ForecastDeparture))
             {
-                weatherText = string.Format("{0}" + this.ForecastDeparture, !string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty);
+                weatherText = (!string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty) + this.ForecastDeparture;
             }
             if (!string.IsNullOrEmpty(this.ForecastArrival))
             {
-                weatherText = string.Format("{0}" + this.ForecastArrival, !string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty);
+                weatherText = (!string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty) + this.ForecastArrival;
             }
             if (!string.IsNullOrEmpty(this.VolcanicAsh))
             {
-                weatherText = string.Format("{0}" + this.VolcanicAsh, !string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty);
+                weatherText = (!string.IsNullOrEmpty(weatherText) ? weatherText + "\n\n" : string.Empty) + this.VolcanicAsh;
             }
             if (!string.IsNullOrEmpty(weatherText))
             {
@@ -154,15 +154,15 @@ namespace DALVINOR.MAP.Data.ViewModels
             };
             if (!string.IsNullOrEmpty(this.StandbyListAll))
             {
-                loadInfoText = string.Format("{0}" + this.StandbyListAll, !string.IsNullOrEmpty(loadInfoText) ? loadInfoText + "\n\n" : string.Empty);
+                loadInfoText = (!string.IsNullOrEmpty(loadInfoText) ? loadInfoText + "\n\n" : string.Empty) + this.StandbyListAll;
             }
             if (!string.IsNullOrEmpty(this.StandbyListSpecial))
             {
-                loadInfoText = string.Format("{0}" + this.StandbyListSpecial, !string.IsNullOrEmpty(loadInfoText) ? loadInfoText + "\n\n" : string.Empty);
+                loadInfoText = (!string.IsNullOrEmpty(loadInfoText) ? loadInfoText + "\n\n" : string.Empty) + this.StandbyListSpecial;
             }
             if (!string.IsNullOrEmpty(this.StandbyListArmed))
             {
-                loadInfoText = string.Format("{0}" + this.StandbyListArmed, !string.IsNullOrEmpty(loadInfoText) ? loadInfoText + "\n\n" : string.Empty);
+                loadInfoText = (!string.IsNullOrEmpty(loadInfoText) ? loadInfoText + "\n\n" : string.Empty) + this.StandbyListArmed;
             }
             if (!string.IsNullOrEmpty(loadInfoText))
             {
