@@ -250,10 +250,9 @@ namespace DALVINOR.MAP.Data.ViewModels
                         StatusMessage = e.GetInnerExceptionsForDebugOrQa($"An unknown error has occurred while attempting to collect new data for the {type} panel.", "Try again and contact the IT Help Desk if the problem persists.")
                     };
 
-                    // Every field of this response is an empty string, not null, so the "??
-                    // statusMessage" fallbacks do not fire. The panel shows blank text, and the
-                    // error message appears only on panels that test IsNullOrEmpty.
-                    FillSingleTripInfoPanel(type, tripInfoResponse, "An unknown error has occurred while attempting to collect new data.");
+                    // The panel is filled from an empty response, so every field of it falls back
+                    // to the status message built above.
+                    FillSingleTripInfoPanel(type, new TripInfoResponse(), tripInfoResponse.StatusMessage);
                 }
                 else
                 {
