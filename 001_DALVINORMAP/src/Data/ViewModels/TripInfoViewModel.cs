@@ -207,10 +207,10 @@ namespace DALVINOR.MAP.Data.ViewModels
                     // shown, because a fully empty response gets the generic message passed below.
                     var result = new TripInfoResponse
                     {
-                        HI3 = Empty, HI117 = Empty, FlightPlan = Empty, TPS = Empty, MEL = Empty,
-                        WeatherArrival = Empty, WeatherDeparture = Empty, ForecastArrival = Empty,
-                        ForecastDeparture = Empty, VolcanicAsh = Empty, CrewInfo = Empty, StandbyListLoad = Empty,
-                        StandbyListAll = Empty, StandbyListSpecial = Empty, StandbyListArmed = Empty, Hotel = Empty,
+                        HI3 = null, HI117 = null, FlightPlan = null, TPS = null, MEL = null,
+                        WeatherArrival = null, WeatherDeparture = null, ForecastArrival = null,
+                        ForecastDeparture = null, VolcanicAsh = null, CrewInfo = null, StandbyListLoad = null,
+                        StandbyListAll = null, StandbyListSpecial = null, StandbyListArmed = null, Hotel = null,
                         StatusCode = 20,
                         StatusMessage = ErrorExtensions.GetInnerExceptionsForDebugOrQa(ex,
                                             "An unknown error has occurred while attempting to collect new data for the " + type + " panel.",
