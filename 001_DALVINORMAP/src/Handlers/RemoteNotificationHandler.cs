@@ -140,9 +140,6 @@ namespace DALVINOR.MAP.Handlers
         {
             if (!context.AppNotOpen)
             {
-                // SenderName is overwritten on the same instance that may already be stored, so
-                // the popup receives this marker value rather than the sender.
-                context.Notification.SenderName = "virtual: HandleInternalAsync";
                 // Popup listeners subscribe with BaseNotification as the sender type, so the
                 // notification is sent typed as BaseNotification to reach them.
                 Xamarin.Forms.MessagingCenter.Send<BaseNotification>(context.Notification, "NotificationAvailableForPopup");
