@@ -189,15 +189,21 @@ namespace DALVINOR.MAP.Helpers
 
         public static async Task GetDynamicPropertiesAsync(CancellationToken cancellationToken)
         {
-            // The flag stops overlapping requests. It is a plain bool, not a lock, and stays set
-            // if the service call throws.
+            // The flag stops overlapping requests. It is a plain bool, not a lock, and is cleared
+            // even if the service call throws.
             if (!_dynamicRequestIsInProgress && App.IsConnected)
             {
                 if ((App.DynamicProperties == null) || ((DateTime.UtcNow - App.DynamicPropertiesRefreshTimeStamp) >= ConstantNetworkSettings.GeneralRefreshTimeout))
                 {
                     _dynamicRequestIsInProgress = true;
-                    App.DynamicProperties = await ExpenseServices.GetDynamicPropertiesAsync(cancellationToken);
-                    _dynamicRequestIsInProgress = false;
+                    try
+                    {
+                        App.DynamicProperties = await ExpenseServices.GetDynamicPropertiesAsync(cancellationToken);
+                    }
+                    finally
+                    {
+                        _dynamicRequestIsInProgress = false;
+                    }
 
                     // The timestamp moves only on status code 10, so other responses are retried
                     // on the next call instead of waiting out the timeout.
@@ -238,8 +244,15 @@ namespace DALVINOR.MAP.Helpers
             if (!_requiredAppUpdateVersionRequestIsInProgress && App.IsConnected)
             {
                 _requiredAppUpdateVersionRequestIsInProgress = true;
-                RequiredAppUpdateVersionResponse appVersionResponse = await ExpenseServices.GetRequiredAppUpdateVersionAsync(cancellationToken);
-                _requiredAppUpdateVersionRequestIsInProgress = false;
+                RequiredAppUpdateVersionResponse appVersionResponse;
+                try
+                {
+                    appVersionResponse = await ExpenseServices.GetRequiredAppUpdateVersionAsync(cancellationToken);
+                }
+                finally
+                {
+                    _requiredAppUpdateVersionRequestIsInProgress = false;
+                }
 
                 if (appVersionResponse.StatusCode == 1)
                 {
