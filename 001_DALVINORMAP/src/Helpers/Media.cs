@@ -66,11 +66,12 @@ namespace DALVINOR.MAP.Helpers
                     // Plugin.Media may add its own suffix to the name, so the file is moved to the
                     // expected name.
                     FileHelper.MoveFile(filePath, newPath);
+                    filePath = newPath;
                 }
 
                 if(App.IsAndroid){
                     //this is such a hack, but I can't get the camera to assign the file name upon capture
-                    filePath = FileHelper.CopyFile(file.Path, FileHelper.ExternalDocumentStoragePathToFile(imageName), true);
+                    filePath = FileHelper.CopyFile(filePath, FileHelper.ExternalDocumentStoragePathToFile(imageName), true);
                 }
                 
 
@@ -128,12 +129,8 @@ namespace DALVINOR.MAP.Helpers
                     FileHelper.DeleteFile(filePath);
                 }
 
-                // If the file was already picked, a later failure is not reported; control falls
-                // through and returns the name even though its copy was deleted.
-                if (file == null)
-                {
-                    return new ImageReturn { Error = ex.GetInnerExceptionsForDebugOrQa("false: ", null) };
-                }
+                // Any failure is reported, whether or not a file was already picked.
+                return new ImageReturn { Error = ex.GetInnerExceptionsForDebugOrQa("false: ", null) };
 
             }
             finally
