@@ -353,7 +353,10 @@ namespace DALVINOR.MAP.Helpers
                     tappedNotification.ProcessingPagesList.Add(TappedNotification.ApplicationPage.OnApplicationResume);
                     await Application.Current.MainPage.Navigation.PopToRootAsync(false);
                     var _onResumeAccount = await App.AccountRepo.GetAsync(App.AccountId);
-                    await Application.Current.MainPage.Navigation.PushAsync(new NotificationsPage(_onResumeAccount.EmployeeNumber), false);
+                    if (_onResumeAccount != null)
+                    {
+                        await Application.Current.MainPage.Navigation.PushAsync(new NotificationsPage(_onResumeAccount.EmployeeNumber), false);
+                    }
                 }
                 
                 _processingTappedNotificatio = false;
