@@ -106,7 +106,7 @@ namespace DALVINOR.MAP.Infrastructure.Services
         {
             // This flag is set by RequestTokenAsync. While it is false, no DECS request is sent
             // with the saved password.
-            if (!App.SettingsInstance.GetValueOrDefault("IsSabrePassowrdValid", false))
+            if (!App.SettingsInstance.GetValueOrDefault("IsSabrePassowrdValid", true))
             {
                 return new TokenInfo() { IsError = true, Error = "Saved Sabre password is invalid" };
             }
