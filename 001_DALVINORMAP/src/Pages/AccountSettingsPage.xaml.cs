@@ -82,6 +82,7 @@ namespace DALVINOR.MAP.Pages
 
             var accountFeatureObj = await _viewModel.GetAccountFeature();
             var downloadForm = await _viewModel.GetAgencyAssignedFeature();
+            if (accountFeatureObj == null) return;
 
 
             // An empty Id means no stored feature record exists yet; every feature is switched on
