@@ -180,8 +180,8 @@ namespace DALVINOR.MAP.Pages
             {
                 var features = await _notificationsAPIHelper.GetFeatureStatusList();
                 // A feature ID whose text before the first '.' is "1" turns off onboarding for
-                // good. An ID with no '.' makes IndexOf return -1, and Substring then throws.
-                if (features != null && features.Any(x => x?.FeatureID?.Substring(0, x.FeatureID.IndexOf(".")) == "1"))
+                // good. An ID with no '.' does not count.
+                if (features != null && features.Any(x => x?.FeatureID != null && x.FeatureID.IndexOf(".") >= 0 && x.FeatureID.Substring(0, x.FeatureID.IndexOf(".")) == "1"))
                 {
                     App.SettingsInstance.AddOrUpdateValue(nameof(App.SettingsInstance.ShowOnboardingPagePage), false);
                 }
@@ -549,8 +549,12 @@ namespace DALVINOR.MAP.Pages
                 {
                     Account currentAccount = await App.AccountRepo.GetAsync(App.AccountId);
 
-                    // currentAccount is used without a null check, so the bell needs a stored
-                    // account for App.AccountId.
+                    // Without a stored account for App.AccountId, the bell does nothing.
+                    if (currentAccount == null)
+                    {
+                        return;
+                    }
+
                     await App.AppNavPage.Navigation.PushAsync(new NotificationsPage(currentAccount.EmployeeNumber));
                 }
                 
