@@ -164,9 +164,9 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                 else
                     await _viewModel.GetLocalOtherExpenseTypesAsync();
 
-                // Find returns null when no loaded type has a matching code, and reading Name then
-                // throws inside this async void handler.
-                OtherExpenseTypeText.Text = _viewModel.OtherExpenseTypes.Find(expenseType => expenseType.OtherExpenseTypeCode == _viewModel.CurrentAmountEditItem.SubExpenseType).Name;
+                // Find returns null when no loaded type has a matching code, and the sub-type name
+                // is then left empty.
+                OtherExpenseTypeText.Text = _viewModel.OtherExpenseTypes.Find(expenseType => expenseType.OtherExpenseTypeCode == _viewModel.CurrentAmountEditItem.SubExpenseType)?.Name;
             }
 
             // Rows were hidden or filled after the first layout, so the scroll view is laid out
