@@ -320,12 +320,12 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                 VerticalOptions = LayoutOptions.Center,
                 Style = GetResource<Style>("ExpenseHorizontalStartLabelStyle")
             };
-            // The pre-approval label and icons span both columns.
+            // The pre-approval label spans both columns. The icons stay in the left column.
             Grid.SetColumnSpan(preapprovalLabel, 2);
             grid.Children.Add(preapprovalLabel, 0, 6);
 
             var preapprovalStackLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
-            Grid.SetColumnSpan(preapprovalStackLayout, 2);
+            Grid.SetColumnSpan(preapprovalStackLayout, 1);
             var preapprovalTapGesture = new TapGestureRecognizer();
             preapprovalTapGesture.Tapped += OnPreapprovalImageTapped;
             preapprovalStackLayout.GestureRecognizers.Add(preapprovalTapGesture);
