@@ -208,9 +208,8 @@ namespace DALVINOR.MAP.Pages.ExpensePages
             _profile.State = submitterProfile.State;
             _profile.ZipCode = submitterProfile.ZipCode;
             _profile.EmailAddress = submitterProfile.EmailAddress;
-            // The address was just taken from the submitter form, so it is not flagged as new,
-            // whatever the flag held before.
-            _profile.NewAddress = false;
+            // The new-address flag is taken from the submitter form as well.
+            _profile.NewAddress = submitterProfile.NewAddress;
             _profile.BidStatus = submitterProfile.BidStatus;
             Device.BeginInvokeOnMainThread(() => ActivityPopup.DismissPopup());
             VisibleModalViewType = ModalViewType.None;
