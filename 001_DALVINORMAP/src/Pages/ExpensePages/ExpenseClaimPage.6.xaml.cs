@@ -55,9 +55,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
         private void SetCommitteeDepartmentSelectorEnabled(bool isEnabled) {
             // Disabling clears every gesture recognizer on the selector, not only the one added
             // here.
-            if (isEnabled)
+            if (isEnabled) {
+                CostCenterSelector.GestureRecognizers.Clear();
                 CostCenterSelector.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnCostCenterTapped(null, null)) });
-            else
+            } else
                 CostCenterSelector.GestureRecognizers.Clear();
         }
 
