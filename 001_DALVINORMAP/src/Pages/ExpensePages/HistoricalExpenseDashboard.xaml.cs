@@ -131,11 +131,12 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                                     var claimsToUpdateCount = _viewModel.ExpenseClaimNumbersNeedingUpdate.Count;
 
                                     //Should only be updating historical claims by number
-                                    if (!await _viewModel.GetRemoteExpenseClaimsAsync(new ExpenseCriteria
+                                    var updated = await _viewModel.GetRemoteExpenseClaimsAsync(new ExpenseCriteria
                                     {
                                         DeliminitedClaimNumbers = string.Join(", ",
                                             _viewModel.ExpenseClaimNumbersNeedingUpdate.Select(i => i.ToString()).ToArray())
-                                    }))
+                                    });
+                                    if (!updated)
                                     {
                                         await DisplayAlert("ERROR",
                                             string.IsNullOrEmpty(_viewModel.ValidationErrors)
@@ -152,9 +153,9 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                                     _viewModel.RetrievalInProgress = false;
                                     _viewModel.UserInitiatedCancel = false;
 
-                                    // This success alert is shown even after the error alert
-                                    // above, when the retrieval returned false.
-                                    await DisplayAlert("SUCCESS", (claimsToUpdateCount > 1
+                                    // This success alert is shown only when the retrieval above
+                                    // returned true.
+                                    if (updated) await DisplayAlert("SUCCESS", (claimsToUpdateCount > 1
                                         ? claimsToUpdateCount + " claims were"
                                         : claimsToUpdateCount + " claim was")
                                         + " updated successfully", "OK");
