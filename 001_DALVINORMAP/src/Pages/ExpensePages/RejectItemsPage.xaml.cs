@@ -170,11 +170,10 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                     }
                 }
                 else await _viewModel.GetLocalOtherExpenseTypesAsync();
-                // Find returns null when no type has the item's SubExpenseType code, and reading
-                // Name then throws inside this async void handler, so the dismiss below never
-                // runs.
+                // Find returns null when no type has the item's SubExpenseType code; the name is
+                // then left empty so the dismiss below still runs.
                 OtherExpenseTypeText.Text = _viewModel.OtherExpenseTypes.Find(expenseType => expenseType.OtherExpenseTypeCode ==
-                                                                                        _viewModel.CurrentRejectedItem.SubExpenseType).Name;
+                                                                                        _viewModel.CurrentRejectedItem.SubExpenseType)?.Name;
             }
             RejectedItemScrollView.ForceLayout();
             Device.BeginInvokeOnMainThread(() =>
