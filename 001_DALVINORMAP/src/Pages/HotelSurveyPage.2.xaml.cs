@@ -92,14 +92,14 @@ namespace DALVINOR.MAP.Pages
                                 if (!string.IsNullOrEmpty(_viewModel.SelectedHotelRatingRectangleAnswer) && ((Label)sender).ClassId == _viewModel.SelectedHotelRatingRectangleAnswer)
                                 {
                                     cell.View.BackgroundColor = ConstantColors.SuccessColor;
-                                    _viewModel.SelectedYellowHotelRectangleViewCell = cell;
+                                    _viewModel.SelectedGreenHotelRectangleViewCell = cell;
                                 }
                                 break;
                             case AnswerBeingShown.HotelRatingWhiteRectangleAnswers:
                                 if (!string.IsNullOrEmpty(_viewModel.SelectedHotelRatingRectangleAnswer) && ((Label)sender).ClassId == _viewModel.SelectedHotelRatingRectangleAnswer)
                                 {
                                     cell.View.BackgroundColor = ConstantColors.SuccessColor;
-                                    _viewModel.SelectedYellowHotelRectangleViewCell = cell;
+                                    _viewModel.SelectedGreenHotelRectangleViewCell = cell;
                                 }
                                 break;
                             case AnswerBeingShown.HotelRatingYellowRectangleAnswers:
@@ -120,7 +120,7 @@ namespace DALVINOR.MAP.Pages
                                 if (!string.IsNullOrEmpty(_viewModel.SelectedTransportToCircleAnswer) && ((Label)sender).ClassId == _viewModel.SelectedTransportToCircleAnswer)
                                 {
                                     cell.View.BackgroundColor = ConstantColors.SuccessColor;
-                                    _viewModel.SelectedYellowTransportToViewCell = cell;
+                                    _viewModel.SelectedGreenTransportToViewCell = cell;
                                 }
                                 break;
                             case AnswerBeingShown.TransportToYellowCircleAnswers:
@@ -141,7 +141,7 @@ namespace DALVINOR.MAP.Pages
                                 if (!string.IsNullOrEmpty(_viewModel.SelectedTransportFromCircleAnswer) && ((Label)sender).ClassId == _viewModel.SelectedTransportFromCircleAnswer)
                                 {
                                     cell.View.BackgroundColor = ConstantColors.SuccessColor;
-                                    _viewModel.SelectedYellowTransportFromViewCell = cell;
+                                    _viewModel.SelectedGreenTransportFromViewCell = cell;
                                 }
                                 break;
                             case AnswerBeingShown.TransportFromYellowCircleAnswers:
