@@ -180,6 +180,8 @@ namespace DALVINOR.MAP.Pages
         {
             base.OnAppearing();
 
+            if (model == null) return;
+
             if (item == null) {
                 var spinner = new LoadingSpinner();
                 spinner.IsBusy = true;
@@ -256,6 +258,11 @@ namespace DALVINOR.MAP.Pages
                 spinner.IsBusy = true;
                 RestService.Instance.ResubmitNotification(item.Id, cookievalue).ContinueWith((task) =>
                 {
+                    if (task.Exception != null || task.IsCanceled)
+                    {
+                        MessagingCenter.Send<NotificationViewModel>(new NotificationViewModel("Resubmit failed", false, false), "Message");
+                        return;
+                    }
                     Notification notif = Notification.FromJson(task.Result);
                     _cachingService.SetFiltersFromUrl(new Uri(notif.Filter), false, retreiveAll: true);
                     _cachingService.SaveDatesToPreferences();
@@ -277,7 +284,7 @@ namespace DALVINOR.MAP.Pages
                     }
 
                     item = notif;
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
 
             }
             else if  (e.Url.Contains("_blank-internal"))
@@ -351,6 +358,7 @@ namespace DALVINOR.MAP.Pages
             item.pageLink.TryGetValue("settings", out string settingsLink);
             if (settingsLink != null)
             {
+                MessagingCenter.Unsubscribe<NotificationViewModel>(this, "SettingsSaved");
                 MessagingCenter.Subscribe<NotificationViewModel>(this, "SettingsSaved", async (obj) => {
                     bool isSuccess = Convert.ToBoolean(result.havedata);
                     if (isSuccess)
