@@ -431,11 +431,11 @@ namespace DALVINOR.MAP.Pages
             }
             else
             {
-                // A page opened from a launch notification pushes MainPage before the default back
-                // handling runs.
+                // A page opened from a launch notification inserts MainPage beneath itself before the
+                // default back handling pops it.
                 if (isLaunchNotification)
                 {
-                    Navigation.PushAsync(new MainPage());
+                    Navigation.InsertPageBefore(new MainPage(), this);
                     return base.OnBackButtonPressed();
                 }
                 else
