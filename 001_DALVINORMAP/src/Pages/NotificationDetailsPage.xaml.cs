@@ -153,6 +153,15 @@ namespace DALVINOR.MAP.Pages
                 ActivityPopup.ShowIndicatorPopup();
             });
             await App.RemoteNotificationRepo.DeleteAsync(_remoteNotification);
+            if (_remoteNotification.New)
+            {
+                _remoteNotification.New = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    _notificationHelper.IncreaseNotificationBadge(-1);
+                });
+                MessagingCenter.Instance.Send((BaseNotification)_remoteNotification, "NotificationSeen");
+            }
             Device.BeginInvokeOnMainThread(() =>
             {
                 ActivityPopup.DismissPopup();
