@@ -21,7 +21,7 @@ namespace DALVINOR.MAP.Pages
             // Caps the list at the full display height so the CollectionView gets a bounded size
             // inside the StackLayout; MainDisplayInfo.Height is in physical pixels, not
             // device-independent units.
-            CollectionView.HeightRequest = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Height;
+            CollectionView.HeightRequest = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Height / Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
         }
 
         protected override void OnAppearing()
