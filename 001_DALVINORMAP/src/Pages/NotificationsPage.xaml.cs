@@ -18,9 +18,9 @@ namespace DALVINOR.MAP.Pages
             // reach the bound instance.
             BindingContext = notificationsViewModel = new NotificationsViewModel(employeeNumber);
             // HeightRequest uses the main display height as reported by Xamarin.Essentials, which
-            // is in physical pixels rather than device-independent units, so the list may be
-            // requested taller than the screen.
-            CollectionView.HeightRequest = DeviceDisplay.MainDisplayInfo.Height;
+            // is in physical pixels, divided by the display density to give device-independent
+            // units.
+            CollectionView.HeightRequest = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
         }
 
         private void SnoozeTimePicker_Unfocused(object sender, FocusEventArgs e)
