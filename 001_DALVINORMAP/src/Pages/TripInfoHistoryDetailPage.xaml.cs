@@ -82,6 +82,7 @@ namespace DALVINOR.MAP.Pages
                 });
             });
 
+            if (_tripInfoScrollView != null) _tripInfoRoot.Children.Remove(_tripInfoScrollView);
             _tripInfoScrollView = new ScrollView
             {
                 HorizontalOptions = LayoutOptions.Fill,
