@@ -162,7 +162,7 @@ namespace DALVINOR.MAP.Views
                 InputTransparent = true,
             });
 
-            // The badge grid is built but is never added to the layout.
+            // The badge grid is added to the layout when the notification count is nonzero.
             if (square.HasNotification)
             {
                 Grid grid = new Grid()
@@ -192,6 +192,7 @@ namespace DALVINOR.MAP.Views
                         InputTransparent = true,
                     };
                     grid.Children.Add(warningLabel, 0, 0);
+                    _layout.Children.Add(grid);
                 }
                 
             }
@@ -240,20 +241,20 @@ namespace DALVINOR.MAP.Views
         /// </summary>
         public void SizeDashboardIcons()
         {
-            // These paddings use different values from the constructor and are not copied onto the
-            // icon's Padding; only IconPadding changes.
+            // These paddings use the same values as the constructor and are copied onto the
+            // icon's Padding.
             switch (App.SettingsInstance.GetValueOrDefault<string>("DashboardIconSize", DashboardIconSize.Medium))
             {
                 case "Small":
-                    IconPadding = new Thickness(5, 5, 5, 0);
+                    IconPadding = App.IsPhone ? new Thickness(35, 0, 35, 0) : new Thickness(85, 0, 85, 0);
                     break;
 
                 case "Medium":
-                    IconPadding = new Thickness(10, 10, 10, 0);
+                    IconPadding = App.IsPhone ? new Thickness(30, 0, 30, 0) : new Thickness(80, 0, 80, 0);
                     break;
 
                 case "Large":
-                    IconPadding = new Thickness(50, 50, 50, 0);
+                    IconPadding = App.IsPhone ? new Thickness(25, 0, 25, 0) : new Thickness(75, 0, 75, 0);
                     break;
 
                 default:
@@ -261,6 +262,7 @@ namespace DALVINOR.MAP.Views
                     break;
             }
 
+            _iconImage.Padding = IconPadding;
             OnPropertyChanged();
         }
     }
