@@ -247,7 +247,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 }
                 else
                 {
-                    contentGrid.Children.Add(new Label { Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"], Text = tempSelectedDates[0].Date.ToString("M/dd/yyyy") }, 0, 1, 8, 9);
+                    contentGrid.Children.Add(new Label { Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"], Text = tempSelectedDates.IsNotNullOrEmpty() ? tempSelectedDates[0].Date.ToString("M/dd/yyyy") : null }, 0, 1, 8, 9);
 
                     var mealSwitch = new ExtendedSwitch
                     {
@@ -309,7 +309,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 }
                 else
                 {
-                    contentGrid.Children.Add(new Label { Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"], Text = tempSelectedDates[0].Date.ToString("M/dd/yyyy") }, 0, 1, 6, 7);
+                    contentGrid.Children.Add(new Label { Style = (Style)Application.Current.Resources["ExpenseHorizontalStartLabelStyle"], Text = tempSelectedDates.IsNotNullOrEmpty() ? tempSelectedDates[0].Date.ToString("M/dd/yyyy") : null }, 0, 1, 6, 7);
 
                     var mealSwitch = new ExtendedSwitch
                     {
