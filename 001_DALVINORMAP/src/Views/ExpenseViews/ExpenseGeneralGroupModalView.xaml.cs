@@ -120,6 +120,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 var committee = committeeItems?.FirstOrDefault(comm => comm.Id == selectedCommittee.Id);
                 if (committee != null)
                 {
+                    if (SelectedCostCenter != null) SelectedCostCenter.IsSelected = false;
                     ExpenseListView.ScrollTo(committee, ScrollToPosition.Start, true);
                     committee.IsSelected = true;
                     SelectedCostCenter = committee;
@@ -134,6 +135,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 var domicile = domicileItems?.FirstOrDefault(dom => dom.Id == selectedDomicile.Id);
                 if (domicile != null)
                 {
+                    if (SelectedCostCenter != null) SelectedCostCenter.IsSelected = false;
                     ExpenseListView.ScrollTo(domicile, ScrollToPosition.Start, true);
                     domicile.IsSelected = true;
                     SelectedCostCenter = domicile;
@@ -148,6 +150,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 var department = departmentItems?.FirstOrDefault(dept => dept.Id == selectedDepartment.Id);
                 if (department != null)
                 {
+                    if (SelectedCostCenter != null) SelectedCostCenter.IsSelected = false;
                     ExpenseListView.ScrollTo(department, ScrollToPosition.Start, true);
                     department.IsSelected = true;
                     SelectedCostCenter = department;
@@ -162,6 +165,7 @@ namespace DALVINOR.MAP.Views.ExpenseViews
                 var other = otherItems?.FirstOrDefault(oth => oth.Id == selectedOther.Id);
                 if (other != null)
                 {
+                    if (SelectedCostCenter != null) SelectedCostCenter.IsSelected = false;
                     ExpenseListView.ScrollTo(other, ScrollToPosition.Start, true);
                     other.IsSelected = true;
                     SelectedCostCenter = other;
@@ -201,8 +205,9 @@ namespace DALVINOR.MAP.Views.ExpenseViews
             if (e.SelectedItem == null || _skipItemSelectedEvent) return;
 
             // IsSelected drives the row background through FalseBoolToColorConverter. The
-            // previously selected item of each other type is cleared, so at most one typed field
+            // previously selected item of any type is cleared, so at most one typed field
             // and one highlighted row remain.
+            if (SelectedCostCenter != null) SelectedCostCenter.IsSelected = false;
             if (e.SelectedItem is Domicile selectedDomicile)
             {
                 SelectedCostCenter = selectedDomicile;
