@@ -167,16 +167,19 @@ namespace DALVINOR.MAP.Droid.Helpers
             {
                 _inProgress = true;
 
-                if(await App.AppNavPage.CurrentPage.DisplayAlert("INFO", "Do you want to download the file?", "Yes", "Cancel"))
+                try
                 {
-                    var file = await ServiceHelpers.DownloadLinkClickDocumentAsync(url, fileType, pageName);
+                    if(await App.AppNavPage.CurrentPage.DisplayAlert("INFO", "Do you want to download the file?", "Yes", "Cancel"))
+                    {
+                        var file = await ServiceHelpers.DownloadLinkClickDocumentAsync(url, fileType, pageName);
 
-                    _inProgress = false;
-
-                    return file;
+                        return file;
+                    }
                 }
-
-                _inProgress = false;
+                finally
+                {
+                    _inProgress = false;
+                }
             }
 
             return null;
