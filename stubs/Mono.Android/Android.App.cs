@@ -412,6 +412,8 @@ namespace Android.App
 
     public class Dialog : Java.Lang.Object
     {
+        public event EventHandler CancelEvent;
+
         public void Show()
         {
         }

@@ -78,8 +78,12 @@ namespace DALVINOR.MAP.Droid.Helpers
                                 filechooserIntent.PutExtra(Intent.ExtraAllowMultiple, true);
                                 currentActivity.StartActivity(filechooserIntent, Constants.FileChooser_ResultCode, OnActivityResult);
                             }
+                            else
+                            {
+                                CancelUpload();
+                            }
                         });
-                        builder.Show();
+                        builder.Show().CancelEvent += (s, e) => CancelUpload();
                     }
                     
 
@@ -90,6 +94,12 @@ namespace DALVINOR.MAP.Droid.Helpers
             }
 
             return true;
+        }
+
+        void CancelUpload()
+        {
+            _fileUploadCallback?.OnReceiveValue(null);
+            _fileUploadCallback = null;
         }
 
         #region IUploadCallback
