@@ -250,12 +250,12 @@ namespace DALVINOR.MAP.Droid.Implementations
             try
             {
                 // From API 17 the animator scale lives in Settings.Global; before that it is in
-                // Settings.System. A missing value reads as 0, which means no animation.
+                // Settings.System. A missing value reads as 1, the system default.
                 if ((int)Build.VERSION.SdkInt >= 17)
         #pragma warning disable CA1416 // Supression required since this is called in a check for the API version that is required and the default return value prevents an exception from occurring anyway.
-                    return Android.Provider.Settings.Global.GetFloat(Context.ContentResolver, Android.Provider.Settings.Global.AnimatorDurationScale, 0f);
+                    return Android.Provider.Settings.Global.GetFloat(Context.ContentResolver, Android.Provider.Settings.Global.AnimatorDurationScale, 1f);
                 return Android.Provider.Settings.System.GetFloat(Context.ContentResolver,
-                                                                 Android.Provider.Settings.System.AnimatorDurationScale, 0f);
+                                                                 Android.Provider.Settings.System.AnimatorDurationScale, 1f);
         #pragma warning restore CA1416
             }
             catch(Exception ex)
