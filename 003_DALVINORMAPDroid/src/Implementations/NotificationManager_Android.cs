@@ -50,7 +50,7 @@ namespace DALVINOR.MAP.Droid.Implementations
             intent.PutExtra(TitleKey, title);
             intent.PutExtra(MessageKey, message);
 
-            var pendingIntent = global::Android.App.PendingIntent.GetActivity(AndroidApp.Context, pendingIntentId, intent, PendingIntentFlags.Immutable);
+            var pendingIntent = global::Android.App.PendingIntent.GetActivity(AndroidApp.Context, msgID, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             Notification notification = new NotificationCompat.Builder(AndroidApp.Context, channelId)
                 .SetContentIntent(pendingIntent)
