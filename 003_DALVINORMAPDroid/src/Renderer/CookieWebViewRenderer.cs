@@ -189,15 +189,22 @@ namespace DALVINOR.MAP.Droid.Renderer
 
                             Device.BeginInvokeOnMainThread(async () =>
                             {
-                                string dalvinorLoginJavascript = await WebViewHelpers.DalvinorLoginJavaScriptCreationAsync(lowerCurrentUrl);
+                                try
+                                {
+                                    string dalvinorLoginJavascript = await WebViewHelpers.DalvinorLoginJavaScriptCreationAsync(lowerCurrentUrl);
 
-                                if((int)Build.VERSION.SdkInt >= 19)
+                                    if((int)Build.VERSION.SdkInt >= 19)
+                                    {
+                                        view.EvaluateJavascript(dalvinorLoginJavascript, null);
+                                    } 
+                                    else 
+                                    {
+                                        view.LoadUrl("javascript:{" + dalvinorLoginJavascript + "};");
+                                    }
+                                }
+                                catch (ObjectDisposedException)
                                 {
-                                    view.EvaluateJavascript(dalvinorLoginJavascript, null);
-                                } 
-                                else 
-                                {
-                                    view.LoadUrl("javascript:{" + dalvinorLoginJavascript + "};");
+                                    Console.WriteLine("\nIn " + GetType().Name + " - Disposed Exception\n");
                                 }
                             });
 
