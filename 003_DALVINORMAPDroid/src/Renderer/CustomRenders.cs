@@ -279,8 +279,8 @@ namespace DALVINOR.MAP.Droid.Renderer
                     return true;
                 }
 
-                if (uri.Host.Equals("https", StringComparison.OrdinalIgnoreCase) ||
-                    uri.Host.Equals("http", StringComparison.OrdinalIgnoreCase))
+                if (uri.Scheme.Equals("https", StringComparison.OrdinalIgnoreCase) ||
+                    uri.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase))
                 {
                     if (!App.IsConnected)
                     {
