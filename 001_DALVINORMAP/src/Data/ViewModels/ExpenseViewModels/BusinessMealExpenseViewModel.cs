@@ -145,9 +145,9 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             get
             {
                 // The raw text, not the stripped text, is parsed with NumberStyles.Currency under
-                // the current culture. Input the stripper accepts but the parser rejects throws
-                // FormatException.
-                return string.IsNullOrEmpty(this._mealAmount.StripCurrencyString()) ? decimal.Zero : decimal.Parse(this._mealAmount, NumberStyles.Currency);
+                // the current culture. Input the parser rejects reads as zero; the save check
+                // reports it.
+                return decimal.TryParse(this._mealAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out var meal) ? meal : decimal.Zero;
             }
         }
 
@@ -175,7 +175,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
         {
             get
             {
-                return string.IsNullOrEmpty(this._tipAmount.StripCurrencyString()) ? decimal.Zero : decimal.Parse(this._tipAmount, NumberStyles.Currency);
+                return decimal.TryParse(this._tipAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out var tip) ? tip : decimal.Zero;
             }
         }
 
@@ -650,6 +650,11 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             if (string.IsNullOrEmpty(this._mealAmount.StripCurrencyString()))
             {
                 errorMessages.Add("Please enter an amount for your Business Meal Expense.");
+            }
+            else if (!decimal.TryParse(this._mealAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out _) ||
+                     !string.IsNullOrEmpty(this._tipAmount.StripCurrencyString()) && !decimal.TryParse(this._tipAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out _))
+            {
+                errorMessages.Add("Please enter a valid amount for your Business Meal Expense.");
             }
 
             if (this._attendees == null || this._attendees.Count < 2)
