@@ -174,7 +174,7 @@ public static class ExpenseRoutes
                     .SelectMany(e => ((string?)e[field] ?? "").Split(", ", StringSplitOptions.RemoveEmptyEntries)).ToList();
             }
             var answer = (JsonObject)request.DeepClone();
-            // A file number other than -1 asks for that one file alone.
+            // A file number asks for the files from that position on (-1: all of them), as the app stores them from that slot.
             foreach (var (name, list, ids, field, number) in new[]
             {
                 ("BusinessMealExpenseImages", "BusinessMealExpenses", "BusinessMealExpenseIds", "ReceiptUris", "BusinessMealReceiptNumber"),
@@ -183,7 +183,7 @@ public static class ExpenseRoutes
                 ("OtherExpenseImages", "OtherExpenses", "OtherExpenseIds", "ReceiptUris", "OtherReceiptNumber"),
                 ("OtherExpenseAttachedDocs", "OtherExpenses", "OtherExpenseIds", "AttachedDocUris", "OtherAttachedDocNumber"),
             })
-                answer[name] = new JsonArray(Files(list, ids, field).Where((_, i) => (int?)request[number] is not >= 0 || i == (int?)request[number]).Select(f => (JsonNode)f).ToArray());
+                answer[name] = new JsonArray(Files(list, ids, field).Skip(Math.Max(0, (int?)request[number] ?? 0)).Select(f => (JsonNode)f).ToArray());
             return Results.Json(answer);
         }));
 
