@@ -103,7 +103,7 @@ namespace DALVINOR.MAP.Tests
 {
     /// <summary>
     /// An expense claim made on a stand-in device of its own from the app's start: an other expense and
-    /// a business meal, each with a receipt from the photo library, signed on the pad and submitted.
+    /// a business meal, each with a receipt from the photo library and its amount first mistyped, signed on the pad and submitted.
     /// </summary>
     public class ExpenseSubmitJobTests : DeviceProcessTests
     {
@@ -114,16 +114,19 @@ namespace DALVINOR.MAP.Tests
             {
                 "tap Expenses", "tap Expense Claim", "tap Cost Center", "tap Hotel Committee", "tap Period Start", "tap 1", "tap Period End", "tap 1",
                 "type Purpose = Committee hotel walk-through", "tap Save",
-                "tap + New Expense Type", "tap Other Expense", "tap Expense Type", "tap Hotel", "type Expense Amount = 120.50", "type Purpose = Layover hotel",
-                "tap (0)", "answer Photo Library", "tap Save",
-                "tap + New Expense Type", "tap Business Meal", "type Select Type = Dinner", "type MealAmountEntry = 45.00", "type TipAmountEntry = 9.00",
+                "tap + New Expense Type", "tap Other Expense", "tap Expense Type", "tap Hotel", "type Expense Amount = 120..50", "type Purpose = Layover hotel",
+                "tap (0)", "answer Photo Library", "tap Save", "answer OK", "type Expense Amount = 120.50", "tap Save",
+                "tap + New Expense Type", "tap Business Meal", "type Select Type = Dinner", "type MealAmountEntry = 45..00", "type TipAmountEntry = 9.00",
                 "type CommentsEntry = Committee dinner", "type Name = Dana Lee", "tap add.png", "type Name = Alex Carter", "tap add.png",
-                "tap (0)", "answer Photo Library", "tap Save",
+                "tap (0)", "answer Photo Library", "tap Save", "answer OK", "type MealAmountEntry = 45.00", "tap Save",
                 "tap Submit Claim", "answer To Expense Profile", "answer Yes", "tap Save", "back",
                 "tap Submit Claim", "answer OK", "type Pen Width = 7", "draw 20,40 60,20 100,60 140,30", "tap Save", "back",
                 "tap Submit Claim", "tap By including my electronic signature", "tap Submit",
             }));
 
+            // A mistyped amount is refused by each expense's save check.
+            Assert.Contains("!! alert: ERROR | Please enter a valid Expense Amount for your Other Expense.", screens);
+            Assert.Contains("!! alert: ERROR | Please enter a valid amount for your Business Meal Expense.", screens);
             var picked = screens.Substring(screens.LastIndexOf("> answer Photo Library", StringComparison.Ordinal));
             Assert.Contains("[tap] (1)", picked.Substring(0, picked.IndexOf("> tap Save", StringComparison.Ordinal)));
             var claim = ExpenseRoutes.Ledgers["123456"].Claims.Single(c => (string)c["PurposeOfExpense"] == "Committee hotel walk-through");
