@@ -106,5 +106,26 @@ namespace DALVINOR.MAP.Tests
             Assert.True((bool)onServer["ClientDeleted"]);
             Assert.DoesNotContain(App.RejectedClaimExpenseRepo.AllAsync().Result, c => c.ServiceId == 4711);
         }
+
+        [Fact]
+        public void A_deleted_amount_edit_item_is_marked_deleted_on_the_server_and_removed_from_the_device()
+        {
+            _device.OnDashboard();
+            var edit = new AmountEditItemDto { EmployeeId = "123456", OldAmount = 40m, NewAmount = 35m, StartDate = DateTime.Today, ServiceId = 4712 };
+            var stored = new TaskCompletionSource<bool>();
+            _device.Do(async () => { await App.AmountEditItemClaimRepo.InsertAsync(edit); stored.SetResult(true); });
+            Assert.True(stored.Task.Wait(TimeSpan.FromSeconds(30)));
+            var onServer = new JsonObject { ["ServiceId"] = 4712, ["ClientDeleted"] = false };
+            var ledger = ExpenseRoutes.Ledgers.GetOrAdd("123456", _ => new ExpenseRoutes.Ledger());
+            lock (ledger)
+                ledger.AmountEditItems.Add(onServer);
+
+            _device.Do(() => App.AppNavPage.PushAsync(new AmountEditItemsPage(edit)));
+            _device.Do(() => Commands.Tap("Delete"));
+
+            Assert.IsNotType<AmountEditItemsPage>(Screen.Top);
+            Assert.True((bool)onServer["ClientDeleted"]);
+            Assert.DoesNotContain(App.AmountEditItemClaimRepo.AllAsync().Result, i => i.ServiceId == 4712);
+        }
     }
 }
