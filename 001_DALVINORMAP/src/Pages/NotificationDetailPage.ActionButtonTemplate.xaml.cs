@@ -7,7 +7,7 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
-#if false // a repeat of the constructor built in NotificationDetailPage.2 (README, "Not built here")
+#if false // a repeat of the constructor built in NotificationDetailPage.Templates (README, "Not built here")
         public NotificationDetailPage()
         {
             InitializeComponent();
@@ -98,7 +98,7 @@ namespace DALVINOR.MAP.Pages
             });
         }
 
-#if false // a repeat of CreateViewModelBinding in NotificationDetailPage.2 (README, "Not built here")
+#if false // a repeat of CreateViewModelBinding in NotificationDetailPage.Templates (README, "Not built here")
         /// <summary>
         /// Binds to the nearest ancestor whose BindingContext is a NotificationDetailViewModel, so
         /// a templated cell can read page-level values while its own BindingContext is the action

@@ -11,7 +11,7 @@ namespace DALVINOR.MAP.Pages
 {
     public partial class NotificationDetailPage : ContentPage
     {
-#if false // a repeat of the constructor built in NotificationDetailPage.2 (README, "Not built here")
+#if false // a repeat of the constructor built in NotificationDetailPage.Templates (README, "Not built here")
         public NotificationDetailPage()
         {
             InitializeComponent();
