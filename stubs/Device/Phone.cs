@@ -1,6 +1,6 @@
 // Stand-in for Android's system on the phone: it boots the phone and starts the app as Android does
-// (003's MainApplication, the boot broadcast to the app's receivers, a new installation's Firebase
-// token to the app's messaging service, then the launcher activity, 003's MainActivity), drives the
+// (DALVINOR.MAP.Droid's MainApplication, the boot broadcast to the app's receivers, a new installation's Firebase
+// token to the app's messaging service, then the launcher activity, DALVINOR.MAP.Droid's MainActivity), drives the
 // activity's lifecycle (sleep, resume, back), brings it the intents meant for it (a tapped
 // notification), and hands the app's messaging service the push messages Firebase brings.
 using System;

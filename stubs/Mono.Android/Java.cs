@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Java.* types that 003 uses: Java objects are plain .NET objects here.
+// Stand-in for Mono.Android's Java.* types that DALVINOR.MAP.Droid uses: Java objects are plain .NET objects here.
 using System;
 using Android.Runtime;
 

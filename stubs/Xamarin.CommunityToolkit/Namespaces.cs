@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.CommunityToolkit: its Extensions namespace, which 001 imports but takes nothing from.
+// Stand-in for Xamarin.CommunityToolkit: its Extensions namespace, which DALVINOR.MAP imports but takes nothing from.
 // A namespace exists only through a type in it, hence this empty internal marker.
 namespace Xamarin.CommunityToolkit.Extensions
 {

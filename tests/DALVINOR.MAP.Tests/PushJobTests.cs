@@ -130,7 +130,7 @@ namespace DALVINOR.MAP.Tests
                     await TrackingEventHelper.SaveTrackingEventAsync("Dashboard", "Tile", ElementType.Button);
             });
 
-            // As 003's messaging service hands each push to the app's handler, beside the taps' tracking events.
+            // As DALVINOR.MAP.Droid's messaging service hands each push to the app's handler, beside the taps' tracking events.
             foreach (var push in pushes)
                 await new Handlers.NotificationHandlerFactory().CreateRemoteNotificationHandler(push).HandleAsync(true, push, null);
             await taps;

@@ -81,7 +81,7 @@ namespace DALVINOR.MAP.Tests
             App.NotificationRegistrationToken = App.AnalyticsToken = App.TascToken = App.ExpenseToken = null;
         }
 
-        /// <summary>Starts the app on a new phone: 003's MainApplication, then its MainActivity.</summary>
+        /// <summary>Starts the app on a new phone: DALVINOR.MAP.Droid's MainApplication, then its MainActivity.</summary>
         public static void StartApp(string serverUrl)
         {
             NewPhone(serverUrl);

@@ -13,7 +13,7 @@ using Xunit;
 namespace DALVINOR.MAP.Tests
 {
     /// <summary>
-    /// The app's start on the stand-in device, through 003's MainApplication and MainActivity.
+    /// The app's start on the stand-in device, through DALVINOR.MAP.Droid's MainApplication and MainActivity.
     /// </summary>
     [Collection(SharedDevice.OwnPhone)]
     public class StartTests
