@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -7,13 +8,14 @@ using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
 using DALVINOR.MAP.Pages.ExpensePages;
 using DALVINOR.MAP.Server;
 using DALVINOR.MAP.StandInDevice;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace DALVINOR.MAP.Tests
 {
     /// <summary>
     /// Expense claims on the signed-in device: the expense profile from the member's user info, and a
-    /// claim with one expense submitted to the stand-in expense services.
+    /// claim with one expense submitted to the stand-in expense services, and one queued offline that an out-of-date app keeps back.
     /// </summary>
     [Collection("Device")]
     public class ExpenseClaimJobTests
@@ -95,6 +97,53 @@ namespace DALVINOR.MAP.Tests
             Assert.True(SharedDevice.OnDevice(() => historical.GetRemoteExpenseClaimsAsync(latest)));
             _device.Do(() => { });
             Assert.DoesNotContain(_device.Screen.PageAlerts.OfType<Xamarin.Forms.Internals.AlertArguments>(), a => a.Title == "Error");
+
+            // A claim submitted offline waits; back online with the app out of date, Later leaves it waiting and off the server.
+            var data = File.ReadAllText(_device.DataFile);
+            File.WriteAllText(_device.DataFile, data.Replace("\"AppVersion\": \"1-0-0\", \"AppPlatform\": \"Android\"", "\"AppVersion\": \"999-0-0\", \"AppPlatform\": \"Android\""));
+            var queued = new ExpenseClaimViewModel
+            {
+                Purpose = "Queued while offline", PeriodOfExpenseStartDate = DateTime.Today.AddDays(-3), PeriodOfExpenseEndDate = DateTime.Today.AddDays(-2),
+                SelectedCostCenterNodeId = "135", SelectedCommitteeName = "Hotel Committee", Profile = profile
+            };
+            try
+            {
+                _device.Do(async () =>
+                {
+                    await queued.SaveExpenseClaimAsync();
+                    await App.OtherExpenseRepo.InsertAsync(new OtherExpenseDto
+                    {
+                        ExpenseClaimId = queued.ExpenseClaimId, OtherExpenseTypeCode = "62020", Type = "Hotel",
+                        StartDate = DateTime.Today.AddDays(-3), EndDate = DateTime.Today.AddDays(-3), OtherExpenseAmount = 80m
+                    });
+                    await queued.RefreshObjectCollectionsAsync(true);
+                    await queued.SaveExpenseClaimAsync();
+                    Connectivity.SetNetworkAccess(NetworkAccess.None);
+                    await queued.SubmitExpenseClaimAsync();
+                });
+                Assert.StartsWith("Network connectivity issues were detected.", _device.Answer().Message);
+                Assert.Equal("INFO", _device.Answer().Title);
+                _device.Do(() => Connectivity.SetNetworkAccess(NetworkAccess.Internet));
+                Xamarin.Forms.Internals.AlertArguments outOfDate = null;
+                for (var i = 0; i < 100 && outOfDate == null; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    _device.Do(() => outOfDate = _device.Screen.PageAlerts.OfType<Xamarin.Forms.Internals.AlertArguments>().FirstOrDefault(a => a.Cancel == "Later"));
+                }
+                _device.Do(() => Commands.Answer(_device.Screen, "Later"));
+                System.Threading.Thread.Sleep(1000);
+                _device.Do(() => { });
+
+                Assert.StartsWith("The DALVINOR Expense app is out of date.", outOfDate.Message);
+                Assert.DoesNotContain(ExpenseRoutes.Ledgers["123456"].Claims, c => (string)c["Guid"] == queued.Guid.ToString());
+                Assert.Equal("Pending Submission", SharedDevice.OnDevice(() => App.ExpenseClaimRepo.GetAsync(queued.ExpenseClaimId)).Status);
+            }
+            finally
+            {
+                File.WriteAllText(_device.DataFile, data);
+                _device.Do(() => Connectivity.SetNetworkAccess(NetworkAccess.Internet));
+                _device.Do(async () => await App.ExpenseClaimRepo.DeleteAsync(await App.ExpenseClaimRepo.GetAsync(queued.ExpenseClaimId)));
+            }
         }
     }
 }

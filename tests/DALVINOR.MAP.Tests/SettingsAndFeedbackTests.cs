@@ -24,9 +24,13 @@ namespace DALVINOR.MAP.Tests
 
         public Screen Screen => SharedDevice.Screen;
 
+        /// <summary>The server's data file, a copy of its own beside the given one and its pages (read at each request).</summary>
+        public string DataFile { get; } = Path.Combine(AppContext.BaseDirectory, "server-data.signed-in.json");
+
         public SignedInDevice()
         {
-            _server = DALVINOR.MAP.Server.Program.Build("http://127.0.0.1:0");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "server-data.json"), DataFile, true);
+            _server = DALVINOR.MAP.Server.Program.Build("http://127.0.0.1:0", DataFile);
             _server.StartAsync().GetAwaiter().GetResult();
             SharedDevice.StartApp(_server.Urls.First());
             Do(() => Commands.Type("EmployeeNumber", "123456"));
