@@ -21,7 +21,6 @@ namespace DALVINOR.MAP.Droid.Implementations
         public const string channelId = "trc";
         public const string channelName = "trc";
         const string channelDescription = "The default channel for notifications.";
-        const int pendingIntentId = 0;
         public const string MsgIdKey = "msgid";
         public const string TitleKey = "title";
         public const string MessageKey = "message";

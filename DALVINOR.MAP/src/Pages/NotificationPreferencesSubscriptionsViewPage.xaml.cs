@@ -19,8 +19,8 @@ namespace DALVINOR.MAP.Pages
             BindingContext = _vm = new NotificationPreferencesSubscriptionViewModel(employeeNumber);
 
             // Caps the list at the full display height so the CollectionView gets a bounded size
-            // inside the StackLayout; MainDisplayInfo.Height is in physical pixels, not
-            // device-independent units.
+            // inside the StackLayout; MainDisplayInfo.Height is in physical pixels, divided by the
+            // display density to give device-independent units.
             CollectionView.HeightRequest = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Height / Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
         }
 
