@@ -321,7 +321,7 @@ namespace DALVINOR.MAP.Droid.Implementations
         /// <summary>
         /// Adds the image file to the device's photo gallery (the media store).
         /// </summary>
-        public bool AddPhotoGalleryImageAsync(string filePath)
+        public bool AddPhotoGalleryImage(string filePath)
         {
             try
             {
@@ -330,7 +330,7 @@ namespace DALVINOR.MAP.Droid.Implementations
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
-                Console.WriteLine("\nIn NativeHelper_Android.AddPhotoGalleryImageAsync() - Exception:\n{0}\n", ex);
+                Console.WriteLine("\nIn NativeHelper_Android.AddPhotoGalleryImage() - Exception:\n{0}\n", ex);
                 return false;
             }
         }

@@ -75,7 +75,7 @@ namespace DALVINOR.MAP.Interfaces.Renderer_Interfaces
         /// <summary>
         /// Adds the image file to the device's photo gallery; the result reports whether it was added.
         /// </summary>
-        bool AddPhotoGalleryImageAsync(string filePath);
+        bool AddPhotoGalleryImage(string filePath);
 
         /// <summary>
         /// Deletes the cookies of the device's web views.

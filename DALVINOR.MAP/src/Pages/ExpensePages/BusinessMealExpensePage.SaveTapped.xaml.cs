@@ -37,15 +37,15 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
             if (_viewModel.CanSaveBusinessMealExpense())
             {
-                // Despite its name, this flag only controls closing the page: a date outside the
-                // claim period still saves, but the page stays open.
-                bool isSplitEntry = true;
+                // This flag only controls closing the page: a date outside the claim period still
+                // saves, but the page stays open.
+                bool canExitPage = true;
 
                 if (!await ExpenseHelpers.IsDateInPeriodAsync(_viewModel.ExpenseClaimId, _viewModel.Date.Value))
                 {
                     await DisplayAlert("ALERT", "The Business Meal Date is not within the Expense Claim's Period Start and End Date Range.", "OK");
 
-                    isSplitEntry = false;
+                    canExitPage = false;
                 }
 
                 // Cleared before the warning and cap prompts, which may cancel without saving.
@@ -95,7 +95,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
                 UserDialogsInstance.Instance.Toast(App.SuccessToastConfig);
 
-                if (isSplitEntry)
+                if (canExitPage)
                 {
                     await Navigation.PopAsync();
                 }

@@ -322,9 +322,8 @@ namespace DALVINOR.MAP.Pages.ExpensePages
 
                         string dataPath = _viewModel.ExternalDocumentStoragePathToFile(image.Name);
 
-                        // Despite its name this call returns a bool synchronously and is not
-                        // awaited; the result chooses between the success and error toast.
-                        bool imageSaved = _viewModel.AddPhotoGalleryImageAsync(dataPath);
+                        // The result chooses between the success and error toast.
+                        bool imageSaved = _viewModel.AddPhotoGalleryImage(dataPath);
 
                         if (imageSaved)
                         {

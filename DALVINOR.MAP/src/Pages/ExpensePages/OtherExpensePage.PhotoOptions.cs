@@ -270,7 +270,7 @@ namespace DALVINOR.MAP.Pages.ExpensePages
                     var imagePath = _viewModel.ExternalDocumentStoragePathToFile(image.Name);
                     // The call returns a bool directly and is not awaited, so the toast reflects
                     // its immediate result.
-                    if (_viewModel.AddPhotoGalleryImageAsync(imagePath))
+                    if (_viewModel.AddPhotoGalleryImage(imagePath))
                     {
                         App.SuccessToastConfig.Message = "The image was saved successfully.";
                         UserDialogsInstance.Instance.Toast(App.SuccessToastConfig);

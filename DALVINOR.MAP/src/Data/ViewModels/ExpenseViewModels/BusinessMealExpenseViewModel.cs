@@ -675,18 +675,17 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 }
             }
 
-            // The name reads inverted: this is true when there are no errors, and it is the value
-            // returned, so true means the entry can be saved.
-            bool hasErrors = errorMessages.Count < 1;
+            // True when there are no errors, so the entry can be saved.
+            bool canSave = errorMessages.Count < 1;
 
             // The error text is built only when at least one message was collected, and the
             // messages are joined one per line.
-            if (!hasErrors)
+            if (!canSave)
             {
                 this.ValidationErrors = string.Join("\n", errorMessages);
             }
 
-            return hasErrors;
+            return canSave;
         }
 
         /// <summary>
@@ -920,9 +919,9 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             return this._fileHelper.ExternalDocumentStoragePathToFile(filename);
         }
 
-        public bool AddPhotoGalleryImageAsync(string filePath)
+        public bool AddPhotoGalleryImage(string filePath)
         {
-            return this._nativeHelper.AddPhotoGalleryImageAsync(filePath);
+            return this._nativeHelper.AddPhotoGalleryImage(filePath);
         }
 
         public async Task OpenDocumentAsync(DocumentTypes.Types docType, ListViewDocument doc)

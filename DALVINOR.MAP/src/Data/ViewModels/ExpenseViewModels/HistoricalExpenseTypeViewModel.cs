@@ -378,7 +378,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
 
         public bool AddPhotoGalleryImage(string imagePath)
         {
-            return _nativeHelper.AddPhotoGalleryImageAsync(imagePath);
+            return _nativeHelper.AddPhotoGalleryImage(imagePath);
         }
 
         public void OpenDocument(string path)

@@ -534,9 +534,9 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             return _fileHelper.ExternalDocumentStoragePathToFile(filename);
         }
 
-        public bool AddPhotoGalleryImageAsync(string filePath)
+        public bool AddPhotoGalleryImage(string filePath)
         {
-            return _nativeHelper.AddPhotoGalleryImageAsync(filePath);
+            return _nativeHelper.AddPhotoGalleryImage(filePath);
         }
 
         public async Task OpenDocumentAsync(DocumentTypes.Types docType, ListViewDocument doc)
