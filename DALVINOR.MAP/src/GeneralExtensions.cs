@@ -70,6 +70,15 @@ namespace DALVINOR.MAP
 			return value.Replace(format.CurrencySymbol, string.Empty).Replace(format.CurrencyGroupSeparator, string.Empty).Trim();
 		}
 
+		/// <summary>
+		/// Parses an amount as typed, its currency symbol and group separators allowed, under the
+		/// current culture: "$1,234.50" gives 1234.50, "12..5" fails.
+		/// </summary>
+		public static bool TryParseCurrency(this string value, out decimal amount)
+		{
+			return decimal.TryParse(value, System.Globalization.NumberStyles.Currency, System.Globalization.CultureInfo.CurrentCulture, out amount);
+		}
+
 		public static DateTime FirstDayOfMonth(this DateTime value)
 		{
 			return new DateTime(value.Year, value.Month, 1, 0, 0, 0, value.Kind);

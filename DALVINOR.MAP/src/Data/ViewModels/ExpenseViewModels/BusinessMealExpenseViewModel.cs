@@ -147,7 +147,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 // The raw text, not the stripped text, is parsed with NumberStyles.Currency under
                 // the current culture. Input the parser rejects reads as zero; the save check
                 // reports it.
-                return decimal.TryParse(this._mealAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out var meal) ? meal : decimal.Zero;
+                return this._mealAmount.TryParseCurrency(out var meal) ? meal : decimal.Zero;
             }
         }
 
@@ -175,7 +175,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
         {
             get
             {
-                return decimal.TryParse(this._tipAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out var tip) ? tip : decimal.Zero;
+                return this._tipAmount.TryParseCurrency(out var tip) ? tip : decimal.Zero;
             }
         }
 
@@ -651,8 +651,8 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
             {
                 errorMessages.Add("Please enter an amount for your Business Meal Expense.");
             }
-            else if (!decimal.TryParse(this._mealAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out _) ||
-                     !string.IsNullOrEmpty(this._tipAmount.StripCurrencyString()) && !decimal.TryParse(this._tipAmount, NumberStyles.Currency, CultureInfo.CurrentCulture, out _))
+            else if (!this._mealAmount.TryParseCurrency(out _) ||
+                     !string.IsNullOrEmpty(this._tipAmount.StripCurrencyString()) && !this._tipAmount.TryParseCurrency(out _))
             {
                 errorMessages.Add("Please enter a valid amount for your Business Meal Expense.");
             }

@@ -265,8 +265,7 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 {
                     // Currency style accepts the symbol and group separators, so "$1,234.50"
                     // parses to 1234.50 under the current culture.
-                    if (!decimal.TryParse(_expenseAmount, System.Globalization.NumberStyles.Currency,
-                        System.Globalization.CultureInfo.CurrentCulture, out _expenseDecimal))
+                    if (!_expenseAmount.TryParseCurrency(out _expenseDecimal))
                     {
                         valErrors.Add("Please enter a valid Expense Amount for your Other Expense.");
                     }
