@@ -298,6 +298,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             RefreshCanExecutes();
 
             OnPropertyChanged(nameof(MsgReadMarkerColor));
+            OnPropertyChanged(nameof(UnreadReadLabel));
             OnPropertyChanged(nameof(AvatarViewColor));
             OnPropertyChanged(nameof(AvatarFirstCharacter));
             OnPropertyChanged(nameof(Subject));
@@ -626,7 +627,7 @@ namespace DALVINOR.MAP.Data.ViewModels
             }
             catch (Exception)
             {
-                throw new InvalidOperationException();
+                await Application.Current.MainPage.DisplayAlert("Warning", "Could not navigate to external page at this time.", "Ok");
             }
             finally
             {
@@ -714,7 +715,7 @@ namespace DALVINOR.MAP.Data.ViewModels
         /// subdomain of it. For the domain "example.org", "a.example.org" matches but
         /// "badexample.org" does not.
         /// </summary>
-        private static bool IsUrlInDomain(string url, string domain)
+        internal static bool IsUrlInDomain(string url, string domain)
         {
             if (string.IsNullOrEmpty(domain) || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
                 return false;

@@ -729,10 +729,9 @@ namespace DALVINOR.MAP.Data.ViewModels
                         foreach (var o in tmpThreadSafeList)
                         {
                             o.AvatarViewColor = string.IsNullOrEmpty(o.Category) || !subscriptionsMap.ContainsKey(o.Category) ? "#273783" : subscriptionsMap[o.Category].CategoryColor;
-                            // Substring(0, 3) requires a category of at least three characters
-                            // when it has no matching subscription; a shorter category throws, and
-                            // the catch below ends the whole sync.
-                            o.AvatarFirstCharacter = string.IsNullOrEmpty(o.Category) ? "ERR" : (!subscriptionsMap.ContainsKey(o.Category) ? o.Category.Substring(0, 3) : subscriptionsMap[o.Category].CategoryIcon);
+                            // A category with no matching subscription shows its first three
+                            // characters, or all of a shorter one.
+                            o.AvatarFirstCharacter = string.IsNullOrEmpty(o.Category) ? "ERR" : (!subscriptionsMap.ContainsKey(o.Category) ? o.Category.Substring(0, Math.Min(3, o.Category.Length)) : subscriptionsMap[o.Category].CategoryIcon);
                             await _notificationLocalStore.SaveNotificationMessageToStorageAsync(o);
                         }
                         tmpThreadSafeList = await _notificationLocalStore.GetAllNotificationMessageFromStorageAsync();
@@ -1321,12 +1320,11 @@ namespace DALVINOR.MAP.Data.ViewModels
                         AllNotifications = new List<NotificationMessage>(tmpList);
                     }
 
-                    // After the reload it tries again without reloading, so the recursion goes at
-                    // most one level deep. The mark is then removed so a later visit can process
-                    // it.
-                    await ProcessTappedPushNotificationAsync(needReload: false);
-
+                    // The mark is removed so the retry can process it. After the reload it tries
+                    // again without reloading, so the recursion goes at most one level deep.
                     tappedNotif.ProcessingPagesList.Remove(TappedNotification.ApplicationPage.NotificationsInbox);
+
+                    await ProcessTappedPushNotificationAsync(needReload: false);
                 }
                 else
                 {
@@ -1370,13 +1368,13 @@ namespace DALVINOR.MAP.Data.ViewModels
                 // instead.
                 if (elements.Count() == 1)
                 {
-                    // A link is opened in the app when it contains the domain after the first
-                    // label of this host. Any other link asks first, then opens the system
-                    // browser.
+                    // A link is opened in the app when its host is the domain after the first
+                    // label of this host, or under it. Any other link asks first, then opens the
+                    // system browser.
                     const string inboxHostName = "inbox.members.example";
                     var inboxDomain = inboxHostName.Substring(inboxHostName.IndexOf('.') + 1).TrimEnd('/');
                     var href = elements.FirstOrDefault().href;
-                    if (href.Contains(inboxDomain))
+                    if (NotificationDetailViewModel.IsUrlInDomain(href, inboxDomain))
                     {
                         if (href.Contains("/Sabre/Decs.aspx"))
                         {
@@ -1743,8 +1741,8 @@ namespace DALVINOR.MAP.Data.ViewModels
                 int allNotifCount = 0;
 
                 // msgCounts comes from RefreshNotificationServer, which sets it asynchronously;
-                // until it has been set this line throws.
-                allNotifCount = msgCounts.totalMsgCount - msgCounts.deletedMsgCount;
+                // until it has been set, the local count stands in and no download is offered.
+                allNotifCount = msgCounts?.totalMsgCount - msgCounts?.deletedMsgCount ?? AllNotifications.Count();
 
                 // The download offer is shown at most once, through the App flag, and only when
                 // the local count differs from the server's live count.
