@@ -137,8 +137,8 @@ namespace DALVINOR.MAP.Helpers
         }
 
         /// <summary>
-        /// Returns null if an exception is caught here, but an empty NotificationSync when the
-        /// request failed inside PostToClient; callers must handle both.
+        /// Returns null when the request fails, and an empty NotificationSync for an empty answer;
+        /// callers must handle both.
         /// </summary>
         public async Task<NotificationSync> PostNotificationSync(long maxMessageId, long lastUpdatedMessageId,
                                                                  int quantity, List<string> messageFlags)
@@ -481,6 +481,7 @@ namespace DALVINOR.MAP.Helpers
             }
             catch (Exception exception)
             {
+                resp.error = "Error purging deleted messages:" + exception.Message;
                 _ = TrackingEventHelper.TrackActivityAsync("ERROR: Inbox API Helper PurgeDeletedMessages" + exception.Message);
             }
 
@@ -500,6 +501,7 @@ namespace DALVINOR.MAP.Helpers
             }
             catch (Exception exception)
             {
+                resp.error = "Error restoring deleted notifications:" + exception.Message;
                 _ = TrackingEventHelper.TrackActivityAsync("ERROR: Inbox API Helper RestoreAllDeletedNotifications" + exception.Message);
             }
 
@@ -507,9 +509,8 @@ namespace DALVINOR.MAP.Helpers
         }
 
         /// <summary>
-        /// True means PostToClient returned. It reports request failures as an empty string instead
-        /// of throwing, so those do not reach this catch and still yield true. The response body is
-        /// ignored.
+        /// True means the request succeeded; a failed one reaches the catch and gives false. The
+        /// response body is ignored.
         /// </summary>
         public async Task<bool> SetSubscription(string userId, int subscriptionId, bool optIn)
         {
@@ -549,10 +550,8 @@ namespace DALVINOR.MAP.Helpers
         }
 
         /// <summary>
-        /// Never throws. Any failure, including a timeout, a non-success status or a missing
-        /// account, is logged and returned as an empty string. Callers therefore see failures
-        /// mainly as an empty body, which JsonConvert turns into null, and they fall back to an
-        /// empty result.
+        /// Any failure, including a timeout, a non-success status or a missing account, is logged
+        /// and thrown on to the caller's catch.
         /// </summary>
         private async Task<string> PostToClient(string fullUrl, string json)
         {
@@ -589,7 +588,7 @@ namespace DALVINOR.MAP.Helpers
                 catch (Exception exception)
                 {
                     _ = TrackingEventHelper.TrackActivityAsync("ERROR: Inbox API Helper PostToClient" + exception.Message);
-                    stringContent = string.Empty;
+                    throw;
                 }
 
             }
@@ -599,7 +598,7 @@ namespace DALVINOR.MAP.Helpers
 
         private async Task AddAuthenticationHeader(HttpClient httpClient, CancellationToken cancellationToken)
         {
-            // First() throws when no account is stored; PostToClient catches this, but
+            // First() throws when no account is stored; PostToClient logs it and throws it on, as
             // GetNotificationMessages lets it propagate.
             var account = (await _accountRepo.AllAsync()).First();
             var token = await _tokenService.GetTokenAsync(Constants.NotificationAPIResourceId, account.EmployeeNumber, account.DalvinorPassword, cancellationToken);
