@@ -236,9 +236,8 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
                 // this method, including the property assignments, may not run on the UI thread.
                 var rejectedItemsList = await Task.Run(() => JsonConvert.DeserializeObject<List<RejectItemDto>>(serviceResult.JsonResponse, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore })
                                                                         ).ConfigureAwait(false);
-                // An empty list counts as a failure. The cache is left as it was and the method
-                // returns false, so a valid empty answer never clears old rejected items.
-                if (rejectedItemsList.Count > 0)
+                // An empty list replaces the cache too; only a missing list counts as a failure.
+                if (rejectedItemsList != null)
                 {
                     // purge the personalised data, ready to save a fresh batch, keeping records still pending deletion
                     var stillPendingItems = await App.RejectedItemClaimRepo.GetAsync<RejectItemDto>(i => i.ClientDeleted);
@@ -343,9 +342,8 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
 
                 var amountEditItemsList = await Task.Run(() => JsonConvert.DeserializeObject<List<AmountEditItemDto>>(serviceResult.JsonResponse, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore })
                                                                           ).ConfigureAwait(false);
-                // An empty result leaves the existing cache in place and reports failure, as with
-                // the rejected items.
-                if (amountEditItemsList.Count > 0)
+                // An empty list replaces the cache too, as with the rejected items.
+                if (amountEditItemsList != null)
                 {
                     // purge the personalised data, ready to save a fresh batch, keeping records still pending deletion
                     var stillPendingItems = await App.AmountEditItemClaimRepo.GetAsync<AmountEditItemDto>(i => i.ClientDeleted);
@@ -434,8 +432,8 @@ namespace DALVINOR.MAP.Data.ViewModels.ExpenseViewModels
 
                 var rejectedClaimsList = await Task.Run(() => JsonConvert.DeserializeObject<List<RejectClaimDto>>(serviceResult.JsonResponse, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore })
                                                                        ).ConfigureAwait(false);
-                // An empty result keeps the old cached claims and returns false.
-                if (rejectedClaimsList.Count > 0)
+                // An empty list replaces the cached claims too.
+                if (rejectedClaimsList != null)
                 {
                     // purge the personalised data, ready to save a fresh batch, keeping records still pending deletion
                     var stillPendingClaims = await App.RejectedClaimExpenseRepo.GetAsync<RejectClaimDto>(c => c.ClientDeleted);
