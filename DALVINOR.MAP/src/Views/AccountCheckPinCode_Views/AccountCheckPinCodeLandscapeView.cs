@@ -2,6 +2,7 @@ using System;
 using DALVINOR.MAP.Data.Models;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
+using DALVINOR.MAP.Infrastructure.Services;
 using DALVINOR.MAP.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -50,6 +51,9 @@ namespace DALVINOR.MAP.Views.AccountCheckPinCode_Views
             if (result == "Confirm Reset")
             {
                 await _viewModel.ResetAccountAsync();
+                // The cached inbox subscriptions and messages go with the account, as in portrait.
+                await new InboxSubscriptionService().ClearInboxSubscriptionCacheAsync();
+                await new InboxNotificationMessagesService().ClearNotificationMessagesCacheAsync();
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     _parentPage.ActivityIndicatorPopupItem.DismissPopup();
