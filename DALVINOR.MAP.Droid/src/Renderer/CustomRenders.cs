@@ -130,11 +130,9 @@ namespace DALVINOR.MAP.Droid.Renderer
                     return true;
                 }
 
-                // This compares the host part of the link, not its scheme. Only links whose host
-                // is literally "http" or "https" are sent to the device browser; ordinary web
-                // links fall through to the base client's decision.
-                if (uri.Host.Equals("https", StringComparison.OrdinalIgnoreCase) ||
-                    uri.Host.Equals("http", StringComparison.OrdinalIgnoreCase))
+                // Web links are sent to the device browser.
+                if (uri.Scheme.Equals("https", StringComparison.OrdinalIgnoreCase) ||
+                    uri.Scheme.Equals("http", StringComparison.OrdinalIgnoreCase))
                 {
                     // An offline alert does not stop the launch; the browser is still tried
                     // afterwards.

@@ -22,10 +22,15 @@ public class ShapeRenderer : ViewRenderer<ShapeView, Shape>
         base.OnElementChanged(e);
 
         // Build the native Shape only on first attach; a non-null OldElement means the element is
-        // being swapped and the control already exists.
+        // being swapped and the control already exists, so it is given the new element to draw.
         if (e.OldElement is not null
             || Element is null)
         {
+            if (Control is not null && Element is not null)
+            {
+                Control.ShapeView = Element;
+                Control.Invalidate();
+            }
             return;
         }
 
