@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using DALVINOR.MAP.Data.Models.ExpenseModels;
+using DALVINOR.MAP.Data.ViewModels.ExpenseViewModels;
 using DALVINOR.MAP.Interfaces.Renderer_Interfaces;
 using DALVINOR.MAP.Pages.ExpensePages;
 using DALVINOR.MAP.Server;
@@ -105,6 +106,24 @@ namespace DALVINOR.MAP.Tests
             Assert.IsNotType<RejectClaimsPage>(Screen.Top);
             Assert.True((bool)onServer["ClientDeleted"]);
             Assert.DoesNotContain(App.RejectedClaimExpenseRepo.AllAsync().Result, c => c.ServiceId == 4711);
+        }
+
+        [Fact]
+        public void Rejected_items_the_services_no_longer_hold_leave_the_device_without_an_alert()
+        {
+            _device.OnDashboard();
+            var stale = new RejectItemDto { EmployeeId = "123456", ExpenseClaimNum = "EC-4713", Amount = 12m, StartDate = DateTime.Today, ReasonForRejection = "No receipt", ServiceId = 4713 };
+            var stored = new TaskCompletionSource<bool>();
+            _device.Do(async () => { await App.RejectedItemClaimRepo.InsertAsync(stale); stored.SetResult(true); });
+            Assert.True(stored.Task.Wait(TimeSpan.FromSeconds(30)));
+            App.RejectedItemsRefreshTimeStamp = DateTime.MinValue;
+
+            var dashboard = new ExpenseDashboardViewModel();
+            _device.Do(() => dashboard.RefreshCollectionAsync(ExpenseDashboardViewModel.ExpenseClaimTypes.RejectedExpenseItems));
+
+            Assert.Empty(_device.Screen.PageAlerts);
+            Assert.Empty(dashboard.ExpenseDashItems);
+            Assert.DoesNotContain(App.RejectedItemClaimRepo.AllAsync().Result, i => i.ServiceId == 4713);
         }
 
         [Fact]

@@ -86,6 +86,14 @@ namespace DALVINOR.MAP.Tests
             Assert.Equal(1, counts.unreadMsgCount);
             var onServer = await api.GetNotificationsRange("-1", 20, "123456", "Unread");
             Assert.Equal("Second", Assert.Single(onServer).Subject);
+
+            // Stepping from the read message to the unread one offers Read at once.
+            var page = new NotificationDetailViewModel(inbox, new NotificationMessageOEX { Message = inbox[1] });
+            var raised = new List<string>();
+            page.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+            page.NavigatePrevious.Execute(null);
+            Assert.Contains(nameof(NotificationDetailViewModel.UnreadReadLabel), raised);
+            Assert.Equal("Read", page.UnreadReadLabel);
         }
 
         [Fact]

@@ -4,8 +4,10 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using DALVINOR.MAP.Data.Models.Inbox;
 using DALVINOR.MAP.Data.ViewModels;
 using DALVINOR.MAP.Helpers;
+using DALVINOR.MAP.Infrastructure.Services;
 using DALVINOR.MAP.Pages;
 using DALVINOR.MAP.StandInDevice;
 using Xamarin.Forms;
@@ -76,6 +78,39 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public void A_message_s_only_link_opens_in_the_app_only_when_its_host_is_in_the_union_s_domain()
+        {
+            var inbox = OpenInbox();
+            NotificationMessage Linking(string href) => new NotificationMessage { MsgBody = $"<p>See <a href=\"{href}\">the notice</a></p>" };
+
+            _device.Do(() => inbox.HyperlinkButtonTapped.Execute(Linking("https://www.members.example/notice")));
+            var inApp = Screen.Top;
+            _device.Do(() => App.AppNavPage.PopAsync());
+            _device.Do(() => inbox.HyperlinkButtonTapped.Execute(Linking("https://login.example/members.example/notice")));
+
+            Assert.IsType<HyperlinkWebViewPage>(inApp);
+            Assert.Equal("You are now leaving the DALVINOR application.", _device.Answer()?.Message);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
+        public async Task Cache_upkeep_keeps_a_message_whose_category_is_shorter_than_its_three_letter_mark()
+        {
+            var shortCategory = new NotificationMessage { MsgID = 990001, MemberID = "123456", Category = "HR", Subject = "Short category", MsgBody = "Short category body", CreateDateTime = DateTime.Now };
+            await new InboxNotificationMessagesService().SaveNotificationMessageToStorageAsync(shortCategory);
+            App.SettingsInstance.AddOrUpdateValue("InboxCacheMaintenanceRequired", true);
+
+            OpenInbox();
+            Settle(1500);
+
+            var kept = await new InboxNotificationMessagesService().GetNotificationMessageFromStorageAsync(990001);
+            Assert.Equal("HR", kept?.AvatarFirstCharacter);
+            Assert.False(App.SettingsInstance.GetValueOrDefault("InboxCacheMaintenanceRequired", true));
+            await new InboxNotificationMessagesService().DeleteNotificationMessageFromStorageAsync(shortCategory);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+        }
+
+        [Fact]
         public async Task Purge_behind_the_PIN_empties_the_deleted_items_and_only_five_wrong_PINs_lock_reopened_keypads()
         {
             var inbox = OpenInbox();
@@ -120,6 +155,21 @@ namespace DALVINOR.MAP.Tests
                 Enter("9999");
             Assert.True(ReopenedLocked());
             _device.Do(() => Commands.Tap("Abort"));
+
+            // A restore of the one left deleted whose request fails (the network gone once it was asked for) says so.
+            _device.Do(() => Commands.Tap("Restore All Deleted Items"));
+            _device.Do(() => Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None));
+            Android.App.DeviceRuntime.Online = false;
+            try
+            {
+                _device.Do(() => Commands.Answer(_device.Screen, "Restore All Deleted Items"));
+                Assert.Equal("Error restoring deleted notifications", _device.Answer()?.Message);
+            }
+            finally
+            {
+                Android.App.DeviceRuntime.Online = true;
+                _device.Do(() => Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet));
+            }
             _device.Do(() => App.AppNavPage.PopToRootAsync());
         }
 
@@ -151,6 +201,15 @@ namespace DALVINOR.MAP.Tests
         [Fact]
         public async Task Download_all_from_select_all_leaves_every_message_selected_once()
         {
+            // Before the inbox has the server's counts, Select All selects what is shown.
+            var waiting = (NotificationsViewModel)new NotificationsPage("123456").BindingContext;
+            _device.Do(() =>
+            {
+                waiting.FilteredNotifications.Add(new NotificationMessage { MsgID = 990002, Subject = "Shown" });
+                waiting.SelectAllCommand.Execute(null);
+            });
+            Assert.Equal("1 Selected", waiting.SelectionNumber);
+
             var inbox = OpenInbox();
             for (var i = 1; i <= 25; i++)
                 await SendAsync("Bulk " + i, "Bulk message " + i);

@@ -99,6 +99,26 @@ namespace DALVINOR.MAP.Tests
         }
 
         [Fact]
+        public async Task A_tapped_inbox_push_the_open_inbox_does_not_list_is_opened_from_the_cache_when_it_shows_again()
+        {
+            _device.OnDashboard();
+            var inbox = new NotificationsPage("123456");
+            _device.Do(() => App.AppNavPage.PushAsync(inbox));
+            _device.Do(() => Push.Run("inbox Union News | Listed | Listed body"));
+            var tapped = new Data.Models.Inbox.NotificationMessage { MsgID = 990003, MemberID = "123456", Subject = "Tapped later", MsgBody = "Tapped later body", CreateDateTime = DateTime.Now };
+            await new InboxNotificationMessagesService().SaveNotificationMessageToStorageAsync(tapped);
+            App.TappedNotificationData = new Data.Models.Inbox.TappedNotification { NotificationId = tapped.MsgID };
+
+            _device.Do(() => Commands.Tap("glyph E887"));
+            _device.Do(Phone.Back);
+
+            var shown = Screen.Top;
+            await new InboxNotificationMessagesService().DeleteNotificationMessageFromStorageAsync(tapped);
+            _device.Do(() => App.AppNavPage.PopToRootAsync());
+            Assert.Equal("Tapped later", ((NotificationDetailViewModel)Assert.IsType<NotificationDetailPage>(shown).BindingContext).Subject);
+        }
+
+        [Fact]
         public async Task A_survey_put_off_comes_back_when_its_reminder_fires_through_the_alarm_service()
         {
             _device.OnDashboard();

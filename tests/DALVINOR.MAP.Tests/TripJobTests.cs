@@ -166,7 +166,7 @@ namespace DALVINOR.MAP.Tests
 
     /// <summary>
     /// Commuter Info on the signed-in device: a search on QuickFlt (its answer is QuickFlt again) is
-    /// saved by the renderer as a copy, listed in Commuter Info History.
+    /// saved by the renderer as a copy, listed in Commuter Info History; the copy's web links open in the browser.
     /// </summary>
     [Collection("Device")]
     public class CommuterJobTests
@@ -205,12 +205,19 @@ namespace DALVINOR.MAP.Tests
             _device.Do(Phone.Back);
             _device.Do(() => App.AppNavPage.PushAsync(new CommuterInfoHistoryListPage()));
             var history = Screen.Views(Screen.Top).OfType<TextCell>().Select(c => c.Text).ToList();
+            // The saved copy's web link opens in the phone's browser.
+            _device.Do(() => App.AppNavPage.PushAsync(new CommuterInfoHistoryDetailsPage(App.CommuterInfoFileRepo.AllAsync().Result.Last())));
+            _device.Do(() => Commands.Link("Airport status"));
+            Android.Content.Intent opened;
+            lock (Android.App.DeviceRuntime.Opened)
+                opened = Android.App.DeviceRuntime.Opened.LastOrDefault();
             _device.Do(() => App.AppNavPage.PopToRootAsync());
             TripLegJobTests.SetDecPassword(decPassword);
 
             Assert.Equal("https://tasc.crewunion.example/Sabre/QuickFltMobile.aspx", first);
             Assert.Contains("1234 | 03/15/2026 | DFW | LAX", history);
             Assert.Contains("QuickFlt Commuter", File.ReadAllText(App.CommuterInfoFileRepo.AllAsync().Result.Last().FullPath));
+            Assert.Equal("https://www.faa.example/status", opened?.DataString);
         }
     }
 }
