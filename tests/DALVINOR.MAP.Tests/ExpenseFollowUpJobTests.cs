@@ -113,9 +113,7 @@ namespace DALVINOR.MAP.Tests
         {
             _device.OnDashboard();
             var stale = new RejectItemDto { EmployeeId = "123456", ExpenseClaimNum = "EC-4713", Amount = 12m, StartDate = DateTime.Today, ReasonForRejection = "No receipt", ServiceId = 4713 };
-            var stored = new TaskCompletionSource<bool>();
-            _device.Do(async () => { await App.RejectedItemClaimRepo.InsertAsync(stale); stored.SetResult(true); });
-            Assert.True(stored.Task.Wait(TimeSpan.FromSeconds(30)));
+            SharedDevice.OnDevice(() => App.RejectedItemClaimRepo.InsertAsync(stale));
             App.RejectedItemsRefreshTimeStamp = DateTime.MinValue;
 
             var dashboard = new ExpenseDashboardViewModel();
